@@ -1,0 +1,23 @@
+namespace Base.Util {
+	using System;
+
+	using LitJson;
+	using UnityEngine;
+
+	public class JsonUtil {
+		public JsonUtil () {
+
+		}
+		public static T ToObject<T>(string json) {
+			//文末が途中で切れると変なフィールドにマップしてしまう可能性考慮
+			json = json.TrimEnd(new char[]{'\0'});
+			return JsonMapper.ToObject<T>( new JsonReader(json) {
+				SkipKeyNotFound = true,
+				SkipTypeIsNotArray = true
+			});
+		}
+		public static string ToJson(object obj) {
+			return JsonMapper.ToJson(obj);
+		}
+	}
+}

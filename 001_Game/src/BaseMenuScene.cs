@@ -1,0 +1,9 @@
+using UnityEngine;
+using Game.Core.Data;
+using Game.Core.Net;
+
+/// <summary>
+/// メニューのベースシーンクラス
+/// </summary>
+public class BaseMenuScene : BaseGameScene {
+}
