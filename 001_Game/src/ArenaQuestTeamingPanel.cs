@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using Base.Ui;
-using Game.UI.Common;
 using Game.Util;
 using Game.Sound;
 using Quest;

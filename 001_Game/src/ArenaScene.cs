@@ -7,8 +7,6 @@ using Game.Sound;
 using Game.Util;
 using Game.Core.Net;
 using Quest;
-using Status;
-using UI;
 using Tutorial;
 using Base.Ui;
 

@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Base.Ui;
-using Base.Manager;
-using Base.Notification;
 using Base.Net;
 using Game;
 using Game.Util;

@@ -1,5 +1,4 @@
 using System;
-using Game.Core.Database;
 using UnityEngine;
 
 /// <summary>
@@ -124,7 +123,7 @@ public class BaseSystem : MonoBehaviour {
 
 	public static bool IsReviewState() {
 		// Review mode is reported only on DEPLOY servers.
-		if (Game.Core.Net.ServerSettings.type != Game.Core.Net.ServerType.DEPLOY) {
+		if (Game.Core.Net.ServerSettings.type != Game.Core.Net.ServerSettings.Type.PRD) {
 			return false;
 		}
 		return instance.isReview;

@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Game;
 using Base;
-using Base.Debug;
-using Base.Manager;
 using Base.Net;
 using Game.Core.Net;
 using Game.Core.Ui;

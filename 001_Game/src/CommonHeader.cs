@@ -6,8 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Spine.Unity;
 using Game.Core.Net;
-using GameMessage;
-using Metadata;
 
 /// <summary>
 /// Header shared across scenes: shows name, rank and exp bar, stamina with refill timer, animated

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Game.Core.Data;
-using Base.Sound;
 
 /// <summary>
 /// コース管理.

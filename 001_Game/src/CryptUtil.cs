@@ -50,9 +50,14 @@ public class CryptUtil {
 		aes.KeySize = 256;
 		aes.Mode = CipherMode.CBC;
 		aes.Padding = PaddingMode.PKCS7;
-		aes.Key = System.Text.Encoding.Default.GetBytes(key);
-		aes.IV = System.Text.Encoding.Default.GetBytes(iv);
+		// The placeholder key and IV are fitted to the cipher's sizes (zero-padded or cut).
+		aes.Key = Fit(System.Text.Encoding.Default.GetBytes(key), 32);
+		aes.IV = Fit(System.Text.Encoding.Default.GetBytes(iv), 16);
 		return aes;
+	}
+	private static byte[] Fit(byte[] bytes, int size) {
+		Array.Resize(ref bytes, size);
+		return bytes;
 	}
 	public static byte[] Decrypt256(byte[] bytes,string key,string iv) {
 		var aes = CreateAes256(key,iv);

@@ -4,17 +4,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Base.Cache;
-using Base.Http;
-using Base.Scene;
-using Base.Sound;
 using Base.Util;
 
 using Game;
 using Game.Core.Net;
 using Game.Core.Ui;
-using Game.Lib;
-using Game.Models;
 
 /// <summary>
 /// Boot screen for developers: picks a save slot and test server, then saves and moves on to the

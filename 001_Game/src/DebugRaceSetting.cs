@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Savedata;
 
 /// <summary>
 /// Edits the player AI entry of the master data through nine sliders, in a fixed order shared by

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 
-using Savedata;
 
 /// <summary>
 /// Race debug overlay; its static methods use the last created instance.

@@ -2,7 +2,6 @@ using UnityEngine;
 using Game.Core.Net;
 using Game.Core.Data;
 using Base.Util;
-using Base.Sound;
 
 /// <summary>
 /// 敵キャラ情報

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Constant;
 using Farm;
 using Game.Util;
 using UnityEngine;
@@ -10,10 +9,7 @@ using UnityEngine.UI;
 using Game.Core.Data;
 using Game.Core.Net;
 using Game.Sound;
-using Base.Exception;
-using Message.Http;
 using Game;
-using Game.Core.Protocol.Http.Response;
 using Item = Data.Master.Item;
 using ItemList = Constant.ItemList;
 using RaceEntry = Data.Master.RaceEntry;
@@ -21,7 +17,6 @@ using Version = Data.Master.Version;
 using UnityEngine.Events;
 using Base.Ui;
 using Common.Ui;
-using Net;
 using Tutorial;
 
 public class FarmScene : BaseMenuScene

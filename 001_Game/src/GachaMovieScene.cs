@@ -1,5 +1,3 @@
-using UI;
-using UI.Page;
 using Farm;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,31 +5,19 @@ using UnityEngine;
 using UnityEngine.UI;
 using Spine.Unity;
 using DG.Tweening;
-using Base.Network;
 using Base.Util;
-using Base.Manager;
 
-using Game.Scene;
 using Game.Sound;
-using Game.Storage;
 using Game.Define;
 
-using Game.PushNotification;
 using System.Security.Cryptography;
 using Defines = Game.Define.Defines;
 using Base.Ui;
-using Game.Event;
-using UI.Notification;
-using Game.Notification;
-using UI.Window;
-using Game.Screen;
-using Game.Entity;
 using Game.Core.Net;
 using Game.Core.Data;
 
 using Gacha;
 using GachaMovie;
-using Base.Notification;
 
 public class GachaMovieScene : BaseGameScene
 {

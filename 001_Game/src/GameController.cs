@@ -10,8 +10,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Tutorial;
-using UI.Dialog;
-using UI.Multi;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;

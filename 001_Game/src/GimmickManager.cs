@@ -1,7 +1,6 @@
 using Base.Ui;
 using Base.Util;
 using Game.Core.Net;
-using Game.Master;
 using Game.Sound;
 using System;
 using System.Collections;

@@ -10,7 +10,6 @@ using Game.Core.Net;
 using Home;
 
 using Base.Ui;
-using Base.Common;
 using Base.Util;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Base.Upgrade;
 using System.Collections.Generic;
 using UnityEngine;
 

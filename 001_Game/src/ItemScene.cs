@@ -4,9 +4,7 @@ using UnityEngine;
 using Game.Core.Net;
 using Game.Core.Data;
 using UnityEngine.UI;
-using DialogUtility;
 using Base.Ui;
-using Game.Menu.Department;
 using Farm;
 
 /// <summary>

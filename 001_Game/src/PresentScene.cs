@@ -5,8 +5,6 @@ using UnityEngine.UI;
 using Base.Util;
 using Game.Core.Data;
 using Game.Core.Net;
-using Common.Defines;
-using Sphere.Scripts;
 
 /// <summary>
 /// Scene that hosts the normal box, the stamina box and the history dialog, and routes the back

@@ -2,11 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using Base.Util;
-using VikingCrew.Tools.Json;
 using Common.Ui;
 using Game.Core.Net;
 using Game.Sound;
-using GameData;
 
 /// <summary>
 /// キャラ表示

@@ -5,7 +5,6 @@ using Game.Core.Net;
 using Game.Sound;
 using Game.Util;
 using Quest;
-using Quest.Menu;
 using Spine;
 using Spine.Unity;
 using System;
@@ -14,7 +13,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
 using Tutorial;
-using UI;
 using UnityEngine.UI;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using Base.Ui;
-using Environment.Assets;
 using Farm;
 using Game;
 using Game.Core.Net;

@@ -5,7 +5,6 @@ using Game.Core.Net;
 using Game.Core.Data;
 using Game.Core;
 using Game.Sound;
-using Game.General;
 using Base.Ui;
 
 /// <summary>

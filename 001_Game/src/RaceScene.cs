@@ -9,7 +9,6 @@ using Base.Ui;
 using Base.Util;
 using GameDefine;
 using ExitGames.Client.Photon;
-using Network;
 
 /// <summary>
 /// レースシーン.

@@ -4,7 +4,6 @@ using UnityEngine;
 using Spine.Unity;
 using Base.Ui;
 using Game.Core.Net;
-using Game.Core.Data.Master;
 
 /// <summary>
 /// ホームシーン：宝箱持ちキャラ

@@ -5,7 +5,6 @@ using Game.Core.Net;
 using Arena;
 using System.Collections;
 using System.Collections.Generic;
-using Game.Framework.UI;
 using Spine.Unity;
 using UnityEngine.UI;
 using Friend;

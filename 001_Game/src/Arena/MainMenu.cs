@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Arena;
-using Game.Core.Define;
 using Game.Sound;
 using Game.Core.Net;
 using UnityEngine.UI;

@@ -1,5 +1,3 @@
-using Base.Scene;
-using Base.Sound;
 using Base.Util;
 using EventMenu.Info;
 using EventMenu.Item;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using StoreUI.Event;
 using Game.Core.Data;
 using Game.Util;
 using System;

@@ -6,10 +6,6 @@ using System.Linq;
 using ExitGames.Client.Photon;
 using Game.Core.Net;
 using Game.Core.Data;
-using Game.GUI;
-using UI.Common;
-using Game.Localize;
-using Game.Tutorial;
 using FriendRaceMenu;
 using Game.Sound;
 

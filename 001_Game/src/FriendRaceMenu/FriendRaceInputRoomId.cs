@@ -2,8 +2,6 @@ using UnityEngine;
 using EventMenu;
 using EventMenu.UI;
 using Quest;
-using Club;
-using DailyBattleMenu;
 
 
 namespace FriendRaceMenu

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
-using Common.Util;
 using EventMenu;
 using EventMenu.UI;
 using Game.Core.Data;
-using Game.Model;
 using Game.Sound;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Vector3 = UnityEngine.Vector3;

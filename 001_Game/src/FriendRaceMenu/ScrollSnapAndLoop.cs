@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using UI;
 using Farm;
 
 namespace FriendRaceMenu

@@ -5,7 +5,6 @@ using UnityEngine;
 using Base;
 using Game.Core.Net;
 using Game.Sound;
-using Game.Ui;
 using EventMenu.UI;
 using Tutorial;
 using Game;

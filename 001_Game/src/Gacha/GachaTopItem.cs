@@ -1,29 +1,18 @@
 using System;
-using UI;
-using UI.Page;
 using Farm;
-using Base.Network;
 using Game.Core.Net;
 using Base.Util;
 using UnityEngine;
 using UnityEngine.UI;
 using Spine.Unity;
-using Game.PushNotification;
 using System.Security.Cryptography;
 using Base.Ui;
-using Base.Notification;
-using Game.Screen;
-using Game.Entity;
 using Game.Define;
-using Game.Event;
-using Game.Scene;
 using Game.Sound;
 using Game.Util;
 using WebviewData = Game.Core.Net.WebviewData;
-using Farm.ActionData;
 using Game.Core.Data;
 using Defines = Game.Define.Defines;
-using RC3.Extension.Ui;
 using GachaMovie;
 
 namespace Gacha

@@ -1,22 +1,14 @@
 using System;
-using UI;
-using UI.Page;
 using Farm;
-using Base.Network;
 using Game.Core.Net;
 using Base.Util;
 using Game.Util;
 using UnityEngine;
 using UnityEngine.UI;
 using Spine.Unity;
-using Game.PushNotification;
 using System.Security.Cryptography;
 using Base.Ui;
-using Base.Notification;
-using Game.Screen;
-using Game.Entity;
 using Game.Define;
-using Game.Event;
 
 namespace Gacha
 {

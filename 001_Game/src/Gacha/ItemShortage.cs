@@ -1,8 +1,5 @@
-using Base.Storage;
 using Base.Ui;
-using UI;
 using Farm;
-using UI.Page;
 using UnityEngine;
 using UnityEngine.UI;
 using Defines = Game.Define.Defines;

@@ -1,7 +1,4 @@
-using UI;
-using UI.Page;
 using Farm;
-using Base.Network;
 using Game.Core.Net;
 using Base.Util;
 using Game.Util;
@@ -9,15 +6,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using Spine.Unity;
-using Game.PushNotification;
 using System.Security.Cryptography;
 using Base.Ui;
-using Base.Notification;
-using Game.Screen;
-using Game.Entity;
 using Game.Define;
-using Game.Event;
-using Game.UI;
 
 namespace Gacha
 {

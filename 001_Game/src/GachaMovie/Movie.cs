@@ -1,12 +1,6 @@
 using UnityEngine;
 using Game.Core;
-using Game.Core.Characteristic.Redux.Actions.Native.Navigation;
-using Game.Core.Entities;
-using Game.Core.UserInterFace;
-using Game.Core.UserInterFace.Dialog;
-using Game.Core.UserInterFace.Popup;
 using GachaResult;
-using Game.Core.UserInterFace.Main;
 using Game.Core.Data;
 using Spine.Unity;
 using Coffee.UIExtensions;

@@ -10,8 +10,6 @@ using Game;
 using Game.Core.Data;
 using Game.Core.Net;
 using Game.Sound;
-using Greeting;
-using Greeting.Manager;
 using Present.Dialog;
 using Present.UI;
 

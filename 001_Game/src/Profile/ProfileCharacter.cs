@@ -1,4 +1,3 @@
-using Constants;
 using Game.Core.Data;
 using System.Collections.Generic;
 using UnityEngine;

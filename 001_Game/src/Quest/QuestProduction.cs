@@ -3,13 +3,10 @@ using System.Collections;
 
 using Base.Ui;
 
-using Chat;
 
-using Common.Data;
 
 using Game.Core.Net;
 
-using Game.Menu.Home;
 
 using Game.Util;
 

@@ -1,4 +1,3 @@
-using Common.Data;
 
 using Farm;
 using UnityEngine;

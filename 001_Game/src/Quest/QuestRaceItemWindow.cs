@@ -4,18 +4,15 @@ using System.Collections.Generic;
 
 using Base.Ui;
 
-using Common.Data;
 using Common.Ui;
 
 using Farm;
 
-using Game.Common.Assets;
 using Game.Core;
 using Game.Core.Data;
 using Game.Core.Net;
 using UnityEngine;
 using UnityEngine.UI;
-using Game.Menu.Home;
 using Arena;
 
 namespace Quest

@@ -4,7 +4,6 @@ using Game.Core.Net;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

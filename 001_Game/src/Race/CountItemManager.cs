@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Game.Core.Data;
-using Base.Sound;
 
 namespace Race
 {

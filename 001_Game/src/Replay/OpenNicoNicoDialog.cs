@@ -1,6 +1,5 @@
 using Game.Sound;
 using Replay;
-using Run.Scripts.Battle.Util.Sound;
 
 namespace Replay
 {

@@ -6,7 +6,6 @@ namespace Tutorial
 	using Base.Ui;
 	using Game.Sound;
 	using Game.Util;
-	using Master;
 	using UnityEngine;
 	using UnityEngine.Events;
 	using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Game.Core.Cs;
 using Game.Core.Net;
 using System;
 using System.Collections;

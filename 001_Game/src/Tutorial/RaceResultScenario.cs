@@ -1,5 +1,3 @@
-using Tutorial.Component;
-using Tutorial.File;
 using UnityEngine;
 
 namespace Tutorial

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Base.Util;
 using Game;
-using Game.Core.DataConfig;
 using Game.Core.Net;
 
 namespace Tutorial

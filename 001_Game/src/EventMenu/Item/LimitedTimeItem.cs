@@ -5,7 +5,6 @@ using Game.Core.Net;
 using System;
 using Game.Core.Data;
 using Game.Sound;
-using Game.Core.Debug;
 
 namespace EventMenu.Item
 {

@@ -1,9 +1,7 @@
-using EventMenu.Evodia;
 using EventMenu.UI;
 using Quest.UI;
 using System;
 using Tutorial;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 

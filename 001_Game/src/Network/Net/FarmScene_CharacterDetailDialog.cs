@@ -1,4 +1,3 @@
-using Base.Raw;
 using Base.Util;
 using Spine;
 using System.Collections;

@@ -1,4 +1,3 @@
-using Base.Raw;
 using Spine.Unity;
 using System;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Race.Item;
 using System.Collections.Generic;
-using Logic.Util;
 using UnityEngine;
 using Spine.Unity;
 

@@ -5,11 +5,7 @@ namespace Farm
 	using System.Collections.Generic;
 	using UnityEngine;
 	using UnityEngine.UI;
-	using Game.Constant;
 	using Game.Core.Net;
-	using Game.Core.Http;
-	using Settings;
-	using Farm.Event;
 	using Base.Ui;
 
 	/// <summary>

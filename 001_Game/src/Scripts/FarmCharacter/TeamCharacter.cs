@@ -6,7 +6,6 @@ namespace Farm
 	using UnityEngine.Events;
 	using UnityEngine.EventSystems;
 	using UnityEngine.UI;
-	using Game.Core.Http;
 	using Game.Sound;
 
 	/// <summary>

@@ -3,8 +3,6 @@ namespace Farm
 	using System;
 	using UnityEngine;
 	using UnityEngine.UI;
-	using Game.Constant;
-	using Game.Core.Http;
 
 	/// <summary>
 	/// 育成のタイマー

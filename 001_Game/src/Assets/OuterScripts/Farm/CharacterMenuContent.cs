@@ -7,7 +7,6 @@ using Base.Util;
 using Game.Sound;
 using Game.Core.Data;
 using Game.Core.Net;
-using Game.Core.Entities;
 
 namespace Farm
 {

@@ -1,6 +1,5 @@
 using System;
 using Base.Util;
-using Base.Data;
 using Ionic.Zlib;
 
 namespace Game.Core.Net

@@ -1,7 +1,6 @@
 using System;
 using Base.Util;
 using System.Collections.Generic;
-using Base.Data;
 using Ionic.Zlib;
 
 namespace Game.Core.Net

@@ -4,8 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Game.Core.Net;
 using Game.Sound;
-using Game.UI;
-using Game.Manager;
 
 
 namespace Farm

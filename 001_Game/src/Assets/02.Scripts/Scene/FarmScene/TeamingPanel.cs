@@ -4,11 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Game.Core.Net;
-using Game.DataStore;
-using Game.Manager;
-using Game.UI;
 using Game.Sound;
-using Game.Scenario;
 using Game.Util;
 using CustomEvent = Game.UI.CustomEvent;
 

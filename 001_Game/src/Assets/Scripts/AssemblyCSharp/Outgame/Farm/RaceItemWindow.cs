@@ -10,7 +10,6 @@ using Game.Core.Net;
 using Base.Ui;
 using Farm;
 using Tutorial;
-using Base.Localize;
 
 namespace Farm
 {

@@ -4,7 +4,6 @@ namespace Farm
 	using Base.Util;
 	using Common.Ui;
 	using Game;
-	using Game.Cache;
 	using Game.Core.Data;
 	using Game.Core.Net;
 	using Game.Sound;

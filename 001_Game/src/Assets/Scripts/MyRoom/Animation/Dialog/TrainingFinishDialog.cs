@@ -3,8 +3,6 @@ namespace Farm
 	using Base.Ui;
 	using Common.Ui;
 	using Game;
-	using Game.Animation;
-	using Game.Cache;
 	using Game.Core.Data;
 	using Game.Core.Net;
 	using Game.Sound;

@@ -2,7 +2,6 @@ namespace Farm
 {
 	using Base.Ui;
 	using Game;
-	using Game.Cache;
 	using Game.Core;
 	using Game.Core.Net;
 	using Game.Util;

@@ -3,8 +3,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Game.Core.Net;
 using Base.Ui;
-using Base.Localize;
-using Base.Template;
 using Game.Util;
 using Game.Sound;
 using Tutorial;

@@ -1,0 +1,56 @@
+// Stand-in for the asset storage: AssetBundle/Android/version.json and each bundle as a zip of the
+// files in data/bundles/<bundleName>/ (hash = MD5 hex of the zip bytes).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+
+namespace GameServer {
+  sealed class Storage {
+    const string PREFIX = "AssetBundle/Android/";
+    readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+
+    public string DataVersion { get; private set; }
+
+    public Storage(string bundleDir, string listFile) {
+      var names = File.ReadAllLines(listFile).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")).ToList();
+      var hashes = new JsonObject();
+      var all = new StringBuilder();
+      foreach (var name in names) {
+        var zip = Zip(Path.Combine(bundleDir, name.Replace('/', Path.DirectorySeparatorChar)));
+        var hash = Convert.ToHexStringLower(MD5.HashData(zip));
+        files[PREFIX + name] = zip;
+        hashes[name] = hash;
+        all.Append(name).Append('=').Append(hash).Append(';');
+      }
+      DataVersion = Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(all.ToString()))).Substring(0, 10);
+      var version = new JsonObject { ["data_version"] = DataVersion, ["bundles"] = hashes };
+      files[PREFIX + "version.json"] = Encoding.UTF8.GetBytes(version.ToJsonString());
+    }
+
+    /// <summary>The file at this storage path, or null.</summary>
+    public byte[] Get(string path) {
+      byte[] b;
+      return files.TryGetValue(path, out b) ? b : null;
+    }
+
+    /// <summary>A zip of the folder's files, with fixed times so the hash stays the same across runs.</summary>
+    static byte[] Zip(string dir) {
+      var ms = new MemoryStream();
+      using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true)) {
+        if (Directory.Exists(dir)) {
+          foreach (var f in Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal)) {
+            var e = zip.CreateEntry(Path.GetFileName(f), CompressionLevel.Optimal);
+            e.LastWriteTime = new DateTimeOffset(2020, 1, 1, 0, 0, 0, TimeSpan.Zero);
+            using (var s = e.Open()) { var b = File.ReadAllBytes(f); s.Write(b, 0, b.Length); }
+          }
+        }
+      }
+      return ms.ToArray();
+    }
+  }
+}

@@ -1,0 +1,176 @@
+// Stand-in for the Unity player: starts the game server stand-in, runs the
+// [RuntimeInitializeOnLoadMethod] methods, loads scene Boot with the persistent systems the boot
+// scene holds, and runs frames on typed commands (see README.md).
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Player {
+  static readonly Assembly game = typeof(BootScene).Assembly;
+
+  public static int Main(string[] args) {
+    string data = null, script = null;
+    for (int i = 0; i + 1 < args.Length; i += 2) {
+      if (args[i] == "--data") data = args[i + 1];
+      else if (args[i] == "--script") script = args[i + 1];
+    }
+    using (var server = Start(data)) {
+      var input = script != null ? new StreamReader(script) : Console.In;
+      string line;
+      while ((line = input.ReadLine()) != null) {
+        line = line.Trim();
+        if (line.Length == 0 || line.StartsWith("#")) continue;
+        Console.WriteLine("> " + line);
+        if (line == "quit") break;
+        try {
+          Run(line);
+        } catch (Exception e) {
+          Console.WriteLine("! " + (e is TargetInvocationException ? e.InnerException : e).Message);
+        }
+      }
+    }
+    return 0;
+  }
+
+  static bool started;
+
+  /// <summary>Starts the server stand-in and loads scene Boot, as the player does at launch.</summary>
+  public static GameServer.GameServer Start(string data) {
+    Engine.DataPath = data ?? Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"));
+    var server = GameServer.GameServer.Start(Engine.DataPath);
+    Environment.SetEnvironmentVariable("UNITY_HOST_MAP", server.HostMap);
+    if (!started) {
+      started = true;
+      SceneManager.sceneLoaded += (s, m) => Console.WriteLine("[scene] loaded " + s.name);
+      SceneManager.sceneUnloaded += s => Console.WriteLine("[scene] unloaded " + s.name);
+      SceneManager.activeSceneChanged += (a, b) => Console.WriteLine("[scene] active " + b.name);
+    }
+    Engine.RunInitializeMethods(RuntimeInitializeLoadType.BeforeSceneLoad, game);
+    SceneManager.LoadScene("Boot");
+    AddSystems();
+    Engine.RunInitializeMethods(RuntimeInitializeLoadType.AfterSceneLoad, game);
+    return server;
+  }
+
+  /// <summary>The persistent systems the boot scene holds, with their serialized references.</summary>
+  static GameObject systemRoot;
+
+  static void AddSystems() {
+    var root = systemRoot = new GameObject("System");
+    root.SetActive(false);
+    Add(root, typeof(BaseSystem), typeof(SceneController), typeof(Base.Net.HttpConnector), typeof(SoundManager));
+    Add(new GameObject("EventSystem"), typeof(SingleEventSystem)).transform.SetParent(root.transform);
+    Add(new GameObject("SystemView"), typeof(Game.Core.Ui.SystemView), typeof(Game.Core.Ui.ScreenView)).transform.SetParent(root.transform);
+    Add(new GameObject("LoadingScreen"), typeof(Common.Ui.LoadingScreen)).transform.SetParent(root.transform);
+    root.SetActive(true);
+  }
+
+  static GameObject Add(GameObject go, params Type[] types) {
+    foreach (var t in types) Placeholders.Fill(go.AddComponent(t));
+    return go;
+  }
+
+  static void Run(string line) {
+    var parts = line.Split(new[] { ' ' }, 2);
+    var rest = parts.Length > 1 ? parts[1].Trim() : "";
+    switch (parts[0]) {
+      case "wait": Engine.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); break;
+      case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest)); Engine.Frame(); break;
+      case "scene": SceneController.ChangeScene(rest); break;
+      case "click": Click(rest); break;
+      case "input": SetInput(rest); break;
+      case "scenes": Scenes(); break;
+      case "screen": Console.Write(Screen()); break;
+      default: Console.WriteLine("! unknown command " + parts[0]); break;
+    }
+  }
+
+  static Type FindType(string name) {
+    return game.GetTypes().FirstOrDefault(t => t.FullName == name) ?? game.GetTypes().FirstOrDefault(t => t.Name == name)
+      ?? throw new ArgumentException("no type " + name);
+  }
+
+  /// <summary>The active, enabled component of the type, the active scene's first.</summary>
+  public static Component Find(Type type) {
+    var found = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>()
+      .Where(c => !(c is Behaviour b) || b.isActiveAndEnabled)
+      .OrderBy(c => c.gameObject.scene == SceneManager.GetActiveScene() ? 0 : 1).FirstOrDefault();
+    return found ?? throw new ArgumentException("no active " + type.Name);
+  }
+
+  static void Click(string rest) {
+    var parts = rest.Split(new[] { ' ' }, 2);
+    int dot = parts[0].LastIndexOf('.');
+    var type = FindType(parts[0].Substring(0, dot));
+    var name = parts[0].Substring(dot + 1);
+    var target = Find(type);
+    var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name).ToArray();
+    var method = methods.FirstOrDefault(m => m.GetParameters().Length == (parts.Length > 1 ? 1 : 0))
+      ?? methods.FirstOrDefault() ?? throw new ArgumentException("no handler " + parts[0]);
+    var args = method.GetParameters().Select(p => Convert(parts.Length > 1 ? parts[1] : null, p.ParameterType)).ToArray();
+    method.Invoke(target, args);
+  }
+
+  static object Convert(string arg, Type type) {
+    if (arg == null) return type.IsValueType ? Activator.CreateInstance(type) : null;
+    if (type.IsEnum) return Enum.Parse(type, arg);
+    if (type == typeof(string) || type == typeof(object)) return arg;
+    return System.Convert.ChangeType(arg, type, System.Globalization.CultureInfo.InvariantCulture);
+  }
+
+  static void SetInput(string rest) {
+    var parts = rest.Split(new[] { ' ' }, 2);
+    int dot = parts[0].LastIndexOf('.');
+    var type = FindType(parts[0].Substring(0, dot));
+    var field = type.GetField(parts[0].Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+      ?? throw new ArgumentException("no field " + parts[0]);
+    var inputField = (InputField)field.GetValue(Find(type));
+    inputField.text = parts.Length > 1 ? parts[1] : "";
+    inputField.onEndEdit.Invoke(inputField.text);
+  }
+
+  static void Scenes() {
+    var active = SceneManager.GetActiveScene();
+    for (int i = 0; i < SceneManager.sceneCount; i++) {
+      var s = SceneManager.GetSceneAt(i);
+      Console.WriteLine((s == active ? "* " : "  ") + s.name);
+    }
+  }
+
+  /// <summary>The loaded scenes' active objects, with what their UI components show.</summary>
+  public static string Screen() {
+    var sb = new StringBuilder();
+    var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt).ToList();
+    if (systemRoot != null) scenes.Add(systemRoot.scene);
+    foreach (var s in scenes) {
+      sb.AppendLine("== " + s.name);
+      foreach (var root in s.GetRootGameObjects()) Describe(root, 1, sb);
+    }
+    return sb.ToString();
+  }
+
+  static void Describe(GameObject go, int depth, StringBuilder sb) {
+    if (!go.activeSelf) return;
+    var shows = go.GetComponents<Component>().Select(Show).Where(x => x != null).ToArray();
+    sb.Append(' ', depth * 2).Append(go.name);
+    if (shows.Length > 0) sb.Append(": ").Append(string.Join(", ", shows));
+    sb.AppendLine();
+    foreach (Transform child in go.transform) Describe(child.gameObject, depth + 1, sb);
+  }
+
+  static string Show(Component c) {
+    switch (c) {
+      case Text t: return "Text \"" + t.text + "\"";
+      case InputField f: return "InputField \"" + f.text + "\"";
+      case Toggle t: return "Toggle " + (t.isOn ? "on" : "off");
+      case Slider s: return "Slider " + s.value;
+      case Image i: return "Image " + (i.sprite != null ? i.sprite.name : "none") + (i.fillAmount < 1f ? " fill " + i.fillAmount : "");
+      default: return null;
+    }
+  }
+}

@@ -1,0 +1,298 @@
+// Stand-in for Unity's runtime services: Debug (printed to standard output), Application and its
+// data paths (in the run's data folder), Screen, Input (keys set by the Player), PlayerPrefs
+// (a file in the data folder), Resources, and blank assets (ScriptableObject, Sprite, Texture...).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+
+namespace UnityEngine {
+  public enum LogType { Error, Assert, Warning, Log, Exception }
+
+  public interface ILogger {
+    bool logEnabled { get; set; }
+    LogType filterLogType { get; set; }
+    void Log(object message);
+  }
+
+  public class Logger : ILogger {
+    public bool logEnabled { get; set; } = true;
+    public LogType filterLogType { get; set; } = LogType.Log;
+    public void Log(object message) { Debug.Write(LogType.Log, message); }
+  }
+
+  public static class Debug {
+    static readonly Logger defaultLogger = new Logger();
+    public static ILogger logger { get { return defaultLogger; } }
+    public static ILogger unityLogger { get { return defaultLogger; } }
+    public static bool isDebugBuild { get { return false; } }
+    public static bool developerConsoleVisible { get; set; }
+
+    internal static void Write(LogType type, object message) {
+      if (!defaultLogger.logEnabled) return;
+      var text = message == null ? "Null" : message.ToString();
+      Console.Out.WriteLine("[" + type + "] " + text);
+      Application.Received(text, type);
+    }
+    public static void Log(object message) { Write(LogType.Log, message); }
+    public static void Log(object message, Object context) { Write(LogType.Log, message); }
+    public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
+    public static void LogWarning(object message) { Write(LogType.Warning, message); }
+    public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
+    public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
+    public static void LogError(object message) { Write(LogType.Error, message); }
+    public static void LogError(object message, Object context) { Write(LogType.Error, message); }
+    public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
+    public static void LogException(Exception e) { Write(LogType.Exception, e); }
+    public static void LogException(Exception e, Object context) { Write(LogType.Exception, e); }
+    public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
+    public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
+    public static void DrawLine(Vector3 a, Vector3 b) { }
+    public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
+    public static void DrawLine(Vector3 a, Vector3 b, Color c, float d) { }
+    public static void DrawRay(Vector3 a, Vector3 b) { }
+    public static void DrawRay(Vector3 a, Vector3 b, Color c) { }
+    public static void Break() { }
+  }
+
+  public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+  public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+  public enum SystemLanguage { Japanese = 22, English = 10, Unknown = 43 }
+  public enum ApplicationInstallMode { Unknown, Store, DeveloperBuild, Adhoc, Enterprise, Editor }
+
+  public static class Application {
+    public delegate void LogCallback(string condition, string stackTrace, LogType type);
+    public static event LogCallback logMessageReceived;
+    internal static void Received(string text, LogType type) { logMessageReceived?.Invoke(text, "", type); }
+
+    public static int targetFrameRate { get; set; } = -1;
+    public static bool runInBackground { get; set; }
+    public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
+    public static bool isEditor { get { return false; } }
+    public static bool isMobilePlatform { get { return true; } }
+    public static bool isPlaying { get { return true; } }
+    public static bool isFocused { get { return true; } }
+    public static string version { get; set; } = "1.0.0";
+    public static string unityVersion { get { return "5.6.0f3"; } }
+    public static string identifier { get { return "com.example.race"; } }
+    public static string bundleIdentifier { get { return identifier; } }
+    public static string productName { get { return "Race"; } }
+    public static string companyName { get { return "Example"; } }
+    public static SystemLanguage systemLanguage { get { return SystemLanguage.Japanese; } }
+    public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
+    public static ApplicationInstallMode installMode { get { return ApplicationInstallMode.Store; } }
+    public static string persistentDataPath { get { return Dir("persistent"); } }
+    public static string temporaryCachePath { get { return Dir("cache"); } }
+    public static string dataPath { get { return Dir("data"); } }
+    public static string streamingAssetsPath { get { return Dir("StreamingAssets"); } }
+    static string Dir(string name) { var p = Path.Combine(Engine.DataPath, name); Directory.CreateDirectory(p); return p; }
+
+    /// <summary>URLs the game opened (a browser or store); the Player prints them.</summary>
+    public static readonly List<string> openedUrls = new List<string>();
+    public static void OpenURL(string url) { openedUrls.Add(url); Console.Out.WriteLine("[OpenURL] " + url); }
+    public static bool quitRequested;
+    public static void Quit() { quitRequested = true; Console.Out.WriteLine("[Quit]"); }
+    public static bool CanStreamedLevelBeLoaded(string name) { return true; }
+  }
+
+  public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
+  public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+
+  public struct Resolution { public int width, height, refreshRate; }
+
+  public static class Screen {
+    /// <summary>The device's screen: a 1080 x 1920 portrait phone.</summary>
+    public static int width { get; private set; } = 1080;
+    public static int height { get; private set; } = 1920;
+    public static float dpi { get { return 420f; } }
+    public static bool fullScreen { get; set; } = true;
+    public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+    public static int sleepTimeout { get; set; }
+    public static bool autorotateToPortrait { get; set; }
+    public static bool autorotateToPortraitUpsideDown { get; set; }
+    public static bool autorotateToLandscapeLeft { get; set; }
+    public static bool autorotateToLandscapeRight { get; set; }
+    public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+    public static Rect safeArea { get { return new Rect(0, 0, width, height); } }
+    public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+    public static void SetResolution(int w, int h, bool full, int refresh) { SetResolution(w, h, full); }
+  }
+
+  public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+
+  public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+  public struct Touch {
+    public int fingerId;
+    public Vector2 position, deltaPosition;
+    public TouchPhase phase;
+    public int tapCount;
+  }
+
+  public static class Input {
+    static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
+    static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+    public static bool multiTouchEnabled { get; set; } = true;
+    public static Vector3 mousePosition { get; set; }
+    public static int touchCount { get { return 0; } }
+    public static Touch[] touches { get { return new Touch[0]; } }
+    public static Touch GetTouch(int i) { throw new ArgumentException("Index out of bounds."); }
+    public static bool anyKey { get { return held.Count > 0; } }
+    public static bool anyKeyDown { get { return down.Count > 0; } }
+    public static Vector3 acceleration { get { return Vector3.zero; } }
+
+    /// <summary>The key is down for the next frame (the Player's `key` command).</summary>
+    public static void PressKey(KeyCode key) { down.Add(key); held.Add(key); }
+    internal static void EndFrame() { down.Clear(); held.Clear(); }
+    public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
+    public static bool GetKey(KeyCode key) { return held.Contains(key); }
+    public static bool GetKeyUp(KeyCode key) { return false; }
+    public static bool GetMouseButtonDown(int button) { return false; }
+    public static bool GetMouseButton(int button) { return false; }
+    public static bool GetMouseButtonUp(int button) { return false; }
+    public static bool GetButtonDown(string name) { return false; }
+    public static float GetAxis(string name) { return 0f; }
+  }
+
+  public enum KeyCode {
+    None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+    Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+    A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+    UpArrow = 273, DownArrow, RightArrow, LeftArrow, Menu = 319, Mouse0 = 323, Mouse1, Mouse2
+  }
+
+  public static class PlayerPrefs {
+    static Dictionary<string, JsonElement> values = new Dictionary<string, JsonElement>();
+    static string FilePath { get { return Path.Combine(Engine.DataPath, "PlayerPrefs.json"); } }
+
+    internal static void Load() {
+      values = new Dictionary<string, JsonElement>();
+      if (File.Exists(FilePath)) values = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath));
+    }
+    static void Put(string key, object v) { values[key] = JsonSerializer.SerializeToElement(v); Save(); }
+    public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(values)); }
+    public static bool HasKey(string key) { return values.ContainsKey(key); }
+    public static void DeleteKey(string key) { values.Remove(key); Save(); }
+    public static void DeleteAll() { values.Clear(); Save(); }
+    public static void SetInt(string key, int v) { Put(key, v); }
+    public static void SetFloat(string key, float v) { Put(key, v); }
+    public static void SetString(string key, string v) { Put(key, v); }
+    public static int GetInt(string key, int def = 0) { return values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? (int)e.GetDouble() : def; }
+    public static float GetFloat(string key, float def = 0f) { return values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? (float)e.GetDouble() : def; }
+    public static string GetString(string key, string def = "") { return values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.String ? e.GetString() : def; }
+  }
+
+  public class ScriptableObject : Object {
+    public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
+    public static ScriptableObject CreateInstance(Type t) { return (ScriptableObject)Activator.CreateInstance(t, true); }
+  }
+
+  /// <summary>A blank asset: the stand-in holds no art, sound or font data.</summary>
+  public class Texture : Object {
+    public int width { get; set; } = 1;
+    public int height { get; set; } = 1;
+    public FilterMode filterMode { get; set; }
+    public TextureWrapMode wrapMode { get; set; }
+  }
+  public enum FilterMode { Point, Bilinear, Trilinear }
+  public enum TextureWrapMode { Repeat, Clamp }
+  public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+  public class Texture2D : Texture {
+    byte[] data = new byte[0];
+    public Texture2D(int width, int height) { this.width = width; this.height = height; }
+    public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
+    public bool LoadImage(byte[] bytes) { data = bytes ?? new byte[0]; return true; }
+    public byte[] EncodeToPNG() { return data; }
+    public void Apply() { }
+    public void ReadPixels(Rect source, int destX, int destY) { }
+    public void SetPixel(int x, int y, Color c) { }
+    public Color GetPixel(int x, int y) { return Color.white; }
+    public static Texture2D whiteTexture { get { return new Texture2D(4, 4); } }
+    public static Texture2D blackTexture { get { return new Texture2D(4, 4); } }
+  }
+  public class RenderTexture : Texture {
+    public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+    public static RenderTexture active { get; set; }
+    public void Release() { }
+    public bool Create() { return true; }
+  }
+  public sealed class Sprite : Object {
+    public Texture2D texture { get; private set; } = new Texture2D(1, 1);
+    public Rect rect { get; private set; } = new Rect(0, 0, 1, 1);
+    public Rect textureRect { get { return rect; } }
+    public Vector2 pivot { get; private set; }
+    public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width, rect.height, 0)); } }
+    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture?.name ?? "" }; }
+    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot); }
+  }
+  public class Shader : Object {
+    public static Shader Find(string name) { return new Shader { name = name }; }
+    public static int PropertyToID(string name) { return name.GetHashCode(); }
+  }
+  public class Material : Object {
+    readonly Dictionary<string, object> props = new Dictionary<string, object>();
+    public Shader shader { get; set; }
+    public Color color { get; set; } = Color.white;
+    public Texture mainTexture { get; set; }
+    public Vector2 mainTextureOffset { get; set; }
+    public Vector2 mainTextureScale { get; set; } = Vector2.one;
+    public int renderQueue { get; set; }
+    public Material(Shader shader) { this.shader = shader; }
+    public Material(Material source) { shader = source.shader; color = source.color; }
+    protected Material() { }
+    public void SetFloat(string name, float v) { props[name] = v; }
+    public void SetFloat(int id, float v) { props[id.ToString()] = v; }
+    public float GetFloat(string name) { return props.TryGetValue(name, out var v) ? (float)v : 0f; }
+    public void SetColor(string name, Color c) { props[name] = c; }
+    public Color GetColor(string name) { return props.TryGetValue(name, out var v) ? (Color)v : Color.white; }
+    public void SetTexture(string name, Texture t) { props[name] = t; }
+    public Texture GetTexture(string name) { return props.TryGetValue(name, out var v) ? (Texture)v : null; }
+    public void SetTextureOffset(string name, Vector2 o) { props[name + "_ST"] = o; }
+    public void SetInt(string name, int v) { props[name] = v; }
+    public void SetVector(string name, Vector4 v) { props[name] = v; }
+    public bool HasProperty(string name) { return true; }
+    public void EnableKeyword(string k) { }
+    public void DisableKeyword(string k) { }
+  }
+  public class Font : Object { }
+  public class Mesh : Object { public Bounds bounds { get; set; } }
+  public class TextAsset : Object {
+    readonly byte[] data;
+    public TextAsset() : this(new byte[0]) { }
+    public TextAsset(string text) : this(System.Text.Encoding.UTF8.GetBytes(text ?? "")) { }
+    public TextAsset(byte[] bytes) { data = bytes; }
+    public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
+    public byte[] bytes { get { return data; } }
+  }
+
+  public static class Resources {
+    public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); Engine.AddPending(op); return op; }
+    public static T Load<T>(string path) where T : Object { return Placeholders.Blank<T>(Path.GetFileName(path)); }
+    public static Object Load(string path) { return Placeholders.Blank<GameObject>(Path.GetFileName(path)); }
+    public static Object Load(string path, Type type) {
+      var m = typeof(Placeholders).GetMethod("Blank").MakeGenericMethod(type);
+      return (Object)m.Invoke(null, new object[] { Path.GetFileName(path) });
+    }
+    public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+    public static void UnloadAsset(Object asset) { }
+  }
+
+  public static class SystemInfo {
+    public static string deviceUniqueIdentifier { get { return "stand-in-device-0001"; } }
+    public static string deviceModel { get { return "Stand-in Phone"; } }
+    public static string deviceName { get { return "stand-in"; } }
+    public static string operatingSystem { get { return "Android OS 8.0.0 / API-26"; } }
+    public static int systemMemorySize { get { return 4096; } }
+    public static int graphicsMemorySize { get { return 1024; } }
+    public static int processorCount { get { return 4; } }
+    public static bool graphicsMultiThreaded { get { return false; } }
+    public static string graphicsDeviceName { get { return "stand-in GPU"; } }
+    public static float batteryLevel { get { return -1f; } }
+  }
+
+  public static class QualitySettings {
+    public static int vSyncCount { get; set; }
+    public static int antiAliasing { get; set; }
+    public static void SetQualityLevel(int index) { }
+  }
+}

@@ -1,0 +1,90 @@
+using System.Collections;
+using UnityEngine;
+using Xunit;
+
+// Scenes of the test's own, found by the stand-in's "<name>Scene" convention.
+public class StackAScene : BaseScene { }
+public class StackBScene : BaseScene { }
+public class StackCScene : BaseScene { }
+
+public class SceneStackTests {
+  static void Change(GameRun run, System.Action change, string scene) {
+    change();
+    Assert.True(run.RunUntilScene(scene));
+  }
+
+  [Fact]
+  public void OpenScenePushesThenReplacesTheFrontAndCloseNeverClosesTheBottom() {
+    using (var run = new GameRun()) {
+      Change(run, () => SceneController.ChangeScene("StackA"), "StackA");
+      Assert.Equal(new[] { "StackA" }, SceneController.sceneStack);
+
+      Change(run, () => SceneController.GetActiveBaseScene().OpenScene("StackB"), "StackB");
+      Assert.Equal(new[] { "StackA", "StackB" }, SceneController.sceneStack);
+      // The scene below stays loaded but inactive.
+      Assert.False(SceneController.IsLoadedAndActiveScene("StackA"));
+
+      // Reopening the front does nothing.
+      SceneController.GetActiveBaseScene().OpenScene("StackB");
+      Assert.False(SceneController.isLoading);
+
+      Change(run, () => SceneController.GetActiveBaseScene().OpenScene("StackC"), "StackC");
+      Assert.Equal(new[] { "StackA", "StackC" }, SceneController.sceneStack);
+
+      var front = SceneController.GetActiveBaseScene();
+      front.StartCoroutine(front.CloseScene());
+      Assert.True(run.RunUntilScene("StackA"));
+      Engine.Run(0.1f);
+      Assert.Equal(new[] { "StackA" }, SceneController.sceneStack);
+      Assert.True(SceneController.GetBaseScene("StackA").IsFront());
+
+      var bottom = SceneController.GetActiveBaseScene();
+      bottom.StartCoroutine(bottom.CloseScene());
+      Engine.Run(0.1f);
+      Assert.Equal(new[] { "StackA" }, SceneController.sceneStack);
+    }
+  }
+
+  [Fact]
+  public void APlainChangeClearsTheStackAndRemembersTheOldBottomAsPrevious() {
+    using (var run = new GameRun()) {
+      Change(run, () => SceneController.ChangeScene("StackA"), "StackA");
+      Change(run, () => SceneController.GetActiveBaseScene().OpenScene("StackB"), "StackB");
+      Change(run, () => SceneController.ChangeScene("StackC"), "StackC");
+      Assert.Equal(new[] { "StackC" }, SceneController.sceneStack);
+      Assert.Equal("StackA", SceneController.GetActiveBaseScene().prevSceneName);
+      Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName("StackB").isLoaded);
+    }
+  }
+
+  [Fact]
+  public void AChangeRequestedDuringALoadRunsOnlyTheLatestAfterIt() {
+    using (var run = new GameRun()) {
+      Change(run, () => SceneController.ChangeScene("StackA"), "StackA");
+      SceneController.ChangeScene("StackB");
+      SceneController.ChangeScene("StackC");
+      SceneController.ChangeScene("StackA");
+      Engine.RunUntil(() => !SceneController.isLoading && run.activated.Count > 3, 3600);
+      Engine.Run(1f);
+      Assert.DoesNotContain("StackC", run.activated);
+      Assert.Equal("StackA", run.ActiveScene);
+    }
+  }
+
+  [Fact]
+  public void StackHelpersFollowTheirRules() {
+    SceneController.sceneStack.Clear();
+    Assert.Null(SceneController.PopStack());
+    Assert.Null(SceneController.PeekStack());
+    SceneController.sceneStack.AddRange(new[] { "A", "B" });
+    SceneController.SetStackMax(0);
+    Assert.False(SceneController.IsStackFull());
+    SceneController.SetStackMax(2);
+    Assert.True(SceneController.IsStackFull());
+    Assert.Equal(1, SceneController.GetStackIndex("B"));
+    Assert.Equal(-1, SceneController.GetStackIndex("C"));
+    Assert.Equal("B", SceneController.PopStack());
+    Assert.False(SceneController.IsStackFull());
+    SceneController.sceneStack.Clear();
+  }
+}
