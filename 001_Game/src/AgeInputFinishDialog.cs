@@ -7,7 +7,7 @@ public class AgeInputFinishDialog : MessageBox
 	/// </summary>
 	void OnDisable()
 	{
-		Shop.ShopScene.GetInstance().SetIsOpenSetBirthdayDialogs(false);
+		ShopScene.GetInstance().SetIsOpenSetBirthdayDialogs(false);
 	}
 
 	void Start () 

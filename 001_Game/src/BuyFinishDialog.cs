@@ -18,9 +18,9 @@ public class BuyFinishDialog : MessageBox
 	/// <summary>
 	/// メッセージを開く.
 	/// </summary>
-	public void Open(Shop.ShopScene.Mode mode, string soulConvert, System.Action<int> onClose = null)
+	public void Open(ShopScene.Mode mode, string soulConvert, System.Action<int> onClose = null)
 	{
-		if (mode == Shop.ShopScene.Mode.MEDAL)
+		if (mode == ShopScene.Mode.MEDAL)
 		{
 			titleFormat = System.String.Format("交換完了");
 			messageFormat = string.Format("交換が完了しました。");
@@ -56,7 +56,7 @@ public class BuyFinishDialog : MessageBox
 		// Waits until any scene transition has ended before playing the conversion effect.
 		while (true)
 		{
-			if (Shop.CommonScene.IsActiveTransition())
+			if (CommonScene.IsActiveTransition())
 			{
 				yield return null;
 			}

@@ -348,7 +348,7 @@ public class Character : MonoBehaviour
 		float downSpeedRate = player.skillManager.downSpeedRate;
 
 		// 属性スタミナ装備 / 速度減少
-		if (player.nowAttribute == (int)AffectedAttr.Attribute.SWAMP)
+		if (player.nowAttribute == (int)Attribute.AttributeId.SWAMP)
 		{
 			if (float.IsNaN(swampStartSpeed))
 			{
@@ -358,7 +358,7 @@ public class Character : MonoBehaviour
 			}
 			float speed = 1f;
 			float minlimit = 0f;
-			AttributeMaster swamp = MasterData.GetInstance().attributeMaster[((int)AffectedAttr.Attribute.SWAMP).ToString()];
+			AttributeMaster swamp = MasterData.GetInstance().attributeMaster[((int)Attribute.AttributeId.SWAMP).ToString()];
 
 			switch(info.weightType)
 			{
@@ -560,7 +560,7 @@ public class Character : MonoBehaviour
 			player.isArenaSameLane = false;
 			if (player.IsMine())
 			{
-				gameController.SlipStreamEffect.SetState(SlipStreamEffect.State.NONE);
+				gameController.SlipStreamEffect.SetState(SlipStreamEffect.State.NONE, player.lane);
 			}
 			player.PlayerNameTag.SetSlipStreamEffect(SlipStreamEffect.State.NONE);
 			player.sameLaneTime = 0f;
@@ -568,7 +568,7 @@ public class Character : MonoBehaviour
 
 		if (player.IsMine() && player.isGoaled)
 		{
-			gameController.SlipStreamEffect.SetState(SlipStreamEffect.State.NONE);
+			gameController.SlipStreamEffect.SetState(SlipStreamEffect.State.NONE, player.lane);
 		}
 
 		// Returns the increase only. With speedMax 100 and a rate of 1.1 this returns 10, and it

@@ -479,7 +479,7 @@ public class CharacterExpGauge : MonoBehaviour
         // 直接数値を与えられた場合に演出する
         if (gainValue > 0)
         {
-            Game.Sound.SoundPlayer.PlaySe((int)SoundMaster.SeCollection.menu_exp_get);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_FARM_EX01);
 
             // gm_exp_get
             plusEffect.SetActive(true);
@@ -511,7 +511,7 @@ public class CharacterExpGauge : MonoBehaviour
         {
             if (playSe)
             {
-                Game.Sound.SoundPlayer.PlaySe((int)SoundMaster.SeCollection.menu_exp_get);
+                Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_FARM_EX01);
                 isSeStart = true;
             }
             // gm_exp_get

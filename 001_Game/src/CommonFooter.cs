@@ -24,6 +24,11 @@ public class CommonFooter : MonoBehaviour {
     [SerializeField]
     private TickerController ticker;
 
+    public Button HomeButton
+    {
+        get { return homeButton; }
+    }
+
 	#region Initialize
 	/// <summary>
     /// 初期化

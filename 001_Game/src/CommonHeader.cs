@@ -291,7 +291,7 @@ public class CommonHeader : MonoBehaviour {
 	/// Waits, then moves the exp shown from the old value to the player's exp over COUNT_UP_TIME,
 	/// then snaps to the exact value.
 	/// </summary>
-	private IEnumerator CountUpExpAnimation()
+	public IEnumerator CountUpExpAnimation()
 	{
 		expInfo.gameObject.SetActive (true);
 

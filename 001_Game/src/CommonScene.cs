@@ -36,6 +36,9 @@ public class CommonScene : BaseGameScene {
 	private GameObject raceTransitionTimer;
 	[SerializeField]
 	private Image fadeMask;
+	// The tutorial's guide lives in this always-loaded scene.
+	[SerializeField]
+	private Tutorial.TutorialScreen tutorialScreen;
 
 	[SerializeField]
 	private GameObject commonBgPrefab;
@@ -47,6 +50,8 @@ public class CommonScene : BaseGameScene {
 	private GameObject raceMenuBgPrefab;
 	[SerializeField]
 	private GameObject effectPrefab;
+	[SerializeField]
+	private NiconicoManager niconicoManager;
 
 	private bool isActiveEffect;
 
@@ -62,6 +67,10 @@ public class CommonScene : BaseGameScene {
 
 	public static CommonScene GetInstance() {
 		return instance;
+	}
+
+	public NiconicoManager getNiconicoManager() {
+		return niconicoManager;
 	}
 
 	public static void SetFadeTransition(LongTransition.Mode mode) {

@@ -116,7 +116,7 @@ public class DebugScene : BaseGameScene
 		// オンライン
 		if( DebugScene.GetInstance().raceScene != null )
 		{
-			DebugScene.GetInstance().raceScene.ChangeScene(Constants.SCENE_HOME, true, false);
+			DebugScene.GetInstance().raceScene.ChangeScene(Game.Constants.SCENE_HOME, true, false);
 		}
 	}
 

@@ -810,7 +810,7 @@ public class DebugSetting : MonoBehaviour {
     /// </summary>
     private void SetAbilityDefault() {
         for (int index = 0; index < players.Count; index++) {
-            if (players[index].type == Player.ControlType.MYUNIT) {
+            if (players[index].type == Player.ControlType.PLAYER) {
                 foreach (Character info in players[index].racerList) {
                     info.info.debug.dashScale = 1f;
                     info.info.debug.speedMaxScale = 1f;

@@ -199,7 +199,7 @@ public class EventMenuScene : BaseMenuScene, IEscapeHandler
 
         ThrowException();
 
-        SoundPlayer.PlayBgm(Game.Sound.BGMData.Id.SELECTION);
+        SoundPlayer.PlayBgm(SoundConstants.BGM_RACE02);
     }
 
     /// <summary>
@@ -350,10 +350,10 @@ public class EventMenuScene : BaseMenuScene, IEscapeHandler
                 case "dont met conditions":
                     impossibleStart.Setup(eventMenuController.RaceConfirmationInfo.leavingConditions);
                     impossibleStart.gameObject.SetActive(true);
-                    SoundPlayer.PlaySe(Game.Sound.SEData.Id.LEFT);
+                    SoundPlayer.PlaySe(SoundConstants.SE_POPUP01);
                     break;
                 case "cant play this area":
-                    SoundPlayer.PlaySe(Game.Sound.SEData.Id.LEFT);
+                    SoundPlayer.PlaySe(SoundConstants.SE_POPUP01);
                     raceRunCheck.openEndPeriod();
                     break;
                 default:

@@ -170,7 +170,7 @@ public class EvolutionScene : BaseGameScene
         character.gameObject.SetActive(false);
         evolutionCharacter.gameObject.SetActive(true);
         Spine.Unity.SkeletonGraphic skelton = evolutionCharacter.GetComponentInChildren<Spine.Unity.SkeletonGraphic>();
-        skelton.AnimationState.SetAnimation(1, Character.ANIMATION_NAMES[(int)Character.ANIMATION_ID.WAIT], true);
+        skelton.AnimationState.SetAnimation(1, Character.ANIMATION_NAMES[(int)Character.AnimationType.STAY], true);
         Game.Sound.SoundPlayer.playBgmFadeIn(2, 1.5f, 2.0f);
 
         yield return new WaitForSeconds(afterTime);
@@ -181,10 +181,10 @@ public class EvolutionScene : BaseGameScene
     private IEnumerator CharacterAnimationRoutine()
     {
         Spine.Unity.SkeletonGraphic skelton = character.GetComponentInChildren<Spine.Unity.SkeletonGraphic>();
-        skelton.AnimationState.SetAnimation(1, Character.ANIMATION_NAMES[(int)Character.ANIMATION_ID.NOD], true);
+        skelton.AnimationState.SetAnimation(1, Character.ANIMATION_NAMES[(int)Character.AnimationType.WIN], true);
 
         yield return new WaitForSeconds(0.5f);
-        skelton.AnimationState.SetAnimation(1, Character.ANIMATION_NAMES[(int)Character.ANIMATION_ID.WAIT], true);
+        skelton.AnimationState.SetAnimation(1, Character.ANIMATION_NAMES[(int)Character.AnimationType.STAY], true);
 
         Game.Sound.SoundPlayer.PlaySe(55, false);
         yield return new WaitForSeconds(0.6f);

@@ -10,10 +10,6 @@ using Game.Core.Data;
 using Game.Core.Net;
 using Game.Sound;
 using Game;
-using Item = Data.Master.Item;
-using ItemList = Constant.ItemList;
-using RaceEntry = Data.Master.RaceEntry;
-using Version = Data.Master.Version;
 using UnityEngine.Events;
 using Base.Ui;
 using Common.Ui;
@@ -198,7 +194,7 @@ public class FarmScene : BaseMenuScene
             return;
         }
         base.OnShow();
-        StartCoroutine(Analytics.TrackEvent(Analytics.FARM, "1"));
+        StartCoroutine(Analytics.TrackEvent(Analytics.FARM, "1", 1));
 
         if(HomeScene.GetPrevScene() == Constants.SCENE_EVOLUTION)
         {
@@ -896,7 +892,7 @@ public class FarmScene : BaseMenuScene
             character_id3 = index1 == 2 ? id2.ToString() : index2 == 2 ? id1.ToString() : null;
         }
 
-        var con = new UnitChangeConnection(teamData.id, character_id1, character_id2, character_id3, leader_character_id);
+        var con = new UnitChangeConnection(teamData.id, character_id1, character_id2, character_id3, leader_character_id, null);
         con.Connect();
         while (!con.isDone) yield return null;
 

@@ -8,10 +8,8 @@ using DG.Tweening;
 using Base.Util;
 
 using Game.Sound;
-using Game.Define;
 
 using System.Security.Cryptography;
-using Defines = Game.Define.Defines;
 using Base.Ui;
 using Game.Core.Net;
 using Game.Core.Data;
@@ -42,7 +40,7 @@ public class GachaMovieScene : BaseGameScene
 	{
 		GachaData gachaData = UserData.GetGachaData ();
 		yield return base.LoadAssets ();
-		Game.Sound.SoundPlayer.PlayBgm((int)Game.Define.SoundDefines.Bgm.T3_GACHA_ROULETTE);
+		Game.Sound.SoundPlayer.PlayBgm(SoundConstants.BGM_GACHA);
 
 		string bundleName = gachaData.cannonPath;
 		this.loader.AddGachaCannonRequest (bundleName, "cannon_1");

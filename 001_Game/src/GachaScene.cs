@@ -66,7 +66,7 @@ public class GachaScene : BaseMenuScene
         yield return StartCoroutine(StartLoadBundles());
 
         //Bgm再生
-        SoundPlayer.PlayBgm(Bgm.ID.GACHA_BGM);
+        SoundPlayer.PlayBgm(SoundConstants.BGM_GACHA);
 
         // Starts with no backdrop so the first OnDeactivate takes a fresh capture instead of
         // returning early.

@@ -375,7 +375,7 @@ public class GameController : MonoBehaviour
         // chosen only after this window closes.
         yield return new WaitForSeconds(START_DASH_THRESHOLD + myPlayer.GetLeaderSkillEffectValue(myPlayer.GetActiveRacer().index, LeaderSkillMaster.EffectType.START_DASH_EASING));
 
-        AddCommentary(myPlayer.isStartDash ? CommentaryMaster.Condition.START_DASH : CommentaryMaster.Condition.START_NON_DASH);
+        AddCommentary(myPlayer.isStartDash ? CommentaryMaster.Condition.START_SUCCESS : CommentaryMaster.Condition.START);
         startDashButton.gameObject.SetActive(false);
     }
 
@@ -440,17 +440,17 @@ public class GameController : MonoBehaviour
 
             networkType = NetworkType.NONE;
             multiRaceManager.Disconnect();
-            gameScene.ChangeScene(Constants.SCENE_ARENA_RESULT, isPopupRemove: true);
+            gameScene.ChangeScene(Constants.SCENE_ARENA_RESULT);
 			
         } else if (data.IsFriendBattle() || data.IsFriendChickenBattle()) {
 
             FriendRaceData.GetData().playFriendRace = true;
             networkType = NetworkType.NONE;
             multiRaceManager.Disconnect();
-            SceneController.ChangeScene(Constants.SCENE_RACE_RESULT, isPopupRemove: true);
+            SceneController.ChangeScene(Constants.SCENE_RACE_RESULT);
         } else {
             Time.timeScale = 1f;
-            gameScene.ChangeScene(Constants.SCENE_HOME, isPopupRemove: true);
+            gameScene.ChangeScene(Constants.SCENE_HOME);
         }
     }
 
@@ -1106,7 +1106,7 @@ public class GameController : MonoBehaviour
 
             if (!data.IsFriendChickenBattle()) {
                 // PASS_POINT conditions are picked by rank, the same way as in AddRankCommentary.
-                AddCommentary(CommentaryMaster.Condition.PASS_POINT1 + myPlayer.rank - 1);
+                AddCommentary(CommentaryMaster.Condition.PASSAGE_1ST + myPlayer.rank - 1);
             }
 
         }
@@ -1577,7 +1577,7 @@ public class GameController : MonoBehaviour
         {
             Player player = players[i];
             player.id = i + 1;
-            player.type = i == 0 ? Player.ControlType.USER : Player.ControlType.CPU;
+            player.type = i == 0 ? Player.ControlType.PLAYER : Player.ControlType.CPU;
             if (player.type == Player.ControlType.CPU)
             {
                 // Only index 0 is the user, so CPU player id 2 reads enemies[0] and id 4 reads
@@ -1700,7 +1700,7 @@ public class GameController : MonoBehaviour
             isNormalStage = false;
         }
 
-        if (player.type == Player.ControlType.USER && player.IsMine())
+        if (player.type == Player.ControlType.PLAYER && player.IsMine())
         {
             if (isNormalStage)
             {
@@ -1940,7 +1940,7 @@ public class GameController : MonoBehaviour
         for (int i = 0; i < GetPlayers().Count; i++)
         {
             Player player = GetPlayers()[i];
-            if (player.type == Player.ControlType.USER)
+            if (player.type == Player.ControlType.PLAYER)
             {
                 Race.LeaderSkill leaderSkill = player.gameObject.AddComponent<Race.LeaderSkill>();
                 leaderSkill.Init(player.racerList[player.leaderIndex]);
@@ -1958,7 +1958,7 @@ public class GameController : MonoBehaviour
             for (var i = 0; i < list.Count; i++)
             {
                 // float.MaxValue fills stamina completely. Any capping is left to AddStamina.
-                list[i].AddStamina(float.MaxValue, isRecover: true);
+                list[i].AddStamina(float.MaxValue, isAutoRecover: true);
             }
         }
     }
@@ -2826,29 +2826,29 @@ public class GameController : MonoBehaviour
         RaceStatisticalData stat = data.stat;
 
         Game.Core.Net.QuestFinishConnection con = new Game.Core.Net.QuestFinishConnection(
-            logId: data.logId,
-            rankIndex: myPlayer.rank,
-            seconds: stat.seconds,
-            speedMax: (int)stat.speedMax,
-            spinCount: stat.spinCount,
-            unitItemId: stat.unitItemId,
-            itemIdList: stat.itemIds,
-            itemHitCount: stat.itemHitCount,
-            boostCount: stat.boostCount,
-            skillIdList: stat.skillIds,
-            skillHitCount: stat.skillHitCount,
-            bossHitCount: stat.bossHitCount,
-            changeCount: stat.changeCount,
-            staminaZeroCount: stat.staminaZeroCount,
-            countItemIdList: stat.countItemIds,
-            treasureIdList: stat.treasureIds,
-            isStartDash: stat.isStartDash,
-            isBossDestroyedByMe: stat.isBossDestroyedByMe,
-            isBossDestroyed: stat.isBossDestroyed,
-            brokenByBoostCount: stat.brokenByBoostCount,
-            hitObstacleCount: stat.hitObstacleCount,
-            hitEnemyCount: stat.hitEnemyCount,
-            cheat: stat.cheat
+            data.logId,
+            myPlayer.rank,
+            stat.seconds,
+            (int)stat.speedMax,
+            stat.spinCount,
+            stat.unitItemId,
+            stat.itemIds,
+            stat.itemHitCount,
+            stat.boostCount,
+            stat.skillIds,
+            stat.skillHitCount,
+            stat.bossHitCount,
+            stat.changeCount,
+            stat.staminaZeroCount,
+            stat.countItemIds,
+            stat.treasureIds,
+            stat.isStartDash,
+            stat.isBossDestroyedByMe,
+            stat.isBossDestroyed,
+            stat.brokenByBoostCount,
+            stat.hitObstacleCount,
+            stat.hitEnemyCount,
+            stat.cheat
         );
 
         con.Connect();
@@ -2908,7 +2908,7 @@ public class GameController : MonoBehaviour
 
         if (clearFlag) {
             Analytics.TourClearTrackEvent(raceData.areaNum, raceData.stageNum, raceData.difficulty);
-            StartCoroutine(Analytics.TrackEvent(Analytics.RACE_SINGLE_CLEAR, raceData.stageId.ToString()));
+            StartCoroutine(Analytics.TrackEvent(Analytics.RACE_SINGLE_CLEAR, raceData.stageId.ToString(), 1));
 
             Analytics.TrackTapjoyEvent("ツアー", "ノーマルステージ", name, "y", raceData.myItemId);
         } else {
@@ -2961,7 +2961,7 @@ public class GameController : MonoBehaviour
             stat.itemIds, stat.skillIds, stat.spinCount, stat.isStartDash,
             stat.isBossDestroyedByMe);
 
-        con.Connect(enableWaiting: false);
+        con.Connect(isLoading: false);
         while (!con.isDone)
         {
             yield return null;
@@ -2979,7 +2979,7 @@ public class GameController : MonoBehaviour
 				arenaClosedDialog.Open((int n)=> {
 					networkType = NetworkType.NONE;
 					multiRaceManager.Disconnect();
-					gameScene.ChangeScene(Constants.SCENE_RACE_MENU, isPopupRemove: false);
+					gameScene.ChangeScene(Constants.SCENE_RACE_MENU);
 				});
 				yield break;
 			}
@@ -3026,7 +3026,7 @@ public class GameController : MonoBehaviour
             stat.itemIds, stat.skillIds, stat.spinCount, stat.isStartDash,
             stat.isBossDestroyedByMe);
         
-        con.Connect(enableWaiting: false);
+        con.Connect(isLoading: false);
 
         while (!con.isDone)
         {
@@ -3059,29 +3059,29 @@ public class GameController : MonoBehaviour
         RaceStatisticalData stat = data.stat;
 
         Game.Core.Net.EventFinishConnection con = new Game.Core.Net.EventFinishConnection(
-            logId: data.logId,
-            rankIndex: myPlayer.rank,
-            seconds: stat.seconds,
-            speedMax: (int)stat.speedMax,
-            spinCount: stat.spinCount,
-            unitItemId: stat.unitItemId,
-            itemIdList: stat.itemIds,
-            itemHitCount: stat.itemHitCount,
-            boostCount: stat.boostCount,
-            skillIdList: stat.skillIds,
-            skillHitCount: stat.skillHitCount,
-            bossHitCount: stat.bossHitCount,
-            changeCount: stat.changeCount,
-            staminaZeroCount: stat.staminaZeroCount,
-            countItemIdList: stat.countItemIds,
-            treasureIdList: stat.treasureIds,
-            isStartDash: stat.isStartDash,
-            isBossDestroyedByMe: stat.isBossDestroyedByMe,
-            isBossDestroyed: stat.isBossDestroyed,
-            brokenByBoostCount: stat.brokenByBoostCount,
-            hitObstacleCount: stat.hitObstacleCount,
-            hitEnemyCount: stat.hitEnemyCount,
-            cheat: stat.cheat
+            data.logId,
+            myPlayer.rank,
+            stat.seconds,
+            (int)stat.speedMax,
+            stat.spinCount,
+            stat.unitItemId,
+            stat.itemIds,
+            stat.itemHitCount,
+            stat.boostCount,
+            stat.skillIds,
+            stat.skillHitCount,
+            stat.bossHitCount,
+            stat.changeCount,
+            stat.staminaZeroCount,
+            stat.countItemIds,
+            stat.treasureIds,
+            stat.isStartDash,
+            stat.isBossDestroyedByMe,
+            stat.isBossDestroyed,
+            stat.brokenByBoostCount,
+            stat.hitObstacleCount,
+            stat.hitEnemyCount,
+            stat.cheat
         );
 
         con.Connect();
@@ -3108,7 +3108,7 @@ public class GameController : MonoBehaviour
             StartCoroutine(goalEffectManager.ShowEffect());
 
             if (RaceResultData.GetData().clearFlag) {
-                StartCoroutine(Analytics.TrackEvent(Analytics.RACE_SINGLE_CLEAR, data.stageId.ToString()));
+                StartCoroutine(Analytics.TrackEvent(Analytics.RACE_SINGLE_CLEAR, data.stageId.ToString(), 1));
             }
         }
         else if(BaseSystem.GetException() == null)

@@ -423,7 +423,7 @@ public class Gimmick : MonoBehaviour
 							// The slow-down balloon stays only while an active slow entry exists
 							// and this racer is still the active character.
 							racer.player.StatusBalloon.AddStatus(StatusBalloon.BalloonKind.SPEED_DOWN, () =>
-								racer.otherSpeedInfo.Exists((s) => s.state != GimmickSpeedInfo.State.None && s.isSpeedUp == false) && racer.player.GetActiveIndex() == racer.index);
+								racer.otherSpeedInfo.Exists((s) => s.state != GimmickSpeedInfo.State.NONE && s.isSpeedUp == false) && racer.player.GetActiveIndex() == racer.index);
 							racer.StartDownAnimation();
 							if (racer.player.IsMine()){
 								gameController.AddCommentary(CommentaryMaster.Condition.ABILITY_DOWN);
@@ -705,7 +705,7 @@ public class Gimmick : MonoBehaviour
 				case 28:
 					// Puddles only spin racers in rain, and never racers whose personality types
 					// include 9.
-					if (gameController.CheckWeather(WeatherData.Type.RAIN) && !Extensions.Contains(racer.player.GetActiveRacerInfo().master.personality.type, 9)) {
+					if (gameController.CheckWeather(WeatherData.Type.RAIN) && Array.IndexOf(racer.player.GetActiveRacerInfo().master.personality.type, 9) < 0) {
 						PlaySound(0, localPosition);
 						racer.player.StartSpin(time[0] / 1000.0f);
 						gameController.AddCommentary(CommentaryMaster.Condition.HIT_TRAP);

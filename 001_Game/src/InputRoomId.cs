@@ -126,7 +126,7 @@ public class InputRoomId : MonoBehaviour
 		
 		if(Application.internetReachability == NetworkReachability.NotReachable)
 		{
-			Arena.ArenaScene.GetInstance().OpenConnectErrorDialog();
+			ArenaScene.GetInstance().OpenConnectErrorDialog();
 			return;
 		}
 		
@@ -174,11 +174,11 @@ public class InputRoomId : MonoBehaviour
 		// 該当ルームなかったとか
 		if((short)codeAndMsg[0] == ErrorCode.GameDoesNotExist || (short)codeAndMsg[0] == ErrorCode.GameClosed)
 		{
-			Arena.ArenaScene.GetInstance().notFoundRoomDialog.Open(delegate(int n) { Arena.ArenaScene.GetInstance().OnClickDialogCloseButton(); });
+			ArenaScene.GetInstance().notFoundRoomDialog.Open(delegate(int n) { ArenaScene.GetInstance().OnClickDialogCloseButton(); });
 		}
 		else
 		{
-			Arena.ArenaScene.GetInstance().errorRoomDialog.Open(delegate(int n) { Arena.ArenaScene.GetInstance().OnClickDialogCloseButton(); });
+			ArenaScene.GetInstance().errorRoomDialog.Open(delegate(int n) { ArenaScene.GetInstance().OnClickDialogCloseButton(); });
 		}
 		
 		// On a direct join the stored callback runs even on failure, so the caller can continue
@@ -192,7 +192,7 @@ public class InputRoomId : MonoBehaviour
 		}
 		
 		// Clears the pending direct room and closes the keypad; OnDisable then resets the input.
-		Arena.ArenaData.GetInstance().directRoomId = 0;
+		ArenaData.GetInstance().directRoomId = 0;
 		this.gameObject.SetActive(false);
 	}	
 	

@@ -14,7 +14,7 @@ public class LeavePlayerMessage : MonoBehaviour
 
     public void SetMessage(int playerNum, string playerName, bool isLeave)
     {
-        RaceGameController mRaceGameCon = RaceScene.GetGameController();
+        GameController mRaceGameCon = RaceScene.GetGameController();
         // No notice is shown once this player has reached the goal.
         if (!mRaceGameCon.isGoaled)
         {

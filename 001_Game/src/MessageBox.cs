@@ -174,7 +174,7 @@ public class MessageBox : MonoBehaviour, IEscapeHandler
         }
         else
         {
-            Game.Sound.SoundPlayer.PlaySe(Game.Sound.SeIndex.SE_OPEN_WINDOW_001, false);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_POPUP01, false);
         }
     }
 

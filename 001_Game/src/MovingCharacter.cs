@@ -175,7 +175,7 @@ public class MovingCharacter : MonoBehaviour, IDragHandler, IBeginDragHandler, I
     float duration = character.GetAnimationTime(Character.AnimationType.SPIN_AFTER);
     yield return new WaitForSeconds(duration);
     isSpin = false;
-    SetAnimation((stayWaitTime > 0) ? Character.AnimationType.MOBU_SICK : Character.AnimationType.RUN);
+    SetAnimation((stayWaitTime > 0) ? Character.AnimationType.STAY : Character.AnimationType.DASH);
   }
 
   public void Setup(CharacterData data)
@@ -445,7 +445,7 @@ public class MovingCharacter : MonoBehaviour, IDragHandler, IBeginDragHandler, I
     character.SetTimeScale(1f);
     character.SetSpinAnimation(0f, () =>
     {
-      SetAnimation(stayWaitTime > 0 ? Character.AnimationType.MOBU_SICK : Character.AnimationType.RUN);
+      SetAnimation(stayWaitTime > 0 ? Character.AnimationType.STAY : Character.AnimationType.DASH);
       isSpin = false;
     });
   }
@@ -656,7 +656,7 @@ public class MovingCharacter : MonoBehaviour, IDragHandler, IBeginDragHandler, I
 
       float winTime = character.GetAnimationTime(Character.AnimationType.WIN);
       yield return new WaitForSeconds(winTime);
-      SetAnimation(stayWaitTime > 0 ? Character.AnimationType.MOBU_SICK : Character.AnimationType.RUN);
+      SetAnimation(stayWaitTime > 0 ? Character.AnimationType.STAY : Character.AnimationType.DASH);
       isWin = false;
     }
   }
@@ -996,7 +996,7 @@ public class MovingCharacter : MonoBehaviour, IDragHandler, IBeginDragHandler, I
     animator.Play("CharaLanding", 0, 0);
     characterCollider.enabled = true;
 
-    SetAnimation(stayWaitTime > 0 ? Character.AnimationType.MOBU_SICK : Character.AnimationType.RUN);
+    SetAnimation(stayWaitTime > 0 ? Character.AnimationType.STAY : Character.AnimationType.DASH);
 
     state = DragState.NONE;
   }

@@ -1,4 +1,5 @@
 using ExitGames.Client.Photon;
+using Game;
 using Game.Sound;
 using System;
 using System.Collections;
@@ -100,7 +101,7 @@ public class MultiRaceManager : Photon.MonoBehaviour {
 		var raceData = UserData.GetRaceData ();
 		// Only non-host multi clients watch reachability and the connecting flag; the host never
 		// falls back here.
-		if (raceData.IsMulti () && raceData.type != GameController.NetworkType.HOST) {
+		if (raceData.IsMulti () && raceData.type != GameController.NetworkType.SERVER) {
 			if (Application.internetReachability == NetworkReachability.NotReachable) {
 				OnDisconnectedFromPhoton ();
 			

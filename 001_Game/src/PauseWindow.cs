@@ -339,7 +339,7 @@ public class PauseWindow : MonoBehaviour, Base.Ui.IEscapeHandler
         // timeScale goes back to 1 before leaving, since the pause set it to 0.
         Time.timeScale = 1;
         gameObject.SetActive(false);
-        if (UserData.GetRaceData().eventOpenType == RaceData.EventOpenType.QUEST)
+        if (UserData.GetRaceData().eventOpenType == RaceData.EventOpenType.NONE)
         {
             raceScene.ChangeScene(Game.Constants.SCENE_QUEST, true, false);
         }

@@ -1802,50 +1802,50 @@ public class Player : MonoBehaviour
 		{
 			skillActions = new Action<int, int[], int>[]
 			{
-				(int id,int[] targetIds,int randNum) => {skillManager.ThunderBolt(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.LaneShadow(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Frog(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.GainStatus(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Heal(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Shoot(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.SetOldBarrier(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Bomb(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.CatsEye(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Egg(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.SetTrap(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Oniohashi(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Glove(id,lane,transform.localPosition,targetIds, randNum,activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.CatFlower(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.ShootFollow(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Tori3D(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-                (int id,int[] targetIds,int randNum) => {skillManager.Coffin(id,lane,transform.localPosition,targetIds, randNum, activeIndex);},
-                (int id,int[] targetIds,int randNum) => {skillManager.Beam(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-                (int id,int[] targetIds,int randNum) => {skillManager.Wave(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-                (int id,int[] targetIds,int randNum) => {skillManager.Box(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-                (int id,int[] targetIds,int randNum) => {skillManager.Snipe(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-                (int id,int[] targetIds,int randNum) => {skillManager.FireRing(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-                (int id,int[] targetIds,int randNum) => {skillManager.Pudding(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-                (int id,int[] targetIds,int randNum) => {skillManager.HealDelay(id,lane,transform.localPosition,targetIds, randNum, activeIndex);},
-                (int id,int[] targetIds,int randNum) => {skillManager.DoubleShoot(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-                (int id,int[] targetIds,int randNum) => {skillManager.Maria(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-                (int id,int[] targetIds,int randNum) => {skillManager.Rush(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
+				(int id,int[] targetIds,int randNum) => {skillManager.ThunderBolt(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.LaneShadow(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Frog(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.GainStatus(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Heal(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Shoot(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.SetOldBarrier(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Bomb(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.CatsEye(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Egg(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.SetTrap(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Oniohashi(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Glove(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.CatFlower(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.ShootFollow(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Tori3D(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+                (int id,int[] targetIds,int randNum) => {skillManager.Coffin(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time);},
+                (int id,int[] targetIds,int randNum) => {skillManager.Beam(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+                (int id,int[] targetIds,int randNum) => {skillManager.Wave(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+                (int id,int[] targetIds,int randNum) => {skillManager.Box(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+                (int id,int[] targetIds,int randNum) => {skillManager.Snipe(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+                (int id,int[] targetIds,int randNum) => {skillManager.FireRing(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+                (int id,int[] targetIds,int randNum) => {skillManager.Pudding(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+                (int id,int[] targetIds,int randNum) => {skillManager.HealDelay(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time);},
+                (int id,int[] targetIds,int randNum) => {skillManager.DoubleShoot(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+                (int id,int[] targetIds,int randNum) => {skillManager.Maria(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+                (int id,int[] targetIds,int randNum) => {skillManager.Rush(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
                 (int id,int[] targetIds,int randNum) => {this.skillManager.Athena(id,targetIds, randNum, activeIndex); },
-                (int id,int[] targetIds,int randNum) => {skillManager.Theif(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Archer(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Devil(id,lane,transform.localPosition,targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Dragon(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Mushroom(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Mary(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.TsukkomiRobo(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Gentleman(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Jump(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.SetBarrier(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.Boost(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.ConfineShoot(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.ReleaseStatus(id,lane,transform.localPosition, targetIds, randNum, activeIndex); }, 
-				(int id,int[] targetIds,int randNum) => {skillManager.Berserker(id,lane,transform.localPosition, targetIds, randNum, activeIndex); }, 
-				(int id,int[] targetIds,int randNum) => {skillManager.Lumberjack(id,lane,transform.localPosition, targetIds, randNum, activeIndex); },
-				(int id,int[] targetIds,int randNum) => {skillManager.TrapFall(id,lane,transform.localPosition, targetIds, randNum, activeIndex); }
+                (int id,int[] targetIds,int randNum) => {skillManager.Theif(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Archer(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Devil(id,lane,transform.localPosition,targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Dragon(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Mushroom(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Mary(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.TsukkomiRobo(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Gentleman(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Jump(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.SetBarrier(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.Boost(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.ConfineShoot(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.ReleaseStatus(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); }, 
+				(int id,int[] targetIds,int randNum) => {skillManager.Berserker(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); }, 
+				(int id,int[] targetIds,int randNum) => {skillManager.Lumberjack(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); },
+				(int id,int[] targetIds,int randNum) => {skillManager.TrapFall(id,lane,transform.localPosition, targetIds, randNum, activeIndex, (float)PhotonNetwork.time); }
 			};
 		}
 
@@ -2240,7 +2240,7 @@ public class Player : MonoBehaviour
 
 	public float GetAttributeRate(int racerAttr)
 	{
-		if (nowAttribute == (int)AttributeMaster.Attribute.NONE || nowAttribute == (int)AttributeMaster.Attribute.GROUND)
+		if (nowAttribute == (int)Attribute.AttributeId.NONE || nowAttribute == (int)Attribute.AttributeId.SWAMP)
 		{
 			return 1;
 		}
@@ -2781,7 +2781,7 @@ public class Player : MonoBehaviour
 		return info.Exists(g => {
 			// isCheckUpLane true tests the lane one index lower. False tests one index higher.
 			// Only DAMAGE gimmicks on that tile count.
-			return g.type == (int)GimmickMaster.Type.DAMAGE && g.tileNum == tileNum && g.lane == this.lane + (isCheckUpLane ? -1 : 1);
+			return g.type == GimmickMaster.TIRE_BARRIER && g.tileNum == tileNum && g.lane == this.lane + (isCheckUpLane ? -1 : 1);
 		});
 	}
 

@@ -169,7 +169,7 @@ public class QuestCharacterPanel : UnityEngine.MonoBehaviour
 			var t = movingCharacters[sortOrder[i]].transform;
 			// The z values run 0.1, 0.2, 0.3 from lowest to highest character. The depth order
 			// therefore matches the sibling order.
-			t.SetLocalPosition(z: (i + 1f) / 10f);
+			t.SetLocalPositionZ((i + 1f) / 10f);
 			t.SetSiblingIndex(sortOrder.Count - i - 1);
 		}
 	}

@@ -115,7 +115,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 			(stageId == 101001 || stageId == 101002 || stageId == 101003))
 		{
 			confirmTutorialDialog.Open(o => {
-				if (o == (int)YesNoDialog.Result.YES)
+				if (o == 1)
 				{
 					StartTutorialSecondTime(stageId,
 						questController.RaceConfirmationInfo.stageNumber,
@@ -502,7 +502,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 		{
 			connection = new QuestAreaConnection(areaId);
 		}
-		connection.Connect(isFocus: true);
+		connection.Connect(isLoading: true);
 
 		while (!connection.isDone)
 		{
@@ -565,7 +565,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 		}
 		if (!string.IsNullOrEmpty(boostItemId))
 		{
-			StartCoroutine(Analytics.TrackEvent(Analytics.RACE_ITEM, boostItemId));
+			StartCoroutine(Analytics.TrackEvent(Analytics.RACE_ITEM, boostItemId, 1));
 		}
 	}
 
@@ -578,7 +578,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 		int treasureBoxItemId = this.treasureBoxItem.GetIsInSet() ? this.treasureBoxItem.Id : 0;
 
 		QuestStartConnection connection = new QuestStartConnection(stageId, unitNo, piyoCoinId, characterExpId, treasureBoxItemId);
-		connection.Connect(isFocus: true);
+		connection.Connect(isLoading: true);
 
 		while (!connection.isDone)
 		{
@@ -590,7 +590,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 			//レースデータ取得処理
 			QuestStartResponse response = connection.GetResponse();
 			MasterData.GetInstance().SetStageMaster(response);
-			StartCoroutine(Analytics.TrackEvent(Analytics.RACE_SINGLE, response.stage.id));
+			StartCoroutine(Analytics.TrackEvent(Analytics.RACE_SINGLE, response.stage.id, 1));
 
 			//ブーストアイテム使用分を減らす
 			if (response.unit.item != null)
@@ -599,7 +599,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 				// The local count is reduced by one, assuming item_num is the count before this
 				// race.
 				PlayerData.SetRaceItemCount(StringUtil.ToInt(response.unit.item.item_id), StringUtil.ToInt(response.unit.item.item_num) - 1);
-				StartCoroutine(Analytics.TrackEvent(Analytics.RACE_ITEM, UserData.GetRaceData().myItemId.ToString()));
+				StartCoroutine(Analytics.TrackEvent(Analytics.RACE_ITEM, UserData.GetRaceData().myItemId.ToString(), 1));
 			}
 			else
 			{
@@ -627,11 +627,11 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 			case 7:
 			case 10:
 				TutorialScreen.Instance.AddStep(delegate {
-					this.ChangeScene(Constants.SCENE_RACE, isLock: true);
+					this.ChangeScene(Constants.SCENE_RACE, isUnload: true);
 				}, true);
 				break;
 			default:
-				this.ChangeScene(Constants.SCENE_RACE, isLock: true);
+				this.ChangeScene(Constants.SCENE_RACE, isUnload: true);
 				break;
 			}
 		}
@@ -683,7 +683,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 	private IEnumerator ConnectStartTutorialSecondTime(int stageId, int stageNumber, int areaId)
 	{
 		QuestDetailConnection connection = new QuestDetailConnection(stageId);
-		connection.Connect(isFocus: true);
+		connection.Connect(isLoading: true);
 
 		while (!connection.isDone)
 		{
@@ -707,7 +707,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 			saveData.questNowAreaId = areaId;
 			saveData.Save();
 
-			this.ChangeScene(Constants.SCENE_RACE, isLock:true);
+			this.ChangeScene(Constants.SCENE_RACE, isUnload: true);
 		}
 		else
 		{

@@ -28,7 +28,7 @@ public class RaceController : GameController
 	{
 		singlePlayers.SetActive (false);
 		multiPlayers.SetActive (true);
-		StartCoroutine(GameController.multiRaceManager.CreatePlayerObject());
+		StartCoroutine(multiRaceManager.CreatePlayerObject());
 	}
 
 	public IEnumerator Setup ()
@@ -55,7 +55,7 @@ public class RaceController : GameController
 		// ui表示設定
 		
 		gameScene.SetUiAnimationState (false);
-		SetCountdownAnimationState (false);
+		SetCountdownAnimationState (false, 0, 0);
 		tapBalloon.SetActive (false);
 		MenuButton.interactable = true;
 		startDashButton.gameObject.SetActive (false);
@@ -213,10 +213,10 @@ public class RaceController : GameController
 		yield return effectManager.LoadEffect();
 
 		// アモマネージャ 作成確認後に初期化
-		GameController.ammoManager.Init(this);
+		ammoManager.Init(this);
 
 		// 落とし穴マネージャの初期化
-		GameController.trapManager.Init();
+		trapManager.Init();
 
 		// リスタート以外は最後に実施する
 		if (!isRestart)
@@ -232,7 +232,7 @@ public class RaceController : GameController
 			}
 
 			// 操作を設定
-			GameController.multiRaceManager.ReadyStartSetting();
+			multiRaceManager.ReadyStartSetting();
 		}
 	}
 

@@ -621,7 +621,7 @@ public class RaceData
             var charas = new List<CharacterData>();
             // The team holds charas by reference, so members added below still reach the listed
             // team.
-            var team = new TeamData(ei + 1, charas, itemid);
+            var team = new TeamData(ei + 1, charas, itemid, 0);
             enemies.Add(team);
 
             for (int ci = 0; ci < 3; ++ci)
@@ -668,7 +668,7 @@ public class RaceData
             int itemid = enemyMaster[masterId].itemId;
 
             var charas = new List<CharacterData>();
-            var team = new TeamData(ei + 1, charas, itemid);
+            var team = new TeamData(ei + 1, charas, itemid, 0);
             enemies.Add(team);
 
             for (int ci = 0; ci < 3; ++ci)

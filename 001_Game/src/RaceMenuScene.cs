@@ -121,7 +121,7 @@ public class RaceMenuScene : BaseMenuScene, IEscapeHandler
         {
             OnClickSingle();
         }));
-        StartCoroutine(Analytics.TrackEvent(Analytics.RACE_MENU, "1"));
+        StartCoroutine(Analytics.TrackEvent(Analytics.RACE_MENU, "1", 1));
     }
 
     public override void OnActivate()
@@ -205,14 +205,14 @@ public class RaceMenuScene : BaseMenuScene, IEscapeHandler
 
     public void OnClickSingle()
     {
-        StartCoroutine(Analytics.TrackEvent(Analytics.RACE_MENU, "2"));
+        StartCoroutine(Analytics.TrackEvent(Analytics.RACE_MENU, "2", 1));
         StartCoroutine(GotoRace(Constants.SCENE_QUEST, true));
     }
 
     public void OnClickMulti()
     {
 
-        StartCoroutine(Analytics.TrackEvent(Analytics.RACE_MENU, "5"));
+        StartCoroutine(Analytics.TrackEvent(Analytics.RACE_MENU, "5", 1));
         StartCoroutine(GotoRace(Constants.SCENE_FRIEND_RACE_MENU, true));
     }
 
@@ -220,14 +220,14 @@ public class RaceMenuScene : BaseMenuScene, IEscapeHandler
     {
         if (!CheckOpenArenaOverTime())
         {
-            StartCoroutine(Analytics.TrackEvent(Analytics.RACE_MENU, "4"));
+            StartCoroutine(Analytics.TrackEvent(Analytics.RACE_MENU, "4", 1));
             StartCoroutine(GotoRace(Constants.SCENE_ARENA, true));
         }
     }
 
     public void OnClickEvent()
     {
-        StartCoroutine(Analytics.TrackEvent(Analytics.RACE_MENU, "3"));
+        StartCoroutine(Analytics.TrackEvent(Analytics.RACE_MENU, "3", 1));
         StartCoroutine(GotoRace(Constants.SCENE_EVENT_MENU));
     }
 

@@ -272,7 +272,7 @@ public class RaceResultShowRank : MonoBehaviour, IEscapeHandler
             newPos.y = -34f;
             youIconImage.transform.localPosition =  newPos;
         }
-        AudioSource drumSe = SoundPlayer.PlaySe(SoundManager.SeId.scene68);
+        AudioSource drumSe = SoundPlayer.PlaySe(SoundConstants.SE_RESULT_DRUM);
 
         var startTime = Time.time;
         // In this phase a tap sets startTime to zero, so Time.time minus startTime exceeds
@@ -408,8 +408,8 @@ public class RaceResultShowRank : MonoBehaviour, IEscapeHandler
     /// </summary>
     private IEnumerator ClearEffect(SkeletonGraphic skeleton)
     {
-        SoundPlayer.PlaySe(SoundManager.SeId.scene69);
-        SoundPlayer.PlaySe(SoundManager.SeId.scene71);
+        SoundPlayer.PlaySe(SoundConstants.SE_RESULT_SUCCESS);
+        SoundPlayer.PlaySe(SoundConstants.SE_RESULT_CHEER01);
         stampAnimator.gameObject.SetActive(true);
         stampAnimator.Play("Clear");
         this.finishAnimation.gameObject.SetActive(true);
@@ -425,8 +425,8 @@ public class RaceResultShowRank : MonoBehaviour, IEscapeHandler
     /// </summary>
     private IEnumerator FailedEffect(SkeletonGraphic skeleton)
     {
-        SoundPlayer.PlaySe(SoundManager.SeId.scene70);
-        SoundPlayer.PlaySe(SoundManager.SeId.scene72);
+        SoundPlayer.PlaySe(SoundConstants.SE_RESULT_FAILED);
+        SoundPlayer.PlaySe(SoundConstants.SE_RESULT_CHEER02);
         stampAnimator.gameObject.SetActive(true);
         stampAnimator.Play("Stamp_Failed");
         spotLightImage.enabled = true;

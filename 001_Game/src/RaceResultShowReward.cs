@@ -427,7 +427,7 @@ public class RaceResultShowReward : MonoBehaviour, IEscapeHandler
             }
 
             //宝箱が開く音を再生
-            SoundPlayer.PlaySe(SE.STOP_SE_UI_TREASURE_OPEN, false);
+            SoundPlayer.PlaySe(SoundConstants.SE_RESULT_TREASULE_OPEN, false);
             treasureList[i].Open();
 
             //宝箱が開ききるまで待つ
@@ -562,7 +562,7 @@ public class RaceResultShowReward : MonoBehaviour, IEscapeHandler
         for (int i = 0; i < count; i++)
         {
             // 宝箱オープンのSE
-            SoundPlayer.PlaySe(SE.STOP_SE_UI_TREASURE_OPEN, false);
+            SoundPlayer.PlaySe(SoundConstants.SE_RESULT_TREASULE_OPEN, false);
             // The interval is read from SettingMaster on each loop pass.
             yield return new WaitForSeconds(SettingMaster.Get<float>("SKIPPED_TREASURE_OPEN_INTERVAL"));
         }

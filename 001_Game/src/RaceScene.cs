@@ -7,7 +7,7 @@ using Game.Sound;
 using Game.Core.Data;
 using Base.Ui;
 using Base.Util;
-using GameDefine;
+using Game;
 using ExitGames.Client.Photon;
 
 /// <summary>

@@ -33,6 +33,8 @@ public class Recruit : MonoBehaviour
 
 	const float checkInterval = 5.0f;
 
+	[SerializeField] CommonHeader header;
+
 	List<RecruitResponse.RecruitData> recruitList = new List<RecruitResponse.RecruitData>();
 
 	/// <summary>
@@ -63,6 +65,28 @@ public class Recruit : MonoBehaviour
         CommonMenuScene commonMenuScene = CommonMenuScene.GetInstance();
 		if (commonMenuScene == null)
 			return;
+
+		// Polls every checkInterval seconds while the common menu is loaded.
+		if (lastCheckTime > 0 && Time.realtimeSinceStartup - lastCheckTime < checkInterval)
+			return;
+		lastCheckTime = Time.realtimeSinceStartup;
+		StartCoroutine(ConnectRecruit());
+	}
+
+	/// <summary>
+	/// Shows the header notice for the first invitation whose room has not been shown yet.
+	/// </summary>
+	void NoticeNewRecruit()
+	{
+		foreach (var it in recruitList)
+		{
+			RecruitLimitData limit = displayList[it.raceType];
+			if (limit.displayedIdList.Contains(it.room_id))
+				continue;
+			limit.displayedIdList.Add(it.room_id);
+			header.NoticeCallFriend(it.sender_nickname, it.room_id, it.raceType);
+			return;
+		}
 	}
 
 	IEnumerator ConnectRecruit()
@@ -117,6 +141,7 @@ public class Recruit : MonoBehaviour
 				recruitList.Clear();
 				allClear();
 			}
+			NoticeNewRecruit();
 		}
 	}
 }

@@ -161,7 +161,7 @@ public class RetryMenu : BaseGameScene, IEscapeHandler {
 	public void OnClickYesButton() {
 		// Event races check the event time limits first. Quests go straight to the team level
 		// check.
-		if (UserData.GetRaceData().eventType != RaceData.PlayType.None) {//イベント
+		if (UserData.GetRaceData().eventType != RaceData.EventType.NONE) {//イベント
 			CheckEventTime();
 		} else {//クエスト
 			CheckExpLevelMax();
@@ -188,7 +188,7 @@ public class RetryMenu : BaseGameScene, IEscapeHandler {
 			// No button does.
 			expLevelMaxDialog.Open ((n) => {
 				if(n == 1){
-					if(UserData.GetRaceData().eventType != RaceData.PlayType.None){//イベント
+					if(UserData.GetRaceData().eventType != RaceData.EventType.NONE){//イベント
 						CheckEventTimeSecond();
 					}else{
 						CheckActivity();
@@ -197,7 +197,7 @@ public class RetryMenu : BaseGameScene, IEscapeHandler {
 					this.OnClickNoButton();
 				}
 			});
-		} else if(UserData.GetRaceData().eventType != RaceData.PlayType.None){//イベント
+		} else if(UserData.GetRaceData().eventType != RaceData.EventType.NONE){//イベント
 			CheckEventTimeSecond();
 		}else{
 			CheckActivity();
@@ -216,7 +216,7 @@ public class RetryMenu : BaseGameScene, IEscapeHandler {
 		StartCoroutine (ClearRetryScreen ());
 		// The player goes back to the quest map or the event menu, depending on where the race was
 		// opened from.
-		if (UserData.GetRaceData ().eventOpenType == EventRace.OpenType.None) {
+		if (UserData.GetRaceData ().eventOpenType == RaceData.EventOpenType.NONE) {
 			this.ChangeScene (Game.Constants.SCENE_QUEST, true, false);
 		} else {
 			//最後に行ったイベントクエスト情報（エリアID）を保存
@@ -297,7 +297,7 @@ public class RetryMenu : BaseGameScene, IEscapeHandler {
 		RaceData raceData = UserData.GetRaceData();
 		var selectTeamId = UserData.GetPlayerData().selectTeamId;
 
-		if (raceData.eventType == RaceData.PlayType.None) {
+		if (raceData.eventType == RaceData.EventType.NONE) {
 			QuestStartConnection questContinueConnection = new QuestStartConnection(raceData.stageId, selectTeamId, 0, 0, 0);
 			questContinueConnection.Connect(true);
 			while (!questContinueConnection.isDone) {
@@ -513,7 +513,7 @@ public class RetryMenu : BaseGameScene, IEscapeHandler {
 			StartCoroutine(ChangeRaceScene());
 		} else if(addDiamondConnection.error == "shortage diamond"){
 			StartCoroutine (ClearRetryScreen ());
-			if (UserData.GetRaceData().eventOpenType == EventRace.OpenType.None) {
+			if (UserData.GetRaceData().eventOpenType == RaceData.EventOpenType.NONE) {
 				this.ChangeScene (Game.Constants.SCENE_QUEST, true, false);
 			} else {
 				//最後に行ったイベントクエスト情報（エリアID）を保存

@@ -185,7 +185,7 @@ public class ShopScene : BaseMenuScene{
 		isOpenSetBirthdayDialogs = false;
 		// The shop music is not restarted when coming from the home screen.
 		if(prevSceneName != Constants.SCENE_HOME){
-			Game.Sound.SoundPlayer.PlayBgm(Game.Sound.Bgm.MAIN_SHOP);
+			Game.Sound.SoundPlayer.PlayBgm(SoundConstants.BGM_MAIN);
 		}
 	}
 
@@ -428,7 +428,7 @@ public class ShopScene : BaseMenuScene{
 		data.url = url;
 		data.bgColor = Color.white;
 
-		OpenScene(Constants.SCENE_WEB_VIEW, (int)CommonScene.Fade.OUT_IN, false);
+		OpenScene(Constants.SCENE_WEB_VIEW, 2, false);
 	}
 
 	//---------------------------------------------------------------------
@@ -1032,13 +1032,13 @@ public class ShopScene : BaseMenuScene{
 		// ぴよコインが増えていたらコインと交換所のアイコンの上でコインが跳ね始めるアニメーションを再生
 		if( isCoinChange)
 		{
-			Game.Sound.SoundPlayer.PlaySe(Game.Sound.Se.SE_COIN);
+			Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_SHOP_COIN);
 			CommonMenuScene.PlayCoinAcquisitionAnimation();
 		}
 		// ダイヤが増えていたら、ダイヤのアイコンの上でダイヤが回転を始めるアニメーション再生
 		if( isDiamondChange)
 		{
-			Game.Sound.SoundPlayer.PlaySe(Game.Sound.Se.SE_DIA);
+			Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_SHOP_STONE);
 			CommonMenuScene.PlayDiamondAcquisitionAnimation();
 		}
 	}

@@ -269,7 +269,7 @@ public class SkillManager : MonoBehaviour {
                 // caster speedMax 20 with param0 50 adds 10, for param1 seconds.
                 target.GetActiveRacer().otherSpeedInfo.Add( new GimmickSpeedInfo(param1,player.GetActiveRacerInfo().speedMax * (param0 / 100), player.GetActiveRacerInfo().speedMax ,true));
 
-                target.StatusBalloon.AddStatus(StatusBalloon.BalloonKind.SPEED_UP, delegate{ return target.GetActiveRacer().otherSpeedInfo.Exists(s => s.state != GimmickSpeedInfo.State.INVALID && s.isSpeedUp == true); });
+                target.StatusBalloon.AddStatus(StatusBalloon.BalloonKind.SPEED_UP, delegate{ return target.GetActiveRacer().otherSpeedInfo.Exists(s => s.state != GimmickSpeedInfo.State.NONE && s.isSpeedUp == true); });
 
                 if (target.IsMine()) {
                     controller.AddCommentary(CommentaryMaster.Condition.SPEED_UP);
@@ -291,7 +291,7 @@ public class SkillManager : MonoBehaviour {
                     // (100 − param0)/100 turns the percentage into a multiplier. Example: param0
                     // 30 gives 0.7, for param1 seconds.
                     target.GetActiveRacer().otherSpeedInfo.Add(new GimmickSpeedInfo(param1, (100-param0)/100, target.GetActiveRacerInfo().speedMax,false));
-                    target.StatusBalloon.AddStatus(StatusBalloon.BalloonKind.SPEED_DOWN, delegate { return target.GetActiveRacer().otherSpeedInfo.Exists(s => s.state != GimmickSpeedInfo.State.INVALID && s.isSpeedUp == false); });
+                    target.StatusBalloon.AddStatus(StatusBalloon.BalloonKind.SPEED_DOWN, delegate { return target.GetActiveRacer().otherSpeedInfo.Exists(s => s.state != GimmickSpeedInfo.State.NONE && s.isSpeedUp == false); });
 
 					if(!target.IsMine()){
                         player.StatusBalloon.PlayNoteAnimation();

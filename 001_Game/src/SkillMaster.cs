@@ -178,6 +178,15 @@ public class SkillMaster
     LUMBERJACK = 43,					// きこりはきり株を一定時ｋん設置 TRAP_FALL
     TRAP_FALL = 44,						// 【きくちゃん専用】トラップ
   }
+
+  /// <summary>
+  /// Skill target (effect_target1/2), numbered from 1 in SkillManager.GetSkillTargets' order; 0 = none.
+  /// </summary>
+  public enum Target
+  {
+    ONE = 1, AHEAD_FIRST, OTHER_ALL, MY_SELF, AHEAD_ONE, BEHIND_ONE, NEW_AHEAD_FIRST, BEHIND_FIRST, LAST,
+    RANDOM_OTHER, GRASS, WATER, SAND, FIRE, ICE, POISON, SAME_LANE
+  }
   
   /// <summary>
   /// Numbered from SPIN = 1 upward. Reordering members shifts every later value.

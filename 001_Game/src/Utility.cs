@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// 汎用ユーティリティ. In the setters a float.NaN argument leaves that component unchanged.
+/// 汎用ユーティリティ (also called as extension methods). In the setters a float.NaN argument leaves that component unchanged.
 /// </summary>
 public static class Utility {
 
@@ -17,65 +17,65 @@ public static class Utility {
 		return new Vector3(Pick(x, v.x), Pick(y, v.y), Pick(z, v.z));
 	}
 
-	public static void SetLocalPosition(Transform t, float x, float y = float.NaN, float z = float.NaN) {
+	public static void SetLocalPosition(this Transform t, float x, float y = float.NaN, float z = float.NaN) {
 		t.localPosition = Pick(t.localPosition, x, y, z);
 	}
 
-	public static void SetLocalPositionX(Transform t, float x) {
+	public static void SetLocalPositionX(this Transform t, float x) {
 		SetLocalPosition(t, x);
 	}
 
-	public static void SetLocalPositionY(Transform t, float y) {
+	public static void SetLocalPositionY(this Transform t, float y) {
 		SetLocalPosition(t, float.NaN, y);
 	}
 
-	public static void SetLocalPositionZ(Transform t, float z) {
+	public static void SetLocalPositionZ(this Transform t, float z) {
 		SetLocalPosition(t, float.NaN, float.NaN, z);
 	}
 
-	public static void SetPosition(Transform t, float x, float y = float.NaN, float z = float.NaN) {
+	public static void SetPosition(this Transform t, float x, float y = float.NaN, float z = float.NaN) {
 		t.position = Pick(t.position, x, y, z);
 	}
 
 	/// <summary>
 	/// Two arguments scale x and y; one scales every axis alike.
 	/// </summary>
-	public static void SetLocalScale(Transform t, float s) {
+	public static void SetLocalScale(this Transform t, float s) {
 		t.localScale = Pick(t.localScale, s, s, s);
 	}
 
-	public static void SetLocalScale(Transform t, float x, float y, float z = float.NaN) {
+	public static void SetLocalScale(this Transform t, float x, float y, float z = float.NaN) {
 		t.localScale = Pick(t.localScale, x, y, z);
 	}
 
-	public static void SetLocalScaleX(Transform t, float x) {
+	public static void SetLocalScaleX(this Transform t, float x) {
 		SetLocalScale(t, x, float.NaN);
 	}
 
-	public static void SetLocalScaleY(Transform t, float y) {
+	public static void SetLocalScaleY(this Transform t, float y) {
 		SetLocalScale(t, float.NaN, y);
 	}
 
-	public static void SetAngleY(Transform t, float y) {
+	public static void SetAngleY(this Transform t, float y) {
 		var e = t.eulerAngles;
 		t.eulerAngles = new Vector3(e.x, y, e.z);
 	}
 
-	public static void SetLocalAngleZ(Transform t, float z) {
+	public static void SetLocalAngleZ(this Transform t, float z) {
 		var e = t.localEulerAngles;
 		t.localEulerAngles = new Vector3(e.x, e.y, z);
 	}
 
-	public static void SetAnchoredPosition(RectTransform t, float x, float y = float.NaN) {
+	public static void SetAnchoredPosition(this RectTransform t, float x, float y = float.NaN) {
 		var p = t.anchoredPosition;
 		t.anchoredPosition = new Vector2(Pick(x, p.x), Pick(y, p.y));
 	}
 
-	public static void SetAnchoredPosition(Transform t, float x, float y = float.NaN) {
+	public static void SetAnchoredPosition(this Transform t, float x, float y = float.NaN) {
 		SetAnchoredPosition(t as RectTransform, x, y);
 	}
 
-	public static void SetSizeDeleta(RectTransform t, float x, float y = float.NaN) {
+	public static void SetSizeDeleta(this RectTransform t, float x, float y = float.NaN) {
 		var s = t.sizeDelta;
 		t.sizeDelta = new Vector2(Pick(x, s.x), Pick(y, s.y));
 	}
@@ -83,24 +83,24 @@ public static class Utility {
 	/// <summary>
 	/// offsetMin (left, bottom) and offsetMax (right, top).
 	/// </summary>
-	public static void SetAnchoredOffset(RectTransform t, float left, float bottom, float right, float top) {
+	public static void SetAnchoredOffset(this RectTransform t, float left, float bottom, float right, float top) {
 		var min = t.offsetMin;
 		var max = t.offsetMax;
 		t.offsetMin = new Vector2(Pick(left, min.x), Pick(bottom, min.y));
 		t.offsetMax = new Vector2(Pick(right, max.x), Pick(top, max.y));
 	}
 
-	public static Vector2 GetLocalCenter(RectTransform t) {
+	public static Vector2 GetLocalCenter(this RectTransform t) {
 		return t.rect.center;
 	}
 
-	public static void SetImageAlpha(Image image, float a) {
+	public static void SetImageAlpha(this Image image, float a) {
 		var c = image.color;
 		c.a = a;
 		image.color = c;
 	}
 
-	public static void SetSpriteAlpha(SpriteRenderer sr, float a) {
+	public static void SetSpriteAlpha(this SpriteRenderer sr, float a) {
 		var c = sr.color;
 		c.a = a;
 		sr.color = c;
@@ -127,10 +127,10 @@ public static class Utility {
 		return j < 0 ? s : s.Substring(i, j + end.Length - i);
 	}
 
-	public static void Shuffle(int[] array) {
+	public static void Shuffle<T>(this T[] array) {
 		for (int i = array.Length - 1; i > 0; i--) {
 			int j = UnityEngine.Random.Range(0, i + 1);
-			int tmp = array[i];
+			T tmp = array[i];
 			array[i] = array[j];
 			array[j] = tmp;
 		}

@@ -37,7 +37,7 @@ public class VersionUpDialog : MessageBox
     protected override void PlayOpenSound()
     {
         // This always plays the default window sound, ignoring any openSound set in the inspector.
-        Game.Sound.SoundPlayer.PlaySe(Game.Sound.SeIndex.SE_OPEN_WINDOW_001, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_POPUP01, false);
     }
 
     /// <summary>

@@ -47,7 +47,7 @@ public class NicoNicoImplementationAndroid : NicoNico.Implementation
 			Debug.Log ("start niconicosdk initialization");
 			try {
 				AndroidJavaObject configurationModeObject = null;
-				if (configurationMode == NicoNico.ConfigurationMode.Test) {
+				if (configurationMode == NicoNico.ConfigurationMode.Debug) {
 					// Test mode maps to the SDK's Debug configuration; any other mode leaves the
 					// object null.
 					configurationModeObject = new AndroidJavaClass("jp.nicovideo.android.sdk.NicoNico$ConfigurationMode").GetStatic<AndroidJavaObject>("Debug");

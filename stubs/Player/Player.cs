@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-public static class Player {
+public static class UnityPlayer {
   static readonly Assembly game = typeof(BootScene).Assembly;
 
   public static int Main(string[] args) {
@@ -67,6 +67,9 @@ public static class Player {
     Add(new GameObject("EventSystem"), typeof(SingleEventSystem)).transform.SetParent(root.transform);
     Add(new GameObject("SystemView"), typeof(Game.Core.Ui.SystemView), typeof(Game.Core.Ui.ScreenView)).transform.SetParent(root.transform);
     Add(new GameObject("LoadingScreen"), typeof(Common.Ui.LoadingScreen)).transform.SetParent(root.transform);
+    Add(new GameObject("IAPManager"), typeof(IAPManager)).transform.SetParent(root.transform);
+    Add(new GameObject("PermissionManager"), typeof(PermissionManager)).transform.SetParent(root.transform);
+    Add(new GameObject("NotificationManager"), typeof(NotificationManager)).transform.SetParent(root.transform);
     root.SetActive(true);
   }
 

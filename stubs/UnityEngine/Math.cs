@@ -224,6 +224,7 @@ namespace UnityEngine {
     public float x, y, width, height;
     public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
     public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
+    public Rect(Rect source) : this(source.x, source.y, source.width, source.height) { }
     public float xMin { get { return x; } set { width += x - value; x = value; } }
     public float yMin { get { return y; } set { height += y - value; y = value; } }
     public float xMax { get { return x + width; } set { width = value - x; } }

@@ -188,7 +188,7 @@ namespace UnityEngine {
     }
   }
 
-  [AttributeUsage(AttributeTargets.Field)]
+  // no AttributeUsage, as in Unity: allowed (and ignored) on any declaration
   public sealed class SerializeField : Attribute { }
   [AttributeUsage(AttributeTargets.Field)]
   public sealed class HideInInspector : Attribute { }

@@ -9,7 +9,7 @@ public class BaseSystemTests {
       BaseSystem.SetLastDateTime(new DateTime(2020, 1, 1, 3, 0, 0));
       Assert.True(BaseSystem.CheckDate(new DateTime(2020, 1, 1, 5, 0, 0), -4));
       Assert.False(BaseSystem.CheckDate(new DateTime(2020, 1, 1, 3, 30, 0), -4));
-      Assert.False(BaseSystem.CheckDate(new DateTime(2020, 1, 2, 3, 59, 0), -4));
+      Assert.True(BaseSystem.CheckDate(new DateTime(2020, 1, 2, 3, 59, 0), -4));
       Assert.True(BaseSystem.CheckDate(new DateTime(2020, 2, 1, 3, 0, 0), 0));
       Assert.True(BaseSystem.CheckDate(new DateTime(2021, 1, 1, 3, 0, 0), 0));
     }

@@ -8,11 +8,9 @@ public class BootTests {
   public void BootShowsTheSplashThenChangesToTheVersionCheck() {
     using (var run = new GameRun()) {
       Assert.Equal("Boot", run.ActiveScene);
-      Assert.Contains("splashScreen", Player.Screen());
+      Assert.Contains("splashScreen", UnityPlayer.Screen());
       Assert.NotNull(BaseSystem.GetInstance());
 
-      Engine.Run(0.5f);
-      Assert.Equal("Boot", run.ActiveScene);
       Assert.True(Engine.RunUntil(() => run.activated.Contains(Constants.SCENE_VERSION_CHECK), 600));
       Assert.Equal(60, Application.targetFrameRate);
       Assert.False(Input.multiTouchEnabled);

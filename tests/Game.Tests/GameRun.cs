@@ -19,7 +19,7 @@ public sealed class GameRun : IDisposable {
   public GameRun() {
     Reset();
     SceneManager.activeSceneChanged += OnActive;
-    server = Player.Start(dataDir);
+    server = UnityPlayer.Start(dataDir);
     Debug.unityLogger.logEnabled = true;
   }
 

@@ -21,8 +21,9 @@ public class SceneStackTests {
 
       Change(run, () => SceneController.GetActiveBaseScene().OpenScene("StackB"), "StackB");
       Assert.Equal(new[] { "StackA", "StackB" }, SceneController.sceneStack);
-      // The scene below stays loaded but inactive.
-      Assert.False(SceneController.IsLoadedAndActiveScene("StackA"));
+      // The scene below stays loaded, no longer in front.
+      Assert.True(SceneController.IsLoadedAndActiveScene("StackA"));
+      Assert.False(SceneController.GetBaseScene("StackA").IsFront());
 
       // Reopening the front does nothing.
       SceneController.GetActiveBaseScene().OpenScene("StackB");
@@ -31,15 +32,13 @@ public class SceneStackTests {
       Change(run, () => SceneController.GetActiveBaseScene().OpenScene("StackC"), "StackC");
       Assert.Equal(new[] { "StackA", "StackC" }, SceneController.sceneStack);
 
-      var front = SceneController.GetActiveBaseScene();
-      front.StartCoroutine(front.CloseScene());
+      SceneController.CloseScene(SceneController.GetActiveBaseScene());
       Assert.True(run.RunUntilScene("StackA"));
       Engine.Run(0.1f);
       Assert.Equal(new[] { "StackA" }, SceneController.sceneStack);
       Assert.True(SceneController.GetBaseScene("StackA").IsFront());
 
-      var bottom = SceneController.GetActiveBaseScene();
-      bottom.StartCoroutine(bottom.CloseScene());
+      SceneController.CloseScene(SceneController.GetActiveBaseScene());
       Engine.Run(0.1f);
       Assert.Equal(new[] { "StackA" }, SceneController.sceneStack);
     }
@@ -53,7 +52,9 @@ public class SceneStackTests {
       Change(run, () => SceneController.ChangeScene("StackC"), "StackC");
       Assert.Equal(new[] { "StackC" }, SceneController.sceneStack);
       Assert.Equal("StackA", SceneController.GetActiveBaseScene().prevSceneName);
-      Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName("StackB").isLoaded);
+      // Without isUnload the old scenes stay loaded with their objects disabled.
+      Assert.True(UnityEngine.SceneManagement.SceneManager.GetSceneByName("StackB").isLoaded);
+      Assert.False(SceneController.IsLoadedAndActiveScene("StackB"));
     }
   }
 

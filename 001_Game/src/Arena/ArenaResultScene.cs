@@ -1011,7 +1011,7 @@ public class ArenaResultScene : BaseGameScene {
 		for (int index = arenaResultData.notFollowMembers.Count - 1; index >= 0; index--)
 		{
 			// メンバーの情報を取得
-			ARENA_MEMBER_BATTLE_INFO member = arenaResultData.notFollowMembers[index];
+			ArenaFinishResponse.NotFollorMemberData member = arenaResultData.notFollowMembers[index];
 
 			// ユーザーRID取得
 			string userRID = member.profile.rid;

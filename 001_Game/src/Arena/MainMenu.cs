@@ -55,7 +55,7 @@ namespace Arena
 		
 		public IEnumerator Setup()
 		{
-			ArenaData arenaData = Arena.ArenaData.GetInstance();
+			ArenaData arenaData = ArenaData.GetInstance();
 			
 			this.viewState = ViewState.MAIN;
 			
@@ -103,7 +103,7 @@ namespace Arena
 		
 		public void SetupRewardCount()
 		{
-			PlayerData playerData = Game.Core.Net.UserData.GetPlayerData();
+			PlayerData playerData = UserData.GetPlayerData();
 			int max = SettingMaster.Get<int>("arena_stamina_max");
 			
 			// Negative trophy counts are stored back as 0 before display.

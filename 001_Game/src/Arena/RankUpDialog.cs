@@ -4,7 +4,7 @@ namespace Arena
     using Base.Util;
     using Game.Core.Data;
     using Game.Core.Net;
-    using Game.Core.Net.ArenaResponse;
+    using static Game.Core.Net.ArenaResponse;
     using UnityEngine;
     using UnityEngine.UI;
 

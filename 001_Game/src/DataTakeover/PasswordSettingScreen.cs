@@ -84,7 +84,7 @@ namespace DataTakeover
             }
             else
             {
-                SoundPlayer.PlaySe(SeType.Error);
+                SoundPlayer.PlaySe(SoundConstants.SE_HOME_ALERT01);
                 matchErrorDialog.SetActive(true);
             }
         }
@@ -141,13 +141,13 @@ namespace DataTakeover
                 }
                 else
                 {
-                    SoundPlayer.PlaySe(SeType.Error);
+                    SoundPlayer.PlaySe(SoundConstants.SE_HOME_ALERT01);
                     serverErrorDialog.SetActive(true);
                 }
             }
             else if (BaseSystem.GetException() == null)
             {
-                SoundPlayer.PlaySe(SeType.Error);
+                SoundPlayer.PlaySe(SoundConstants.SE_HOME_ALERT01);
                 serverErrorDialog.SetActive(true);
             }
 

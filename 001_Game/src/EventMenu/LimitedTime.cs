@@ -358,7 +358,7 @@ namespace EventMenu
 			{
 				// Input stays blocked from here until the banners are built. If CreateNode returns
 				// null, the unblock at the end of the items branch is never reached.
-				Tutorial.TutorialScreen.Instance.SetBlock(value: true);
+				Tutorial.TutorialScreen.Instance.SetBlock(isActive: true);
 				EventDetailData[] eventDetailData = null;
 				if (eventCategory == LimitedTimeInfo.Category.Day)
 				{
@@ -494,9 +494,9 @@ namespace EventMenu
 							limitedTimeInfos[n].CanPlayEndTime = DateTime.ParseExact(eventDetailData[num].can_play_end_on, "yyyyMMddHHmmss", null);
 						}
 						limitedTimeInfos[n].IsEventDuration = true;
-						int campaignIndex = CampaignUtitlty.GetCampaignIndex(response.campaigns, limitedTimeInfos[n].AreaId);
-						limitedTimeInfos[n].CampaignStartPeriod = CampaignUtitlty.GetCampaignPeriod(response.campaigns, campaignIndex);
-						limitedTimeInfos[n].CampaignEndPeriod = CampaignUtitlty.GetCampaignPeriod(response.campaigns, campaignIndex, isStart: false);
+						int campaignIndex = CampaignUtitlty.GetCampaignIndex(response.campaigns, limitedTimeInfos[n].AreaId, true);
+						limitedTimeInfos[n].CampaignStartPeriod = CampaignUtitlty.GetCampaignPeriod(response.campaigns, campaignIndex, true);
+						limitedTimeInfos[n].CampaignEndPeriod = CampaignUtitlty.GetCampaignPeriod(response.campaigns, campaignIndex, false);
 						limitedTimeInfos[n].CampaignImagePath = CampaignUtitlty.GetCampaignImagePath(response.campaigns, campaignIndex);
 						// The campaign helpers report a missing period as DateTime.MinValue.
 						// Either bound being set marks the area as a campaign.
@@ -522,7 +522,7 @@ namespace EventMenu
 					}
 					loader.Dispose();
 					CreateItem();
-					Tutorial.TutorialScreen.Instance.SetBlock(value: false);
+					Tutorial.TutorialScreen.Instance.SetBlock(isActive: false);
 				}
 				// Shows the area-clear reward dialog. The area name comes from whichever list
 				// holds the id, with dows winning over terms because it is checked last.
@@ -556,7 +556,7 @@ namespace EventMenu
 					{
 						itemName = response.items[response.area_clear_gift.id].name;
 					}
-					congraturations.SetDialog(0, empty, null, m_isCampaign: false, false, id, itemName, num3);
+					congraturations.SetDialog(0, empty, null, isDifficultyRelease: false, false, id, itemName, num3);
 				}
 			}
 			else

@@ -173,9 +173,9 @@ namespace EventMenu
 				select n).ToArray();
 			}
 			int areaId = StringUtil.ToInt(event_area.id);
-			int campaignIndex = CampaignUtitlty.GetCampaignIndex(response.campaigns, areaId);
-			campaignStartPeriod = CampaignUtitlty.GetCampaignPeriod(response.campaigns, campaignIndex);
-			campaignEndPeriod = CampaignUtitlty.GetCampaignPeriod(response.campaigns, campaignIndex, isStart: false);
+			int campaignIndex = CampaignUtitlty.GetCampaignIndex(response.campaigns, areaId, true);
+			campaignStartPeriod = CampaignUtitlty.GetCampaignPeriod(response.campaigns, campaignIndex, true);
+			campaignEndPeriod = CampaignUtitlty.GetCampaignPeriod(response.campaigns, campaignIndex, false);
 			campaignImagePath = CampaignUtitlty.GetCampaignImagePath(response.campaigns, campaignIndex);
 			isCampaign = (campaignStartPeriod != DateTime.MinValue || campaignEndPeriod != DateTime.MinValue);
 			for (int i = 0; i < stages.Length; i++)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FRIEND_LIST_PARAM = Game.Core.Net.UserBaseFriendConnection.FRIEND_LIST_PARAM;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -591,7 +591,7 @@ public class FriendList : MonoBehaviour
         // アニメーション/SEセット
         Animator animator = followBtn.GetComponent<Animator>();
         float waitTime = 0.00f;
-        Game.Sound.SoundPlayer.PlaySe(Game.Sound.SoundPlayer.SE.SE_DECISION1, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
         if (animator != null)
         {
             animator.Play("ButtonPressed",0,0f);
@@ -626,7 +626,7 @@ public class FriendList : MonoBehaviour
         // アニメーション/SEセット
         Animator animator = followCancelBtn.GetComponent<Animator>();
         float waitTime = 0.00f;
-        Game.Sound.SoundPlayer.PlaySe(Game.Sound.SoundPlayer.SE.SE_DECISION1, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
         if (animator != null)
         {
             animator.Play("ButtonPressed",0,0f);
@@ -666,7 +666,7 @@ public class FriendList : MonoBehaviour
         // アニメーション/SEセット
         Animator animator = followerCancelBtn.GetComponent<Animator>();
         float waitTime = 0.00f;
-        Game.Sound.SoundPlayer.PlaySe(Game.Sound.SoundPlayer.SE.SE_DECISION1, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
         if (animator != null)
         {
             animator.Play("ButtonPressed",0,0f);
@@ -711,7 +711,7 @@ public class FriendList : MonoBehaviour
         // アニメーション/SEセット
         Animator animator = GiftBtn.GetComponent<Animator>();
         float waitTime = 0.00f;
-        Game.Sound.SoundPlayer.PlaySe(Game.Sound.SoundPlayer.SE.SE_DECISION1, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
         if (animator != null)
         {
             animator.Play("ButtonPressed", 0, 0f);
@@ -738,7 +738,7 @@ public class FriendList : MonoBehaviour
     {
         Debug.Log("onClickProfile");
 
-        Game.Sound.SoundPlayer.PlaySe(Game.Sound.SoundPlayer.SE.SE_DECISION1, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 
         StartCoroutine( manager.requestProfileData( mstUserID ) );
     }

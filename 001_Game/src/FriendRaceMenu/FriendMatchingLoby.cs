@@ -634,7 +634,7 @@ public class FriendMatchingLoby : Photon.MonoBehaviour
 		});
 
 		//レース時パラメータ保持
-		FriendRaceData FriendData = Game.Core.Data.FriendRaceData.GetData();
+		FriendRaceData FriendData = FriendRaceData.GetData();
 		
 		int	playerCount = 0;
 
@@ -811,7 +811,7 @@ public class FriendMatchingLoby : Photon.MonoBehaviour
 			}
 			DailyFriendBattleAdjust();
 
-			StartCoroutine(Analytics.TrackEvent(Analytics.RACE_FRIEND, raceData.stageId.ToString()));
+			StartCoroutine(Analytics.TrackEvent(Analytics.RACE_FRIEND, raceData.stageId.ToString(), 1));
 			destroyChar();
 			parent.changeRace();
 		}else{
@@ -1559,7 +1559,7 @@ public class FriendMatchingLoby : Photon.MonoBehaviour
 	public void OnClickStamp(int spriteId)
 	{
 		int _spriteId = spriteId + 1;
-		StartCoroutine(Analytics.TrackEvent(Analytics.STAMP_FRIEND,  _spriteId.ToString()));
+		StartCoroutine(Analytics.TrackEvent(Analytics.STAMP_FRIEND,  _spriteId.ToString(), 1));
 
 		// Stampを閉じる処理を行う
 		parent.OnClickCloseStamp();

@@ -127,7 +127,7 @@ namespace FriendRaceMenu {
 			}
 			// Counts as matching whenever the lobby is open or the select panel is in any mode
 			// other than SELECT or RULE_SET.
-			if (GetMatchingLobby().getMode() == SelectMode.MODE.SELECT || GetMatchingLobby().getMode() == SelectMode.MODE.RULE_SET)
+			if (GetMatchingLobby().getMode() == SelectMode.MODE.MAIN_MENU || GetMatchingLobby().getMode() == SelectMode.MODE.RULE_SET)
 			{
 				return false;
 			}

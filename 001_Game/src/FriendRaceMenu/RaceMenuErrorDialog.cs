@@ -110,7 +110,7 @@ namespace FriendRaceMenu
 			onClose = (o) =>
 			{
 				// Only the Yes result leads to the farm screen; No and OK just close the dialog.
-				if( o == (int)YesNoDialog.ResultType.YES )
+				if( o == 1 )
 				{
 					this.friendRaceMenu.OnClickMoveFarm();
 				}

@@ -61,7 +61,7 @@ namespace FriendRaceMenu
 		{
 			for( int i = 0; i < ruleText.Length; ++i )
 			{
-				var n = Game.Util.Utility.CreateGameObject<UnityEngine.UI.Text>(prefab.gameObject,contents.transform);
+				var n = Utility.CreateGameObject<UnityEngine.UI.Text>(prefab.gameObject,contents.transform);
 				n.text = ruleText[i];
 			}
 			scrollPanel.Refresh( false );

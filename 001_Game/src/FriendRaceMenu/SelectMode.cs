@@ -256,7 +256,7 @@ namespace FriendRaceMenu
             balloonParentText.text = "ルームを作り\n対戦しよう!";
             balloonChildText.text = "ルームIDを\n入力して対戦\nしよう!!";
             balloonFreeMatchText.text = "とびいりOKの\nルームに参加!";
-            balloonController.Setup();
+            balloonController.Setup(true);
         }
 
         /// <summary>

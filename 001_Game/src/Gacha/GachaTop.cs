@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Base;
 using Game.Core.Net;
+using Base.Util;
 using Game.Sound;
 using EventMenu.UI;
 using Tutorial;

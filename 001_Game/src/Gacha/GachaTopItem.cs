@@ -7,12 +7,10 @@ using UnityEngine.UI;
 using Spine.Unity;
 using System.Security.Cryptography;
 using Base.Ui;
-using Game.Define;
 using Game.Sound;
 using Game.Util;
-using WebviewData = Game.Core.Net.WebviewData;
+using WebviewData = WebViewData;
 using Game.Core.Data;
-using Defines = Game.Define.Defines;
 using GachaMovie;
 
 namespace Gacha
@@ -218,7 +216,7 @@ namespace Gacha
 		/// </summary>
 		public void OnClickBanner()
 		{
-			SoundPlayer.PlaySe((int)SoundDefines.Se.TOUCH);
+			SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 			if (this.isPickUpActive) {
 				this.SetActivePickUp ();
 			}
@@ -227,7 +225,7 @@ namespace Gacha
 
 		public void OnClickPickUp()
 		{
-			SoundPlayer.PlaySe((int)SoundDefines.Se.TOUCH);
+			SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 			if (this.isPickUpActive) {
 				this.SetNextPickUp();
 			}

@@ -2,7 +2,6 @@ using Base.Ui;
 using Farm;
 using UnityEngine;
 using UnityEngine.UI;
-using Defines = Game.Define.Defines;
 using Gacha;
 
 namespace Gacha

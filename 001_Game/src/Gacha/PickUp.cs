@@ -8,7 +8,6 @@ using UnityEngine.Events;
 using Spine.Unity;
 using System.Security.Cryptography;
 using Base.Ui;
-using Game.Define;
 
 namespace Gacha
 {

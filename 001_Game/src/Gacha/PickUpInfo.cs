@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using Spine.Unity;
 using System.Security.Cryptography;
 using Base.Ui;
-using Game.Define;
 
 namespace Gacha
 {

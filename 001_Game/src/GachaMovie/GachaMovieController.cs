@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using Spine.Unity;
 using System.Security.Cryptography;
 using Base.Ui;
-using Game.Define;
 
 namespace GachaMovie
 {
@@ -253,7 +252,7 @@ namespace GachaMovie
 
 		public void OnCannon()
 		{
-			Game.Sound.SoundPlayer.PlaySe((int)SoundDefines.Se.TOUCH);
+			Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 		}
 
 		void Update ()
@@ -283,7 +282,7 @@ namespace GachaMovie
 
 		void Go ()
 		{
-			Game.Sound.SoundPlayer.PlaySe((int)SoundDefines.Se.EFFECT_HAMMER);
+			Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_GACHA_BASE);
 			animator.SetTrigger ("go");
 		}
 
@@ -381,7 +380,7 @@ namespace GachaMovie
 				return true;
 			}
 			if (skipButton.activeInHierarchy) {
-				skipButton.GetComponent<Button> ().Click ();
+				skipButton.GetComponent<Button> ().onClick.Invoke ();
 				return true;
 			}
 			return false;

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using Game.Util;
 using Game.Sound;
 using Game.Core.Net;
+using Base.Util;
 
 namespace GachaResultPickup
 {
@@ -148,7 +149,7 @@ namespace GachaResultPickup
 
                 int realityNumber = StringUtil.ToInt(response.reality);
                 reality.SetRarity(realityNumber);
-                gachaBackground.SetUp(realityNumber, background);
+                gachaBackground.SetUp(realityNumber, background, null);
 
                 CharacterMaster character = new CharacterMaster(response);
                 CharacterData data = new CharacterData(response);

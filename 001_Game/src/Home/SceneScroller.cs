@@ -343,7 +343,7 @@ public class SceneScroller : MonoBehaviour
         dragSpeed = 0;
         isSnapping = false;
 
-        SoundPlayer.PlaySe(SoundMaster.SE_SHIFT, false);
+        SoundPlayer.PlaySe(SoundConstants.SE_MOVE01, false);
     }
 
     /// <summary>

@@ -40,18 +40,18 @@ namespace Homework
 			onClose = (o) =>
             {
                 CommonMenuScene.GetInstance().HomeButton.interactable = true;
-                Game.Sound.SoundPlayer.PlaySe(Game.Sound.SoundMaster.SE_DIALOG_CLOSE, false);
+                Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON_CANCEL, false);
                 // The caller's action runs before the reward effects. endAct must not be null,
                 // because it is called without a check.
                 endAction();
                 if (includeCoin)
                 {
-                    Game.Sound.SoundPlayer.PlaySe(Game.Sound.SoundMaster.ME_GAIN_COIN, false);
+                    Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_SHOP_COIN, false);
                     CommonMenuScene.PlayCoinAcquisitionAnimation();
                 }
                 if (includeDiamode)
                 {
-                    Game.Sound.SoundPlayer.PlaySe(Game.Sound.SoundMaster.ME_GET_DIAMOND, false);
+                    Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_SHOP_STONE, false);
                     CommonMenuScene.PlayDiamondAcquisitionAnimation();
                 }
             };

@@ -130,7 +130,7 @@ namespace Homework
 
 			if (!homeworkScene.IsInFirst)
 			{
-				Game.Sound.SoundPlayer.PlaySe(Game.Sound.SoundMaster.SE_DIALOG_POP, false);
+				Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_POPUP01, false);
 			}
         }
 

@@ -166,7 +166,7 @@ namespace Homework
         {
 			if (!homeworkScene.IsInFirst)
 			{
-				Game.Sound.SoundPlayer.PlaySe(Game.Sound.SoundMaster.SE_DIALOG_POP, false);
+				Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_POPUP01, false);
 			}
 		}
 
@@ -432,7 +432,7 @@ namespace Homework
                 // dialog instead of an error.
                 if (response.message == "not found macth kind mission")
                 {
-                    individualReceiptDialog.Open(homeworkInfo.ItemIcon, GetItemName(homeworkInfo), homeworkInfo.IssueContents, "<color=red>※所持上限を超えたため、プレゼントがもらえませんでした。</color>", homeworkInfo.Kind);
+                    individualReceiptDialog.Open(homeworkInfo.ItemIcon, GetItemName(homeworkInfo), homeworkInfo.IssueContents, "<color=red>※所持上限を超えたため、プレゼントがもらえませんでした。</color>", homeworkInfo.Kind, null);
                 }
                 else if (BaseSystem.GetException() == null)
                 {

@@ -58,7 +58,7 @@ namespace Profile
             mbEffectEnd = false;
 
             //ペナントが表示されたときにＳＥ
-            Game.Sound.SoundPlayer.PlaySe((int)SpriteResource.SEList.SECommonPennantGet, false);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.JINGLE_COLLECTION_01, false);
         }
         //再生終了直前か
         public bool getEnd()

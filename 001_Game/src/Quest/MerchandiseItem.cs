@@ -103,11 +103,11 @@ namespace Quest
                 // selected, SE_023 when it is cleared.
                 if (inSet.activeSelf)
                 {
-                    Game.Sound.SoundPlayer.PlaySe(Game.SeType.SE_022);
+                    Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_SHOP_COIN);
                 }
                 else
                 {
-                    Game.Sound.SoundPlayer.PlaySe(Game.SeType.SE_023);
+                    Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_SHOP_STONE);
                 }
 
                 onClickButton();

@@ -364,7 +364,7 @@ namespace Quest
         public void OnClickDifficulty()
         {
 			invalid.SetActive(true);
-			SoundPlayer.PlaySe((int)BGMData.Menu.Common.Touch);
+			SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 			StartCoroutine(waitDifficulty());
             
         }
@@ -813,7 +813,7 @@ namespace Quest
 				newAreaOpen.SetActive(true);
 
                 newAreaOpenAnimation.AnimationState.ClearTracks();
-                SoundPlayer.PlaySe((int)BGMData.Menu.Res.Pocket);
+                SoundPlayer.PlaySe(SoundConstants.JINGLE_AREA_01);
                 newAreaOpenAnimation.AnimationState.SetAnimation(0, "animation", false);
 
                 // Waits for the whole Spine animation named "animation" before hiding it.
@@ -992,7 +992,7 @@ namespace Quest
 
             // Nodes are created for areas 0 through the highest playable one, so clearAreaIds + 1
             // is the count.
-            RectTransform[] items = areaScrollController.CreateNode(clearAreaIds[(int)difficulty] + 1, i);
+            RectTransform[] items = areaScrollController.CreateNode(clearAreaIds[(int)difficulty] + 1, i, null);
 
             for (int j = 0; j < items.Length; j++)
             {
@@ -1086,7 +1086,7 @@ namespace Quest
 			}
 			QuestAreaResponse response = con.GetResponse();
 
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == Common.Define.HTTP_STATUS_OK)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == Game.Constants.HTTP_OK)
 			{
 				SetQuestAreaInfo(response, true);
 				SaveData saveData = SaveData.GetInstance();
@@ -1151,7 +1151,7 @@ namespace Quest
 			}
 			QuestAreaResponse response = con.GetResponse();
 
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == Common.Define.HTTP_STATUS_OK)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == Game.Constants.HTTP_OK)
 			{
 				SetQuestAreaInfo(response, false);
 				// The last selectable stage in array order becomes the current stage; if none is
@@ -1265,11 +1265,11 @@ namespace Quest
 				stages[stageNum].SetMissionMedal(isMission1, isMission2, isMission3);
 
                 QuestStagesResponseData stage = response.stages[i];
-                if (stage.can_play != Common.Define.INVALID)
+                if (stage.can_play != CommonDefine.INVALID)
                 {
                     // questNowStage is compared with the 0-based stageNum here, while elsewhere it
                     // is used as a 1-based stage number.
-                    if (isInit && playerData.questNowStage == stageNum && stage.flg_new == CommonDefine.FLAG_ON && stage.can_play == Common.Define.VALID)
+                    if (isInit && playerData.questNowStage == stageNum && stage.flg_new == CommonDefine.FLAG_ON && stage.can_play == CommonDefine.VALID)
                     {
                         // When jumping straight to the next race the stage is shown normally so no
                         // clear celebration plays over the confirmation dialog.
@@ -1317,7 +1317,7 @@ namespace Quest
 			
 			if (isDisplayClearingDay){
 				if (response.area_clear_gift != null){
-					if (response.area_clear_gift.flg_popup == Common.Define.FLAG_ON)
+					if (response.area_clear_gift.flg_popup == CommonDefine.FLAG_ON)
 					{
                         isClearProduction = true;
 
@@ -1380,7 +1380,7 @@ namespace Quest
 			}
 			QuestStageResponse response = con.GetResponse();
             
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == Common.Define.HTTP_STATUS_OK)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == Game.Constants.HTTP_OK)
 			{
 				QuestAreaResponseData area = response.area;
 				QuestStagesResponseData stage = response.stage;
@@ -1617,7 +1617,7 @@ namespace Quest
 			{
 				for (int i = 0; i < campaigns.Count; i++)
 				{
-					if (campaigns[i].kind == CampaignDefine.AREA_REWARD.ToString())
+					if (campaigns[i].kind == ((int)CampaignResponse.CampaignKind.STAMINA_NOT_DECREASE).ToString())
 					{
 						for (int j = 0; j < campaigns[i].target_ids.Length; j++)
 						{

@@ -269,7 +269,7 @@ namespace Quest
 			{
 				float time = 0f;
 
-				SoundPlayer.PlaySe(SE.TRANSITION);
+				SoundPlayer.PlaySe(SoundConstants.SE_MOVE01);
 				for (int i = 0; i < 3; ++i)
 				{
 					MovingCharacter ch = movingCharacters[i];
@@ -296,7 +296,7 @@ namespace Quest
 		{
 			float time = 0f;
 
-			SoundPlayer.PlaySe(SE.TRANSITION);
+			SoundPlayer.PlaySe(SoundConstants.SE_MOVE01);
 			for (int i = 0; i < 3; ++i)
 			{
 				MovingCharacter ch = movingCharacters[i];
@@ -330,7 +330,7 @@ namespace Quest
 			Vector2 pos2 = movingCharacters[index + 1].GetPos();
 			pos2.x = TEAM_POSITIONS[index].x;
 
-			SoundPlayer.PlaySe(SE.TRANSITION);
+			SoundPlayer.PlaySe(SoundConstants.SE_MOVE01);
 
 			movingCharacters[index].MoveTo(pos1, HomeScene.Mode.FARM, false);
 			movingCharacters[index + 1].MoveTo(pos2, HomeScene.Mode.FARM, false);

@@ -10,6 +10,7 @@ using Farm;
 
 using Game.Core;
 using Game.Core.Data;
+using Game.Util;
 using Game.Core.Net;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using FarmScene;
 using UnityEngine;
 namespace Quest
 {
@@ -30,7 +29,7 @@ namespace Quest
 			this.StopShake();
 		}
 
-		public void Shake(SelectCharacterInfo info)
+		public void Shake(FarmScene.SelectCharacterInfo info)
 		{
 			CharacterData characterData = info.GetCharacterData();
 			this.teamingPanel.Shake(characterData);

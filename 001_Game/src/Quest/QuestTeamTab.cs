@@ -97,7 +97,7 @@ namespace Quest
 		protected IEnumerator ChangeCurrentUnit(int no)
 		{
 			UnitChangeCurrentConnection con = new UnitChangeCurrentConnection(no);
-			con.Connect(isFocus: true);
+			con.Connect(isLoading: true);
 			while (!con.isDone)
 			{
 				yield return null;

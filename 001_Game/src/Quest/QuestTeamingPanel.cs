@@ -1,5 +1,4 @@
 using Farm;
-using FarmScene;
 using Game.Core.Net;
 using System;
 using System.Collections;
@@ -211,7 +210,7 @@ namespace Quest
 			string leaderCharacterId = this.teamData.characterList[index].id.ToString();
 			// Only the leader field is sent; the null fields leave members and item unchanged.
 			UnitChangeConnection con = new UnitChangeConnection(this.teamData.id, null, null, null, leaderCharacterId, null);
-			con.Connect(isFocus: true);
+			con.Connect(isLoading: true);
 			while (!con.isDone)
 			{
 				yield return null;
@@ -250,7 +249,7 @@ namespace Quest
 			string characterId2 = this.teamData.characterList[(index == 0) ? 0 : 2].id.ToString();
 			string characterId3 = (index == 1) ? this.teamData.characterList[1].id.ToString() : null;
 			UnitChangeConnection con = new UnitChangeConnection(this.teamData.id, characterId1, characterId2, characterId3, null, null);
-			con.Connect(isFocus: true);
+			con.Connect(isLoading: true);
 			while (!con.isDone)
 			{
 				yield return null;

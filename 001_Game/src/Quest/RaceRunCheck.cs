@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using Game.Core.Net;
 
 namespace Quest
 {
@@ -51,7 +52,7 @@ namespace Quest
             
             if (PlayerData.CheckSelectTeamLvMax())
             {
-                Game.Sound.SoundPlayer.PlaySe( Game.SEIndex.QUEST_FAILURE );
+                Game.Sound.SoundPlayer.PlaySe( SoundConstants.SE_HOME_ALERT01 );
                 expLevelMax.SetActive(true);
             }
             else
@@ -79,7 +80,7 @@ namespace Quest
                 activityRecovery.GetComponent<YesNoDialog>().Open(delegate(int o)
                 {
                         CommonMenuScene.SetFocusActivityButton(false);
-                    if (o == (int)MessageDialog.Button.YES)
+                    if (o == 1)
                     {
                         OnClickActivityRecoveryYes();
                     }

@@ -116,7 +116,7 @@ namespace Quest
         
         public void OnClick()
         {
-            SoundPlayer.PlaySe( Game.SEIndex.WIN );
+            SoundPlayer.PlaySe( SoundConstants.SE_BUTTON );
             stageButtonAnim.Play("ButtonPressed", 0, 0f);
 			newMark.SetActive (false);
             newPointAnime.gameObject.SetActive(false);

@@ -524,7 +524,7 @@ namespace Race
 					{
 						gameController.PlaySe(target.transform, attackMaster.se2);
 					}
-				}, isPierece: true, shootLane: lane, wavefromDirection: wavefromDirection, wavefromPeriod: wavefromPeriod);
+				}, isHitClear: false, lane: lane, wavefromDirection: wavefromDirection, wavefromPeriod: wavefromPeriod);
 			yield return new WaitForSeconds(afterAttackWaitLength);
 		}
 

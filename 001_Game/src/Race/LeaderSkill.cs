@@ -79,7 +79,7 @@ namespace Race
 
             // Bonuses are computed only for the local player's team. For other teams, effectInfo
             // stays in its reset state.
-            if (leaderCharacter.player.type != Player.Type.MINE)
+            if (leaderCharacter.player.type != Player.ControlType.PLAYER)
             {
                 return;
             }
@@ -528,7 +528,7 @@ namespace Race
             int count = 0;
 
             // ポケット上限UP効果以外なら返す
-            if (leaderSkill.kind != (int)LeaderSkillMaster.EffectType.ADD_POCKET)
+            if (leaderSkill.kind != (int)LeaderSkillMaster.EffectType.POCKET_UP)
             {
                 return 0;
             }

@@ -124,7 +124,7 @@ namespace Race
         {
             UserData.GetRaceData().treasureBoxNum++;
             SetNum(UserData.GetRaceData().treasureBoxNum);
-            Game.Sound.SoundPlayer.PlaySe(Define.SoundIndex.SE_GET_TREASURE);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_RACE_TREASURE_COUNT);
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace Replay
         /// </summary>
         public void OnClickClose()
         {
-            SoundPlayer.PlaySe(SE.CRI_ID_CUESHEET_2_0201, false);
+            SoundPlayer.PlaySe(SoundConstants.SE_BUTTON_CANCEL, false);
             this.gameObject.SetActive(false);
         }
     }

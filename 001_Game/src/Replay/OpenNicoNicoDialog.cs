@@ -23,7 +23,7 @@ namespace Replay
             // screen.
             onClose = (o) =>
             {
-                SoundPlayer.PlaySe(SE.CRI_ID_CUESHEET_2_0204, false);
+                SoundPlayer.PlaySe(SoundConstants.SE_BUTTON_CANCEL, false);
                 parent.OpenScene(Game.Constants.SCENE_MENU, 2, false);
                 TickerController.SetTickerMessage(TickerMaster.SCREEN_MENU, 0, 0);
             };

@@ -271,7 +271,7 @@ namespace Replay
         // ウィンドウを閉じる
         public void closeWindow()
         {
-            OpenScene(Constants.SCENE_MENU, UIBlockPanel.TYPE.SIMPLE, false);
+            OpenScene(Constants.SCENE_MENU, 2, false);
         }
 	}
 }

@@ -61,7 +61,7 @@ namespace Shop
 		private void SetIcon(ShopListResponse.ShopItemData data)
 		{
 			// Login-bonus and pack items use the VIP icon; exactly one of the two icons is active.
-			bool isResideIcon = data.kind == Game.Core.Net.ShopMaster.TYPE_LOGIN_BONUS.ToString() || data.kind == Game.Core.Net.ShopMaster.TYPE_PACK.ToString();
+			bool isResideIcon = data.kind == ShopMaster.TYPE_LOGIN_BONUS.ToString() || data.kind == ShopMaster.TYPE_PACK.ToString();
 
 			itemIcon.gameObject.SetActive(!isResideIcon);
 			vipItemIcon.gameObject.SetActive(isResideIcon);

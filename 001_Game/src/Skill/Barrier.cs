@@ -4,13 +4,11 @@ using UnityEngine.SceneManagement;
 using Spine;
 using Spine.Unity;
 using DG.Tweening;
-using GameDefine;
 using Game.Sound;
 using Tutorial;
 
 namespace Skill
 {
-    using Const = BattleDefine;
     public class Barrier : MonoBehaviour
     {
         /// <summary>
@@ -141,7 +139,7 @@ namespace Skill
             effect = controller.effectManager.GetEffect(effectId, player.dependedTransform, GetAppearAnimation(), false, true, false, delegate
             {
                 animState = BarrierAnimations.WAIT;
-                effect.SetAnimation(GetWaitAnimation(), true);
+                effect.SetAnimation(GetWaitAnimation(), true, false);
             });
             nowState = Type.NEW_BARRIER;
             this.breakCount = breakCount;
@@ -158,7 +156,7 @@ namespace Skill
             effect = controller.effectManager.GetEffect(effectId, player.dependedTransform, GetAppearAnimation(), false, true, false, delegate
             {
                 // 生み出し完成時に待機アニメを再生する（消滅エフェクトの表示と重なるのを避けるため）
-                effect.SetAnimation(GetWaitAnimation(), true);
+                effect.SetAnimation(GetWaitAnimation(), true, false);
             });
             // barrierType is cast directly to the Type enum and becomes the state. Only
             // non-NEW_BARRIER states expire through UpdateBarrier.
@@ -195,7 +193,7 @@ namespace Skill
                     animState = BarrierAnimations.WAIT;
                     if (nowState == Type.NEW_BARRIER)
                     {
-                        effect.SetAnimation(GetWaitAnimation(), true);
+                        effect.SetAnimation(GetWaitAnimation(), true, false);
                     }
                 }, 1.0f, true);
             }

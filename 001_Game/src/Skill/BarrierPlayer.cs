@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GameDefine;
 
 namespace Skill
 {
-    using Const = BattleDefine;
     /// <summary>
     /// バリア再生
     /// </summary>
@@ -47,7 +45,7 @@ namespace Skill
                     // ヒールバリアならスキルを発動させる
                     if (type == Barrier.Type.SKILL)
                     {
-                        manager.PlayAnimation(fromPlayer.transform, master.effectId[1]);
+                        manager.PlayAnimation(fromPlayer.transform, master.effectId[1], false, true, true);
                         manager.SetSkillEffect(targetPlayers, master.type[1], master.param[1][0], master.param[1][1], master.param[1][2], fromRacer.info.skillLevel, master.paramLevelUp);
                     }
                 }, master.se[1]);

@@ -4,13 +4,11 @@ using UnityEngine.SceneManagement;
 using Spine;
 using Spine.Unity;
 using DG.Tweening;
-using GameDefine;
 using Game.Sound;
 using Tutorial;
 
 namespace Skill
 {
-    using Const = BattleDefine;
 
     public class Beam : MonoBehaviour
     {

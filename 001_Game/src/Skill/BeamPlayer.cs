@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GameDefine;
 
 namespace Skill
 {
-    using Const = BattleDefine;
 
     /// <summary>
     /// ビームスキル再生クラス
@@ -51,7 +49,7 @@ namespace Skill
                 target.PlaySeVisible(master.se[1]);
                 // エフェクト発生
                 manager.SetSkillEffect(new List<Player>() { target }, master.type[1], master.param[1][0], master.param[1][1], master.param[1][2], fromRacer.info.skillLevel, master.paramLevelUp);
-                manager.PlayAnimation(target.transform, master.effectId[2]);
+                manager.PlayAnimation(target.transform, master.effectId[2], false, true, true);
             });
         }
 

@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GameDefine;
 
 namespace Skill
 {
-    using Const = BattleDefine;
 
     /// <summary>
     /// バーサーカー再生クラス

@@ -22,7 +22,7 @@ namespace Skill {
 			yield return base.Play(manager, controller, targetIds, fromId, fromLane, fromPosition, randNum, racerIndex, useTime, isPlayAuraSe);
 
 			// エフェクトを打ち出す Ammo.Type.SKILL
-			Effect effect = controller.effectManager.GetEffect(master.effectId[0], manager.transform);
+			Effect effect = controller.effectManager.GetEffect(master.effectId[0], manager.transform, 0);
 			controller.ammoManager.ShootSkill(effect.gameObject, GetFromPosition(), master.param[1][0], master.param[1][1], false, Ammo.MoveType.RIGHT, Ammo.AmmoType.SKILL, 0f, fromPlayer.dependedTransform, Vector3.zero, false, fromRacer, delegate (Player target, Ammo ammo) {
 
 				// The shot effect is moved to the target after Hit, following the projectile.

@@ -24,7 +24,7 @@ namespace Skill
 			Meteorite meteo = effect.gameObject.AddComponent<Meteorite>();
 			meteo.Init(fromPlayer.transform.localPosition, effect, master.param[1][0], delegate(Effect falledMeteo){
 				effect.PlaySeVisible(master.se[2]);
-				Effect explosion = manager.PlayAnimation(falledMeteo.transform, master.effectId[1], autoDelete:true, underTado:true);
+				Effect explosion = manager.PlayAnimation(falledMeteo.transform, master.effectId[1], false, true, true);
 				// Hit range is the explosion collider's radius, tested on x only, so lane or
 				// height never spares a racer.
 				float hitRadius = explosion.GetComponent<CircleCollider2D>().radius;

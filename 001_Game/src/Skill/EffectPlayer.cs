@@ -54,9 +54,9 @@ namespace Skill
 				// The aura runs appear, then wait, then dead; each stage starts from the previous
 				// one's end callback and the finished stage is deleted a frame later.
 				Effect[] auraEffect = new Effect[3];
-				auraEffect[0] = manager.PlayAnimation(fromPlayer.transform, auraId, false, true, defaultParentPos:true, childName:"appear", endAct:()=> {
-					auraEffect[1] = manager.PlayAnimation(fromPlayer.transform, auraId, false, true, defaultParentPos:true, childName:"wait", endAct:()=> {
-						auraEffect[2] = manager.PlayAnimation(fromPlayer.transform, auraId, false, true, true, defaultParentPos:true, childName:"dead");
+				auraEffect[0] = manager.PlayAnimation(fromPlayer.transform, auraId, false, true, false, clipName:"appear", endAct:()=> {
+					auraEffect[1] = manager.PlayAnimation(fromPlayer.transform, auraId, false, true, false, clipName:"wait", endAct:()=> {
+						auraEffect[2] = manager.PlayAnimation(fromPlayer.transform, auraId, false, true, true, clipName:"dead");
 						manager.StartCoroutine(manager.deleteEffectOneFrame(auraEffect[1].gameObject));
 					});
 					manager.StartCoroutine(manager.deleteEffectOneFrame(auraEffect[0].gameObject));

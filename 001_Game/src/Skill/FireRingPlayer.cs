@@ -42,7 +42,7 @@ namespace Skill
 					manager.StartCoroutine(manager.deleteEffectOneFrame(effects[1].gameObject));
 				});
 				manager.StartCoroutine(manager.deleteEffectOneFrame(effects[0].gameObject));
-			}, posOffset: new Vector3(dist, fromPlayer.transform.localPosition.y));
+			}, forcedPos: new Vector3(dist, fromPlayer.transform.localPosition.y));
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace Skill
 		{
 			yield return base.Play(manager, controller, targetIds, fromId, fromLane, fromPosition, randNum, racerIndex, useTime, isPlayAuraSe);
 
-			manager.PlayAnimation(fromPlayer.transform, master.effectId[0], false, true, true, defaultParentPos:true);
+			manager.PlayAnimation(fromPlayer.transform, master.effectId[0], false, true, true);
 			fromPlayer.PlaySeVisible(master.se[0]);
 			useSkillTime = Time.time;
 			tongueX = 0;
@@ -51,7 +51,7 @@ namespace Skill
 							manager.OnHitSkill(fromPlayer, target, master.type[1]);
 							target.PlaySeVisible(master.se[1]);
 							manager.SetSkillEffect(new List<Player>(){ target }, master.type[1], master.param[1][0], master.param[1][1], master.param[1][2], fromRacer.info.skillLevel, master.paramLevelUp);
-							manager.PlayAnimation(manager.transform, master.effectId[1], false, true, true, defaultParentPos:true, posOffset: new Vector3(tongueX - 3.5f, target.transform.localPosition.y));
+							manager.PlayAnimation(manager.transform, master.effectId[1], false, true, true, forcedPos: new Vector3(tongueX - 3.5f, target.transform.localPosition.y));
 							endAct();
 							useSkillTime = 0;
 							// Only one target is grabbed per use.
@@ -61,7 +61,7 @@ namespace Skill
 				}
 				else
 				{
-					manager.PlayAnimation(manager.transform, master.effectId[2], false, true, true, defaultParentPos:true, posOffset: new Vector3(tongueX - 2f, fromPlayer.transform.localPosition.y));
+					manager.PlayAnimation(manager.transform, master.effectId[2], false, true, true, forcedPos: new Vector3(tongueX - 2f, fromPlayer.transform.localPosition.y));
 					endAct();
 					useSkillTime = 0;
 				}

@@ -16,7 +16,7 @@ namespace Skill
 			yield return base.Play(manager, controller, targetIds, fromId, fromLane, fromPosition, randNum, racerIndex, useTime, isPlayAuraSe);
 
 			fromPlayer.PlaySeVisible(master.se[0]);
-			Effect effect = manager.PlayAnimation(fromPlayer.transform, master.effectId[0], false, true, false, defaultParentPos:true);
+			Effect effect = manager.PlayAnimation(fromPlayer.transform, master.effectId[0], false, true, false);
 			Beam shootingBeam = effect.gameObject.AddComponent<Beam>();
 			// The callback runs for each player the beam reports, applying the hit effect to that
 			// player alone.
@@ -24,7 +24,7 @@ namespace Skill
 				manager.OnHitSkill(fromPlayer, target, master.type[1]);
 				target.PlaySeVisible(master.se[1]);
 				manager.SetSkillEffect(new List<Player>(){target}, master.type[1], master.param[1][0], master.param[1][1], master.param[1][2], fromRacer.info.skillLevel, master.paramLevelUp);
-				manager.PlayAnimation(target.transform, master.effectId[1], false, true, true, defaultParentPos:true);
+				manager.PlayAnimation(target.transform, master.effectId[1], false, true, true);
 			});
 		}
 	}

@@ -26,7 +26,7 @@ namespace Skill
 			devilLimitTime = 0;
 
 			fromPlayer.PlaySeVisible(master.se[1]);
-			Effect effect = controller.effectManager.GetEffect(master.effectId[0], manager.transform, endAct:null, underTado:true);
+			Effect effect = controller.effectManager.GetEffect(master.effectId[0], manager.transform, 0, endAct:null);
 			controller.ammoManager.ShootSkill(effect.gameObject, fromPosition, master.param[1][0], master.param[1][1], false, Ammo.MoveType.RIGHT, Ammo.AmmoType.SKILL, 0f, fromPlayer.dependedTransform, Vector3.zero, true, fromRacer, (Player target, Ammo ammo)=> {
 				bool isBlock = false;
 				// A skill barrier blocks the transformation, but the hit is still reported and the
@@ -55,11 +55,11 @@ namespace Skill
 					// The appear animation hands over to a looping devil effect, and the appear
 					// effect is deleted a frame later.
 					devilAppearEffect = manager.PlayAnimation(target.transform, master.effectId[2], false, false, false, endAct:()=> {
-						devilEffect = manager.PlayAnimation(target.transform, master.effectId[2], true, false, false, defaultParentPos:true);
+						devilEffect = manager.PlayAnimation(target.transform, master.effectId[2], true, false, false);
 						manager.StartCoroutine(manager.deleteEffectOneFrame(devilAppearEffect.gameObject));
-					}, key:1, defaultParentPos:true);
-				}, defaultParentPos:true);
-			}, targetSpeed:master.se[2]);
+					}, clipId:1);
+				});
+			}, seName:master.se[2]);
 		}
 
 		/// <summary>
@@ -78,7 +78,7 @@ namespace Skill
 			if(isStateDevil && Time.time - devilStartTime > devilLimitTime && devilEffect != null)
 			{
 				// effectId[3] is the revert animation, played on the stored target.
-				manager.PlayAnimation(devilTargetPlayer.transform, devilEffectId, false, false, false, defaultParentPos:true);
+				manager.PlayAnimation(devilTargetPlayer.transform, devilEffectId, false, false, false);
 				manager.StartCoroutine(manager.deleteEffectOneFrame(devilEffect.gameObject));
 				devilEffect = null;
 				devilLimitTime = 0;

@@ -37,12 +37,12 @@ namespace Skill
 					fromRacer.SetRunAnimation();
 				});
 				fromPlayer.PlaySeVisible(master.se[1]);
-				manager.PlayAnimation(fromPlayer.transform, master.effectId[1], false, true, true, defaultParentPos:true);
+				manager.PlayAnimation(fromPlayer.transform, master.effectId[1], false, true, true);
 				manager.SetSkillEffect(targetPlayers, master.type[3], master.param[3][0], master.param[3][1], master.param[3][2], fromRacer.info.skillLevel, master.paramLevelUp);
 			}, master.param[0][0] + master.param[1][0]));
 			manager.StartCoroutine(manager.actionDelay(()=> {
 				fromPlayer.PlaySeVisible(master.se[2]);
-				manager.PlayAnimation(fromPlayer.transform, master.effectId[2], false, true, true, defaultParentPos:true);
+				manager.PlayAnimation(fromPlayer.transform, master.effectId[2], false, true, true);
 			}, master.param[0][0] + master.param[1][0] + master.param[2][0]));
 		}
 	}

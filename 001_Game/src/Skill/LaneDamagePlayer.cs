@@ -22,7 +22,7 @@ namespace Skill
 			}
 			foreach (Player target in targetPlayers)
 			{
-				manager.PlayAnimation(target.transform, master.effectId[0], false, false, true, defaultParentPos:true);
+				manager.PlayAnimation(target.transform, master.effectId[0], false, false, true);
 			}
 			manager.SetSkillEffect(targetPlayers, master.type[0], master.param[0][0], master.param[0][1], master.param[0][2], fromRacer.info.skillLevel, master.paramLevelUp);
 		}

@@ -15,7 +15,7 @@ namespace Skill
 			yield return base.Play(manager, controller, targetIds, fromId, fromLane, fromPosition, randNum, racerIndex, useTime, isPlayAuraSe);
 
 			fromPlayer.PlaySeVisible(master.se[0]);
-			manager.PlayAnimation(fromPlayer.transform, master.effectId[0], false, true, true, defaultParentPos:true);
+			manager.PlayAnimation(fromPlayer.transform, master.effectId[0], false, true, true);
 			targetPlayers.ForEach(delegate(Player p) {
 				p.SetLaneShadow(master.effectId[1], master.param[1][0] + (fromRacer.info.skillLevel - 1) * master.paramLevelUp, (int)master.param[1][1], master.param[1][2], master.se[1]);
 			});

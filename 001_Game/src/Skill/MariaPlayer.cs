@@ -19,7 +19,7 @@ namespace Skill {
             starEffect[0] = manager.PlayAnimation(fromPlayer.dependedTransform, master.effectId[0], false, true, false, () => {
                 starEffect[1] = manager.PlayAnimation(fromPlayer.dependedTransform, master.effectId[0], false, true, false, () => {
                     var aimTarget = targetPlayers.Count > 0 ? targetPlayers[0] : null;
-                    var type = aimTarget != null ? Ammo.MoveType.HOMING : Ammo.MoveType.STRAIGHT;
+                    var type = aimTarget != null ? Ammo.MoveType.FOLLOW : Ammo.MoveType.RIGHT;
                     var ammoEffect = controller.effectManager.GetEffect(master.effectId[1], manager.transform, 0, true, true, false);
                     controller.ammoManager.ShootSkill(
                         ammoEffect.gameObject, GetFromPosition(), master.param[2][0], master.param[2][1], false, type, Ammo.AmmoType.SKILL, 0f, fromPlayer.transform, Vector3.zero, true, fromRacer, (target, ammo) => {

@@ -44,7 +44,7 @@ namespace Skill {
                 target.PlaySeVisible(master.se[0]); //se.get_skill
                 // With several targets this field holds only the last target's effect.
                 effectTori3D = manager.PlayAnimation(target.transform, effectId, false, true, false, () => { //get_skill
-                    effectTori3D.SetAnimation(2, true); //に継続
+                    effectTori3D.SetAnimation(2, true, false); //に継続
                 });
             }
         }      
@@ -77,7 +77,7 @@ namespace Skill {
                     // Returns to the looping clip only if the shield is still active after the hit
                     // reaction.
                     if(isTori3D){
-                        effectTori3D.SetAnimation(2, true); //に継続
+                        effectTori3D.SetAnimation(2, true, false); //に継続
                     }
                 });                
             }

@@ -19,7 +19,7 @@ namespace Skill
         {
             yield return base.Play(manager, controller, targetIds, fromId, fromLane, fromPosition, randNum, racerIndex, useTime, isPlayAuraSe);
 
-            Effect effect = controller.effectManager.GetEffect(master.effectId[0], manager.transform);
+            Effect effect = controller.effectManager.GetEffect(master.effectId[0], manager.transform, 0);
             controller.ammoManager.ShootSkill(
                 effect.gameObject,
                 GetFromPosition(),
@@ -62,7 +62,7 @@ namespace Skill
 		private void EnterCoffin(Player target, Ammo ammo, SkillMaster skill, Player fromPlayer, Character fromRacer, int coffinLane)
 		{
             // 予約状態
-			if(target.isEnterAntLion && target.skillManager.isEnterCoffin == false && ammo.gameObject.activeInHierarchy == true)
+			if(target.isEnterAntLion && target.skillManager.isEnterConfine == false && ammo.gameObject.activeInHierarchy == true)
 			{
                 target.isReservedCoffin = true;
                 return;
@@ -89,7 +89,7 @@ namespace Skill
             // 棺桶スキルの場合は対象を隠す
             if (skill.type[2] == 13)
             {
-                target.skillManager.isEnterCoffin = true;
+                target.skillManager.isEnterConfine = true;
 
 				fromPlayer.StatusBalloon.PlayNoteAnimation();
 
@@ -122,7 +122,7 @@ namespace Skill
                         if (shakeSe != null) shakeSe.Stop();
                         target.PlaySeVisible(skill.se[3]);
                         shakeCoffinEffect.gameObject.SetActive(false);
-                        manager.PlayAnimation(target.transform, skill.effectId[3]);
+                        manager.PlayAnimation(target.transform, skill.effectId[3], false, true, true);
 
                         // The scale was set to zero on entry; restoring it to one undoes that
                         // hiding.
@@ -134,7 +134,7 @@ namespace Skill
                         }
                         // The flag is cleared last, after the visuals are restored, so reservation
                         // checks see the coffin as occupied until exit completes.
-                        target.skillManager.isEnterCoffin = false;
+                        target.skillManager.isEnterConfine = false;
                     });
                 }
                 else

@@ -35,7 +35,7 @@ namespace Skill
                         master.param[1][0], master.param[1][1], master.param[1][2], fromRacer.info.skillLevel, master.paramLevelUp);
                     // The Trap component is removed and the tag changed so the same object cannot
                     // fire twice before it is deleted next frame.
-                    Destroy(setEffect.GetComponent<Trap>());
+                    GameObject.Destroy(setEffect.GetComponent<Trap>());
                     trap.tag = "Effect";
                     manager.StartCoroutine(manager.deleteEffectOneFrame(setEffect.gameObject));
                     // Returning true reports that the trap was consumed.
@@ -76,7 +76,7 @@ namespace Skill
                       // Deletion is deferred one frame while the component and tag are cleared at
                       // once, so the trap is inert for the rest of this frame.
                       manager.StartCoroutine(manager.deleteEffectOneFrame(trap.gameObject));
-                      Destroy(trap.GetComponent<Trap>());
+                      GameObject.Destroy(trap.GetComponent<Trap>());
                       trap.tag = "Effect";
                       return true;
                   });

@@ -25,11 +25,11 @@ namespace Skill
 			// and the shot are delayed until it ends.
 			manager.PlayAnimation (this.fromPlayer.dependedTransform, this.master.effectId [0], false, true, true, delegate {
 				this.fromPlayer.PlaySeVisible (this.master.se [1]);
-				var effect = controller.effectManager.GetEffect (this.master.effectId [1], manager.transform);
+				var effect = controller.effectManager.GetEffect (this.master.effectId [1], manager.transform, 0);
 				controller.ammoManager.ShootSkill (effect.gameObject, this.GetFromPosition (), master.param [1] [0], master.param [1] [1], false, Ammo.MoveType.RIGHT, Ammo.AmmoType.SKILL, 0, this.fromPlayer.dependedTransform, Vector3.zero, true, this.fromRacer, delegate(Player target, Ammo ammo) {
 					target.PlaySeVisible (this.master.se [3]);
 					manager.OnHitSkill (fromPlayer, target, master.type [2]);
-					manager.PlayAnimation (target.transform, master.effectId [2]);
+					manager.PlayAnimation (target.transform, master.effectId [2], false, true, true);
 					manager.SetSkillEffect (new List<Player>{ target }, master.type [2], master.param [2] [0], master.param [2] [1], master.param [2] [2], fromRacer.info.skillLevel, master.paramLevelUp);
 				}, null, 0, delegate(Ammo ammo) {
 					// When the shot ends without a hit, the end animation plays on the effect and
@@ -49,14 +49,14 @@ namespace Skill
 			// used, before the shot flies. A racer hit by the shot then also gets the separate
 			// param[3] effect.
 			manager.SetSkillEffect (this.targetPlayers, master.type [2], master.param [2] [0], master.param [2] [1], master.param [2] [2], this.fromRacer.info.skillLevel, master.paramLevelUp);
-			manager.PlayAnimation (this.fromPlayer.dependedTransform, master.effectId [2]);
+			manager.PlayAnimation (this.fromPlayer.dependedTransform, master.effectId [2], false, true, true);
 
 			this.fromPlayer.PlaySeVisible (this.master.se [1]);
-			var effect = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform);
+			var effect = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform, 0);
 			controller.ammoManager.ShootSkill (effect.gameObject, this.GetFromPosition (), master.param [1] [0], master.param [1] [1], false, Ammo.MoveType.RIGHT, Ammo.AmmoType.SKILL, 0, this.fromPlayer.dependedTransform, Vector3.zero, true, this.fromRacer, delegate(Player target, Ammo ammo) {
 				target.PlaySeVisible (this.master.se [3]);
 				manager.OnHitSkill (fromPlayer, target, master.type [3]);
-				manager.PlayAnimation (target.transform, master.effectId [2]);
+				manager.PlayAnimation (target.transform, master.effectId [2], false, true, true);
 				manager.SetSkillEffect (new List<Player>{ target }, master.type [3], master.param [3] [0], master.param [3] [1], master.param [3] [2], fromRacer.info.skillLevel, master.paramLevelUp);
 			}, null, 0, delegate(Ammo ammo) {
 				manager.StartCoroutine (manager.deleteEffectOneFrame (effect.gameObject));
@@ -71,21 +71,21 @@ namespace Skill
 			yield return base.Play (manager, controller, targetIds, fromId, fromLane, fromPosition, randNum, racerIndex, useTime, isPlayAuraSe);
 
 			this.fromPlayer.PlaySeVisible (this.master.se [0]);
-			var ammoRight = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform);
+			var ammoRight = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform, 0);
 			// Each direction needs its own effect instance. Both shots share param[0] for movement
 			// and param[1] for the hit effect.
-			var ammoLeft = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform);
+			var ammoLeft = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform, 0);
 			controller.ammoManager.ShootSkill (ammoRight.gameObject, this.GetFromPosition (), master.param [0] [0], master.param [0] [1], false, Ammo.MoveType.RIGHT, Ammo.AmmoType.SKILL, 0, this.fromPlayer.transform, Vector3.zero, true, this.fromRacer, delegate(Player target, Ammo ammo) {
 				target.PlaySeVisible (this.master.se [2]);
 				manager.OnHitSkill (fromPlayer, target, master.type [1]);
-				manager.PlayAnimation (target.transform, master.effectId [1]);
+				manager.PlayAnimation (target.transform, master.effectId [1], false, true, true);
 				manager.SetSkillEffect (new List<Player>{ target }, master.type [1], master.param [1] [0], master.param [1] [1], master.param [1] [2], fromRacer.info.skillLevel, master.paramLevelUp);
 			}, null, 0, null, 1, master.se [1]);
 
 			controller.ammoManager.ShootSkill (ammoLeft.gameObject, this.GetFromPosition (), master.param [0] [0], master.param [0] [1], false, Ammo.MoveType.LEFT, Ammo.AmmoType.SKILL, 0, this.fromPlayer.transform, Vector3.zero, true, this.fromRacer, delegate(Player target, Ammo ammo) {
 				target.PlaySeVisible (this.master.se [2]);
 				manager.OnHitSkill (fromPlayer, target, master.type [1]);
-				var effects = manager.PlayAnimation (target.transform, master.effectId [1]);
+				var effects = manager.PlayAnimation (target.transform, master.effectId [1], false, true, true);
 				// The left-moving shot's hit animation is mirrored one frame after spawning. The
 				// delay lets the played effect set its own scale first, which would otherwise
 				// overwrite the flip.
@@ -110,7 +110,7 @@ namespace Skill
 
 			this.fromPlayer.PlaySeVisible (this.master.se [1]);
 			for (int i = 0; i < 2; i++) {
-				var ammoRight = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform);
+				var ammoRight = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform, 0);
 				// The shots differ only in param[1] and param[2], so master.param must hold at
 				// least four rows (the fourth being param[3] for the hit effect).
 				controller.ammoManager.ShootSkill (ammoRight.gameObject, this.GetFromPosition (), master.param [1 + i] [0], master.param [1 + i] [1], false, Ammo.MoveType.RIGHT, Ammo.AmmoType.SKILL, 0, this.fromPlayer.dependedTransform, Vector3.zero, false, this.fromRacer, delegate(Player target, Ammo ammo) {
@@ -120,7 +120,7 @@ namespace Skill
 					if (!target.isSpin) {
 						target.PlaySeVisible (this.master.se [3]);
 						manager.OnHitSkill (fromPlayer, target, master.type [3]);
-						manager.PlayAnimation (target.transform, master.effectId [1]);
+						manager.PlayAnimation (target.transform, master.effectId [1], false, true, true);
 						manager.SetSkillEffect (new List<Player>{ target }, master.type [3], master.param [3] [0], master.param [3] [1], master.param [3] [2], fromRacer.info.skillLevel, master.paramLevelUp);
 						// Deactivating the shot on a valid hit stops it from hitting another
 						// racer.
@@ -146,11 +146,11 @@ namespace Skill
 					this.fromPlayer.PlaySeVisible (this.master.se [0]);
 				manager.PlayAnimation (this.fromPlayer.dependedTransform, master.effectId [0], false, true, true, delegate {
 					this.fromPlayer.PlaySeVisible (this.master.se [1]);
-					var effect = controller.effectManager.GetEffect (this.master.effectId [1], manager.transform);
+					var effect = controller.effectManager.GetEffect (this.master.effectId [1], manager.transform, 0);
 					controller.ammoManager.ShootSkill (effect.gameObject, this.GetFromPosition (), master.param [1] [0], master.param [1] [1], false, Ammo.MoveType.FOLLOW, Ammo.AmmoType.SKILL, 0, this.fromPlayer.transform, Vector3.zero, true, this.fromRacer, delegate(Player target, Ammo ammo) {
 						target.PlaySeVisible (this.master.se [3]);
 						manager.OnHitSkill (fromPlayer, target, master.type [2]);
-						manager.PlayAnimation (target.transform, master.effectId [2]);
+						manager.PlayAnimation (target.transform, master.effectId [2], false, true, true);
 						manager.SetSkillEffect (new List<Player>{ target }, master.type [2], master.param [2] [0], master.param [2] [1], master.param [2] [2], fromRacer.info.skillLevel, master.paramLevelUp);
 					}, this.targetPlayers [0], 0, null, 1, master.se [2]);
 				});
@@ -159,11 +159,11 @@ namespace Skill
 					this.fromPlayer.PlaySeVisible (this.master.se [0]);
 				manager.PlayAnimation (this.fromPlayer.dependedTransform, master.effectId [0], false, true, true, delegate {
 					this.fromPlayer.PlaySeVisible (this.master.se [1]);
-					var effect = controller.effectManager.GetEffect (this.master.effectId [1], manager.transform);
+					var effect = controller.effectManager.GetEffect (this.master.effectId [1], manager.transform, 0);
 					controller.ammoManager.ShootSkill (effect.gameObject, this.GetFromPosition (), master.param [1] [0], master.param [1] [1], false, Ammo.MoveType.RIGHT, Ammo.AmmoType.SKILL, 0, this.fromPlayer.transform, Vector3.zero, true, this.fromRacer, delegate(Player target, Ammo ammo) {
 						target.PlaySeVisible (this.master.se [3]);
 						manager.OnHitSkill (fromPlayer, target, master.type [2]);
-						manager.PlayAnimation (target.transform, master.effectId [2]);
+						manager.PlayAnimation (target.transform, master.effectId [2], false, true, true);
 						manager.SetSkillEffect (new List<Player>{ target }, master.type [2], master.param [2] [0], master.param [2] [1], master.param [2] [2], fromRacer.info.skillLevel, master.paramLevelUp);
 					}, null, 0, null, 1, master.se [2]);
 				});
@@ -179,7 +179,7 @@ namespace Skill
 			// right. frontTarget is passed as the follow target and is null in the straight case.
 			var moveType = frontTarget != null ? Ammo.MoveType.FOLLOW : Ammo.MoveType.RIGHT;
 			this.fromPlayer.PlaySeVisible (this.master.se [1]);
-			var ammoEffect = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform);
+			var ammoEffect = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform, 0);
 			controller.ammoManager.ShootSkill (ammoEffect.gameObject, this.GetFromPosition (), master.param [1] [0], master.param [1] [1], false, moveType, Ammo.AmmoType.SKILL, 0, this.fromPlayer.transform, Vector3.zero, true, this.fromRacer, delegate(Player target, Ammo ammo) {
 				target.PlaySeVisible (this.master.se [3]);
 				var character = target.GetActiveRacer ();
@@ -202,11 +202,11 @@ namespace Skill
 			yield return base.Play (manager, controller, targetIds, fromId, fromLane, fromPosition, randNum, racerIndex, useTime, isPlayAuraSe);
 
 			this.fromPlayer.PlaySeVisible (this.master.se [1]);
-			var effect = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform);
+			var effect = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform, 0);
 			controller.ammoManager.ShootSkill (effect.gameObject, this.GetFromPosition (), master.param [1] [0], master.param [1] [1], false, Ammo.MoveType.WAVEFORM, Ammo.AmmoType.SKILL, 0, this.fromPlayer.dependedTransform, Vector3.zero, true, this.fromRacer, delegate(Player target, Ammo ammo) {
 				target.PlaySeVisible (this.master.se [3]);
 				manager.OnHitSkill (fromPlayer, target, master.type [2]);
-				manager.PlayAnimation (target.transform, master.effectId [1]);
+				manager.PlayAnimation (target.transform, master.effectId [1], false, true, true);
 				manager.SetSkillEffect (new List<Player>{ target }, master.type [2], master.param [2] [0], master.param [2] [1], master.param [2] [2], fromRacer.info.skillLevel, master.paramLevelUp);
 			}, null, fromLane, delegate(Ammo ammo) {
 				manager.PlayAnimation (ammo.transform, master.effectId [1], false, true, true, null, 0, false);
@@ -220,11 +220,11 @@ namespace Skill
 
 			this.fromPlayer.PlaySeVisible (this.master.se [1]);
 			this.fromPlayer.PlaySeVisible (this.master.se [1]);
-			var effect = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform);
+			var effect = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform, 0);
 			controller.ammoManager.ShootSkill (effect.gameObject, this.GetFromPosition (), master.param [1] [0], master.param [1] [1], false, Ammo.MoveType.RIGHT, Ammo.AmmoType.SKILL, 0, this.fromPlayer.dependedTransform, Vector3.zero, false, this.fromRacer, delegate(Player target, Ammo ammo) {
 				target.PlaySeVisible (this.master.se [3]);
 				manager.OnHitSkill (fromPlayer, target, master.type [2]);
-				manager.PlayAnimation (target.transform, master.effectId [1]);
+				manager.PlayAnimation (target.transform, master.effectId [1], false, true, true);
 				manager.SetSkillEffect (new List<Player>{ target }, master.type [2], master.param [2] [0], master.param [2] [1], master.param [2] [2], fromRacer.info.skillLevel, master.paramLevelUp);
 			}, null, 0, delegate(Ammo ammo) {
 				manager.PlayAnimation (ammo.transform, master.effectId [1], false, true, true, null, 0, false);
@@ -256,12 +256,12 @@ namespace Skill
 				// Both shots keep the racer's x and take y from the chosen lane, so each travels
 				// along its own lane instead of the racer's current height.
 				var position = new Vector3 (this.GetFromPosition ().x, GameController.laneY [lane]);
-				var effect = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform);
+				var effect = controller.effectManager.GetEffect (this.master.effectId [0], manager.transform, 0);
 				controller.ammoManager.ShootSkill (effect.gameObject, position, master.param [1] [0], master.param [1] [1], false, Ammo.MoveType.RIGHT, Ammo.AmmoType.SKILL, 0, this.fromPlayer.dependedTransform, Vector3.zero, false, this.fromRacer, delegate(Player target, Ammo ammo) {
 					if (!target.isSpin) {
 						target.PlaySeVisible (this.master.se [2]);
 						manager.OnHitSkill (fromPlayer, target, master.type [2]);
-						manager.PlayAnimation (target.transform, master.effectId [1]);
+						manager.PlayAnimation (target.transform, master.effectId [1], false, true, true);
 						manager.SetSkillEffect (new List<Player>{ target }, master.type [2], master.param [2] [0], master.param [2] [1], master.param [2] [2], fromRacer.info.skillLevel, master.paramLevelUp);
 						ammo.gameObject.SetActive (false);
 					}

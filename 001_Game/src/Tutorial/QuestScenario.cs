@@ -744,7 +744,7 @@ namespace Tutorial {
                             UserData.GetPlayerData().raceItems[Base.Util.StringUtil.ToInt("910004")].count = 1;
 
                             // ユニット情報更新
-                            Game.Core.Net.UnitResponseData data = con.GetResponse().unit;
+                            Game.Core.Net.UnitListResponse.UnitData data = con.GetResponse().unit;
                             UserData.GetPlayerData().SetUnitResponse(data);
                         } else {
 

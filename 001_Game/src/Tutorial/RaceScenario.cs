@@ -217,12 +217,12 @@ namespace Tutorial {
             // focusing on moving UI.
             SetWait(0.01f, () => {
                 SetWait(0.01f, () => {
-                    TutorialScreen.Instance.OpenMessageWindow(17, SetSkip, PLAYER_GAUGE_OFFSET, PLAYER_GAUGE_SIZE, SKILL_LARGE_GAUGE_OFFSET, SKILL_LARGE_GAUGE_SIZE, SetL12, playerTagController, skillTransform0);
+                    TutorialScreen.Instance.OpenMessageWindow(17, SetSkip, PLAYER_GAUGE_OFFSET, PLAYER_GAUGE_SIZE, SKILL_LARGE_GAUGE_OFFSET, SKILL_LARGE_GAUGE_SIZE, SetL12, null, playerTagController, skillTransform0);
                 });
             });
         }
         private void SetL12() {
-            TutorialScreen.Instance.OpenMessageWindow(18, SetSkip, PLAYER_GAUGE_OFFSET, PLAYER_GAUGE_SIZE, SKILL_LARGE_GAUGE_OFFSET, SKILL_LARGE_GAUGE_SIZE, SetL13, playerTagController, skillTransform0);
+            TutorialScreen.Instance.OpenMessageWindow(18, SetSkip, PLAYER_GAUGE_OFFSET, PLAYER_GAUGE_SIZE, SKILL_LARGE_GAUGE_OFFSET, SKILL_LARGE_GAUGE_SIZE, SetL13, null, playerTagController, skillTransform0);
         }
         private void SetL13() {
             SetDisnableAnimator(skillTransform1);
@@ -249,10 +249,10 @@ namespace Tutorial {
             TutorialScreen.Instance.SetFocus(BOOST_OFFSET, BOOST_SIZE, SetL17, dashButton);
         }
         private void SetL17() {
-            TutorialScreen.Instance.OpenMessageWindow(21, SetSkip, BOOST_OFFSET, BOOST_SIZE, SetL18, dashButton);
+            TutorialScreen.Instance.OpenMessageWindow(21, SetSkip, BOOST_OFFSET, BOOST_SIZE, SetL18, null, dashButton);
         }
         private void SetL18() {
-            TutorialScreen.Instance.OpenMessageWindow(22, SetSkip, BOOST_OFFSET, BOOST_SIZE, SetL19, dashButton);
+            TutorialScreen.Instance.OpenMessageWindow(22, SetSkip, BOOST_OFFSET, BOOST_SIZE, SetL19, null, dashButton);
         }
         private void SetL19() {
             TutorialScreen.Instance.OpenTips(Tips.Timing.Boost, SetL20);
@@ -288,12 +288,12 @@ namespace Tutorial {
             isSetStopTime = true;
             SetWait(0.01f, () => {
                 SetWait(0.01f, () => {
-                    TutorialScreen.Instance.OpenMessageWindow(26, SetSkip, PLAYER_GAUGE_OFFSET, PLAYER_GAUGE_SIZE, SKILL_GAUGE_OFFSET, SKILL_GAUGE_SIZE, SetL26, playerTagController, skillTransform0);
+                    TutorialScreen.Instance.OpenMessageWindow(26, SetSkip, PLAYER_GAUGE_OFFSET, PLAYER_GAUGE_SIZE, SKILL_GAUGE_OFFSET, SKILL_GAUGE_SIZE, SetL26, null, playerTagController, skillTransform0);
                 });
             });
         }
         private void SetL26() {
-            TutorialScreen.Instance.OpenMessageWindow(27, SetSkip, PLAYER_GAUGE_OFFSET, PLAYER_GAUGE_SIZE, SKILL_GAUGE_OFFSET, SKILL_GAUGE_SIZE, SetL27, playerTagController, skillTransform0);
+            TutorialScreen.Instance.OpenMessageWindow(27, SetSkip, PLAYER_GAUGE_OFFSET, PLAYER_GAUGE_SIZE, SKILL_GAUGE_OFFSET, SKILL_GAUGE_SIZE, SetL27, null, playerTagController, skillTransform0);
         }
         private void SetL27() {
             SetDisnableAnimator(skillTransform0);
@@ -349,7 +349,7 @@ namespace Tutorial {
 
         }
         private void SetC4() {
-            TutorialScreen.Instance.OpenMessageWindow(31, SetSkip, OBSTACLE_OFFSET, OBSTACLE_SIZE, SetC5, gameController.gimmickManager.gimmickList[1].transform);
+            TutorialScreen.Instance.OpenMessageWindow(31, SetSkip, OBSTACLE_OFFSET, OBSTACLE_SIZE, SetC5, null, gameController.gimmickManager.gimmickList[1].transform);
         }
         private void SetC5() {
             TutorialScreen.Instance.OpenTips(Tips.Timing.LaneMovement, SetC6);
@@ -411,21 +411,21 @@ namespace Tutorial {
             });
         }
         private void SetC12() {
-            TutorialScreen.Instance.OpenMessageWindow(35, SetSkip, CHICK_BOX_OFFSET, CHICK_BOX_SIZE, SetC13, gameController.gimmickManager.gimmickList[2].transform);
+            TutorialScreen.Instance.OpenMessageWindow(35, SetSkip, CHICK_BOX_OFFSET, CHICK_BOX_SIZE, SetC13, null, gameController.gimmickManager.gimmickList[2].transform);
         }
         private void SetC13() {
             TutorialScreen.Instance.OpenMessageWindow(36, SetSkip, CHICK_BOX_OFFSET, CHICK_BOX_SIZE, () => {
                 isSetRestartTime = true;
                 SetTargetX(132f, SetC14);
 
-            }, gameController.gimmickManager.gimmickList[2].transform);
+            }, null, gameController.gimmickManager.gimmickList[2].transform);
         }
         private void SetC14() {
             isSetStopTime = true;
             TutorialScreen.Instance.SetFocus(ITEM_FOCUS_OFFSET, ITEM_SIZE, SetC15, itemButton);
         }
         private void SetC15() {
-            TutorialScreen.Instance.OpenMessageWindow(37, SetSkip, ITEM_FOCUS_OFFSET, ITEM_SIZE, SetC16, itemButton);
+            TutorialScreen.Instance.OpenMessageWindow(37, SetSkip, ITEM_FOCUS_OFFSET, ITEM_SIZE, SetC16, null, itemButton);
         }
         private void SetC16() {
             TutorialScreen.Instance.SetTapGuidance(itemButton, ITEM_ARROW_OFFSET, ITEM_FOCUS_TAP_OFFSET, MessageWindow.Direction.BottomLeft, ITEM_SIZE, () => {
@@ -440,7 +440,7 @@ namespace Tutorial {
             isSetStopTime = true;
             SetWait(0.01f, () => {
                 SetWait(0.01f, () => {
-                    TutorialScreen.Instance.OpenMessageWindow(38, SetSkip, PLAYER_GAUGE_OFFSET, PLAYER_GAUGE_SIZE, SKILL_LARGE_GAUGE_OFFSET, SKILL_LARGE_GAUGE_SIZE, SetC18, playerTagController, skillTransform0);
+                    TutorialScreen.Instance.OpenMessageWindow(38, SetSkip, PLAYER_GAUGE_OFFSET, PLAYER_GAUGE_SIZE, SKILL_LARGE_GAUGE_OFFSET, SKILL_LARGE_GAUGE_SIZE, SetC18, null, playerTagController, skillTransform0);
                 });
             });
         }
@@ -467,10 +467,10 @@ namespace Tutorial {
             TutorialScreen.Instance.SetFocus(SKILL_FOCUS_LARGE_OFFSET, SKILL_LARGE_FOCUS_SIZE, SetC22, skillTransform0);
         }
         private void SetC22() {
-            TutorialScreen.Instance.OpenMessageWindow(41, SetSkip, SKILL_FOCUS_LARGE_OFFSET, SKILL_LARGE_FOCUS_SIZE, SetC23, skillTransform0);
+            TutorialScreen.Instance.OpenMessageWindow(41, SetSkip, SKILL_FOCUS_LARGE_OFFSET, SKILL_LARGE_FOCUS_SIZE, SetC23, null, skillTransform0);
         }
         private void SetC23() {
-            TutorialScreen.Instance.OpenMessageWindow(42, SetSkip, SKILL_FOCUS_LARGE_OFFSET, SKILL_LARGE_FOCUS_SIZE, SetC24, skillTransform0);
+            TutorialScreen.Instance.OpenMessageWindow(42, SetSkip, SKILL_FOCUS_LARGE_OFFSET, SKILL_LARGE_FOCUS_SIZE, SetC24, null, skillTransform0);
         }
         private void SetC24() {
             SetDisnableAnimator(skillTransform0);
@@ -547,10 +547,10 @@ namespace Tutorial {
             SetTargetX(226, SetC35);
         }
         private void SetC30() {
-            TutorialScreen.Instance.OpenMessageWindow(46, SetSkip, TREASURE_CHEST_OFFSET, TREASURE_CHEST_SIZE, SetC31, treasureBox);
+            TutorialScreen.Instance.OpenMessageWindow(46, SetSkip, TREASURE_CHEST_OFFSET, TREASURE_CHEST_SIZE, SetC31, null, treasureBox);
         }
         private void SetC31() {
-            TutorialScreen.Instance.OpenMessageWindow(47, SetSkip, TREASURE_CHEST_OFFSET, TREASURE_CHEST_SIZE, SetC32, treasureBox);
+            TutorialScreen.Instance.OpenMessageWindow(47, SetSkip, TREASURE_CHEST_OFFSET, TREASURE_CHEST_SIZE, SetC32, null, treasureBox);
         }
         private void SetC32() {
             TutorialScreen.Instance.SetFocus(TREASURE_CHEST_OFFSET, TREASURE_CHEST_SIZE, true, touchArea, () => {
@@ -567,7 +567,7 @@ namespace Tutorial {
             TutorialScreen.Instance.OpenMessageWindow(48, SetSkip, TREASURE_OFFSET, TREASURE_SIZE, () => {
                 isSetRestartTime = true;
                 SetTargetX(226f, SetC35);
-            }, treasure);
+            }, null, treasure);
         }
         private void SetC35() {
             SetDisnableAnimator(skillTransform1);
@@ -664,7 +664,7 @@ namespace Tutorial {
             TutorialScreen.Instance.SetFocus(RACE_BAR_OFFSET, RACE_INFO_PANEL_SIZE, SetR19, gameController.RaceInfoPanel.transform);
         }
         private void SetR19() {
-            TutorialScreen.Instance.OpenMessageWindow(65, SetSkip, RACE_BAR_OFFSET, RACE_INFO_PANEL_SIZE, SetR20, gameController.RaceInfoPanel.transform);
+            TutorialScreen.Instance.OpenMessageWindow(65, SetSkip, RACE_BAR_OFFSET, RACE_INFO_PANEL_SIZE, SetR20, null, gameController.RaceInfoPanel.transform);
         }
         private void SetR20() {
             TutorialScreen.Instance.SetTapGuidance(gameController.RaceInfoPanel.transform, new Vector2(1055f, -208f), RACE_BAR_OFFSET, MessageWindow.Direction.UpperLeft, RACE_INFO_PANEL_SIZE, SetR21);
@@ -674,16 +674,16 @@ namespace Tutorial {
             TutorialScreen.Instance.SetFocus(Vector2.zero, PANEL_SIZE, PLAYER_WEIGHT_OFFSET, PLAYER_WEIGHT_SIZE, SetR22, rankerPlayer, playerTagController);
         }
         private void SetR22() {
-            TutorialScreen.Instance.OpenMessageWindow(66, SetSkip, Vector2.zero, PANEL_SIZE, PLAYER_WEIGHT_OFFSET, PLAYER_WEIGHT_SIZE, SetR23, rankerPlayer, playerTagController);
+            TutorialScreen.Instance.OpenMessageWindow(66, SetSkip, Vector2.zero, PANEL_SIZE, PLAYER_WEIGHT_OFFSET, PLAYER_WEIGHT_SIZE, SetR23, null, rankerPlayer, playerTagController);
         }
         private void SetR23() {
             TutorialScreen.Instance.SetFocus(Vector2.zero, PANEL_SIZE, ENEMY2_GAUGE_OFFSET, ENEMY2_GAUGE_SIZE, SetR24, rankerEnemy, enemy2TagController);
         }
         private void SetR24() {
-            TutorialScreen.Instance.OpenMessageWindow(67, SetSkip, Vector2.zero, PANEL_SIZE, ENEMY2_GAUGE_OFFSET, ENEMY2_GAUGE_SIZE, SetR25, rankerEnemy, enemy2TagController);
+            TutorialScreen.Instance.OpenMessageWindow(67, SetSkip, Vector2.zero, PANEL_SIZE, ENEMY2_GAUGE_OFFSET, ENEMY2_GAUGE_SIZE, SetR25, null, rankerEnemy, enemy2TagController);
         }
         private void SetR25() {
-            TutorialScreen.Instance.OpenMessageWindow(68, SetSkip, Vector2.zero, PANEL_SIZE, ENEMY2_GAUGE_OFFSET, ENEMY2_GAUGE_SIZE, SetR26, rankerEnemy, enemy2TagController);
+            TutorialScreen.Instance.OpenMessageWindow(68, SetSkip, Vector2.zero, PANEL_SIZE, ENEMY2_GAUGE_OFFSET, ENEMY2_GAUGE_SIZE, SetR26, null, rankerEnemy, enemy2TagController);
         }
         private void SetR26() {
             TutorialScreen.Instance.SetFlickAnimation(false, touchArea, () => {

@@ -63,6 +63,7 @@ namespace UnityEngine {
     }
 
     public void Play(string stateName) { Play(stateName, -1, 0f); }
+    public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
     public void Play(string stateName, int layer, float normalizedTime) {
       var s = Layer(layer);
       int dot = stateName.LastIndexOf('.');

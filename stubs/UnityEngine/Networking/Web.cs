@@ -220,6 +220,7 @@ namespace UnityEngine {
     public Dictionary<string, string> responseHeaders { get { return request?.GetResponseHeaders(); } }
     public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
     public static string EscapeURL(string s) { return WWWTranscoder.URLEncode(s); }
+    public static string EscapeURL(string s, Encoding e) { return System.Web.HttpUtility.UrlEncode(s, e); }
     public void Dispose() { request?.Dispose(); }
   }
 }

@@ -4,11 +4,8 @@ namespace Base.Util {
 	using LitJson;
 	using UnityEngine;
 
-	public class JsonUtil {
-		public JsonUtil () {
-
-		}
-		public static T ToObject<T>(string json) {
+	public static class JsonUtil {
+		public static T ToObject<T>(this string json) {
 			//文末が途中で切れると変なフィールドにマップしてしまう可能性考慮
 			json = json.TrimEnd(new char[]{'\0'});
 			return JsonMapper.ToObject<T>( new JsonReader(json) {

@@ -3,9 +3,9 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace Base.Util {
-	public class StringUtil {
+	public static class StringUtil {
 
-		public static int ToInt(string s) {
+		public static int ToInt(this string s) {
 			int ret = 0;
 			Int32.TryParse(s, out ret);
 			return ret;
@@ -15,14 +15,14 @@ namespace Base.Util {
 			Int64.TryParse(s, out ret);
 			return ret;
 		}
-		public static float ToFloat(string s) {
+		public static float ToFloat(this string s) {
 			float ret = 0f;
 			Single.TryParse(s, out ret);
 			return ret;
 		}
 
 
-	    public static string ToWide(string s) {
+	    public static string ToWide(this string s) {
 	        return Regex.Replace(s, @"[A-Za-z0-9]", m => ((char)(m.Value[0] + 65248)).ToString());
 	    }
 

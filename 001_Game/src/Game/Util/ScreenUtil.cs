@@ -41,7 +41,7 @@ namespace Game.Util {
         /// <summary>
         /// スクリーンショットを撮影
         /// </summary>
-        public static Texture2D CaptureScreen(BlurOptimized blur, Camera[] cameras) {
+        public static Texture2D CaptureScreen(BlurOptimized blur, params Camera[] cameras) {
             // 既定のアスペクトより横長の場合は横幅を調整
             int aspectMax = Screen.width * Constants.SCREEN_HEIGHT;
             int aspectCurrent = Screen.height * Constants.SCREEN_WIDTH;

@@ -80,7 +80,7 @@ namespace Present.UI
         /// </summary>
         public void OnClickTabPlaySE()
         {
-            Game.Sound.SoundPlayer.PlaySe((int)Data.Resource.SpriteResource.SEList.SECommonButtonTap, false);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
         }
 
         /// <summary>

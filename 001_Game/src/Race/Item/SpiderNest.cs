@@ -152,7 +152,7 @@ namespace Race.Item
             // this character is the player's active racer.
             character.player.StatusBalloon.AddStatus(StatusBalloon.BalloonKind.SPEED_DOWN, ()=>
             {
-                return character.otherSpeedInfo.Exists(s => s.state != GimmickState.EXIT && !s.isSpeedUp && character.player.GetActiveIndex() == character.index);
+                return character.otherSpeedInfo.Exists(s => s.state != GimmickSpeedInfo.State.NONE && !s.isSpeedUp && character.player.GetActiveIndex() == character.index);
             });
             character.StartDownAnimation();
 

@@ -234,7 +234,7 @@ namespace Race.Ui
 			{
 				// Sandstorm blocks boosting unless the active racer's personality types contain
 				// 11.
-				bool flag = canDash && !myPlayer.isSpin && !myPlayer.isChange && (!gameController.CheckWeather(WeatherData.Type.SANDSTORM) || myPlayer.GetActiveRacerInfo().master.personality.type.Contains(11));
+				bool flag = canDash && !myPlayer.isSpin && !myPlayer.isChange && (!gameController.CheckWeather(WeatherData.Type.SANDSTORM) || Array.IndexOf(myPlayer.GetActiveRacerInfo().master.personality.type, 11) >= 0);
 				if (!flag)
 				{
 					SoundPlayer.PlaySe(2);

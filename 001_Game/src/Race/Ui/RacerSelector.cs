@@ -95,17 +95,17 @@ namespace Race.Ui
 				//スキルが使用可能かチェック
 				if (skill.animationType == 41 || (button.racer.IsEnabledSkill() && !isUnavailable) )
 				{
-					Game.Sound.SoundPlayer.PlaySe(Define.SoundIndex.BUTTON_SKILL);
+					Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 
 					button.racer.info.player.UseSkill();
 					SetChangeAnimationState(skillButtons[activeIndex], "UseSkill", true);
 				}
-                else Game.Sound.SoundPlayer.PlaySe(Define.SoundIndex.BUTTON_SKILL_MISS);
+                else Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON_CANCEL);
 			}
 			// キャラクター切替
             else if (player.GetActiveRacer().IsEnabledChange() && !isCharaChangeNotPossible)
 			{
-				Game.Sound.SoundPlayer.PlaySe(Define.SoundIndex.BUTTON_SKILL);
+				Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 				ChangeCharacter(button.racer);
 			}
 		}

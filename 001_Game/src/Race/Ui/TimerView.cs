@@ -88,7 +88,7 @@ public class TimerView : MonoBehaviour {
 	private void UpdateTime(float time)
 	{
 		var mode = UserData.GetRaceData().mode;
-		if( mode == RaceConstants.GameModeTypes.DASH)
+		if( mode == (int)RaceData.Mode.COUNT_DOWN)
 		{
 			if(this.enabledLimit)
 			{

@@ -164,7 +164,7 @@ namespace Farm
             {
                 SetMode(FarmScene.Mode.EVOLUTION);
             }
-            else if (prevMode == FarmScene.Mode.NONE || prevMode == FarmScene.Mode.LIST)
+            else if (prevMode == FarmScene.Mode.FARM || prevMode == FarmScene.Mode.LIST)
             {
                 GoToFarm(prevMode);
             }
@@ -205,7 +205,7 @@ namespace Farm
             StartCoroutine(Close());
             farmScene.SetActiveBlur(false);
 
-            if (prevMode == FarmScene.Mode.NONE || prevMode == FarmScene.Mode.LIST)
+            if (prevMode == FarmScene.Mode.FARM || prevMode == FarmScene.Mode.LIST)
             {
                 farmScene.SetTitle(prevMode, prevMode == FarmScene.Mode.FARM);
                 farmScene.SetMode(prevMode);

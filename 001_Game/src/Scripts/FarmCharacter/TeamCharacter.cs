@@ -221,7 +221,7 @@ namespace Farm
 		{
 			if (playSelectSe)
 			{
-				SoundPlayer.PlaySe(SoundPlayer.SeType.System_Select);
+				SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 			}
 			if (this.onClick != null)
 			{

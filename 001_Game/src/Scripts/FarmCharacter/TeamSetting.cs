@@ -128,7 +128,7 @@ namespace Farm
 
 		public void OnClickTop()
 		{
-			SoundPlayer.PlaySe(SoundPlayer.SeType.System_Select);
+			SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 			// Stops any running snap so two animations never fight over the position.
 			StopAllCoroutines();
 			StartCoroutine(Snap(0));

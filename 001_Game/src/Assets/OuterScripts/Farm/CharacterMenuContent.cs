@@ -343,7 +343,7 @@ namespace Farm
             using (new global::Base.Ui.UiLocker())
             {
                 // サウンド再生
-                SoundPlayer.PlaySe(SeIdConstant.TAP_NORMAL);
+                SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 
                 // ボタン押下時のアニメーション
                 button.Play(ANIMATION_CLIP_PRESSED, 0, 0.0f);
@@ -539,7 +539,7 @@ namespace Farm
             CharacterData newData = PlayerData.GetCharacterData(characterData.id);
 
             // サウンド再生
-            SoundPlayer.PlaySe(SeIdConstant.UI_JUDGE_01);
+            SoundPlayer.PlaySe(SoundConstants.JINGLE_CHARA_LVUP);
 
             // 完了したらダイアログを開く
             dialogManager.OpenLevelUpDialog(
@@ -588,7 +588,7 @@ namespace Farm
                 if (currentExp > lastExp)
                 {
                     // サウンド再生
-                    SoundPlayer.PlaySe(SeIdConstant.GET_KIN);
+                    SoundPlayer.PlaySe(SoundConstants.SE_FARM_EX01);
                     // The experience animation is played only when player experience has risen
                     // since the request.
                     yield return StartCoroutine(CommonMenuScene.PlayExpAcquisitionAnimation());

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using Game.Core.Net;
 using Game.Sound;
 using Game.Util;
-using CustomEvent = Game.UI.CustomEvent;
 
 namespace Farm
 {
@@ -44,7 +43,7 @@ namespace Farm
 		[SerializeField]
 		private Button itemButton;
 		
-		public Game.UI.CustomEvent<int> onClick = new Game.UI.CustomEvent<int>();
+		public CustomEvent<int> onClick = new CustomEvent<int>();
 
 		private TeamData teamData;
 		
@@ -228,14 +227,14 @@ namespace Farm
 				null,
 				null,
 				null,
-				leader_character_id);
+				leader_character_id, null);
 			con.Connect();
 			
 			while (!con.isDone) {
 				yield return null;
 			}
 			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200) {
-				UserResponse res = con.GetResponse();
+				UnitChangeResponse res = con.GetResponse();
 				PlayerData player = UserData.GetPlayerData();
 				player.SetUnitResponse(res.unit);
 				teamData.leaderIndex = index;
@@ -269,7 +268,7 @@ namespace Farm
 				character1,
 				character2,
 				character3,
-				null);
+				null, null);
 			con.Connect();
 			
 			while (!con.isDone) {

@@ -179,7 +179,7 @@ public class SkillUpInfoPane : MonoBehaviour
 				SetAfterSkill();
 
 				// 演出
-				SoundPlayer.PlaySe(Game.Sound.SEType.SKILL_UP);
+				SoundPlayer.PlaySe(SoundConstants.JINGLE_SKILL_LVUP);
 				yield return StartCoroutine(characterPane.StartSkillUp());
 
 				// Rebuilding with the fresh data updates costs and preview for the new level.
@@ -206,7 +206,7 @@ public class SkillUpInfoPane : MonoBehaviour
 	private IEnumerator OnCloseLevelUpDialog(CharacterRankUpResponse response, int lastExp) {
 		using(new Base.Ui.UiLocker()) {
 			if (UserData.GetPlayerData().exp > lastExp) {
-				SoundPlayer.PlaySe(Game.Sound.SEType.EXP_GAUGE);
+				SoundPlayer.PlaySe(SoundConstants.SE_FARM_EX01);
 				yield return StartCoroutine(CommonMenuScene.PlayExpAcquisitionAnimation());
 			}
 

@@ -90,7 +90,7 @@ namespace Farm
 					// released by the using block.
 					using (new UiLocker()) // 排他処理
 					{
-						SoundPlayer.PlaySe(SeIdx.EXP);
+						SoundPlayer.PlaySe(SoundConstants.SE_FARM_EX01);
 						yield return StartCoroutine(CommonMenuScene.PlayExpAcquisitionAnimation());
 					}
 				}

@@ -117,10 +117,10 @@ namespace Farm
 			// チャージ中の経験値
 			var chargeExp = (data.master.expPerLevel * (data.level - 1)) + prevExp;
 			var isEvo = data.master.evolutionLevel > 0;
-			beforeGauge.Init(data.level, data.master.levelMax, prevExp, data.master.expPerLevel, chargeExp, (data.master.levelMax * data.master.expPerLevel), data.master.rarity, isEvo, isView: false, keepPrevVisible: false);
+			beforeGauge.Init(data.level, data.master.levelMax, prevExp, data.master.expPerLevel, chargeExp, (data.master.levelMax * data.master.expPerLevel), data.master.rarity, isEvolutioin: isEvo);
 			// Both gauges start at the same pre-training state; only the after gauge later gets
 			// the gain.
-			afterGauge.Init(data.level, data.master.levelMax, prevExp, data.master.expPerLevel, chargeExp, (data.master.levelMax * data.master.expPerLevel), data.master.rarity, isEvo, isView: false, keepPrevVisible: false);
+			afterGauge.Init(data.level, data.master.levelMax, prevExp, data.master.expPerLevel, chargeExp, (data.master.levelMax * data.master.expPerLevel), data.master.rarity, isEvolutioin: isEvo);
 
 			this.resultImage.gameObject.SetActive(false);
 			this.plusEffect.SetActive(false);
@@ -230,7 +230,7 @@ namespace Farm
 			bool isExpMax = data.exp >= ((data.master.levelMax - data.level) * data.master.expPerLevel);
 
 			// SE再生
-			this.seSource = SoundPlayer.PlaySe(SeIdx.TRAINING_APPEAL, loop: true);
+			this.seSource = SoundPlayer.PlaySe(SoundConstants.SE_RESULT_DRUM, isLoop: true);
 			yield return new WaitForSeconds(0.5f);
 			SoundManager.StopSe(this.seSource);
 			// 吹き出し～成果物表示までのディレイ
@@ -288,28 +288,28 @@ namespace Farm
 			if (resultExp == 0)
 			{
 				// 失敗
-				SoundPlayer.PlaySe(SeIdx.TRAINING_FAILED);
+				SoundPlayer.PlaySe(SoundConstants.JINGLE_TRAINING01);
 				resultImage.sprite = resultSprites[0];
 				character.SetAnimation(Character.AnimationType.SPIN_BEFORE);
 			}
 			else if (resultExp == maxExp)
 			{
 				// 大成果
-				SoundPlayer.PlaySe(SeIdx.TRAINING_GREAT);
+				SoundPlayer.PlaySe(SoundConstants.JINGLE_TRAINING03);
 				resultImage.sprite = resultSprites[3];
 				character.SetAnimation(Character.AnimationType.WIN);
 			}
 			else if (resultExp == minExp)
 			{
 				// 普通
-				SoundPlayer.PlaySe(SeIdx.TRAINING_FAILED);
+				SoundPlayer.PlaySe(SoundConstants.JINGLE_TRAINING01);
 				resultImage.sprite = resultSprites[1];
 				character.SetAnimation(Character.AnimationType.FATIGUE);
 			}
 			else
 			{
 				// 成果
-				SoundPlayer.PlaySe(SeIdx.TRAINING_ATTAIN);
+				SoundPlayer.PlaySe(SoundConstants.JINGLE_TRAINING02);
 				resultImage.sprite = resultSprites[2];
 				character.SetAnimation(Character.AnimationType.STAY);
 			}

@@ -37,7 +37,7 @@ namespace Farm
 
 			// The course id is read after the start response has updated the character data.
 			var label = characterData.trainingCourseId.ToString();
-			StartCoroutine(Analytics.TrackEvent(Analytics.FARM_TRAINING, label));
+			StartCoroutine(Analytics.TrackEvent(Analytics.FARM_TRAINING, label, 1));
 
 			onClose = (res) =>
 			{
@@ -61,7 +61,7 @@ namespace Farm
 
 		private void Stamp()
 		{
-			SoundPlayer.PlaySe(SeIdx.SE011);
+			SoundPlayer.PlaySe(SoundConstants.SE_FARM_STAMP);
 		}
 	}
 }
