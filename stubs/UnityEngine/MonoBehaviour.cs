@@ -25,7 +25,9 @@ namespace UnityEngine {
     public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
     public Coroutine StartCoroutine(string methodName, object value) {
       var r = Engine.Invoke(this, methodName, value) as IEnumerator;
-      return r == null ? null : StartCoroutine(r);
+      var co = r == null ? null : StartCoroutine(r);
+      if (co != null) co.methodName = methodName;
+      return co;
     }
     public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
     public void StopCoroutine(IEnumerator routine) {
