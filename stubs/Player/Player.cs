@@ -132,7 +132,9 @@ public static class UnityPlayer {
     var type = FindType(parts[0].Substring(0, dot));
     var field = type.GetField(parts[0].Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
       ?? throw new ArgumentException("no field " + parts[0]);
-    var inputField = (InputField)field.GetValue(Find(type));
+    var value = field.GetValue(Find(type));
+    if (value is Slider slider) { slider.value = float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture); return; }
+    var inputField = (InputField)value;
     inputField.text = parts.Length > 1 ? parts[1] : "";
     inputField.onEndEdit.Invoke(inputField.text);
   }
@@ -173,6 +175,7 @@ public static class UnityPlayer {
       case Toggle t: return "Toggle " + (t.isOn ? "on" : "off");
       case Slider s: return "Slider " + s.value;
       case Image i: return "Image " + (i.sprite != null ? i.sprite.name : "none") + (i.fillAmount < 1f ? " fill " + i.fillAmount : "");
+      case AudioSource a: return a.isPlaying ? "AudioSource " + a.clip.name + (a.loop ? " loop" : "") + " volume " + a.volume : null;
       default: return null;
     }
   }

@@ -32,10 +32,16 @@ namespace UnityEngine {
 
     static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth) {
       if (current is Object o && o) return current;
+      if (current is Array arr && typeof(Object).IsAssignableFrom(t.GetElementType())) {
+        for (int i = 0; i < arr.Length; i++)
+          if (!(arr.GetValue(i) is Object e && e)) arr.SetValue(Make(t.GetElementType(), name + i, null, owner, shared, depth), i);
+        return current;
+      }
       if (current != null && !(current is Object)) {
         if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
         return current;
       }
+      if (t == typeof(UI.Graphic)) t = typeof(UI.Image);
       if (t == typeof(GameObject)) return Child(owner, name).gameObject;
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
       if (typeof(Component).IsAssignableFrom(t)) {
