@@ -34,11 +34,11 @@ public sealed class GameRun : IDisposable {
 
   /// <summary>Clears the engine and the game's static state between runs.</summary>
   public static void Reset() {
+    if (SingleEventSystem.GetInstance() != null) Base.Ui.UiLocker.Reset();
     Engine.Reset();
     SceneController.sceneStack.Clear();
     SceneController.isLoading = false;
     BaseSystem.SetException(null);
-    if (SingleEventSystem.GetInstance() != null) Base.Ui.UiLocker.Reset();
   }
 
   public void Dispose() {

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Game;
+using NicoNicoMiniJSON;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ReplayTests {
+  static Type GameType(string name) { return typeof(BootScene).Assembly.GetType(name, true); }
+
+  /// <summary>Calls a handler on the active component, as the Player's click does.</summary>
+  static void Click(string type, string method, params object[] args) {
+    var t = GameType(type);
+    t.GetMethod(method).Invoke(UnityPlayer.Find(t), args);
+  }
+
+  static bool Shown(string type) {
+    return UnityEngine.Object.FindObjectsOfType(GameType(type)).Cast<Component>().Any(c => c.gameObject.activeInHierarchy);
+  }
+
+  static GameRun AtReplay(bool agreed = false) {
+    typeof(SaveData).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+    var run = new GameRun();
+    Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
+    SaveData.GetInstance().enableNiconico = agreed;
+    SceneController.ChangeScene(Constants.SCENE_REPLAY);
+    Assert.True(run.RunUntilScene(Constants.SCENE_REPLAY));
+    return run;
+  }
+
+  [Fact]
+  public void TheTermsAreAgreedThenALiveStartOnADeviceWithoutTheServiceEndsWithoutABroadcast() {
+    using (var run = AtReplay()) {
+      Assert.True(Shown("Replay.TermsServiceDialog"));
+      Assert.False(Shown("Replay.OpenNicoNicoDialog"));
+      Application.openedUrls.Clear();
+      Click("Replay.TermsServiceDialog", "OnClickOpenNiconicoAgreePage");
+      Click("Replay.TermsServiceDialog", "OnClickOpenNiconicoLiveAgreePage");
+      Assert.Equal(2, Application.openedUrls.Distinct().Count());
+
+      Click("Replay.TermsServiceDialog", "OnClickYes");
+      Engine.Run(1);
+      Assert.True(SaveData.GetInstance().enableNiconico);
+      Assert.True(Shown("Replay.OpenNicoNicoDialog"));
+
+      Click("Replay.OpenNicoNicoDialog", "onClickLive");
+      Engine.Run(1);
+      Assert.False(Shown("Replay.OpenNicoNicoDialog"));
+      Assert.False(NicoNico.SharedInstance.IsEnabled);
+      Assert.Null(NicoNico.SharedInstance.Publisher);
+    }
+  }
+
+  [Fact]
+  public void OnceAgreedTheReplaySceneOpensTheLiveDialogDirectly() {
+    using (AtReplay(true)) {
+      Assert.True(Shown("Replay.OpenNicoNicoDialog"));
+      Assert.False(Shown("Replay.TermsServiceDialog"));
+    }
+  }
+
+  [Fact]
+  public void TheLiveEndDialogShowsExactlyTheTextOfItsType() {
+    using (var run = new GameRun()) {
+      Assert.True(Engine.RunUntil(() => CommonScene.GetInstance() != null, 600));
+      var dialog = (Component)typeof(NiconicoManager).GetField("NiconicoLiveEndDialog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+        .GetValue(CommonScene.GetInstance().getNiconicoManager());
+      string[] texts = { "DetailText", "NormalText", "PremiereText" };
+      Func<string[]> shown = () => dialog.GetComponentsInChildren<Text>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray();
+      for (int type = 0; type < 3; type++) {
+        dialog.SendMessage("setUp", type);
+        Assert.Equal(new[] { texts[type] }, shown());
+      }
+      dialog.SendMessage("setUp", 3);
+      Assert.Empty(shown());
+      dialog.SendMessage("OnClickClose");
+      Assert.False(dialog.gameObject.activeSelf);
+    }
+  }
+
+  [Fact]
+  public void JsonReadsNestedObjectsArraysNumbersAndEscapes() {
+    var d = (Dictionary<string, object>)Json.Deserialize("{\"a\":{\"b\":[1,2.5,\"x\",null,true]},\"big\":92233720368547758070,\"s\":\"q\\\"\\\\\\n\\u3042\"}");
+    var list = (List<object>)((Dictionary<string, object>)d["a"])["b"];
+    Assert.Equal(new object[] { 1L, 2.5, "x", null, true }, list);
+    Assert.IsType<double>(d["big"]);
+    Assert.Equal("q\"\\\n\u3042", d["s"]);
+    Assert.Null(Json.Deserialize("{broken"));
+    Assert.Null(Json.Deserialize(null));
+    var back = (Dictionary<string, object>)Json.Deserialize(Json.Serialize(d));
+    Assert.Equal(d["s"], back["s"]);
+    Assert.Equal(list, (List<object>)((Dictionary<string, object>)back["a"])["b"]);
+  }
+
+  [Fact]
+  public void ACallbackStringReachesItsEventParsed() {
+    using (new GameRun()) {
+      var nico = NicoNico.SharedInstance;
+      var errors = new List<NicoNico.Error>();
+      float elapsed = -1, remaining = -1;
+      NicoNicoPublisher.Comment comment = null;
+      nico.FailedError += errors.Add;
+      nico.UpdatePublishTimes += (e, r) => { elapsed = e; remaining = r; };
+      nico.ReceivedCommentInPublishing += c => comment = c;
+
+      nico.gameObject.SendMessage("NicoNicoDidFailWithError", "{\"domain\":\"live\",\"code\":403,\"description\":\"no login\"}");
+      nico.gameObject.SendMessage("NicoNicoDidFailWithError", "{\"code\":\"not_logged_in\"}");
+      // Empty and non-object payloads raise nothing.
+      nico.gameObject.SendMessage("NicoNicoDidFailWithError", "");
+      nico.gameObject.SendMessage("NicoNicoDidFailWithError", "[1]");
+      Assert.Equal(2, errors.Count);
+      Assert.Equal(403, errors[0].Code);
+      Assert.Equal("live", errors[0].Domain);
+      Assert.Equal("no login", errors[0].Description);
+      Assert.Equal("not_logged_in", errors[1].Reason);
+      Assert.Equal("not_logged_in".GetHashCode(), errors[1].Code);
+
+      nico.gameObject.SendMessage("NicoNicoDidUpdatePublishTimes", "{\"elapsed_time\":30,\"remaining_time\":1769.5}");
+      Assert.Equal(30f, elapsed);
+      Assert.Equal(1769.5f, remaining);
+      nico.gameObject.SendMessage("NicoNicoDidReceiveCommentInPublishing", "{\"user_id\":\"u1\",\"text\":\"8888\"}");
+      Assert.Equal("u1", comment.UserId);
+      Assert.Equal("8888", comment.Text);
+    }
+  }
+}
