@@ -39,6 +39,7 @@ public sealed class GameRun : IDisposable {
     SceneController.sceneStack.Clear();
     SceneController.isLoading = false;
     BaseSystem.SetException(null);
+    typeof(SaveData).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
   }
 
   public void Dispose() {

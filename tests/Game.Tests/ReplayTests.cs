@@ -21,7 +21,6 @@ public class ReplayTests {
   }
 
   static GameRun AtReplay(bool agreed = false) {
-    typeof(SaveData).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
     var run = new GameRun();
     Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
     SaveData.GetInstance().enableNiconico = agreed;

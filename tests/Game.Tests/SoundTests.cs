@@ -39,7 +39,6 @@ public class SoundTests {
 
   [Fact]
   public void TheTitleBgmPlaysTheOptionsSetAndKeepTheVolumesAndTheNextSceneChangesTheBgm() {
-    DropSave();
     using (var run = new GameRun()) {
       Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
       Assert.True(Engine.RunUntil(() => Bgm.isPlaying, 600));
