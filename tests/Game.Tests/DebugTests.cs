@@ -52,4 +52,20 @@ public class DebugTests {
       SceneManager.sceneLoaded -= HoldSlots;
     }
   }
+
+  [Fact]
+  public void TheDebugSettingsRaiseTheStepThroughTheServer() {
+    using (var run = new GameRun()) {
+      Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
+      SceneController.ChangeScene("Debug");
+      Assert.True(run.RunUntilScene("Debug"));
+      Object.FindObjectOfType<DebugInfoButton>().OnClick();
+      var setting = Object.FindObjectOfType<CommonSetting>();
+      Assert.True(setting.gameObject.activeInHierarchy);
+      int start = UserData.GetPlayerData().step;
+      setting.OnClickForcedSetStepButton();
+      // Each step is posted to /v1/member/step and the server's answer sets the player's step.
+      Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step >= start + 10, 3600));
+    }
+  }
 }
