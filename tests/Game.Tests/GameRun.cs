@@ -34,11 +34,12 @@ public sealed class GameRun : IDisposable {
 
   /// <summary>Clears the engine and the game's static state between runs.</summary>
   public static void Reset() {
+    if (SingleEventSystem.GetInstance() != null) Base.Ui.UiLocker.Reset();
     Engine.Reset();
     SceneController.sceneStack.Clear();
     SceneController.isLoading = false;
     BaseSystem.SetException(null);
-    if (SingleEventSystem.GetInstance() != null) Base.Ui.UiLocker.Reset();
+    typeof(SaveData).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
   }
 
   public void Dispose() {
