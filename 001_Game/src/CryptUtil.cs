@@ -32,7 +32,7 @@ public class CryptUtil {
 
 		//--- 結果を取得 ---.
 		byte[] result = new byte[bytes.Length];
-		crypStream.Read(result, 0, result.Length);
+		crypStream.ReadAtLeast(result, result.Length, false);
 
 		return result;
 	}
@@ -69,7 +69,7 @@ public class CryptUtil {
 
 		//--- 結果を取得 ---.
 		byte[] result = new byte[bytes.Length];
-		crypStream.Read(result, 0, result.Length);
+		crypStream.ReadAtLeast(result, result.Length, false);
 
 		return result;
 	}

@@ -22,7 +22,7 @@ public class VersionCheckScene : BaseGameScene {
 		loggedin = false;
 
 		// 初回はアカウント作成
-		if (string.IsNullOrEmpty(SaveData.GetInstance().uuid)) {
+		if (string.IsNullOrEmpty(SaveData.Load().uuid)) {
 			var init = new InitializeConnection();
 			init.Connect(true);
 			while (!init.isDone) {
@@ -41,6 +41,19 @@ public class VersionCheckScene : BaseGameScene {
 
 		yield return StartThrowingCoroutine(InitializeAssetBundle(), e => BaseSystem.SetException(e));
 		ThrowException();
+
+		// サーバー設定をマージし、WebViewのURLコンフィグに反映
+		MasterData.GetInstance().SetSettingMaster(start.GetResponse().variable);
+		var web = UserData.GetWebViewData();
+		web.urlAppLicense = SettingMaster.Get<string>("url_app_license");
+		web.urlCopyright = SettingMaster.Get<string>("url_copyright");
+		web.urlOfficialsite = SettingMaster.Get<string>("url_officialsite");
+		web.urlCredit = SettingMaster.Get<string>("url_credit");
+		web.urlHelp = SettingMaster.Get<string>("url_help");
+		web.urlInquiry = SettingMaster.Get<string>("url_inquiry");
+		web.urlLaw1 = SettingMaster.Get<string>("url_law1");
+		web.urlLaw2 = SettingMaster.Get<string>("url_law2");
+		web.urlClose = SettingMaster.Get<string>("url_close");
 
 		loggedin = true;
 	}

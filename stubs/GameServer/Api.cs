@@ -67,7 +67,10 @@ namespace GameServer {
         Handler h;
         try {
           if (!routes.TryGetValue(path, out h)) throw new ApiError(404, "not found");
-          res = h(req) ?? new JsonObject();
+          var mnt = Environment.GetEnvironmentVariable("GAME_SERVER_MAINTENANCE");
+          res = string.IsNullOrEmpty(mnt) ? h(req) ?? new JsonObject() : new JsonObject {
+            ["maintenance"] = new JsonObject { ["content"] = mnt, ["start_on"] = Json.Time(req.Now.Date), ["end_on"] = Json.Time(req.Now.Date.AddDays(1)) },
+            ["variable"] = new JsonObject { ["url_maintenance"] = "{gcs}/web/maintenance.html" } };
           code = 200;
           if (req.Member != null && !res.ContainsKey("member")) res["member"] = Json.Member(req.Member, store, req.Now);
           store.Save();
@@ -78,8 +81,9 @@ namespace GameServer {
         res["status"] = code.ToString();
         res["now"] = Json.Time(req.Now);
         res["today"] = req.Now.ToString("yyyyMMdd");
-        res["version_ios"] = store.Version;
-        res["version_android"] = store.Version;
+        var version = Environment.GetEnvironmentVariable("GAME_SERVER_VERSION") ?? store.Version;
+        res["version_ios"] = version;
+        res["version_android"] = version;
         res["version_data"] = dataVersion;
         if (!res.ContainsKey("campaigns")) res["campaigns"] = new JsonArray();
       }

@@ -81,6 +81,7 @@ namespace GameServer {
         code = 500;
         body = Encoding.UTF8.GetBytes(e.ToString());
       }
+      Console.WriteLine((ctx.Request.Url.AbsolutePath.StartsWith("/storage/") ? "[storage] " : "[api] ") + ctx.Request.Url.AbsolutePath + " " + code);
       try {
         ctx.Response.StatusCode = code;
         ctx.Response.ContentType = type;

@@ -23,6 +23,8 @@ namespace GameServer {
     public List<Unit> units = new List<Unit>();
     public Dictionary<string, int> items = new Dictionary<string, int>();
     public List<int> follows = new List<int>(), followers = new List<int>();
+    public string takeover_code, takeover_pass, takeover_until;
+    public List<int> cleared_stages = new List<int>();
   }
 
   public sealed class Chara {
@@ -61,6 +63,7 @@ namespace GameServer {
 
     public Member Find(string uuid) { return string.IsNullOrEmpty(uuid) ? null : state.members.Find(m => m.uuid == uuid); }
     public Member Find(int id) { return state.members.Find(m => m.id == id); }
+    public Member FindTakeover(string code) { return string.IsNullOrEmpty(code) ? null : state.members.Find(m => m.takeover_code == code); }
 
     /// <summary>A new member from the seed's starting state.</summary>
     public Member Create(DateTime now) {

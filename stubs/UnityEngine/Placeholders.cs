@@ -11,6 +11,11 @@ namespace UnityEngine {
   public static class Placeholders {
     const int MaxDepth = 8;
 
+    /// <summary>Entries a scene holds in an array the code reads at fixed indexes ("Type.field", nested types with '+').</summary>
+    public static readonly Dictionary<string, int> Counts = new Dictionary<string, int> {
+      ["Tutorial.MotionAnimation.motionInfos"] = 2, ["Tutorial.MotionAnimation+MotionInfo.frameInfos"] = 1,
+    };
+
     internal static bool CanCreate(Type t) {
       return typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && !t.ContainsGenericParameters
         && t != typeof(Transform) && t != typeof(RectTransform) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
@@ -25,15 +30,17 @@ namespace UnityEngine {
       foreach (var f in Object.SerializedFields(c.GetType(), false)) {
         if (engine && !f.IsPublic) continue;
         var v = f.GetValue(c);
-        var nv = Make(f.FieldType, f.Name, v, c, shared, depth);
+        var nv = Make(f.FieldType, f.Name, v, c, shared, depth, f.DeclaringType.FullName + "." + f.Name);
         if (!ReferenceEquals(nv, v)) f.SetValue(c, nv);
       }
     }
 
-    static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth) {
+    static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth, string key = null) {
       if (current is Object o && o) return current;
       if (current != null && !(current is Object)) {
         if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
+        else if (current is Array a && Plain(t.GetElementType()))
+          for (int i = 0; i < a.Length; i++) if (a.GetValue(i) == null) a.SetValue(Make(t.GetElementType(), name, null, owner, shared, depth), i);
         return current;
       }
       if (t == typeof(GameObject)) return Child(owner, name).gameObject;
@@ -55,10 +62,10 @@ namespace UnityEngine {
         a.name = name;
         return a;
       }
-      if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+      int n;
+      if (t.IsArray) return Make(t, name, Array.CreateInstance(t.GetElementType(), key != null && Counts.TryGetValue(key, out n) ? n : 0), owner, shared, depth);
       if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
-      if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
-        && t.Assembly != typeof(object).Assembly && t.GetConstructor(Type.EmptyTypes) != null && depth < 4) {
+      if (Plain(t) && depth < MaxDepth) {
         var plain = Activator.CreateInstance(t);
         FillPlain(plain, owner, shared, depth + 1);
         return plain;
@@ -66,15 +73,21 @@ namespace UnityEngine {
       return current;
     }
 
+    /// <summary>A serializable class Unity keeps inline: never null in a scene, arrays' elements included.</summary>
+    static bool Plain(Type t) {
+      return t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && !typeof(Object).IsAssignableFrom(t)
+        && t.Assembly != typeof(object).Assembly && t.GetConstructor(Type.EmptyTypes) != null;
+    }
+
     static void FillPlain(object plain, Component owner, Assembly shared, int depth) {
-      if (depth > 4) return;
+      if (depth > MaxDepth) return;
       var t = plain.GetType();
       if (!t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == typeof(object).Assembly) return;
       foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
         if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
         if (f.FieldType.IsValueType || f.FieldType == typeof(string)) continue;
         var v = f.GetValue(plain);
-        var nv = Make(f.FieldType, f.Name, v, owner, shared, depth);
+        var nv = Make(f.FieldType, f.Name, v, owner, shared, depth, t.FullName + "." + f.Name);
         if (!ReferenceEquals(nv, v)) f.SetValue(plain, nv);
       }
     }

@@ -1,7 +1,8 @@
 // Stand-in for the game server's account routes: /v1/initialize (new account), /v1/start (login),
-// /v1/refresh (new token from the refresh token).
+// /v1/refresh (new token from the refresh token). /v1/start sends the URL settings of data/variable.json.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text.Json.Nodes;
 
 namespace GameServer {
@@ -30,7 +31,7 @@ namespace GameServer {
         m.last_login_day = day;
         m.login_days++;
       }
-      return null;
+      return new JsonObject { ["variable"] = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "variable.json"))) };
     }
 
     static JsonObject Refresh(Request req) {

@@ -13,7 +13,7 @@ namespace UnityEngine.UI {
     public bool interactable = true;
     public Graphic targetGraphic;
     public ColorBlock colors = new ColorBlock { disabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5019608f) };
-    public Image image { get { return targetGraphic as Image; } }
+    public Image image { get { if (targetGraphic == null) targetGraphic = GetComponent<Graphic>() ?? (gameObject.placeholder ? GetComponent<Image>() : null); return targetGraphic as Image; } }
   }
 
   public class Button : Selectable {
