@@ -87,13 +87,15 @@ namespace UnityEngine {
     internal static void Awaken(Component c) {
       if (!(c is Behaviour b)) return;
       if (c is MonoBehaviour mb) {
-        if (!mb.awoken) {
-          mb.awoken = true;
-          behaviours.Add(mb);
-          Message(mb, "Awake");
-        }
+        Wake(mb);
         if (mb.enabledRaw && mb.gameObject.activeInHierarchy && !mb.destroyed) Message(mb, "OnEnable");
       }
+    }
+    internal static void Wake(MonoBehaviour mb) {
+      if (mb.awoken || mb.destroyed || !mb.gameObject.activeInHierarchy) return;
+      mb.awoken = true;
+      behaviours.Add(mb);
+      Message(mb, "Awake");
     }
     internal static void Enable(Behaviour b) {
       if (b is MonoBehaviour mb) { if (!mb.awoken) Awaken(mb); else Message(mb, "OnEnable"); }

@@ -104,7 +104,10 @@ namespace UnityEngine.SceneManagement {
         var c = root.AddComponent(type);
         Placeholders.Fill(c);
         sd.isLoaded = true;
-        root.SetActive(true);
+        // A loaded scene's objects all get Awake before any OnEnable.
+        root.activeSelfRaw = true;
+        foreach (var mb in root.GetComponentsInChildren<MonoBehaviour>(false)) Engine.Wake(mb);
+        Engine.Propagate(root, true);
       }
       sd.isLoaded = true;
       if (mode == LoadSceneMode.Single || active == null) SetActiveScene(new Scene(sd));
