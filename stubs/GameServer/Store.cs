@@ -25,6 +25,7 @@ namespace GameServer {
     public List<int> follows = new List<int>(), followers = new List<int>();
     public string takeover_code, takeover_pass, takeover_until;
     public List<int> cleared_stages = new List<int>();
+    public Dictionary<string, int> kpi = new Dictionary<string, int>();
   }
 
   public sealed class Chara {

@@ -1,10 +1,12 @@
 // What a scene file would hold, made blank: each null serialized field of a UnityEngine.Object
 // type gets a placeholder (a GameObject, or a component of the field's type on a new child, filled
 // the same way; a game component the scene already holds is reused, as a scene's
-// cross-references are). Sprites, clips and other assets are blank objects of their type.
+// cross-references are). Sprites, clips and other assets are blank objects of their type. Arrays
+// keep their length (Counts for those the code reads at fixed indexes), each entry filled.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine {
@@ -14,6 +16,13 @@ namespace UnityEngine {
     /// <summary>Entries a scene holds in an array the code reads at fixed indexes ("Type.field", nested types with '+').</summary>
     public static readonly Dictionary<string, int> Counts = new Dictionary<string, int> {
       ["Tutorial.MotionAnimation.motionInfos"] = 2, ["Tutorial.MotionAnimation+MotionInfo.frameInfos"] = 1,
+      ["InputErrorDialog.contents"] = 4,
+    };
+
+    /// <summary>Objects a scene holds closed ("Type.field" of a GameObject or component field), opened by the code.</summary>
+    public static readonly HashSet<string> Inactive = new HashSet<string> {
+      "Tutorial.MessageWindow.skipDialog", "Tutorial.MessageWindow.skip", "Tutorial.MessageWindow.window", "Tutorial.MessageWindow.arrow",
+      "Tutorial.MessageWindow.focus", "Tutorial.MessageWindow.subFocus", "Tutorial.TutorialScreen.tutorialSkip1Window", "Tutorial.TutorialScreen.tutorialSkip2Window", "Tutorial.TutorialScreen.tips",
     };
 
     internal static bool CanCreate(Type t) {
@@ -27,31 +36,39 @@ namespace UnityEngine {
     static void Fill(Component c, Assembly shared, int depth) {
       if (depth > MaxDepth) return;
       bool engine = c.GetType().Assembly == typeof(Object).Assembly;
-      foreach (var f in Object.SerializedFields(c.GetType(), false)) {
+      var fields = Object.SerializedFields(c.GetType(), false).ToList();
+      foreach (var f in fields) {
         if (engine && !f.IsPublic) continue;
         var v = f.GetValue(c);
-        var nv = Make(f.FieldType, f.Name, v, c, shared, depth, f.DeclaringType.FullName + "." + f.Name);
+        // Two fields of one type in a component are two objects of the scene, not one shared.
+        bool reuse = fields.Count(g => g.FieldType == f.FieldType) == 1;
+        var nv = Make(f.FieldType, f.Name, v, c, shared, depth, f.DeclaringType.FullName + "." + f.Name, reuse);
         if (!ReferenceEquals(nv, v)) f.SetValue(c, nv);
       }
     }
 
-    static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth, string key = null) {
+    static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth, string key = null, bool reuse = true) {
       if (current is Object o && o) return current;
       if (current != null && !(current is Object)) {
         if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
-        else if (current is Array a && Plain(t.GetElementType()))
-          for (int i = 0; i < a.Length; i++) if (a.GetValue(i) == null) a.SetValue(Make(t.GetElementType(), name, null, owner, shared, depth), i);
+        else if (current is Array a && (Plain(t.GetElementType()) || typeof(Object).IsAssignableFrom(t.GetElementType()) && t.GetElementType().Assembly != shared))
+          for (int i = 0; i < a.Length; i++) if (a.GetValue(i) == null) a.SetValue(Make(t.GetElementType(), name + i, null, owner, shared, depth), i);
         return current;
       }
-      if (t == typeof(GameObject)) return Child(owner, name).gameObject;
+      if (t == typeof(GameObject)) {
+        var go = Child(owner, name).gameObject;
+        if (key != null && Inactive.Contains(key)) go.SetActive(false);
+        return go;
+      }
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
       if (typeof(Component).IsAssignableFrom(t)) {
-        if (typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
+        if (reuse && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
           var existing = owner.transform.root.gameObject.GetComponentInChildren(t, true);
           if (existing != null) return existing;
         }
         if (!CanCreate(t)) return current;
         var go = Child(owner, name).gameObject;
+        if (key != null && Inactive.Contains(key)) go.SetActive(false);
         var c = go.AddComponent(t);
         Fill(c, shared, depth + 1);
         return c;
@@ -64,7 +81,11 @@ namespace UnityEngine {
       }
       int n;
       if (t.IsArray) return Make(t, name, Array.CreateInstance(t.GetElementType(), key != null && Counts.TryGetValue(key, out n) ? n : 0), owner, shared, depth);
-      if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+      if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) {
+        var l = (IList)Activator.CreateInstance(t);
+        for (int i = 0, c = key != null && Counts.TryGetValue(key, out n) ? n : 0; i < c; i++) l.Add(Make(t.GetGenericArguments()[0], name + i, null, owner, shared, depth));
+        return l;
+      }
       if (Plain(t) && depth < MaxDepth) {
         var plain = Activator.CreateInstance(t);
         FillPlain(plain, owner, shared, depth + 1);
