@@ -10,6 +10,9 @@ using Game.Util;
 
 public class AnnouncementScene : BaseGameScene, IEscapeHandler {
 
+    [SerializeField]
+    private Announcement.BannerController bannerController;
+
     /// <summary>
     /// The tutorial step is recorded before leaving for home; back key does the same.
     /// </summary>

@@ -36,9 +36,11 @@ public class CommonScene : BaseGameScene {
 	private GameObject raceTransitionTimer;
 	[SerializeField]
 	private Image fadeMask;
-	// The tutorial's guide lives in this always-loaded scene.
+	// The tutorial's guide and the help pages live in this always-loaded scene.
 	[SerializeField]
 	private Tutorial.TutorialScreen tutorialScreen;
+	[SerializeField]
+	private Tutorial.HelpScreen helpScreen;
 
 	[SerializeField]
 	private GameObject commonBgPrefab;

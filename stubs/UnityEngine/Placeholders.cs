@@ -16,13 +16,16 @@ namespace UnityEngine {
     /// <summary>Entries a scene holds in an array the code reads at fixed indexes ("Type.field", nested types with '+').</summary>
     public static readonly Dictionary<string, int> Counts = new Dictionary<string, int> {
       ["Tutorial.MotionAnimation.motionInfos"] = 2, ["Tutorial.MotionAnimation+MotionInfo.frameInfos"] = 1,
-      ["InputErrorDialog.contents"] = 4,
+      ["InputErrorDialog.contents"] = 4, ["Tutorial.HelpScreen.helpIds"] = 11, ["Tutorial.HelpScreen+HelpId.imageIds"] = 2,
+      ["Tutorial.Tips+HelpId.imageIds"] = 2, ["Tutorial.HelpScreen.images"] = 2, ["Tutorial.Tips.nodes"] = 2,
+      ["Announcement.BannerController.pageScrollRects"] = 2,
     };
 
     /// <summary>Objects a scene holds closed ("Type.field" of a GameObject or component field), opened by the code.</summary>
     public static readonly HashSet<string> Inactive = new HashSet<string> {
       "Tutorial.MessageWindow.skipDialog", "Tutorial.MessageWindow.skip", "Tutorial.MessageWindow.window", "Tutorial.MessageWindow.arrow",
       "Tutorial.MessageWindow.focus", "Tutorial.MessageWindow.subFocus", "Tutorial.TutorialScreen.tutorialSkip1Window", "Tutorial.TutorialScreen.tutorialSkip2Window", "Tutorial.TutorialScreen.tips",
+      "Tutorial.HelpScreen.frame",
     };
 
     internal static bool CanCreate(Type t) {
@@ -51,8 +54,8 @@ namespace UnityEngine {
       if (current is Object o && o) return current;
       if (current != null && !(current is Object)) {
         if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
-        else if (current is Array a && (Plain(t.GetElementType()) || typeof(Object).IsAssignableFrom(t.GetElementType()) && t.GetElementType().Assembly != shared))
-          for (int i = 0; i < a.Length; i++) if (a.GetValue(i) == null) a.SetValue(Make(t.GetElementType(), name + i, null, owner, shared, depth), i);
+        else if (current is Array a && (Plain(t.GetElementType()) || typeof(Object).IsAssignableFrom(t.GetElementType())))
+          for (int i = 0; i < a.Length; i++) if (a.GetValue(i) == null) a.SetValue(Make(t.GetElementType(), name + i, null, owner, shared, depth, null, false), i);
         return current;
       }
       if (t == typeof(GameObject)) {
@@ -83,7 +86,7 @@ namespace UnityEngine {
       if (t.IsArray) return Make(t, name, Array.CreateInstance(t.GetElementType(), key != null && Counts.TryGetValue(key, out n) ? n : 0), owner, shared, depth);
       if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) {
         var l = (IList)Activator.CreateInstance(t);
-        for (int i = 0, c = key != null && Counts.TryGetValue(key, out n) ? n : 0; i < c; i++) l.Add(Make(t.GetGenericArguments()[0], name + i, null, owner, shared, depth));
+        for (int i = 0, c = key != null && Counts.TryGetValue(key, out n) ? n : 0; i < c; i++) l.Add(Make(t.GetGenericArguments()[0], name + i, null, owner, shared, depth, null, false));
         return l;
       }
       if (Plain(t) && depth < MaxDepth) {

@@ -61,8 +61,15 @@ namespace UnityEngine {
     public Transform Find(string n) {
       var t = this;
       foreach (var part in n.Split('/')) {
+        var parent = t;
         t = t.children.FirstOrDefault(c => c.gameObject.name == part);
-        if (t == null) return null;
+        // A placeholder holds the children its scene would, made blank when first asked for.
+        if (t == null && !parent.gameObject.placeholder) return null;
+        if (t == null) {
+          var go = new GameObject(part, true) { placeholder = true };
+          (t = go.transform).SetParentRaw(parent);
+          if (parent.gameObject.activeInHierarchy) Engine.Propagate(go, true);
+        }
       }
       return t;
     }
