@@ -278,6 +278,7 @@ namespace UnityEngine {
     /// <summary>Forgets every object, scene, coroutine and timer: a fresh player, for tests.</summary>
     public static void Reset() {
       foreach (var sd in SceneManager.AllScenes().ToArray()) SceneManager.Drop(sd);
+      foreach (var go in SceneManager.DontDestroyScene.roots.ToArray()) go.DestroyNow();
       behaviours.Clear(); running.Clear(); destroyQueue.Clear(); timers.Clear(); pendingOps.Clear();
       lock (pendingTasks) pendingTasks.Clear();
       Time.timeScale = 1f;

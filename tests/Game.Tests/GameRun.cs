@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -34,11 +35,17 @@ public sealed class GameRun : IDisposable {
 
   /// <summary>Clears the engine and the game's static state between runs.</summary>
   public static void Reset() {
+    if (SingleEventSystem.GetInstance() != null) Base.Ui.UiLocker.Reset();
     Engine.Reset();
     SceneController.sceneStack.Clear();
     SceneController.isLoading = false;
     BaseSystem.SetException(null);
-    if (SingleEventSystem.GetInstance() != null) Base.Ui.UiLocker.Reset();
+    typeof(SaveData).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+    typeof(SaveData).GetField("loadedSlot", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
+    foreach (var f in typeof(AssetBundles.AssetBundleManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+      if (f.GetValue(null) is System.Collections.IDictionary d) d.Clear(); else if (f.GetValue(null) is System.Collections.IList l) l.Clear(); else if (!f.IsInitOnly) f.SetValue(null, null);
+    typeof(UserData).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+    BaseGameScene.initializedAssets = BaseGameScene.loadedBundles = VersionCheckScene.loggedin = false;
   }
 
   public void Dispose() {
