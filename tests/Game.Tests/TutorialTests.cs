@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using Game;
+using Game.Core.Net;
+using Tutorial;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static TitleTests;
+
+/// <summary>Jobs 6, 8, 9: loading and name entry, the tutorial's steps and skips, help and tips, the announcement.</summary>
+public class TutorialTests {
+  /// <summary>A new account at the title, with the scene opened behind the end-date check.</summary>
+  static GameRun Behind(string scene) {
+    var run = new GameRun();
+    TitleScreen(run);
+    SceneController.ChangeScene(scene);
+    Assert.True(run.RunUntilScene(scene));
+    return run;
+  }
+
+  static MessageWindow Window() { return UnityEngine.Object.FindObjectOfType<MessageWindow>(); }
+
+  /// <summary>Taps the message window until its message has ended, then once more to close it.</summary>
+  static void TapThrough() {
+    var w = Window();
+    Assert.True(Engine.RunUntil(() => F<object>(w, "state").ToString() == "End", 600));
+    w.OnClickFrame();
+  }
+
+  static void Enter(NameInputScreen s, string name) {
+    s.OnClickChange();
+    F<InputField>(s, "nameInput").text = name;
+    s.OnEndEditName();
+  }
+
+  static void Step(int step) { UserData.GetPlayerData().step = step; }
+
+  static string ReturnPoint() {
+    string scene = null;
+    TutorialScreen.Instance.GetReturnPointScene(s => scene = s);
+    Assert.True(Engine.RunUntil(() => scene != null, 600));
+    return scene;
+  }
+
+  [Fact]
+  public void LoadingDownloadsThenTheNameIsKeptAndTheSkipLeadsToTheAreaSelection() {
+    using (var run = Behind(Constants.SCENE_LOADING)) {
+      var loading = Find<LoadingScene>();
+      Assert.True(Engine.RunUntil(() => SaveData.GetInstance().dataVersion == BaseSystem.GetDataVersion(), 600));
+      Assert.True(F<GameObject>(loading, "nextButton").activeSelf);
+      Assert.True(AssetBundles.AssetBundleManager.ExistsCache(Game.Core.Data.AssetData.EFFECT_BUNDLE_NAME));
+
+      loading.OnClickNext();
+      TapThrough();
+      TapThrough();
+      var names = Find<NameInputScreen>();
+      Assert.True(F<GameObject>(names, "registration").activeSelf);
+      Enter(names, "");
+      Assert.False(F<GameObject>(names, "registration").activeSelf);
+      Assert.True(F<List<GameObject>>(F<InputErrorDialog>(names, "messageBox"), "contents")[0].activeSelf);
+      F<InputErrorDialog>(names, "messageBox").OnClickClose();
+      Assert.True(Engine.RunUntil(() => F<GameObject>(names, "registration").activeSelf, 600));
+
+      Enter(names, "ピヨ子");
+      Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().name == "ピヨ子", 600));
+      names.OnClickDecision();
+      Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.NameDetermination, 600));
+      Assert.True(Engine.RunUntil(() => F<string>(Window(), "messageData") == "ピヨ子、よろしくね！", 600));
+      TapThrough();
+      var skip = UnityEngine.Object.FindObjectOfType<TutorialSkip1Window>();
+      Assert.NotNull(skip);
+      skip.OnClickSkipYes();
+      Assert.True(Engine.RunUntil(() => SaveData.GetInstance().questNowAreaId == TutorialScreen.AREA1_NORMAL_ID, 600));
+      Assert.Equal((int)TutorialScreen.Step.AreaSelectionScreen, UserData.GetPlayerData().step);
+      Assert.Equal(1, SaveData.GetInstance().questNowStage);
+      Engine.Run(1);
+      Assert.True(Game.Core.Ui.SystemView.IsOpenedDialog());
+    }
+  }
+
+  [Theory]
+  [InlineData("あいうえおかきくけこさし", "あいうえおかきくけこ", 0)]
+  [InlineData("NGWORDさん", "", 1)]
+  public void ALongNameIsCutAndSentAndAnNgWordIsRefused(string typed, string kept, int error) {
+    using (var run = Behind(Constants.SCENE_LOADING)) {
+      var names = Find<NameInputScreen>();
+      var contents = F<List<GameObject>>(F<InputErrorDialog>(names, "messageBox"), "contents");
+      Enter(names, typed);
+      Assert.True(Engine.RunUntil(() => contents[error].activeSelf && !contents[1 - error].activeSelf, 600));
+      Engine.Run(1);
+      Assert.Equal(kept, UserData.GetPlayerData().name ?? "");
+    }
+  }
+
+  [Theory]
+  [InlineData(TutorialScreen.Step.First, "Home")]
+  [InlineData(TutorialScreen.Step.HomeScreen, "Home")]
+  [InlineData(TutorialScreen.Step.TightenTheTutorial, "Home")]
+  [InlineData(TutorialScreen.Step.HomeFarmIndependentTray, "Home")]
+  [InlineData(TutorialScreen.Step.Race2Start, "Quest")]
+  [InlineData(TutorialScreen.Step.Race1End, "Quest")]
+  [InlineData(TutorialScreen.Step.AreaSelectionScreen, "Quest")]
+  [InlineData(TutorialScreen.Step.GachaTop, "Gacha")]
+  [InlineData(TutorialScreen.Step.SwapCharacter, "Farm")]
+  [InlineData(TutorialScreen.Step.AnnouncementBanner, "Announcement")]
+  [InlineData(TutorialScreen.Step.ArenaRelease, "Home")]
+  public void EachStepReturnsToItsScene(TutorialScreen.Step step, string scene) {
+    using (var run = new GameRun()) {
+      TitleScreen(run);
+      Step((int)step);
+      UserData.GetPlayerData().isSetFootprint = true;
+      Assert.Equal(scene, ReturnPoint());
+      Assert.Equal(step != TutorialScreen.Step.AreaSelectionScreen, UserData.GetPlayerData().isSetFootprint);
+    }
+  }
+
+  [Fact]
+  public void StepsLeftHalfDoneAreFinishedOnTheServerBeforeReturning() {
+    using (var run = new GameRun()) {
+      TitleScreen(run);
+      Assert.Equal("Home", ReturnPoint());
+      Assert.Equal(1, UserData.GetPlayerData().step);
+      Assert.True(Engine.RunUntil(() => { TutorialScreen.Instance.AddStep(); return true; }, 1));
+      Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.NameDetermination, 600));
+      Assert.Equal("Home", ReturnPoint());
+      Assert.Equal((int)TutorialScreen.Step.HomeScreen, UserData.GetPlayerData().step);
+
+      var skip = TutorialScreen.ConnectSkipMember(1);
+      Assert.True(Engine.RunUntil(() => !skip.MoveNext(), 600));
+      Assert.Equal((int)TutorialScreen.Step.Race1End, UserData.GetPlayerData().step);
+      Assert.Equal(1, SaveData.GetInstance().questNowStage);
+      Assert.Equal("Quest", ReturnPoint());
+      Assert.Equal((int)TutorialScreen.Step.Race2Start, UserData.GetPlayerData().step);
+    }
+  }
+
+  [Fact]
+  public void SkipStageAdvancesToTheGivenStepAndTheSecondSkipEndsTheTutorial() {
+    using (var run = new GameRun()) {
+      TitleScreen(run);
+      bool done = false;
+      TutorialScreen.Instance.SetSkipStage(2, (int)TutorialScreen.Step.Race2Result, () => done = true);
+      Assert.True(Engine.RunUntil(() => done, 600));
+      Assert.Equal((int)TutorialScreen.Step.Race2Result, UserData.GetPlayerData().step);
+
+      bool ended = false;
+      TutorialScreen.Instance.OpenSkip2Window(() => ended = true);
+      var window = UnityEngine.Object.FindObjectOfType<TutorialSkip2Window>();
+      window.OnClickSkipYes();
+      Assert.False(window.gameObject.activeSelf);
+      Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.TightenTheTutorial, 600));
+      Assert.True(TutorialScreen.Instance.GetIsTutorial());
+      Assert.True(Engine.RunUntil(() => Game.Core.Ui.SystemView.IsOpenedDialog(), 600));
+      Assert.False(ended);
+    }
+  }
+
+  [Fact]
+  public void AnUnknownTutorialStageIsRefusedAndReportedAsAnError() {
+    using (var run = new GameRun()) {
+      TitleScreen(run);
+      bool failed = false;
+      var skip = TutorialScreen.ConnectSkipMember(9, null, () => failed = true);
+      Assert.True(Engine.RunUntil(() => !skip.MoveNext(), 600));
+      Assert.True(failed);
+      Assert.Equal(1, UserData.GetPlayerData().step);
+    }
+  }
+
+  [Fact]
+  public void HelpOpensOncePerTopicKeptInTheSaveDataAndPagesWithItsArrows() {
+    using (var run = new GameRun()) {
+      TitleScreen(run);
+      var help = HelpScreen.Instance;
+      Assert.NotNull(help);
+      Assert.True(help.Open(HelpScreen.Timing.Quest));
+      Assert.Contains((int)HelpScreen.Timing.Quest, SaveData.GetInstance().isTipsFlags);
+      var ok = F<Button>(help, "okButton");
+      var pages = F<PageScrollRect>(help, "pageScrollRect");
+      Engine.Run(0.1f);
+      Assert.False(ok.interactable);
+      pages.OnClickNextArrow();
+      Engine.Run(0.1f);
+      Assert.Equal(1, pages.NowPageNumber);
+      Assert.True(ok.interactable);
+      help.OnClickOkButton();
+      Assert.False(F<GameObject>(help, "frame").activeSelf);
+
+      Assert.False(help.Open(HelpScreen.Timing.Quest));
+      Assert.True(help.Open(HelpScreen.Timing.Quest, null, false));
+      Engine.Run(0.1f);
+      Assert.True(ok.interactable);
+    }
+  }
+
+  [Fact]
+  public void TipsOpenOnTheirTopicAndCloseWithTheirCallback() {
+    using (var run = new GameRun()) {
+      TitleScreen(run);
+      bool closed = false;
+      TutorialScreen.Instance.OpenTips(Tips.Timing.Gacha, () => closed = true);
+      var tips = UnityEngine.Object.FindObjectOfType<Tips>();
+      Assert.NotNull(tips);
+      Assert.Equal((int)Tips.Timing.Gacha, F<int>(tips, "dataNumber"));
+      Assert.False(F<Button>(tips, "okButton").interactable);
+      F<PageScrollRect>(tips, "pageScrollRect").OnClickNextArrow();
+      Engine.Run(0.1f);
+      Assert.True(F<Button>(tips, "okButton").interactable);
+      tips.OnClickOkButton();
+      Assert.True(closed);
+      Assert.False(tips.gameObject.activeSelf);
+    }
+  }
+
+  [Fact]
+  public void TheAnnouncementShowsThePagerAfterThePurchaseEndAndItsOkAddsAStep() {
+    using (var run = Behind(Constants.SCENE_ANNOUNCEMENT)) {
+      var banner = UnityEngine.Object.FindObjectOfType<Announcement.BannerController>();
+      var pagers = F<PageScrollRect[]>(banner, "pageScrollRects");
+      Assert.False(pagers[0].gameObject.activeSelf);
+      Assert.True(pagers[1].gameObject.activeSelf);
+      Assert.False(banner.transform.Find("Pages/Page3").gameObject.activeSelf);
+      Find<AnnouncementScene>().OnClickOk();
+      Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == 2, 600));
+      Assert.True(Engine.RunUntil(() => Game.Core.Ui.SystemView.IsOpenedDialog(), 600));
+    }
+  }
+}
