@@ -121,7 +121,7 @@ public class TutorialTests {
       TitleScreen(run);
       Assert.Equal("Home", ReturnPoint());
       Assert.Equal(1, UserData.GetPlayerData().step);
-      Assert.True(Engine.RunUntil(() => { TutorialScreen.Instance.AddStep(); return true; }, 1));
+      TutorialScreen.Instance.AddStep();
       Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.NameDetermination, 600));
       Assert.Equal("Home", ReturnPoint());
       Assert.Equal((int)TutorialScreen.Step.HomeScreen, UserData.GetPlayerData().step);
