@@ -46,6 +46,7 @@ public static class UnityPlayer {
     Environment.SetEnvironmentVariable("UNITY_HOST_MAP", server.HostMap);
     if (!started) {
       started = true;
+      LoadArrayCounts();
       SceneManager.sceneLoaded += (s, m) => Console.WriteLine("[scene] loaded " + s.name);
       SceneManager.sceneUnloaded += s => Console.WriteLine("[scene] unloaded " + s.name);
       SceneManager.activeSceneChanged += (a, b) => Console.WriteLine("[scene] active " + b.name);
@@ -55,6 +56,16 @@ public static class UnityPlayer {
     AddSystems();
     Engine.RunInitializeMethods(RuntimeInitializeLoadType.AfterSceneLoad, game);
     return server;
+  }
+
+  /// <summary>What the scene files hold in serialized arrays: scenes/*.txt, lines "Type.field count [Component [field=value]...]".</summary>
+  static void LoadArrayCounts() {
+    var dir = Path.Combine(AppContext.BaseDirectory, "scenes");
+    if (!Directory.Exists(dir)) return;
+    foreach (var line in Directory.GetFiles(dir, "*.txt").SelectMany(File.ReadAllLines)) {
+      var p = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+      if (p.Length >= 2 && !p[0].StartsWith("#")) Placeholders.Arrays[p[0]] = p.Skip(1).ToArray();
+    }
   }
 
   /// <summary>The persistent systems the boot scene holds, with their serialized references.</summary>
@@ -89,6 +100,7 @@ public static class UnityPlayer {
       case "input": SetInput(rest); break;
       case "scenes": Scenes(); break;
       case "screen": Console.Write(Screen()); break;
+      case "log": Debug.unityLogger.logEnabled = rest != "off"; break;
       default: Console.WriteLine("! unknown command " + parts[0]); break;
     }
   }

@@ -5,11 +5,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine {
   public static class Placeholders {
     const int MaxDepth = 8;
+    /// <summary>What a scene holds in a serialized array ("Type.field" -> count [component type [field=value|field=i]...]); others start empty.</summary>
+    public static readonly Dictionary<string, string[]> Arrays = new Dictionary<string, string[]>();
 
     internal static bool CanCreate(Type t) {
       return typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && !t.ContainsGenericParameters
@@ -25,28 +28,30 @@ namespace UnityEngine {
       foreach (var f in Object.SerializedFields(c.GetType(), false)) {
         if (engine && !f.IsPublic) continue;
         var v = f.GetValue(c);
-        var nv = Make(f.FieldType, f.Name, v, c, shared, depth);
+        var nv = Make(f.FieldType, f.Name, v, c, shared, depth, f.DeclaringType);
         if (!ReferenceEquals(nv, v)) f.SetValue(c, nv);
       }
     }
 
-    static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth) {
+    static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth, Type holder = null) {
       if (current is Object o && o) return current;
       if (current != null && !(current is Object)) {
-        if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
+        if (current is Array arr) for (int i = 0; i < arr.Length; i++) arr.SetValue(Make(t.GetElementType(), name + i, arr.GetValue(i), owner, shared, depth), i);
+        else if (!(current is IList)) FillPlain(current, owner, shared, depth + 1);
         return current;
       }
       if (t == typeof(GameObject)) return Child(owner, name).gameObject;
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
       if (typeof(Component).IsAssignableFrom(t)) {
         if (typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
-          var existing = owner.transform.root.gameObject.GetComponentInChildren(t, true);
+          var existing = owner.transform.root.gameObject.GetComponentsInChildren(t, true)
+            .FirstOrDefault(x => { var e = ElementOf(x.transform); return e == null || e == ElementOf(owner.transform); });
           if (existing != null) return existing;
         }
         if (!CanCreate(t)) return current;
         var go = Child(owner, name).gameObject;
         var c = go.AddComponent(t);
-        Fill(c, shared, depth + 1);
+        foreach (var x in go.GetComponents<Component>()) if (!(x is Transform)) Fill(x, shared, depth + 1);
         return c;
       }
       if (typeof(Object).IsAssignableFrom(t)) {
@@ -55,7 +60,18 @@ namespace UnityEngine {
         a.name = name;
         return a;
       }
-      if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+      if (t.IsArray) {
+        string[] spec;
+        Arrays.TryGetValue(holder?.Name + "." + name, out spec);
+        var a = Array.CreateInstance(t.GetElementType(), spec == null ? 0 : int.Parse(spec[0]));
+        for (int i = 0; i < a.Length; i++) {
+          var e = Make(t.GetElementType(), name + i, null, owner, shared, depth);
+          if (e is Component ce) elements.Add(ce.gameObject); else if (e is GameObject ge) elements.Add(ge);
+          if (spec.Length > 1 && e is Component ec) Element(ec.gameObject, spec, i, shared, depth);
+          a.SetValue(e, i);
+        }
+        return a;
+      }
       if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
       if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
         && t.Assembly != typeof(object).Assembly && t.GetConstructor(Type.EmptyTypes) != null && depth < 4) {
@@ -66,6 +82,25 @@ namespace UnityEngine {
       return current;
     }
 
+    /// <summary>The objects that are elements of an array: each holds its own parts, as a prefab instance does.</summary>
+    static readonly HashSet<GameObject> elements = new HashSet<GameObject>();
+    static GameObject ElementOf(Transform t) {
+      for (; t != null; t = t.parent) if (elements.Contains(t.gameObject)) return t.gameObject;
+      return null;
+    }
+
+    /// <summary>The component an array's elements carry, with the values the scene gives it (i: the element's index).</summary>
+    static void Element(GameObject go, string[] spec, int index, Assembly shared, int depth) {
+      var type = shared.GetTypes().First(x => x.FullName == spec[1] || x.Name == spec[1]);
+      var c = go.GetComponent(type) ?? go.AddComponent(type);
+      foreach (var kv in spec.Skip(2).Select(x => x.Split('='))) {
+        var f = type.GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        var v = kv[1] == "i" ? (object)index : kv[1];
+        f.SetValue(c, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, Convert.ToInt32(v)) : Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+      }
+      Fill(c, shared, depth + 1);
+    }
+
     static void FillPlain(object plain, Component owner, Assembly shared, int depth) {
       if (depth > 4) return;
       var t = plain.GetType();
@@ -74,7 +109,7 @@ namespace UnityEngine {
         if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
         if (f.FieldType.IsValueType || f.FieldType == typeof(string)) continue;
         var v = f.GetValue(plain);
-        var nv = Make(f.FieldType, f.Name, v, owner, shared, depth);
+        var nv = Make(f.FieldType, f.Name, v, owner, shared, depth, f.DeclaringType);
         if (!ReferenceEquals(nv, v)) f.SetValue(plain, nv);
       }
     }
