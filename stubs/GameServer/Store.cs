@@ -10,7 +10,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace GameServer {
-  public sealed class Member {
+  public sealed partial class Member {
     public int id;
     public string uuid, token, refresh_token, token_on, device_id, os, os_kind, model, rid, created_on, last_login_day;
     public string nickname = "", message = "", tutorial_end_on = "";
@@ -61,6 +61,7 @@ namespace GameServer {
 
     public Member Find(string uuid) { return string.IsNullOrEmpty(uuid) ? null : state.members.Find(m => m.uuid == uuid); }
     public Member Find(int id) { return state.members.Find(m => m.id == id); }
+    public IEnumerable<Member> Members { get { return state.members; } }
 
     /// <summary>A new member from the seed's starting state.</summary>
     public Member Create(DateTime now) {
