@@ -32,7 +32,7 @@ public class CryptUtil {
 
 		//--- 結果を取得 ---.
 		byte[] result = new byte[bytes.Length];
-		crypStream.Read(result, 0, result.Length);
+		for (int n, off = 0; (n = crypStream.Read(result, off, result.Length - off)) > 0; off += n) { }
 
 		return result;
 	}

@@ -11,7 +11,8 @@ using System.Reflection;
 namespace UnityEngine {
   public static class Placeholders {
     const int MaxDepth = 8;
-    /// <summary>What a scene holds in a serialized array ("Type.field" -> count [component type [field=value|field=i]...]); others start empty.</summary>
+    /// <summary>What a scene holds: "Type.field" -> count [component type [field=value|i|^rootField]...] for an array
+    /// (others start empty), "new [field=value]..." for a component of its own; "Type.field[i]" -> values of element i.</summary>
     public static readonly Dictionary<string, string[]> Arrays = new Dictionary<string, string[]>();
 
     internal static bool CanCreate(Type t) {
@@ -20,13 +21,24 @@ namespace UnityEngine {
     }
 
     /// <summary>Fills the null serialized fields of a component as its scene would.</summary>
-    public static void Fill(Component c) { Fill(c, c.GetType().Assembly, 0); }
+    public static void Fill(Component c) {
+      Fill(c, c.GetType().Assembly, 0);
+      foreach (var r in refs) {
+        var v = c.GetType().GetField(r.Item3, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(c);
+        if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
+        if (v != null && r.Item2.FieldType.IsInstanceOfType(v)) r.Item2.SetValue(r.Item1, v);
+      }
+      refs.Clear();
+    }
+
+    /// <summary>Values "^field" of the scene data: the scene root's field, set once the scene is filled.</summary>
+    static readonly List<Tuple<object, FieldInfo, string>> refs = new List<Tuple<object, FieldInfo, string>>();
 
     static void Fill(Component c, Assembly shared, int depth) {
       if (depth > MaxDepth) return;
       bool engine = c.GetType().Assembly == typeof(Object).Assembly;
       foreach (var f in Object.SerializedFields(c.GetType(), false)) {
-        if (engine && !f.IsPublic) continue;
+        if (engine && !f.IsPublic || refs.Exists(r => r.Item1 == c && r.Item2 == f)) continue;
         var v = f.GetValue(c);
         var nv = Make(f.FieldType, f.Name, v, c, shared, depth, f.DeclaringType);
         if (!ReferenceEquals(nv, v)) f.SetValue(c, nv);
@@ -42,7 +54,15 @@ namespace UnityEngine {
       }
       if (t == typeof(GameObject)) return Child(owner, name).gameObject;
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
+      string[] spec = null;
+      if (holder != null) Arrays.TryGetValue(holder.Name + "." + name, out spec);
       if (typeof(Component).IsAssignableFrom(t)) {
+        if (spec != null && spec[0] == "new" && CanCreate(t)) {
+          var fresh = Child(owner, name).gameObject.AddComponent(t);
+          elements.Add(fresh.gameObject);
+          Element(fresh.gameObject, new[] { "", t.FullName }.Concat(spec.Skip(1)).ToArray(), 0, shared, depth);
+          return fresh;
+        }
         if (typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
           var existing = owner.transform.root.gameObject.GetComponentsInChildren(t, true)
             .FirstOrDefault(x => { var e = ElementOf(x.transform); return e == null || e == ElementOf(owner.transform); });
@@ -61,13 +81,13 @@ namespace UnityEngine {
         return a;
       }
       if (t.IsArray) {
-        string[] spec;
-        Arrays.TryGetValue(holder?.Name + "." + name, out spec);
         var a = Array.CreateInstance(t.GetElementType(), spec == null ? 0 : int.Parse(spec[0]));
         for (int i = 0; i < a.Length; i++) {
           var e = Make(t.GetElementType(), name + i, null, owner, shared, depth);
           if (e is Component ce) elements.Add(ce.gameObject); else if (e is GameObject ge) elements.Add(ge);
           if (spec.Length > 1 && e is Component ec) Element(ec.gameObject, spec, i, shared, depth);
+          string[] one;
+          if (e != null && Arrays.TryGetValue(holder.Name + "." + name + "[" + i + "]", out one)) Set(e, one, i);
           a.SetValue(e, i);
         }
         return a;
@@ -93,12 +113,17 @@ namespace UnityEngine {
     static void Element(GameObject go, string[] spec, int index, Assembly shared, int depth) {
       var type = shared.GetTypes().First(x => x.FullName == spec[1] || x.Name == spec[1]);
       var c = go.GetComponent(type) ?? go.AddComponent(type);
-      foreach (var kv in spec.Skip(2).Select(x => x.Split('='))) {
-        var f = type.GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        var v = kv[1] == "i" ? (object)index : kv[1];
-        f.SetValue(c, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, Convert.ToInt32(v)) : Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
-      }
+      Set(c, spec.Skip(2), index);
       Fill(c, shared, depth + 1);
+    }
+
+    static void Set(object o, IEnumerable<string> values, int index) {
+      foreach (var kv in values.Select(x => x.Split('='))) {
+        var f = o.GetType().GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        if (kv[1].StartsWith("^")) { refs.Add(Tuple.Create(o, f, kv[1].Substring(1))); continue; }
+        var v = kv[1] == "i" ? (object)index : kv[1];
+        f.SetValue(o, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, Convert.ToInt32(v)) : Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+      }
     }
 
     static void FillPlain(object plain, Component owner, Assembly shared, int depth) {
@@ -106,7 +131,7 @@ namespace UnityEngine {
       var t = plain.GetType();
       if (!t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == typeof(object).Assembly) return;
       foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
-        if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+        if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || refs.Exists(r => r.Item1 == plain && r.Item2 == f)) continue;
         if (f.FieldType.IsValueType || f.FieldType == typeof(string)) continue;
         var v = f.GetValue(plain);
         var nv = Make(f.FieldType, f.Name, v, owner, shared, depth, f.DeclaringType);

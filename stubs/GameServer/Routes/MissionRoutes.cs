@@ -7,7 +7,7 @@ using System.Text.Json.Nodes;
 namespace GameServer {
   sealed class MissionRoutes : Routes {
     public override void Register(IDictionary<string, Handler> map) {
-      map["/v1/mission/"] = List;
+      map["/v1/mission"] = List;
       map["/v1/mission/get"] = Get;
     }
 

@@ -9,7 +9,7 @@ namespace GameServer {
     const int PAGE = 30;
 
     public override void Register(IDictionary<string, Handler> map) {
-      map["/v1/present/"] = req => Box(req, false);
+      map["/v1/present"] = req => Box(req, false);
       map["/v1/present/stamina"] = req => Box(req, true);
       map["/v1/present/get"] = Get;
       map["/v1/present/history"] = History;

@@ -8,7 +8,7 @@ using System.Text.Json.Nodes;
 namespace GameServer {
   sealed class ProfileRoutes : Routes {
     public override void Register(IDictionary<string, Handler> map) {
-      map["/v1/profile/"] = Profile;
+      map["/v1/profile"] = Profile;
       map["/v1/member/message"] = Message;
       map["/v1/member/collections"] = req => new JsonObject { ["member_collections"] = Social.Collections(Social.Auth(req)) };
       map["/v1/member/collectionRead"] = CollectionRead;

@@ -7,7 +7,7 @@ using System.Text.Json.Nodes;
 namespace GameServer {
   sealed class TakeoverRoutes : Routes {
     public override void Register(IDictionary<string, Handler> map) {
-      map["/v1/takeover/"] = Show;
+      map["/v1/takeover"] = Show;
       map["/v1/takeover/issue"] = Issue;
       map["/v1/takeover/do"] = Do;
     }
