@@ -145,6 +145,7 @@ public static class UnityPlayer {
     var type = FindType(parts[0].Substring(0, dot));
     var field = type.GetField(parts[0].Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
       ?? throw new ArgumentException("no field " + parts[0]);
+    if (field.GetValue(Find(type)) is Slider slider) { slider.value = float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture); return; }
     var inputField = (InputField)field.GetValue(Find(type));
     inputField.text = parts.Length > 1 ? parts[1] : "";
     inputField.onEndEdit.Invoke(inputField.text);

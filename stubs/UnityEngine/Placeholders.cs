@@ -60,7 +60,8 @@ namespace UnityEngine {
         if (spec != null && spec[0] == "new" && CanCreate(t)) {
           var fresh = Child(owner, name).gameObject.AddComponent(t);
           elements.Add(fresh.gameObject);
-          Element(fresh.gameObject, new[] { "", t.FullName }.Concat(spec.Skip(1)).ToArray(), 0, shared, depth);
+          Set(fresh, spec.Skip(1), 0);
+          foreach (var x in fresh.gameObject.GetComponents<Component>()) if (!(x is Transform)) Fill(x, shared, depth + 1);
           return fresh;
         }
         if (typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {

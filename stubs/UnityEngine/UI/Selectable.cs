@@ -13,7 +13,8 @@ namespace UnityEngine.UI {
     public bool interactable = true;
     public Graphic targetGraphic;
     public ColorBlock colors = new ColorBlock { disabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5019608f) };
-    public Image image { get { return targetGraphic as Image; } }
+    /// <summary>The target graphic; a button made in the editor targets the Image on its own object.</summary>
+    public Image image { get { return targetGraphic as Image ?? (Image)(targetGraphic = GetComponent<Image>()); } }
   }
 
   public class Button : Selectable {
