@@ -131,7 +131,7 @@ namespace GameServer {
         bool done = have >= need, read = m.collections_read.Contains((string)o["collection_id"]);
         o.Remove("counter");
         o["condition_value"] = need.ToString(); o["num"] = Math.Min(have, need).ToString();
-        o["start_on"] = ""; o["end_on"] = "";
+        o["start_on"] = m.created_on; o["end_on"] = Json.Time(Json.Time(m.created_on).AddYears(1));
         o["flg_done"] = done ? "1" : "0"; o["flg_read"] = read ? "1" : "0"; o["flg_new"] = done && !read ? "1" : "0";
         return (JsonNode)o;
       }).ToArray());

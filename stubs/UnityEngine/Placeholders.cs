@@ -12,7 +12,8 @@ namespace UnityEngine {
   public static class Placeholders {
     const int MaxDepth = 8;
     /// <summary>What a scene holds: "Type.field" -> count [component type [field=value|i|^rootField]...] for an array
-    /// (others start empty), "new [field=value]..." for a component of its own; "Type.field[i]" -> values of element i.</summary>
+    /// (others start empty), "new [field=value]..." for a component of its own; "Type.field[i]" -> values of element i;
+    /// "RootType+" -> the components the scene holds beside its root's references.</summary>
     public static readonly Dictionary<string, string[]> Arrays = new Dictionary<string, string[]>();
 
     internal static bool CanCreate(Type t) {
@@ -22,7 +23,11 @@ namespace UnityEngine {
 
     /// <summary>Fills the null serialized fields of a component as its scene would.</summary>
     public static void Fill(Component c) {
+      string[] parts;
+      if (Arrays.TryGetValue(c.GetType().Name + "+", out parts))
+        foreach (var p in parts) Child(c, p).gameObject.AddComponent(c.GetType().Assembly.GetTypes().First(x => x.FullName == p));
       Fill(c, c.GetType().Assembly, 0);
+      foreach (var x in c.GetComponentsInChildren<Component>(true)) if (x != c && parts != null && parts.Contains(x.GetType().FullName)) Fill(x, c.GetType().Assembly, 1);
       foreach (var r in refs) {
         var v = c.GetType().GetField(r.Item3, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(c);
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;

@@ -1,30 +1,183 @@
 using System;
 using System.Linq;
+using Game.Core.Net;
 using UnityEngine;
-using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
-public class ItemsTests {
-  /// <summary>A started game at the title, then scene NAME opened as the Player's `scene` does.</summary>
-  static GameRun Open(string scene) {
-    var run = new GameRun();
-    Assert.True(run.RunUntilScene(Game.Constants.SCENE_TITLE));
-    SceneController.ChangeScene(scene);
-    Assert.True(run.RunUntilScene(scene));
-    Engine.Run(1f);
-    return run;
+/// <summary>Items, presents, missions, profile, options, data takeover and friends (issues 7 and 8).</summary>
+public class ItemsTests : IClassFixture<ItemsTests.Started> {
+  /// <summary>One start of the game, at the title, for the class's tests (one member throughout).</summary>
+  public sealed class Started : IDisposable {
+    public readonly GameRun run = new GameRun();
+    public Started() { Assert.True(run.RunUntilScene(Game.Constants.SCENE_TITLE)); }
+    public void Dispose() { run.Dispose(); }
   }
+
+  readonly GameRun started;
+  public ItemsTests(Started s) { started = s.run; }
+
+  /// <summary>Scene NAME opened as the Player's `scene` does.</summary>
+  sealed class Opened : IDisposable { public void Dispose() { BaseSystem.SetException(null); } }
+  Opened Open(string scene) {
+    SceneController.ChangeScene(scene);
+    Assert.True(started.RunUntilScene(scene));
+    Engine.Run(1f);
+    return new Opened();
+  }
+
+  static string Coin() { return Send(new ProfileConnection(string.Empty)).GetResponse().profile.total_coin; }
 
   static T Find<T>(int index = 0) where T : Component { return (T)UnityPlayer.Find(typeof(T), index); }
 
+  static T Field<T>(object o, string name) {
+    return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
+  }
+
+  /// <summary>Sends the request through the game's connection and runs frames until it is answered.</summary>
+  static C Send<C>(C con) where C : Base.Net.HttpConnection {
+    con.Connect(false);
+    Assert.True(Engine.RunUntil(() => con.isDone, 600));
+    BaseSystem.SetException(null);
+    return con;
+  }
+
+  static string Texts(GameObject go) { return string.Join("|", go.GetComponentsInChildren<Text>().Select(t => t.text)); }
+
   [Fact]
-  public void Debug1() {
+  public void ItemListShowsTheCategorysItemsItsDetailAndReturnsToTheMenu() {
+    using (var run = Open("Item")) {
+      var scene = Find<ItemScene>();
+      scene.onClickCategoryButton((int)ItemScene.ItemCategory.BUILD);
+      Engine.Run(1f);
+      var window = Find<Item.ItemWindow>();
+      Assert.Equal("×2", Field<Text>(window, "itemNumber").text);
+      window.OnClickItemIcon();
+      Assert.Contains("スキルの実の説明", Texts(Find<Item.ItemDetailDialog>().gameObject));
+      scene.OnClickReturn();
+      Engine.Run(1f);
+      scene.OnClickReturn();
+      Assert.True(started.RunUntilScene(Game.Constants.SCENE_MENU));
+    }
+  }
+
+  [Fact]
+  public void PresentsReceivedOneThenAllMoveIntoTheMemberAndTheHistory() {
     using (var run = Open("Present")) {
-      var h = Find<Present.Dialog.HistoryDialog>();
-      Console.WriteLine("DBG act " + h.isActiveAndEnabled + " " + h.gameObject.activeInHierarchy);
-      var infos = (Array)typeof(Present.Dialog.HistoryDialog).GetField("historyInfos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(h);
-      Console.WriteLine("DBG infos " + (infos == null ? "null" : infos.Length.ToString()));
-      Console.WriteLine(UnityPlayer.Screen());
+      long coin = long.Parse(Coin());
+      int history = int.Parse(Send(new PresentHistoryConnection(1)).GetResponse().present_total);
+      Find<Present.Item.PresentItem>().OnClickGetButton();
+      Engine.Run(2f);
+      Find<Present.Dialog.PresentDialog>().OnClickGetsButton();
+      Engine.Run(2f);
+      Assert.Equal((coin + 500).ToString(), Coin());
+      Assert.Equal("3件のプレゼントをもらいました。", Field<Text>(Field<Present.Dialog.CollectiveReceiptDialog>(Find<Present.Dialog.PresentDialog>(), "collectiveReceiptDialog"), "message").text);
+      var history_ = Send(new PresentHistoryConnection(1)).GetResponse();
+      Assert.Equal((history + 4).ToString(), history_.present_total);
+      Assert.Equal("0", Send(new PresentConnection(1)).GetResponse().present_total);
+    }
+  }
+
+  [Fact]
+  public void StaminaPresentsPastTheLimitStayInTheBox() {
+    using (var run = Open("Present")) {
+      int stamina = UserData.GetPlayerData().activity;
+      var box = Find<Present.Dialog.PresentDialog>(1);
+      Assert.True(Field<bool>(box, "isAbility"));
+      box.OnClickGetsButton();
+      Engine.Run(2f);
+      Assert.Contains("一部プレゼントがもらえませんでした", Texts(Field<Component>(box, "collectiveReceiptDialog").gameObject));
+      Assert.Equal(stamina + 10, UserData.GetPlayerData().activity);
+      var left = Send(new PresentStaminaConnection(1)).GetResponse();
+      Assert.Equal("90", left.presents.Single().data_num);
+      // flg_stamina names the box: the stamina present is not received from the normal box.
+      var get = Send(new PresentGetConnection(new[] { int.Parse(left.presents[0].id) }, 0)).GetResponse();
+      Assert.Equal("0", get.taked_num);
+    }
+  }
+
+  [Fact]
+  public void MissionRewardIsGivenOnceForAClearedMissionOfItsKind() {
+    using (var run = Open("Homework")) {
+      var list = Send(new MissionConnection()).GetResponse().member_missions;
+      Assert.Equal("1", list.normal.First(m => m.mission_id == "1").flg_done);
+      long coin = long.Parse(Coin());
+      var got = Send(new MissionGetConnection(new[] { 1 }, "0")).GetResponse();
+      Assert.Equal("1", got.taked_num);
+      Assert.Equal((coin + 300).ToString(), got.member.coin);
+      Assert.Equal("already taked", Send(new MissionGetConnection(new[] { 1 }, "0")).error);
+      Assert.Equal("not clear mission", Send(new MissionGetConnection(new[] { 3 }, "0")).error);
+      Assert.Equal("not found macth kind mission", Send(new MissionGetConnection(new[] { 4 }, "0")).error);
+      Assert.Contains(Send(new MissionConnection()).GetResponse().member_missions.taked, m => m.mission_id == "1");
+    }
+  }
+
+  [Fact]
+  public void OptionsAreKeptInTheSaveDataForTheNextStart() {
+    using (var run = Open("Option")) {
+      var option = Find<Option.OptionScene>();
+      Field<Slider>(option, "bgmSlider").value = 35;
+      option.onValueChangeBgm();
+      option.onClickNotice(3);
+      option.OnClickTapMode();
+      option.OnClickAutoControl(2);
+      option.Save();
+      SaveData.Load(2);
+      var saved = SaveData.Load(0);
+      Assert.Equal(35, saved.bgmVolume);
+      Assert.False(saved.enabledNoticeAdmin);
+      Assert.True(saved.isTouchLaneChange);
+      Assert.Equal(2, saved.autoLevel);
+    }
+  }
+
+  [Fact]
+  public void NicknameAndCommentAreKeptByTheServerWithinItsRules() {
+    using (var run = Open("Profile")) {
+      Assert.Equal("invalid nickname", Send(new MemberNicknameConnection("")).error);
+      Assert.Equal("invalid nickname", Send(new MemberNicknameConnection("とても長すぎるニックネームです")).error);
+      Assert.Equal("include ng word", Send(new MemberNicknameConnection("NGWORDさん")).error);
+      Assert.True(string.IsNullOrEmpty(Send(new MemberNicknameConnection("ぴよ太郎")).error));
+      Assert.True(string.IsNullOrEmpty(Send(new MemberMessageConnection("よろしくね")).error));
+      var profile = Send(new ProfileConnection(string.Empty)).GetResponse().profile;
+      Assert.Equal("ぴよ太郎", profile.nickname);
+      Assert.Equal("よろしくね", profile.message);
+    }
+  }
+
+  [Fact]
+  public void TakeoverPasswordFollowsTheServersRulesAndTheCodeThenTakesTheMemberOver() {
+    using (var run = Open("DataTakeover")) {
+      var code = Send(new TakeoverConnection()).GetResponse().takeover;
+      Assert.Equal("", code.pass);
+      Assert.Equal("invalid pass", Send(new TakeoverIssueConnection("abc")).error);
+      Assert.Equal("invalid pass", Send(new TakeoverIssueConnection("piyo-1234")).error);
+      Assert.Equal("piyo1234", Send(new TakeoverIssueConnection("piyo1234")).GetResponse().takeover.pass);
+      Assert.Equal("invalid code or pass", Send(new TakeoverDoConnection(code.code, "wrong123")).error);
+      var token = SaveData.GetInstance().token;
+      Assert.True(string.IsNullOrEmpty(Send(new TakeoverDoConnection(code.code, "piyo1234")).error));
+      Assert.NotEqual(token, SaveData.GetInstance().token);
+    }
+  }
+
+  [Fact]
+  public void FriendsAreFoundByRidFollowedAndGiftedOncePerInterval() {
+    using (var run = Open("Friend")) {
+      Assert.Equal(2, Send(new FollowersConnection()).GetResponse().followers.Length);
+      Assert.Equal("invalid parameters", Send(new FollowSearchConnection("")).error);
+      Assert.Equal("not found member", Send(new FollowSearchConnection("999999999")).error);
+      var other = Send(new FollowSearchConnection("200000003")).GetResponse().other;
+      Assert.Equal("走り屋", other.nickname);
+      Assert.True(string.IsNullOrEmpty(Send(new FollowConnection(other.id)).error));
+      Assert.Equal(1, UserData.GetPlayerData().numFollow);
+      Assert.Equal("already followed", Send(new FollowConnection(other.id)).error);
+      Assert.Equal("1", Send(new FollowSendConnection("0")).GetResponse().gifts.me.item_num);
+      // Within follow_gift_interval_hour nothing more is sent.
+      Assert.Equal("0", Send(new FollowSendConnection(other.id)).GetResponse().gifts.me.item_num);
+      Assert.NotEqual("", Send(new FollowsConnection()).GetResponse().follows.Single().next_present_on);
+      Assert.True(string.IsNullOrEmpty(Send(new UnfollowConnection(other.id)).error));
+      Assert.Equal(0, UserData.GetPlayerData().numFollow);
+      Assert.Equal("not follow", Send(new UnfollowConnection(other.id)).error);
     }
   }
 }

@@ -115,7 +115,7 @@ namespace GameServer {
       int num = (int)g["num"], hours = req.Store.Setting("follow_gift_interval_hour"), sent = 0, cross = 0;
       foreach (var id in me.follows.ToList()) {
         string last;
-        if (req["member_id"] != "0" && req["member_id"] != id.ToString()) continue;
+        if (req["member_id"] != null && req["member_id"] != "0" && req["member_id"] != id.ToString()) continue;
         if (me.gift_on.TryGetValue(id.ToString(), out last) && Json.Time(last).AddHours(hours) > req.Now) continue;
         var o = req.Store.Find(id);
         if (o == null) continue;

@@ -22,7 +22,7 @@ namespace GameServer {
       o.Remove("counter"); o.Remove("value");
       o["num"] = System.Math.Min(Social.Counter(m, (string)x["counter"]), (int)x["value"]).ToString();
       o["flg_new"] = "0"; o["flg_done"] = Done(m, x) ? "1" : "0"; o["flg_forever"] = "1";
-      o["start_on"] = ""; o["end_on"] = ""; o["taked_on"] = taked ?? "";
+      o["start_on"] = m.created_on; o["end_on"] = Json.Time(Json.Time(m.created_on).AddYears(1)); o["taked_on"] = taked ?? "";
       return o;
     }
 

@@ -1,5 +1,6 @@
 // Stand-in for the game server's data takeover routes: /v1/takeover/ (the member's code), /v1/takeover/issue
 // (a password set: 6 to 16 letters or digits), /v1/takeover/do (another device takes the member over).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -13,7 +14,7 @@ namespace GameServer {
     }
 
     static JsonObject Data(Member m) {
-      if (m.takeover_code == null) m.takeover_code = m.uuid.Substring(0, 10);
+      if (m.takeover_code == null) { m.takeover_code = m.uuid.Substring(0, 10); m.takeover_until = Json.Time(DateTime.Now.AddDays((int)Social.Data["takeover_days"])); }
       return new JsonObject { ["takeover"] = new JsonObject { ["code"] = m.takeover_code, ["pass"] = m.takeover_pass, ["until"] = m.takeover_until } };
     }
 
@@ -35,7 +36,6 @@ namespace GameServer {
       var m = req.Store.Members.FirstOrDefault(x => x.takeover_code != null && x.takeover_code == req["code"] && x.takeover_pass != "" && x.takeover_pass == req["pass"]);
       if (m == null || Json.Time(m.takeover_until) < req.Now) throw new ApiError(400, "invalid code or pass");
       m.takeover_pass = "";
-      m.takeover_until = "";
       req.Store.IssueTokens(m, req.Now);
       req.Member = m;
       return new JsonObject { ["member"] = Json.Member(m, req.Store, req.Now, true) };

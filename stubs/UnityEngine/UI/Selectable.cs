@@ -58,6 +58,8 @@ namespace UnityEngine.UI {
     bool focused;
     public int characterLimit;
     public ContentType contentType;
+    /// <summary>The Text that shows what was typed (asterisks for a password).</summary>
+    public Text textComponent;
     public OnValidateInput onValidateInput;
     public SubmitEvent onEndEdit = new SubmitEvent();
     public OnChangeEvent onValueChanged = new OnChangeEvent();
@@ -77,6 +79,7 @@ namespace UnityEngine.UI {
         if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
         if (v == content) return;
         content = v;
+        if (textComponent != null) textComponent.text = contentType == ContentType.Password ? new string('*', v.Length) : v;
         onValueChanged.Invoke(v);
       }
     }
