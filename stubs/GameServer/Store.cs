@@ -10,7 +10,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace GameServer {
-  public sealed class Member {
+  public sealed partial class Member {
     public int id;
     public string uuid, token, refresh_token, token_on, device_id, os, os_kind, model, rid, created_on, last_login_day;
     public string nickname = "", message = "", tutorial_end_on = "";
@@ -23,7 +23,6 @@ namespace GameServer {
     public List<Unit> units = new List<Unit>();
     public Dictionary<string, int> items = new Dictionary<string, int>();
     public List<int> follows = new List<int>(), followers = new List<int>();
-    public string takeover_code, takeover_pass, takeover_until;
     public List<int> cleared_stages = new List<int>();
     public Dictionary<string, int> kpi = new Dictionary<string, int>();
   }
@@ -65,6 +64,7 @@ namespace GameServer {
     public Member Find(string uuid) { return string.IsNullOrEmpty(uuid) ? null : state.members.Find(m => m.uuid == uuid); }
     public Member Find(int id) { return state.members.Find(m => m.id == id); }
     public Member FindTakeover(string code) { return string.IsNullOrEmpty(code) ? null : state.members.Find(m => m.takeover_code == code); }
+    public IEnumerable<Member> Members { get { return state.members; } }
 
     /// <summary>A new member from the seed's starting state.</summary>
     public Member Create(DateTime now) {

@@ -46,6 +46,7 @@ public static class UnityPlayer {
     Environment.SetEnvironmentVariable("UNITY_HOST_MAP", server.HostMap);
     if (!started) {
       started = true;
+      LoadArrayCounts();
       SceneManager.sceneLoaded += (s, m) => Console.WriteLine("[scene] loaded " + s.name);
       SceneManager.sceneUnloaded += s => Console.WriteLine("[scene] unloaded " + s.name);
       SceneManager.activeSceneChanged += (a, b) => Console.WriteLine("[scene] active " + b.name);
@@ -55,6 +56,16 @@ public static class UnityPlayer {
     AddSystems();
     Engine.RunInitializeMethods(RuntimeInitializeLoadType.AfterSceneLoad, game);
     return server;
+  }
+
+  /// <summary>What the scene files hold in serialized arrays: scenes/*.txt, lines "Type.field count [Component [field=value]...]".</summary>
+  static void LoadArrayCounts() {
+    var dir = Path.Combine(AppContext.BaseDirectory, "scenes");
+    if (!Directory.Exists(dir)) return;
+    foreach (var line in Directory.GetFiles(dir, "*.txt").SelectMany(File.ReadAllLines)) {
+      var p = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+      if (p.Length >= 2 && !p[0].StartsWith("#")) Placeholders.Arrays[p[0]] = p.Skip(1).ToArray();
+    }
   }
 
   /// <summary>The persistent systems the boot scene holds, with their serialized references.</summary>
@@ -89,6 +100,7 @@ public static class UnityPlayer {
       case "input": SetInput(rest); break;
       case "scenes": Scenes(); break;
       case "screen": Console.Write(Screen()); break;
+      case "log": Debug.unityLogger.logEnabled = rest != "off"; break;
       default: Console.WriteLine("! unknown command " + parts[0]); break;
     }
   }
@@ -99,19 +111,20 @@ public static class UnityPlayer {
   }
 
   /// <summary>The active, enabled component of the type, the active scene's first.</summary>
-  public static Component Find(Type type) {
+  public static Component Find(Type type, int index = 0) {
     var found = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>()
       .Where(c => !(c is Behaviour b) || b.isActiveAndEnabled)
-      .OrderBy(c => c.gameObject.scene == SceneManager.GetActiveScene() ? 0 : 1).FirstOrDefault();
+      .OrderBy(c => c.gameObject.scene == SceneManager.GetActiveScene() ? 0 : 1).Skip(index).FirstOrDefault();
     return found ?? throw new ArgumentException("no active " + type.Name);
   }
 
   static void Click(string rest) {
     var parts = rest.Split(new[] { ' ' }, 2);
     int dot = parts[0].LastIndexOf('.');
-    var type = FindType(parts[0].Substring(0, dot));
+    var typeName = parts[0].Substring(0, dot).Split('#');
+    var type = FindType(typeName[0]);
     var name = parts[0].Substring(dot + 1);
-    var target = Find(type);
+    var target = typeName.Length > 1 ? Find(type, int.Parse(typeName[1])) : Find(type);
     var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name).ToArray();
     var method = methods.FirstOrDefault(m => m.GetParameters().Length == (parts.Length > 1 ? 1 : 0))
       ?? methods.FirstOrDefault() ?? throw new ArgumentException("no handler " + parts[0]);

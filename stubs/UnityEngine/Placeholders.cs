@@ -1,8 +1,9 @@
 // What a scene file would hold, made blank: each null serialized field of a UnityEngine.Object
 // type gets a placeholder (a GameObject, or a component of the field's type on a new child, filled
 // the same way; a game component the scene already holds is reused, as a scene's
-// cross-references are). Sprites, clips and other assets are blank objects of their type. Arrays
-// keep their length (Counts for those the code reads at fixed indexes), each entry filled.
+// cross-references are). Sprites, clips and other assets are blank objects of their type. What the
+// scene files hold beyond that (array sizes, objects held closed, components of their own, values)
+// is scene data: the Player's scenes/*.txt files, read into Arrays.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,21 +13,11 @@ using System.Reflection;
 namespace UnityEngine {
   public static class Placeholders {
     const int MaxDepth = 8;
-
-    /// <summary>Entries a scene holds in an array the code reads at fixed indexes ("Type.field", nested types with '+').</summary>
-    public static readonly Dictionary<string, int> Counts = new Dictionary<string, int> {
-      ["Tutorial.MotionAnimation.motionInfos"] = 2, ["Tutorial.MotionAnimation+MotionInfo.frameInfos"] = 1,
-      ["InputErrorDialog.contents"] = 4, ["Tutorial.HelpScreen.helpIds"] = 11, ["Tutorial.HelpScreen+HelpId.imageIds"] = 2,
-      ["Tutorial.Tips+HelpId.imageIds"] = 2, ["Tutorial.HelpScreen.images"] = 2, ["Tutorial.Tips.nodes"] = 2,
-      ["Announcement.BannerController.pageScrollRects"] = 2,
-    };
-
-    /// <summary>Objects a scene holds closed ("Type.field" of a GameObject or component field), opened by the code.</summary>
-    public static readonly HashSet<string> Inactive = new HashSet<string> {
-      "Tutorial.MessageWindow.skipDialog", "Tutorial.MessageWindow.skip", "Tutorial.MessageWindow.window", "Tutorial.MessageWindow.arrow",
-      "Tutorial.MessageWindow.focus", "Tutorial.MessageWindow.subFocus", "Tutorial.TutorialScreen.tutorialSkip1Window", "Tutorial.TutorialScreen.tutorialSkip2Window", "Tutorial.TutorialScreen.tips",
-      "Tutorial.HelpScreen.frame",
-    };
+    /// <summary>What a scene holds: "Type.field" -> count [component type [field=value|i|^rootField]...] for an array
+    /// or list (others start empty), "new [field=value]..." for a component of its own, "off" for an object held
+    /// closed; "Type.field[i]" -> values of element i; "RootType+" -> the components the scene holds beside its
+    /// root's references.</summary>
+    public static readonly Dictionary<string, string[]> Arrays = new Dictionary<string, string[]>();
 
     internal static bool CanCreate(Type t) {
       return typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && !t.ContainsGenericParameters
@@ -34,47 +25,67 @@ namespace UnityEngine {
     }
 
     /// <summary>Fills the null serialized fields of a component as its scene would.</summary>
-    public static void Fill(Component c) { Fill(c, c.GetType().Assembly, 0); }
+    public static void Fill(Component c) {
+      string[] parts;
+      if (Arrays.TryGetValue(c.GetType().Name + "+", out parts))
+        foreach (var p in parts) Child(c, p).gameObject.AddComponent(c.GetType().Assembly.GetTypes().First(x => x.FullName == p));
+      Fill(c, c.GetType().Assembly, 0);
+      foreach (var x in c.GetComponentsInChildren<Component>(true)) if (x != c && parts != null && parts.Contains(x.GetType().FullName)) Fill(x, c.GetType().Assembly, 1);
+      foreach (var r in refs) {
+        var v = c.GetType().GetField(r.Item3, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(c);
+        if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
+        if (v != null && r.Item2.FieldType.IsInstanceOfType(v)) r.Item2.SetValue(r.Item1, v);
+      }
+      refs.Clear();
+    }
+
+    /// <summary>Values "^field" of the scene data: the scene root's field, set once the scene is filled.</summary>
+    static readonly List<Tuple<object, FieldInfo, string>> refs = new List<Tuple<object, FieldInfo, string>>();
 
     static void Fill(Component c, Assembly shared, int depth) {
       if (depth > MaxDepth) return;
       bool engine = c.GetType().Assembly == typeof(Object).Assembly;
       var fields = Object.SerializedFields(c.GetType(), false).ToList();
       foreach (var f in fields) {
-        if (engine && !f.IsPublic) continue;
+        if (engine && !f.IsPublic || refs.Exists(r => r.Item1 == c && r.Item2 == f)) continue;
         var v = f.GetValue(c);
         // Two fields of one type in a component are two objects of the scene, not one shared.
-        bool reuse = fields.Count(g => g.FieldType == f.FieldType) == 1;
-        var nv = Make(f.FieldType, f.Name, v, c, shared, depth, f.DeclaringType.FullName + "." + f.Name, reuse);
+        var nv = Make(f.FieldType, f.Name, v, c, shared, depth, f.DeclaringType, fields.Count(g => g.FieldType == f.FieldType) == 1);
         if (!ReferenceEquals(nv, v)) f.SetValue(c, nv);
       }
     }
 
-    static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth, string key = null, bool reuse = true) {
+    static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth, Type holder = null, bool reuse = true) {
       if (current is Object o && o) return current;
       if (current != null && !(current is Object)) {
-        if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
-        else if (current is Array a && (Plain(t.GetElementType()) || typeof(Object).IsAssignableFrom(t.GetElementType())))
-          for (int i = 0; i < a.Length; i++) if (a.GetValue(i) == null) a.SetValue(Make(t.GetElementType(), name + i, null, owner, shared, depth, null, false), i);
+        if (current is Array arr) for (int i = 0; i < arr.Length; i++) arr.SetValue(Make(t.GetElementType(), name + i, arr.GetValue(i), owner, shared, depth), i);
+        else if (!(current is IList)) FillPlain(current, owner, shared, depth + 1);
         return current;
       }
+      string[] spec = null;
+      if (holder != null) Arrays.TryGetValue(holder.Name + "." + name, out spec);
+      bool off = spec != null && spec[0] == "off";
       if (t == typeof(UI.Graphic)) t = typeof(UI.Image);
-      if (t == typeof(GameObject)) {
-        var go = Child(owner, name).gameObject;
-        if (key != null && Inactive.Contains(key)) go.SetActive(false);
-        return go;
-      }
+      if (t == typeof(GameObject)) { var g = Child(owner, name).gameObject; if (off) g.SetActive(false); return g; }
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
       if (typeof(Component).IsAssignableFrom(t)) {
+        if (spec != null && spec[0] == "new" && CanCreate(t)) {
+          var fresh = Child(owner, name).gameObject.AddComponent(t);
+          elements.Add(fresh.gameObject);
+          Set(fresh, spec.Skip(1), 0);
+          foreach (var x in fresh.gameObject.GetComponents<Component>()) if (!(x is Transform)) Fill(x, shared, depth + 1);
+          return fresh;
+        }
         if (reuse && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
-          var existing = owner.transform.root.gameObject.GetComponentInChildren(t, true);
+          var existing = owner.transform.root.gameObject.GetComponentsInChildren(t, true)
+            .FirstOrDefault(x => { var e = ElementOf(x.transform); return e == null || e == ElementOf(owner.transform); });
           if (existing != null) return existing;
         }
         if (!CanCreate(t)) return current;
         var go = Child(owner, name).gameObject;
-        if (key != null && Inactive.Contains(key)) go.SetActive(false);
+        if (off) go.SetActive(false);
         var c = go.AddComponent(t);
-        Fill(c, shared, depth + 1);
+        foreach (var x in go.GetComponents<Component>()) if (!(x is Transform)) Fill(x, shared, depth + 1);
         return c;
       }
       if (typeof(Object).IsAssignableFrom(t)) {
@@ -83,14 +94,25 @@ namespace UnityEngine {
         a.name = name;
         return a;
       }
-      int n;
-      if (t.IsArray) return Make(t, name, Array.CreateInstance(t.GetElementType(), key != null && Counts.TryGetValue(key, out n) ? n : 0), owner, shared, depth);
+      if (t.IsArray) {
+        var a = Array.CreateInstance(t.GetElementType(), spec == null || off ? 0 : int.Parse(spec[0]));
+        for (int i = 0; i < a.Length; i++) {
+          var e = Make(t.GetElementType(), name + i, null, owner, shared, depth);
+          if (e is Component ce) elements.Add(ce.gameObject); else if (e is GameObject ge) elements.Add(ge);
+          if (spec.Length > 1 && e is Component ec) Element(ec.gameObject, spec, i, shared, depth);
+          string[] one;
+          if (e != null && Arrays.TryGetValue(holder.Name + "." + name + "[" + i + "]", out one)) Set(e, one, i);
+          a.SetValue(e, i);
+        }
+        return a;
+      }
       if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) {
         var l = (IList)Activator.CreateInstance(t);
-        for (int i = 0, c = key != null && Counts.TryGetValue(key, out n) ? n : 0; i < c; i++) l.Add(Make(t.GetGenericArguments()[0], name + i, null, owner, shared, depth, null, false));
+        for (int i = 0, n = spec == null || off ? 0 : int.Parse(spec[0]); i < n; i++) l.Add(Make(t.GetGenericArguments()[0], name + i, null, owner, shared, depth, null, false));
         return l;
       }
-      if (Plain(t) && depth < MaxDepth) {
+      if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
+        && t.Assembly != typeof(object).Assembly && t.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth) {
         var plain = Activator.CreateInstance(t);
         FillPlain(plain, owner, shared, depth + 1);
         return plain;
@@ -98,10 +120,28 @@ namespace UnityEngine {
       return current;
     }
 
-    /// <summary>A serializable class Unity keeps inline: never null in a scene, arrays' elements included.</summary>
-    static bool Plain(Type t) {
-      return t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && !typeof(Object).IsAssignableFrom(t)
-        && t.Assembly != typeof(object).Assembly && t.GetConstructor(Type.EmptyTypes) != null;
+    /// <summary>The objects that are elements of an array: each holds its own parts, as a prefab instance does.</summary>
+    static readonly HashSet<GameObject> elements = new HashSet<GameObject>();
+    static GameObject ElementOf(Transform t) {
+      for (; t != null; t = t.parent) if (elements.Contains(t.gameObject)) return t.gameObject;
+      return null;
+    }
+
+    /// <summary>The component an array's elements carry, with the values the scene gives it (i: the element's index).</summary>
+    static void Element(GameObject go, string[] spec, int index, Assembly shared, int depth) {
+      var type = shared.GetTypes().First(x => x.FullName == spec[1] || x.Name == spec[1]);
+      var c = go.GetComponent(type) ?? go.AddComponent(type);
+      Set(c, spec.Skip(2), index);
+      Fill(c, shared, depth + 1);
+    }
+
+    static void Set(object o, IEnumerable<string> values, int index) {
+      foreach (var kv in values.Select(x => x.Split('='))) {
+        var f = o.GetType().GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        if (kv[1].StartsWith("^")) { refs.Add(Tuple.Create(o, f, kv[1].Substring(1))); continue; }
+        var v = kv[1] == "i" ? (object)index : kv[1];
+        f.SetValue(o, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, Convert.ToInt32(v)) : Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+      }
     }
 
     static void FillPlain(object plain, Component owner, Assembly shared, int depth) {
@@ -109,10 +149,10 @@ namespace UnityEngine {
       var t = plain.GetType();
       if (!t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == typeof(object).Assembly) return;
       foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
-        if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+        if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || refs.Exists(r => r.Item1 == plain && r.Item2 == f)) continue;
         if (f.FieldType.IsValueType || f.FieldType == typeof(string)) continue;
         var v = f.GetValue(plain);
-        var nv = Make(f.FieldType, f.Name, v, owner, shared, depth, t.FullName + "." + f.Name);
+        var nv = Make(f.FieldType, f.Name, v, owner, shared, depth, f.DeclaringType);
         if (!ReferenceEquals(nv, v)) f.SetValue(plain, nv);
       }
     }

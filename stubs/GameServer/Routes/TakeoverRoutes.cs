@@ -1,14 +1,12 @@
-// Stand-in for the game server's data takeover routes: /v1/takeover/ (the member's code),
-// /v1/takeover/issue (a new code for a password), /v1/takeover/do (the account of a code and password).
+// Stand-in for the game server's data takeover routes: /v1/takeover/ (the member's code), /v1/takeover/issue
+// (a password set: 6 to 16 letters or digits), /v1/takeover/do (another device takes the member over).
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer {
   sealed class TakeoverRoutes : Routes {
-    const int VALID_DAYS = 30;
-
     public override void Register(IDictionary<string, Handler> map) {
       map["/v1/takeover"] = Show;
       map["/v1/takeover/issue"] = Issue;
@@ -16,7 +14,8 @@ namespace GameServer {
     }
 
     static JsonObject Data(Member m) {
-      return new JsonObject { ["takeover"] = new JsonObject { ["code"] = m.takeover_code ?? "", ["pass"] = m.takeover_pass ?? "", ["until"] = m.takeover_until ?? "" } };
+      if (m.takeover_code == null) { m.takeover_code = m.uuid.Substring(0, 10); m.takeover_until = Json.Time(DateTime.Now.AddDays((int)Social.Data["takeover_days"])); }
+      return new JsonObject { ["takeover"] = new JsonObject { ["code"] = m.takeover_code, ["pass"] = m.takeover_pass, ["until"] = m.takeover_until } };
     }
 
     static JsonObject Show(Request req) { return Data(req.Auth()); }
@@ -24,20 +23,19 @@ namespace GameServer {
     static JsonObject Issue(Request req) {
       var m = req.Auth();
       var pass = req["pass"] ?? "";
-      if (pass.Length < 4) throw new ApiError(400, "invalid pass");
-      do m.takeover_code = RandomNumberGenerator.GetString("ABCDEFGHJKLMNPQRSTUVWXYZ23456789", 10);
-      while (req.Store.FindTakeover(m.takeover_code) != m);
+      if (pass.Length < (int)Social.Data["takeover_pass_min"] || pass.Length > (int)Social.Data["takeover_pass_max"] || !pass.All(c => c < 128 && char.IsLetterOrDigit(c)))
+        throw new ApiError(400, "invalid pass");
       m.takeover_pass = pass;
-      m.takeover_until = Json.Time(req.Now.AddDays(VALID_DAYS));
+      m.takeover_until = Json.Time(req.Now.AddDays((int)Social.Data["takeover_days"]));
       return Data(m);
     }
 
-    /// <summary>The code's member gets new tokens, sent to this device; the code is used up.</summary>
+    /// <summary>The member whose code and password match, within its expiry, with new tokens; the password is used up.</summary>
     static JsonObject Do(Request req) {
       req.Auth();
-      var m = req.Store.FindTakeover(req["code"]);
-      if (m == null || m.takeover_pass != req["pass"] || Json.Time(m.takeover_until) < req.Now || m == req.Member) throw new ApiError(400, "invalid code or pass");
-      m.takeover_code = m.takeover_pass = m.takeover_until = null;
+      var m = req.Store.Members.FirstOrDefault(x => x.takeover_code != null && x.takeover_code == req["code"] && x.takeover_pass != "" && x.takeover_pass == req["pass"]);
+      if (m == null || Json.Time(m.takeover_until) < req.Now) throw new ApiError(400, "invalid code or pass");
+      m.takeover_pass = "";
       req.Store.IssueTokens(m, req.Now);
       req.Member = m;
       return new JsonObject { ["member"] = Json.Member(m, req.Store, req.Now, true) };
