@@ -49,7 +49,6 @@ public class BootScene : BaseScene {
     // Setup and the error handler must be in place before the first scene change.
     SetupApplication();
     SetExceptionHandler();
-    SaveData.Load();
 
     ChangeScene(Constants.SCENE_VERSION_CHECK, true);
   }
