@@ -73,6 +73,7 @@ namespace GameServer {
       o["flg_training"] = c.training_course_id > 0 ? "1" : "0";
       o["training_course_id"] = c.training_course_id.ToString();
       o["training_complete_on"] = c.training_complete_on.ToString();
+      o["training_cource"] = new JsonObject { ["campaigns"] = new JsonArray() };
       o["created_on"] = c.created_on;
       if (level < max)
         o["next_level"] = new JsonObject { ["level"] = (level + 1).ToString(), ["speed"] = S(speed(level + 1)), ["stamina"] = S(stamina(level + 1)),

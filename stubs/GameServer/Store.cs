@@ -47,10 +47,20 @@ namespace GameServer {
 
     public Store(string dataDir, string runDir) {
       Seed = JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, "seed.json"))).AsObject();
+      foreach (var f in Directory.GetFiles(dataDir, "seed.*.json").OrderBy(f => f, StringComparer.Ordinal)) Merge(Seed, JsonNode.Parse(File.ReadAllText(f)).AsObject());
       foreach (var row in JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, "bundles", "master", "SettingMasterAsset.json")))["data"].AsArray())
         settings[(string)row["key"]] = (string)row["value"];
       file = Path.Combine(runDir, "gameserver.json");
       state = File.Exists(file) ? JsonSerializer.Deserialize<State>(File.ReadAllText(file), opts) : new State();
+    }
+
+    /// <summary>Adds a seed part (data/seed.*.json): objects merged by key, arrays appended, other values replaced.</summary>
+    static void Merge(JsonObject into, JsonObject part) {
+      foreach (var kv in part) {
+        if (into[kv.Key] is JsonObject o && kv.Value is JsonObject p) Merge(o, p);
+        else if (into[kv.Key] is JsonArray a && kv.Value is JsonArray b) foreach (var n in b) a.Add(n?.DeepClone());
+        else into[kv.Key] = kv.Value?.DeepClone();
+      }
     }
 
     public string Version { get { return (string)Seed["version"]; } }

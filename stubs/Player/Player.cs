@@ -84,13 +84,19 @@ public static class UnityPlayer {
     switch (parts[0]) {
       case "wait": Engine.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); break;
       case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest)); Engine.Frame(); break;
-      case "scene": SceneController.ChangeScene(rest); break;
+      case "scene": SceneController.ChangeScene(NextScene(rest)); break;
       case "click": Click(rest); break;
       case "input": SetInput(rest); break;
       case "scenes": Scenes(); break;
       case "screen": Console.Write(Screen()); break;
       default: Console.WriteLine("! unknown command " + parts[0]); break;
     }
+  }
+
+  /// <summary>The scene name as the game maps it (BaseGameScene.CheckNextScene: Farm opens Home in farm mode).</summary>
+  static string NextScene(string name) {
+    var scene = SceneController.GetActiveBaseScene() as BaseGameScene;
+    return scene == null ? name : (string)typeof(BaseGameScene).GetMethod("CheckNextScene", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scene, new object[] { name });
   }
 
   static Type FindType(string name) {

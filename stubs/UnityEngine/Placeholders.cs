@@ -1,10 +1,13 @@
 // What a scene file would hold, made blank: each null serialized field of a UnityEngine.Object
 // type gets a placeholder (a GameObject, or a component of the field's type on a new child, filled
 // the same way; a game component the scene already holds is reused, as a scene's
-// cross-references are). Sprites, clips and other assets are blank objects of their type.
+// cross-references are). Sprites, clips and other assets are blank objects of their type. Arrays
+// and lists made with a fixed size (new T[3], new List<T>(3)) get that many; unsized ones, and the
+// components a scene holds beside its root's fields, as scenes.txt gives them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine {
@@ -32,7 +35,13 @@ namespace UnityEngine {
 
     static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth) {
       if (current is Object o && o) return current;
+      if (current == null && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) current = Activator.CreateInstance(t);
       if (current != null && !(current is Object)) {
+        if (current is Array arr && typeof(Object).IsAssignableFrom(t.GetElementType()))
+          for (int i = 0; i < arr.Length; i++) arr.SetValue(Make(t.GetElementType(), name + i, arr.GetValue(i), owner, shared, depth), i);
+        if (current is IList list && t.IsGenericType && list.Count == 0 && typeof(Object).IsAssignableFrom(t.GetGenericArguments()[0]))
+          for (int i = 0, n = Math.Max((int)t.GetProperty("Capacity").GetValue(list), Count(owner, name)); i < n; i++)
+            list.Add(Make(t.GetGenericArguments()[0], name + i, null, owner, shared, depth));
         if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
         return current;
       }
@@ -46,6 +55,7 @@ namespace UnityEngine {
         if (!CanCreate(t)) return current;
         var go = Child(owner, name).gameObject;
         var c = go.AddComponent(t);
+        if (c is Camera && name == "mainCamera") go.tag = "MainCamera";
         Fill(c, shared, depth + 1);
         return c;
       }
@@ -55,8 +65,7 @@ namespace UnityEngine {
         a.name = name;
         return a;
       }
-      if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
-      if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+      if (t.IsArray) return Make(t, name, Array.CreateInstance(t.GetElementType(), Count(owner, name)), owner, shared, depth);
       if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
         && t.Assembly != typeof(object).Assembly && t.GetConstructor(Type.EmptyTypes) != null && depth < 4) {
         var plain = Activator.CreateInstance(t);
@@ -64,6 +73,32 @@ namespace UnityEngine {
         return plain;
       }
       return current;
+    }
+
+    static Dictionary<string, string> scenes;
+
+    /// <summary>A value of scenes.txt ("KEY VALUE" a line): what the scene files hold that the code reads by a fixed count or finds by search.</summary>
+    static string Scenes(string key) {
+      if (scenes == null) {
+        scenes = new Dictionary<string, string>();
+        var file = System.IO.Path.Combine(AppContext.BaseDirectory, "scenes.txt");
+        if (System.IO.File.Exists(file))
+          foreach (var line in System.IO.File.ReadAllLines(file))
+            if (line.Split(' ') is var p && p.Length == 2 && !line.StartsWith("#")) scenes[p[0]] = p[1];
+      }
+      string v;
+      return scenes.TryGetValue(key, out v) ? v : null;
+    }
+
+    /// <summary>The entries the scene holds in an unsized list or array field ("Type.field N"), else 0.</summary>
+    static int Count(Component owner, string field) { return int.Parse(Scenes(owner.GetType().Name + "." + field) ?? "0"); }
+
+    /// <summary>The components a scene root holds beside its fields ("RootType Type,Type"), each on a child placeholder.</summary>
+    public static void AddHeld(Component root) {
+      foreach (var name in (Scenes(root.GetType().Name) ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)) {
+        var t = root.GetType().Assembly.GetTypes().First(x => x.Name == name);
+        Fill(Child(root, name).gameObject.AddComponent(t));
+      }
     }
 
     static void FillPlain(object plain, Component owner, Assembly shared, int depth) {

@@ -103,6 +103,7 @@ namespace UnityEngine.SceneManagement {
         sd.roots.Add(root);
         var c = root.AddComponent(type);
         Placeholders.Fill(c);
+        Placeholders.AddHeld(c);
         sd.isLoaded = true;
         root.SetActive(true);
       }
