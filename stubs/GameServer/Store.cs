@@ -76,6 +76,8 @@ namespace GameServer {
     public Member Create(DateTime now) {
       var m = JsonSerializer.Deserialize<Member>(Seed["member"].ToJsonString(), opts);
       m.id = state.next_member_id++;
+      var step = Environment.GetEnvironmentVariable("GAMESERVER_MEMBER_STEP");
+      if (step != null) m.step = int.Parse(step);
       m.uuid = Hash("uuid", m.id.ToString(), now.Ticks.ToString());
       m.rid = (100000000 + m.id * 7919 % 900000000).ToString();
       m.created_on = m.stamina_on = Json.Time(now);

@@ -104,20 +104,20 @@ public static class UnityPlayer {
       ?? throw new ArgumentException("no type " + name);
   }
 
-  /// <summary>The active, enabled component of the type, the active scene's first.</summary>
-  public static Component Find(Type type) {
+  /// <summary>The active, enabled component of the type (the n-th, in hierarchy order), the active scene's first.</summary>
+  public static Component Find(Type type, int n = 0) {
     var found = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>()
       .Where(c => !(c is Behaviour b) || b.isActiveAndEnabled)
-      .OrderBy(c => c.gameObject.scene == SceneManager.GetActiveScene() ? 0 : 1).FirstOrDefault();
+      .OrderBy(c => c.gameObject.scene == SceneManager.GetActiveScene() ? 0 : 1).Skip(n).FirstOrDefault();
     return found ?? throw new ArgumentException("no active " + type.Name);
   }
 
   static void Click(string rest) {
     var parts = rest.Split(new[] { ' ' }, 2);
-    int dot = parts[0].LastIndexOf('.');
-    var type = FindType(parts[0].Substring(0, dot));
+    int dot = parts[0].LastIndexOf('.'), at = parts[0].IndexOf('#');
+    var type = FindType(parts[0].Substring(0, at > 0 ? at : dot));
     var name = parts[0].Substring(dot + 1);
-    var target = Find(type);
+    var target = at > 0 ? Find(type, int.Parse(parts[0].Substring(at + 1, dot - at - 1))) : Find(type);
     var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name).ToArray();
     var method = methods.FirstOrDefault(m => m.GetParameters().Length == (parts.Length > 1 ? 1 : 0))
       ?? methods.FirstOrDefault() ?? throw new ArgumentException("no handler " + parts[0]);

@@ -3,7 +3,8 @@
 // the same way; a game component the scene already holds is reused, as a scene's
 // cross-references are). Sprites, clips and other assets are blank objects of their type. Arrays
 // and lists made with a fixed size (new T[3], new List<T>(3)) get that many; unsized ones, and the
-// components a scene holds beside its root's fields, as scenes.txt gives them.
+// components a scene holds beside its root's fields, as scenes.txt gives them (a text list's
+// entries read as the field's name and index: the scene's texts are not known).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,6 +23,20 @@ namespace UnityEngine {
     /// <summary>Fills the null serialized fields of a component as its scene would.</summary>
     public static void Fill(Component c) { Fill(c, c.GetType().Assembly, 0); }
 
+    /// <summary>Fills a scene root: the game components it names sit right under it (as in the scene), then everything is filled.</summary>
+    public static void FillRoot(Component root) {
+      var made = new List<Component>();
+      foreach (var f in Object.SerializedFields(root.GetType(), false))
+        if (f.GetValue(root) == null && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == root.GetType().Assembly
+          && CanCreate(f.FieldType) && root.GetComponentInChildren(f.FieldType, true) == null) {
+          var c = Child(root, f.Name).gameObject.AddComponent(f.FieldType);
+          f.SetValue(root, c);
+          made.Add(c);
+        }
+      foreach (var c in made) Fill(c, root.GetType().Assembly, 1);
+      Fill(root);
+    }
+
     static void Fill(Component c, Assembly shared, int depth) {
       if (depth > MaxDepth) return;
       bool engine = c.GetType().Assembly == typeof(Object).Assembly;
@@ -33,27 +48,32 @@ namespace UnityEngine {
       }
     }
 
-    static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth) {
+    static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth, bool reuse = true) {
+      if (t == typeof(string)) return current ?? "";
       if (current is Object o && o) return current;
       if (current == null && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) current = Activator.CreateInstance(t);
       if (current != null && !(current is Object)) {
-        if (current is Array arr && typeof(Object).IsAssignableFrom(t.GetElementType()))
-          for (int i = 0; i < arr.Length; i++) arr.SetValue(Make(t.GetElementType(), name + i, arr.GetValue(i), owner, shared, depth), i);
+        if (current is Array arr && (typeof(Object).IsAssignableFrom(t.GetElementType()) || t.GetElementType().IsDefined(typeof(SerializableAttribute), false)))
+          for (int i = 0; i < arr.Length; i++) arr.SetValue(Make(t.GetElementType(), name + i, arr.GetValue(i), owner, shared, depth, false), i);
         if (current is IList list && t.IsGenericType && list.Count == 0 && typeof(Object).IsAssignableFrom(t.GetGenericArguments()[0]))
           for (int i = 0, n = Math.Max((int)t.GetProperty("Capacity").GetValue(list), Count(owner, name)); i < n; i++)
-            list.Add(Make(t.GetGenericArguments()[0], name + i, null, owner, shared, depth));
+            list.Add(Make(t.GetGenericArguments()[0], name + i, null, owner, shared, depth, false));
+        if (current is IList texts && t.IsGenericType && texts.Count == 0 && t.GetGenericArguments()[0] == typeof(string))
+          for (int i = 0, n = Count(owner, name); i < n; i++) texts.Add(name + i);
         if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
         return current;
       }
       if (t == typeof(GameObject)) return Child(owner, name).gameObject;
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
       if (typeof(Component).IsAssignableFrom(t)) {
-        if (typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
-          var existing = owner.transform.root.gameObject.GetComponentInChildren(t, true);
+        if (reuse && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
+          var existing = owner.transform.root.gameObject.GetComponentsInChildren(t, true)
+            .FirstOrDefault(e => Element(e.transform) == null || Element(e.transform) == Element(owner.transform));
           if (existing != null) return existing;
         }
         if (!CanCreate(t)) return current;
         var go = Child(owner, name).gameObject;
+        if (!reuse) elements.Add(go);
         var c = go.AddComponent(t);
         if (c is Camera && name == "mainCamera") go.tag = "MainCamera";
         Fill(c, shared, depth + 1);
@@ -74,6 +94,10 @@ namespace UnityEngine {
       }
       return current;
     }
+
+    /// <summary>Objects made as entries of a list: what lies inside one entry is its own, never another entry's.</summary>
+    static readonly HashSet<GameObject> elements = new HashSet<GameObject>();
+    static GameObject Element(Transform t) { for (; t != null; t = t.parent) if (elements.Contains(t.gameObject)) return t.gameObject; return null; }
 
     static Dictionary<string, string> scenes;
 

@@ -1,4 +1,5 @@
-// Stand-in for the game server's home route /v1/home/: the member's times, no badges and no login bonus to take.
+// Stand-in for the game server's home routes: /v1/home/ (the member's times, no badges, no login bonus
+// to take) and /v1/news/ (no news).
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
 
@@ -6,6 +7,7 @@ namespace GameServer {
   sealed class HomeRoutes : Routes {
     public override void Register(IDictionary<string, Handler> map) {
       map["/v1/home"] = Home;
+      map["/v1/news"] = r => { r.Auth(); return new JsonObject { ["news"] = new JsonArray() }; };
     }
 
     static JsonObject Home(Request req) {

@@ -13,7 +13,8 @@ namespace UnityEngine.UI {
     public bool interactable = true;
     public Graphic targetGraphic;
     public ColorBlock colors = new ColorBlock { disabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5019608f) };
-    public Image image { get { return targetGraphic as Image; } }
+    /// <summary>The Image on the same object when no target is set, as the editor sets it when a control is added.</summary>
+    public Image image { get { return (targetGraphic ?? (targetGraphic = GetComponent<Image>())) as Image; } }
   }
 
   public class Button : Selectable {
