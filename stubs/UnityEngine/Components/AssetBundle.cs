@@ -78,6 +78,7 @@ namespace UnityEngine {
     Object Make(string path, Type type) {
       var bytes = entries[path];
       var name = Path.GetFileNameWithoutExtension(path);
+      if (type == typeof(Object) && path.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase)) type = typeof(GameObject);
       Object asset;
       if (type == typeof(TextAsset)) asset = new TextAsset(bytes);
       else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) asset = ReadJson(bytes, type);

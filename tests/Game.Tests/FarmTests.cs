@@ -1,0 +1,225 @@
+using System;
+using System.Linq;
+using Base.Net;
+using Farm;
+using Game;
+using Game.Core.Net;
+using Game.Util;
+using UnityEngine;
+using Xunit;
+
+public class FarmTests {
+  /// <summary>A new member past the tutorial (GAMESERVER_MEMBER_STEP; the last run's save data and bundles dropped) with the farm open in Home, as `scene Farm` opens it.</summary>
+  static FarmRun OpenFarm() {
+    Forget();
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", "30");
+    var run = new FarmRun();
+    try { Assert.True(Engine.RunUntil(() => run.Run.activated.Contains(Constants.SCENE_TITLE) && !SceneController.isLoading, 60 * 300)); }
+    finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
+    Reopen(run);
+    return run;
+  }
+
+  /// <summary>Drops what a run leaves in the game's statics: save data, player data, bundles, a reserved scene change, the system (its last date).</summary>
+  static void Forget() {
+    foreach (var t in new[] { typeof(SaveData), typeof(UserData), typeof(AssetBundles.AssetBundleManager) })
+      foreach (var f in t.GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
+        if (f.GetValue(null) is System.Collections.IDictionary d) d.Clear();
+        else if (f.GetValue(null) is System.Collections.IList l) l.Clear();
+        else if (!f.IsInitOnly && !f.IsLiteral && !f.FieldType.IsValueType) f.SetValue(null, null);
+    typeof(SceneController).GetField("reservedSceneInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+    typeof(BaseSystem).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+    HomeScene.SetStartMode(HomeScene.Mode.HOME);
+  }
+
+  sealed class FarmRun : IDisposable { public readonly GameRun Run = new GameRun(); public void Dispose() { Run.Dispose(); Forget(); } }
+
+  static void Reopen(FarmRun run) {
+    HomeScene.SetStartMode(HomeScene.Mode.FARM);
+    SceneController.ChangeScene(Constants.SCENE_HOME);
+    Assert.True(run.Run.RunUntilScene(Constants.SCENE_HOME));
+    Engine.Run(3);
+  }
+
+  static T Find<T>(int n = 0) where T : Component { return (T)UnityPlayer.Find(typeof(T), n); }
+
+  /// <summary>Opens the character's menu; the centre of its three contents is the character's.</summary>
+  static CharacterMenuContent Menu(int id) {
+    FarmScene.GetInstance().OnClickCharacter(id);
+    Engine.Run(1);
+    return Find<CharacterMenuContent>(1);
+  }
+
+  static T Send<T>(T con) where T : HttpConnection {
+    con.Connect(false);
+    Assert.True(Engine.RunUntil(() => con.isDone, 600));
+    return con;
+  }
+
+  static void Rejected(HttpConnection con, string message) {
+    Send(con);
+    Assert.Equal(400, con.responseCode);
+    Assert.Equal(message, con.error);
+  }
+
+  static int[] ListLevels() { return UnityEngine.Object.FindObjectsOfType<ListCharacter>().Where(c => c.characterData != null).Select(c => c.characterData.level).ToArray(); }
+
+  [Fact]
+  public void CharacterListShowsTheMembersCharactersAndItsSortIsKept() {
+    using (var run = OpenFarm()) {
+      Assert.Equal(new[] { 1, 1, 1, 1, 5 }, ListLevels());
+      Find<CharacterListPanel>().OnClickSort();
+      Find<SortWindow>().OnClickSortButtont((int)CharacterListPanel.SortKey.LEVEL);
+      Find<CharacterListPanel>().OnClickDescend();
+      Assert.Equal(new[] { 5, 1, 1, 1, 1 }, ListLevels());
+      Assert.Equal((int)CharacterListPanel.SortKey.LEVEL, SaveData.GetInstance().characterSortKey);
+      Assert.Equal((int)CharacterListPanel.SortOrder.DESCEND, SaveData.GetInstance().characterSortOrder);
+      Reopen(run);
+      Assert.Equal(new[] { 5, 1, 1, 1, 1 }, ListLevels());
+    }
+  }
+
+  [Fact]
+  public void LevelUpRaisesTheLevelAndAShortageShowsTheMessage() {
+    using (var run = OpenFarm()) {
+      Menu(2).OnClickLevelUp();
+      var error = Find<ErrorMessage>();
+      Assert.Contains("messages0", error.GetMessage());
+      error.OnClickClose();
+      Engine.Run(1);
+      Find<CharacterMenuWindow>().OnClickClose();
+      long coin = UserData.GetPlayerData().coin;
+      Menu(5).OnClickLevelUp();
+      Assert.True(Engine.RunUntil(() => PlayerData.GetCharacterData(5).level == 2, 600));
+      Assert.Equal(50, PlayerData.GetCharacterData(5).exp);
+      Assert.Equal(coin - 100, UserData.GetPlayerData().coin);
+      Assert.True(Find<LevelUpDialog>().isActiveAndEnabled);
+      Reopen(run);
+      Assert.Contains(2, ListLevels());
+    }
+  }
+
+  [Fact]
+  public void LevelUpCollectsEveryFailingReason() {
+    var player = UserData.GetPlayerData();
+    var data = new CharacterData { master = new CharacterMaster { expPerLevel = 100 }, levelUpCoin = 300, exp = 99, trainingCourseId = 1 };
+    player.coin = 299;
+    Assert.Equal(ErrorMessage.ERROR_EXP | ErrorMessage.ERROR_COIN | ErrorMessage.ERROR_TRAINING, CharacterMenuContent.CheckLevelUp(data));
+    data.exp = 100; data.trainingCourseId = 0; player.coin = 300;
+    Assert.Equal(0, CharacterMenuContent.CheckLevelUp(data));
+  }
+
+  [Fact]
+  public void EvolutionNeedsMaxLevelEveryItemAndTheCoin() {
+    var data = new CharacterData { level = 4, master = new CharacterMaster { levelMax = 5, evolutionCoin = 500, evolutionItemAId = 990001, evolutionItemANum = 2 } };
+    PlayerData.SetItemCount(990001, 1);
+    UserData.GetPlayerData().coin = 499;
+    Assert.Equal(ErrorMessage.ERROR_LEVEL_MAX | ErrorMessage.ERROR_EVOLUTION_ITEM | ErrorMessage.ERROR_COIN, DetailWindow.CheckEvolution(data));
+    data.level = 5; PlayerData.SetItemCount(990001, 2); UserData.GetPlayerData().coin = 500;
+    Assert.Equal(0, DetailWindow.CheckEvolution(data));
+  }
+
+  [Fact]
+  public void TeamChangesAreSavedAndShownAfterReopening() {
+    using (var run = OpenFarm()) {
+      Find<TeamingPanel>().OnClickSwap(0);
+      Assert.True(Engine.RunUntil(() => PlayerData.GetSelectTeamData().characterList[0].id == 2, 600));
+      Find<TeamingPanel>().OnClickLeader(2);
+      Assert.True(Engine.RunUntil(() => PlayerData.GetSelectTeamData().leaderIndex == 2, 600));
+      Reopen(run);
+      var team = PlayerData.GetSelectTeamData();
+      Assert.Equal(new[] { 2, 1, 3 }, team.characterList.Select(c => c.id).ToArray());
+      Assert.Equal(2, team.leaderIndex);
+    }
+  }
+
+  [Fact]
+  public void UnitChangeKeepsTheLeaderInATeamOfThreeDifferentCharacters() {
+    using (var run = OpenFarm()) {
+      Rejected(new UnitChangeConnection(1, null, "1", null, null, null), "invalid team");
+      Rejected(new UnitChangeConnection(1, null, null, null, "4", null), "leader not in team");
+      Rejected(new UnitChangeConnection(1, "4", null, null, null, null), "leader not in team");
+      Rejected(new UnitChangeConnection(1, null, null, null, null, "600101"), "invalid item");
+      var con = Send(new UnitChangeConnection(1, "4", null, null, "4", "300101"));
+      Assert.Equal(200, con.responseCode);
+      Assert.Equal("4", con.GetResponse().unit.leader.id);
+      Assert.Equal("3", con.GetResponse().unit.item.item_num);
+    }
+  }
+
+  [Fact]
+  public void TrainingStartAndReturnGiveTheCourseExp() {
+    using (var run = OpenFarm()) {
+      long coin = UserData.GetPlayerData().coin;
+      Menu(2).OnClickTraining();
+      Engine.Run(1);
+      Find<TrainingInfoPane>().OnClickStart();
+      Engine.Run(1);
+      Find<TrainingConfirmDialog>().OnClickYes();
+      Assert.True(Engine.RunUntil(() => PlayerData.GetCharacterData(2).trainingCourseId == 1, 600));
+      Assert.Equal(coin - 100, UserData.GetPlayerData().coin);
+      Engine.Run(3);
+      Find<TrainingInfoPane>().OnClickReturn();
+      Engine.Run(1);
+      Find<TrainingReturnDialog>().OnClickYes();
+      Assert.True(Engine.RunUntil(() => PlayerData.GetCharacterData(2).trainingCourseId == 0, 600));
+      Assert.InRange(PlayerData.GetCharacterData(2).exp, 50, 100);
+      Assert.Equal(90, UserData.GetPlayerData().freeDiamond);
+      Assert.True(Find<TrainingFinishDialog>().isActiveAndEnabled);
+    }
+  }
+
+  [Fact]
+  public void TrainingRulesLimitTimeExpAndTheReturnPrice() {
+    var master = new TrainingCourseMaster { time = 1800, diamond = 10 };
+    Assert.Equal(5, CharacterUtil.GetReturnDiamond(master, ServerDateTime.Now.AddSeconds(900)));
+    Assert.Equal(1, CharacterUtil.GetReturnDiamond(master, ServerDateTime.Now.AddSeconds(10)));
+    Assert.Equal(0, CharacterUtil.GetReturnDiamond(master, ServerDateTime.Now.AddSeconds(-10)));
+    using (var run = OpenFarm()) {
+      Rejected(new TrainingStartConnection("4", "1"), "exp max");
+      Rejected(new TrainingEndConnection("1"), "not in training");
+      Assert.Equal(200, Send(new TrainingStartConnection("1", "1")).responseCode);
+      Rejected(new TrainingEndConnection("1"), "training not finished");
+      Rejected(new TrainingStartConnection("2", "1"), "training limit");
+      Rejected(new CharacterLevelupConnection("1"), "in training");
+    }
+  }
+
+  [Fact]
+  public void EvolutionFillsTheContextAndTheEvolutionSceneShowsTheNewCharacter() {
+    using (var run = OpenFarm()) {
+      Menu(4).OnClickEvolution();
+      Engine.Run(1);
+      Find<EvolutionInfoPane>().OnClickEvolution();
+      Engine.Run(1);
+      Find<ConfirmDialog>().OnClickYes();
+      var context = EvolutionContext.GetInstance();
+      Assert.True(Engine.RunUntil(() => context.evolutionCharacterId == 100402, 600));
+      Assert.Equal(100401, context.characterId);
+      Assert.Equal(new[] { 800101 }, context.evolutionItemIds);
+      Assert.Equal("2", context.response.rankup.new_rank);
+      Assert.Equal(100402, PlayerData.GetCharacterData(4).characterId);
+      Assert.Equal(1, PlayerData.GetItemCount(800101));
+      SceneController.ChangeScene(Constants.SCENE_EVOLUTION);
+      Assert.True(run.Run.RunUntilScene(Constants.SCENE_EVOLUTION));
+      var scene = Find<EvolutionScene>();
+      Assert.Equal(2, scene.GetComponentsInChildren<DetailCharacter>(true).Length);
+      Engine.Run(10);
+      Assert.Single(scene.GetComponentsInChildren<DetailCharacter>());
+    }
+  }
+
+  [Fact]
+  public void GrowthRoutesCheckTheMasters() {
+    using (var run = OpenFarm()) {
+      Rejected(new CharacterEvolutionConnection("1"), "no evolution");
+      Rejected(new CharacterLevelupConnection("4"), "level max");
+      Rejected(new CharacterLevelupConnection("1"), "shortage exp");
+      var skill = Send(new CharacterSkillLevelupConnection("1"));
+      Assert.Equal("2", skill.GetResponse().character.skill.level);
+      Assert.Equal("1", skill.GetResponse().used_member_items[0].item_rest_num);
+      Assert.Equal("1", Send(new CharacterFavoriteConnection("1")).GetResponse().character.flg_favorite);
+      Rejected(new CharacterAppearanceConnection("1"), "no appearance");
+    }
+  }
+}
