@@ -39,6 +39,21 @@ namespace UnityEngine {
       refs.Clear();
     }
 
+    /// <summary>Fills a scene root: the game components its fields name sit right under it (as in the scene), then
+    /// everything is filled.</summary>
+    public static void FillRoot(Component root) {
+      var made = new List<Component>();
+      foreach (var f in Object.SerializedFields(root.GetType(), false))
+        if (f.GetValue(root) == null && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == root.GetType().Assembly
+          && CanCreate(f.FieldType) && !Arrays.ContainsKey(f.DeclaringType.Name + "." + f.Name) && root.GetComponentInChildren(f.FieldType, true) == null) {
+          var c = Child(root, f.Name).gameObject.AddComponent(f.FieldType);
+          f.SetValue(root, c);
+          made.Add(c);
+        }
+      foreach (var c in made) Fill(c, root.GetType().Assembly, 1);
+      Fill(root);
+    }
+
     /// <summary>Values "^field" of the scene data: the scene root's field, set once the scene is filled.</summary>
     static readonly List<Tuple<object, FieldInfo, string>> refs = new List<Tuple<object, FieldInfo, string>>();
 
@@ -57,14 +72,28 @@ namespace UnityEngine {
 
     static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth, Type holder = null, bool reuse = true) {
       if (current is Object o && o) return current;
-      if (current != null && !(current is Object)) {
-        if (current is Array arr) for (int i = 0; i < arr.Length; i++) arr.SetValue(Make(t.GetElementType(), name + i, arr.GetValue(i), owner, shared, depth), i);
-        else if (!(current is IList)) FillPlain(current, owner, shared, depth + 1);
-        return current;
-      }
       string[] spec = null;
       if (holder != null) Arrays.TryGetValue(holder.Name + "." + name, out spec);
       bool off = spec != null && spec[0] == "off";
+      if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && (current == null || ((IList)current).Count == 0)) {
+        // A list the scene fills (or the code sizes with a capacity): that many entries; the scene's texts are not
+        // known, so a text list's entries read as the field's name and index.
+        var l = (IList)(current ?? Activator.CreateInstance(t));
+        var e = t.GetGenericArguments()[0];
+        int n = spec != null && !off && spec[0] != "new" ? int.Parse(spec[0]) : current == null || !(typeof(Object).IsAssignableFrom(e)) ? 0 : (int)t.GetProperty("Capacity").GetValue(current);
+        for (int i = 0; i < n; i++) {
+          var x = e == typeof(string) ? name + i : Make(e, name + i, null, owner, shared, depth, null, false);
+          if (x is Component xc) elements.Add(xc.gameObject); else if (x is GameObject xg) elements.Add(xg);
+          l.Add(x);
+        }
+        return l;
+      }
+      if (current != null && !(current is Object)) {
+        if (current is Array arr) for (int i = 0; i < arr.Length; i++) arr.SetValue(Make(t.GetElementType(), name + i, arr.GetValue(i), owner, shared, depth, null, false), i);
+        else if (!(current is IList)) FillPlain(current, owner, shared, depth + 1);
+        return current;
+      }
+      if (t == typeof(string)) return current ?? "";
       if (t == typeof(UI.Graphic)) t = typeof(UI.Image);
       if (t == typeof(GameObject)) { var g = Child(owner, name).gameObject; if (off) g.SetActive(false); return g; }
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
@@ -84,7 +113,9 @@ namespace UnityEngine {
         if (!CanCreate(t)) return current;
         var go = Child(owner, name).gameObject;
         if (off) go.SetActive(false);
+        if (!reuse) elements.Add(go);
         var c = go.AddComponent(t);
+        if (c is Camera && name == "mainCamera") go.tag = "MainCamera";
         foreach (var x in go.GetComponents<Component>()) if (!(x is Transform)) Fill(x, shared, depth + 1);
         return c;
       }
@@ -105,11 +136,6 @@ namespace UnityEngine {
           a.SetValue(e, i);
         }
         return a;
-      }
-      if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) {
-        var l = (IList)Activator.CreateInstance(t);
-        for (int i = 0, n = spec == null || off ? 0 : int.Parse(spec[0]); i < n; i++) l.Add(Make(t.GetGenericArguments()[0], name + i, null, owner, shared, depth, null, false));
-        return l;
       }
       if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
         && t.Assembly != typeof(object).Assembly && t.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth) {

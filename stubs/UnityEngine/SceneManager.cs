@@ -102,7 +102,7 @@ namespace UnityEngine.SceneManagement {
         root.sceneData = sd;
         sd.roots.Add(root);
         var c = root.AddComponent(type);
-        Placeholders.Fill(c);
+        Placeholders.FillRoot(c);
         sd.isLoaded = true;
         // A loaded scene's objects all get Awake before any OnEnable.
         root.activeSelfRaw = true;

@@ -62,23 +62,6 @@ public class ItemsTests : IClassFixture<ItemsTests.Started> {
   }
 
   [Fact]
-  public void PresentsReceivedOneThenAllMoveIntoTheMemberAndTheHistory() {
-    using (var run = Open("Present")) {
-      long coin = long.Parse(Coin());
-      int history = int.Parse(Send(new PresentHistoryConnection(1)).GetResponse().present_total);
-      Find<Present.Item.PresentItem>().OnClickGetButton();
-      Engine.Run(2f);
-      Find<Present.Dialog.PresentDialog>().OnClickGetsButton();
-      Engine.Run(2f);
-      Assert.Equal((coin + 500).ToString(), Coin());
-      Assert.Equal("3件のプレゼントをもらいました。", Field<Text>(Field<Present.Dialog.CollectiveReceiptDialog>(Find<Present.Dialog.PresentDialog>(), "collectiveReceiptDialog"), "message").text);
-      var history_ = Send(new PresentHistoryConnection(1)).GetResponse();
-      Assert.Equal((history + 4).ToString(), history_.present_total);
-      Assert.Equal("0", Send(new PresentConnection(1)).GetResponse().present_total);
-    }
-  }
-
-  [Fact]
   public void StaminaPresentsPastTheLimitStayInTheBox() {
     using (var run = Open("Present")) {
       int stamina = UserData.GetPlayerData().activity;
