@@ -38,6 +38,16 @@ public class VersionCheckScene : BaseGameScene {
 			yield return null;
 		}
 		ThrowException();
+		// URLコンフィグ: the login answer names the help and information pages
+		var v = start.GetResponse().variable;
+		var w = UserData.GetWebViewData();
+		if (v != null) {
+			v.TryGetValue("url_help", out w.urlHelp);
+			v.TryGetValue("url_app_license", out w.urlAppLicense);
+			v.TryGetValue("url_copyright", out w.urlCopyright);
+			v.TryGetValue("url_credit", out w.urlCredit);
+			v.TryGetValue("url_officialsite", out w.urlOfficialsite);
+		}
 
 		yield return StartThrowingCoroutine(InitializeAssetBundle(), e => BaseSystem.SetException(e));
 		ThrowException();

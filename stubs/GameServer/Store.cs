@@ -23,6 +23,7 @@ namespace GameServer {
     public List<Unit> units = new List<Unit>();
     public Dictionary<string, int> items = new Dictionary<string, int>();
     public List<int> follows = new List<int>(), followers = new List<int>();
+    public HomeState home = new HomeState();
   }
 
   public sealed class Chara {

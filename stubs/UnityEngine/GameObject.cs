@@ -12,7 +12,7 @@ namespace UnityEngine {
     internal bool activeSelfRaw = true;
     internal SceneData sceneData;
     /// <summary>A blank object standing for what a scene or prefab file would hold.</summary>
-    internal bool placeholder;
+    internal bool placeholder, sceneRoot;
     public string tag = "Untagged";
     public int layer;
     readonly Transform transformRef;
@@ -82,7 +82,7 @@ namespace UnityEngine {
     public Component AddComponent(Type type) {
       if (type == typeof(Transform) || type == typeof(RectTransform)) return transformRef;
       foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-        if (rc.type != null && GetComponentRaw(rc.type) == null) AddComponent(rc.type);
+        if (rc.type != null && GetComponentRaw(rc.type) == null) { var r = AddComponent(rc.type); if (placeholder) Placeholders.Fill(r); }
       }
       var c = (Component)Activator.CreateInstance(type, true);
       AttachRaw(c);
@@ -110,7 +110,14 @@ namespace UnityEngine {
     public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
     public Component GetComponentInChildren(Type type, bool includeInactive) {
-      return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+      var c = GetComponentsInChildren(type, includeInactive).FirstOrDefault() ?? (placeholder ? GetComponent(type) : null);
+      // A scene holds the game components its root class looks up among its children.
+      if (c == null && sceneRoot && type.Assembly != typeof(Object).Assembly && Placeholders.CanCreate(type)) {
+        placeholder = true;
+        c = GetComponent(type);
+        placeholder = false;
+      }
+      return c;
     }
     public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
     public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }

@@ -1,10 +1,12 @@
 // What a scene file would hold, made blank: each null serialized field of a UnityEngine.Object
 // type gets a placeholder (a GameObject, or a component of the field's type on a new child, filled
 // the same way; a game component the scene already holds is reused, as a scene's
-// cross-references are). Sprites, clips and other assets are blank objects of their type.
+// cross-references are). Sprites, clips and other assets are blank objects of their type. Arrays and
+// lists sized in code hold that many; strings are ""; a dialog (Open/OnClickClose) starts closed.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine {
@@ -32,6 +34,17 @@ namespace UnityEngine {
 
     static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth) {
       if (current is Object o && o) return current;
+      if (t == typeof(string)) return current ?? "";
+      if (current is Array arr && typeof(Object).IsAssignableFrom(t.GetElementType())) {
+        for (int i = 0; i < arr.Length; i++)
+          if (!(arr.GetValue(i) is Object e && e)) arr.SetValue(Element(t.GetElementType(), name + i, owner, shared, depth), i);
+        return current;
+      }
+      if (current is IList list && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(t.GetGenericArguments()[0])) {
+        int size = Math.Max((int)t.GetProperty("Capacity").GetValue(current), SceneCount(t.GetGenericArguments()[0]));
+        while (list.Count < size) list.Add(Element(t.GetGenericArguments()[0], name + list.Count, owner, shared, depth));
+        return current;
+      }
       if (current != null && !(current is Object)) {
         if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
         return current;
@@ -40,13 +53,15 @@ namespace UnityEngine {
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
       if (typeof(Component).IsAssignableFrom(t)) {
         if (typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
-          var existing = owner.transform.root.gameObject.GetComponentInChildren(t, true);
+          var existing = owner.transform.root.gameObject.GetComponentsInChildren(t, true).FirstOrDefault();
           if (existing != null) return existing;
         }
         if (!CanCreate(t)) return current;
         var go = Child(owner, name).gameObject;
         var c = go.AddComponent(t);
         Fill(c, shared, depth + 1);
+        // A dialog (opened by its Open, closed by its OnClickClose) is kept closed in the scene.
+        if (t.GetMethods().Any(m => m.Name == "Open") && t.GetMethod("OnClickClose", Type.EmptyTypes) != null) go.SetActive(false);
         return c;
       }
       if (typeof(Object).IsAssignableFrom(t)) {
@@ -56,7 +71,7 @@ namespace UnityEngine {
         return a;
       }
       if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
-      if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+      if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Make(t, name, Activator.CreateInstance(t), owner, shared, depth);
       if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
         && t.Assembly != typeof(object).Assembly && t.GetConstructor(Type.EmptyTypes) != null && depth < 4) {
         var plain = Activator.CreateInstance(t);
@@ -64,6 +79,22 @@ namespace UnityEngine {
         return plain;
       }
       return current;
+    }
+
+    /// <summary>
+    /// How many entries a scene's list holds when the code gives no size: the code indexes lists of
+    /// views, objects and sprites by ids and modes, so those hold ten blanks (views one).
+    /// </summary>
+    static int SceneCount(Type element) {
+      return element == typeof(RectTransform) ? 1 : element == typeof(GameObject) || element == typeof(Sprite) ? 10 : 0;
+    }
+
+    /// <summary>An element of an array sized in code: a placeholder of its own, never a shared one.</summary>
+    static object Element(Type t, string name, Component owner, Assembly shared, int depth) {
+      if (!typeof(Component).IsAssignableFrom(t) || !CanCreate(t)) return Make(t, name, null, owner, shared, depth);
+      var c = Child(owner, name).gameObject.AddComponent(t);
+      Fill(c, shared, depth + 1);
+      return c;
     }
 
     static void FillPlain(object plain, Component owner, Assembly shared, int depth) {

@@ -100,6 +100,7 @@ namespace UnityEngine.SceneManagement {
         var root = new GameObject(sceneName, true);
         root.activeSelfRaw = false;
         root.sceneData = sd;
+        root.sceneRoot = true;
         sd.roots.Add(root);
         var c = root.AddComponent(type);
         Placeholders.Fill(c);

@@ -30,7 +30,7 @@ namespace GameServer {
         m.last_login_day = day;
         m.login_days++;
       }
-      return null;
+      return new JsonObject { ["variable"] = req.Store.Seed["variable"].DeepClone() };
     }
 
     static JsonObject Refresh(Request req) {
