@@ -6,7 +6,10 @@ using Game.Core.Net;
 using UnityEngine;
 using Xunit;
 
-public class HomeTests {
+public class HomeTests : IDisposable {
+  /// <summary>Home records the day it was entered in the process-wide BaseSystem; later tests start without it.</summary>
+  public void Dispose() { if (BaseSystem.GetInstance() != null) BaseSystem.SetLastDateTime(default(DateTime)); }
+
   static T Active<T>() where T : Component { return (T)UnityPlayer.Find(typeof(T)); }
   static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
 
