@@ -82,7 +82,7 @@ namespace UnityEngine {
     public Component AddComponent(Type type) {
       if (type == typeof(Transform) || type == typeof(RectTransform)) return transformRef;
       foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-        if (rc.type != null && GetComponentRaw(rc.type) == null) AddComponent(rc.type);
+        if (rc.type != null && GetComponentRaw(rc.type) == null) { var r = AddComponent(rc.type); if (placeholder) Placeholders.Fill(r); }
       }
       var c = (Component)Activator.CreateInstance(type, true);
       AttachRaw(c);
@@ -110,7 +110,8 @@ namespace UnityEngine {
     public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
     public Component GetComponentInChildren(Type type, bool includeInactive) {
-      return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+      var c = GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+      return c == null && placeholder && (includeInactive || activeInHierarchy) ? GetComponent(type) : c;
     }
     public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
     public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }

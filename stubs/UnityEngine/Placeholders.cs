@@ -5,6 +5,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine {
@@ -32,12 +33,18 @@ namespace UnityEngine {
 
     static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth) {
       if (current is Object o && o) return current;
+      if (current is Array arr && typeof(Object).IsAssignableFrom(t.GetElementType())) {
+        for (int i = 0; i < arr.Length; i++)
+          if (!(arr.GetValue(i) is Object e && e)) arr.SetValue(Element(t.GetElementType(), name + i, owner, shared, depth), i);
+        return current;
+      }
       if (current != null && !(current is Object)) {
         if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
         return current;
       }
       if (t == typeof(GameObject)) return Child(owner, name).gameObject;
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
+      if (t == typeof(UI.Graphic)) t = typeof(UI.Image);
       if (typeof(Component).IsAssignableFrom(t)) {
         if (typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
           var existing = owner.transform.root.gameObject.GetComponentInChildren(t, true);
@@ -66,6 +73,14 @@ namespace UnityEngine {
       return current;
     }
 
+    /// <summary>An element of an array sized in code: a placeholder of its own, never a shared one.</summary>
+    static object Element(Type t, string name, Component owner, Assembly shared, int depth) {
+      if (!typeof(Component).IsAssignableFrom(t) || !CanCreate(t)) return Make(t, name, null, owner, shared, depth);
+      var c = Child(owner, name).gameObject.AddComponent(t);
+      Fill(c, shared, depth + 1);
+      return c;
+    }
+
     static void FillPlain(object plain, Component owner, Assembly shared, int depth) {
       if (depth > 4) return;
       var t = plain.GetType();
@@ -85,6 +100,47 @@ namespace UnityEngine {
       go.transform.SetParentRaw(owner.transform);
       if (owner.gameObject.activeInHierarchy) Engine.Propagate(go, true);
       return go.transform;
+    }
+
+    /// <summary>The serialized values the scene's file holds for its root component (scenes/NAME.json
+    /// beside the program: field name to value, an array of objects for arrays of components), then blanks.</summary>
+    public static void Fill(Component c, string sceneName) {
+      var file = System.IO.Path.Combine(AppContext.BaseDirectory, "scenes", sceneName + ".json");
+      if (System.IO.File.Exists(file)) Apply(c, Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(file)), c);
+      Fill(c);
+    }
+
+    static void Apply(object o, Newtonsoft.Json.Linq.JObject values, Component owner) {
+      var fields = o is Component ? Object.SerializedFields(o.GetType(), false) : o.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+      foreach (var f in fields) {
+        var v = values[f.Name];
+        if (v != null) f.SetValue(o, Value(f.FieldType, f.Name, v, owner));
+      }
+    }
+
+    static object Value(Type t, string name, Newtonsoft.Json.Linq.JToken v, Component owner) {
+      if (v.Type == Newtonsoft.Json.Linq.JTokenType.Integer && (t.IsArray || typeof(IList).IsAssignableFrom(t)))
+        v = new Newtonsoft.Json.Linq.JArray(Enumerable.Range(0, (int)v).Select(i => new Newtonsoft.Json.Linq.JObject()));
+      if (v is Newtonsoft.Json.Linq.JArray items) {
+        var e = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+        var a = Array.CreateInstance(e, items.Count);
+        for (int i = 0; i < items.Count; i++) a.SetValue(Value(e, name + i, items[i], owner), i);
+        if (!t.IsArray) return Activator.CreateInstance(t, a);
+        return a;
+      }
+      if (!(v is Newtonsoft.Json.Linq.JObject values)) return v.ToObject(t);
+      if (t == typeof(GameObject)) return Child(owner, name).gameObject;
+      if (typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t)) return Make(t, name, null, owner, t.Assembly, 1);
+      if (!typeof(Component).IsAssignableFrom(t)) {
+        var plain = Activator.CreateInstance(t);
+        Apply(plain, values, owner);
+        FillPlain(plain, owner, t.Assembly, 1);
+        return plain;
+      }
+      var c = Child(owner, name).gameObject.AddComponent(t);
+      Apply(c, values, c);
+      Fill(c, t.Assembly, 1);
+      return c;
     }
 
     /// <summary>A blank placeholder object of the asked type (a prefab, sprite, clip...).</summary>

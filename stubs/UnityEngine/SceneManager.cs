@@ -102,7 +102,7 @@ namespace UnityEngine.SceneManagement {
         root.sceneData = sd;
         sd.roots.Add(root);
         var c = root.AddComponent(type);
-        Placeholders.Fill(c);
+        Placeholders.Fill(c, sceneName);
         sd.isLoaded = true;
         root.SetActive(true);
       }

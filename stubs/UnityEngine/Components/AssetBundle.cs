@@ -79,12 +79,23 @@ namespace UnityEngine {
       var bytes = entries[path];
       var name = Path.GetFileNameWithoutExtension(path);
       Object asset;
+      if (type == typeof(Object)) type = MainType(Path.GetExtension(path).ToLowerInvariant());
       if (type == typeof(TextAsset)) asset = new TextAsset(bytes);
       else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) asset = ReadJson(bytes, type);
       else if (type == typeof(Texture2D) || type == typeof(Texture)) { var t = new Texture2D(1, 1); t.LoadImage(bytes); asset = t; }
       else asset = (Object)typeof(Placeholders).GetMethod(nameof(Placeholders.Blank)).MakeGenericMethod(type).Invoke(null, new object[] { name });
       asset.name = name;
       return asset;
+    }
+
+    /// <summary>The type Unity imports a file of this extension as, when asked for a plain Object.</summary>
+    static Type MainType(string ext) {
+      switch (ext) {
+        case ".prefab": return typeof(GameObject);
+        case ".png": case ".jpg": return typeof(Texture2D);
+        case ".txt": case ".json": case ".bytes": case ".csv": return typeof(TextAsset);
+        default: return typeof(Object);
+      }
     }
 
     static ScriptableObject ReadJson(byte[] bytes, Type type) {
