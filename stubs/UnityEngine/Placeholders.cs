@@ -24,7 +24,7 @@ namespace UnityEngine {
       if (depth > MaxDepth) return;
       bool engine = c.GetType().Assembly == typeof(Object).Assembly;
       foreach (var f in Object.SerializedFields(c.GetType(), false)) {
-        if (engine && !f.IsPublic) continue;
+        if (engine && !f.IsPublic || empty.Contains(Tuple.Create((object)c, f.Name))) continue;
         var v = f.GetValue(c);
         var nv = Make(f.FieldType, f.Name, v, c, shared, depth);
         if (!ReferenceEquals(nv, v)) f.SetValue(c, nv);
@@ -94,7 +94,7 @@ namespace UnityEngine {
       }
     }
 
-    static Transform Child(Component owner, string name) {
+    internal static Transform Child(Component owner, string name) {
       var go = new GameObject(name, true);
       go.placeholder = true;
       go.transform.SetParentRaw(owner.transform);
@@ -103,18 +103,31 @@ namespace UnityEngine {
     }
 
     /// <summary>The serialized values the scene's file holds for its root component (scenes/NAME.json
-    /// beside the program: field name to value, an array of objects for arrays of components), then blanks.</summary>
+    /// beside the program: field name to value; for an array or list, its elements or their count;
+    /// "_add": the object's other components, by type name; "_active": false for an object saved
+    /// inactive), then blanks.</summary>
     public static void Fill(Component c, string sceneName) {
       var file = System.IO.Path.Combine(AppContext.BaseDirectory, "scenes", sceneName + ".json");
       if (System.IO.File.Exists(file)) Apply(c, Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(file)), c);
       Fill(c);
     }
 
+    /// <summary>Fields the scene file leaves empty (null): no placeholder goes there.</summary>
+    static readonly HashSet<Tuple<object, string>> empty = new HashSet<Tuple<object, string>>();
+
     static void Apply(object o, Newtonsoft.Json.Linq.JObject values, Component owner) {
+      if (values["_add"] is Newtonsoft.Json.Linq.JObject add)
+        foreach (var p in add.Properties()) {
+          var type = o.GetType().Assembly.GetTypes().First(x => x.FullName == p.Name || x.Name == p.Name);
+          var c = owner.gameObject.AddComponent(type);
+          Apply(c, (Newtonsoft.Json.Linq.JObject)p.Value, c);
+          Fill(c, type.Assembly, 1);
+        }
       var fields = o is Component ? Object.SerializedFields(o.GetType(), false) : o.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
       foreach (var f in fields) {
         var v = values[f.Name];
-        if (v != null) f.SetValue(o, Value(f.FieldType, f.Name, v, owner));
+        if (v != null && v.Type == Newtonsoft.Json.Linq.JTokenType.Null) empty.Add(Tuple.Create(o, f.Name));
+        else if (v != null) f.SetValue(o, Value(f.FieldType, f.Name, v, owner));
       }
     }
 
@@ -129,7 +142,7 @@ namespace UnityEngine {
         return a;
       }
       if (!(v is Newtonsoft.Json.Linq.JObject values)) return v.ToObject(t);
-      if (t == typeof(GameObject)) return Child(owner, name).gameObject;
+      if (t == typeof(GameObject)) { var go = Child(owner, name).gameObject; go.SetActive((bool?)values["_active"] ?? true); return go; }
       if (typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t)) return Make(t, name, null, owner, t.Assembly, 1);
       if (!typeof(Component).IsAssignableFrom(t)) {
         var plain = Activator.CreateInstance(t);
@@ -140,6 +153,7 @@ namespace UnityEngine {
       var c = Child(owner, name).gameObject.AddComponent(t);
       Apply(c, values, c);
       Fill(c, t.Assembly, 1);
+      c.gameObject.SetActive((bool?)values["_active"] ?? true);
       return c;
     }
 

@@ -61,7 +61,8 @@ namespace UnityEngine {
     public Transform Find(string n) {
       var t = this;
       foreach (var part in n.Split('/')) {
-        t = t.children.FirstOrDefault(c => c.gameObject.name == part);
+        // A placeholder (a prefab or scene object left blank) holds the child it is asked for, as the real one would.
+        t = t.children.FirstOrDefault(c => c.gameObject.name == part) ?? (t.gameObject.placeholder ? Placeholders.Child(t, part) : null);
         if (t == null) return null;
       }
       return t;

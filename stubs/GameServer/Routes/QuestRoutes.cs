@@ -237,7 +237,7 @@ namespace GameServer {
       var m = req.Auth();
       var events = Map(req)["events"].AsObject();
       Func<bool, JsonArray> list = dows => new JsonArray(events.Where(e => ((string)e.Value["kind"] == "1") == dows).Select(e => (JsonNode)EventJson(req, m, e.Key, e.Value)).ToArray());
-      var keys = events.Select(e => (string)e.Value["need_item_id"]).Where(k => k != null).Distinct().ToArray();
+      var keys = events.Select(e => (string)e.Value["need_item_id"]).Where(k => k != "0").Distinct().ToArray();
       var items = Items(req);
       var needed = new JsonObject();
       foreach (var k in keys) { var it = items[k].DeepClone().AsObject(); it["id"] = k; needed[k] = it; }
