@@ -52,6 +52,8 @@ public class CommonScene : BaseGameScene {
 	private GameObject effectPrefab;
 	[SerializeField]
 	private NiconicoManager niconicoManager;
+	[SerializeField]
+	private Tutorial.HelpScreen helpScreen;
 
 	private bool isActiveEffect;
 

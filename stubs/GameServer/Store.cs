@@ -1,5 +1,6 @@
 // Stand-in for the game server's database: each member's state, kept in memory and in
-// gameserver.json in the run's data folder, new members seeded from data/seed.json.
+// gameserver.json in the run's data folder, new members seeded from data/seed.json (and the
+// data/seed.*.json files, whose objects add to seed.json's).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +24,10 @@ namespace GameServer {
     public List<Unit> units = new List<Unit>();
     public Dictionary<string, int> items = new Dictionary<string, int>();
     public List<int> follows = new List<int>(), followers = new List<int>();
+    public string birthday = "", charge_month = "";
+    public int charge_month_amount;
+    public Dictionary<string, int> bought = new Dictionary<string, int>();
+    public List<string> receipts = new List<string>();
   }
 
   public sealed class Chara {
@@ -47,6 +52,12 @@ namespace GameServer {
 
     public Store(string dataDir, string runDir) {
       Seed = JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, "seed.json"))).AsObject();
+      foreach (var f in Directory.GetFiles(dataDir, "seed.*.json").OrderBy(f => f, StringComparer.Ordinal))
+        foreach (var kv in JsonNode.Parse(File.ReadAllText(f)).AsObject().ToList()) {
+          var add = kv.Value.DeepClone();
+          if (Seed[kv.Key] is JsonObject o && add is JsonObject a) foreach (var p in a.ToList()) { a.Remove(p.Key); o[p.Key] = p.Value; }
+          else Seed[kv.Key] = add;
+        }
       foreach (var row in JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, "bundles", "master", "SettingMasterAsset.json")))["data"].AsArray())
         settings[(string)row["key"]] = (string)row["value"];
       file = Path.Combine(runDir, "gameserver.json");

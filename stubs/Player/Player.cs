@@ -85,6 +85,8 @@ public static class UnityPlayer {
       case "wait": Engine.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); break;
       case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest)); Engine.Frame(); break;
       case "scene": SceneController.ChangeScene(rest); break;
+      case "pause": Engine.ApplicationPause(bool.Parse(rest)); Engine.Frame(); break;
+      case "log": Debug.unityLogger.logEnabled = bool.Parse(rest); break;
       case "click": Click(rest); break;
       case "input": SetInput(rest); break;
       case "scenes": Scenes(); break;

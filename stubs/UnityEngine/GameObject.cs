@@ -79,13 +79,16 @@ namespace UnityEngine {
 
     // ---- components ----
     public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-    public Component AddComponent(Type type) {
+    public Component AddComponent(Type type) { return AddComponent(type, null); }
+    /// <summary>With fill, the new component (and those it requires) gets its placeholders before Awake, as a scene's would.</summary>
+    internal Component AddComponent(Type type, Action<Component> fill) {
       if (type == typeof(Transform) || type == typeof(RectTransform)) return transformRef;
       foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-        if (rc.type != null && GetComponentRaw(rc.type) == null) AddComponent(rc.type);
+        if (rc.type != null && GetComponentRaw(rc.type) == null) AddComponent(rc.type, fill ?? (placeholder ? Placeholders.Fill : null));
       }
       var c = (Component)Activator.CreateInstance(type, true);
       AttachRaw(c);
+      if (fill != null) fill(c);
       if (activeInHierarchy) Engine.Awaken(c);
       return c;
     }
@@ -97,10 +100,7 @@ namespace UnityEngine {
 
     public Component GetComponent(Type type) {
       var c = GetComponentRaw(type);
-      if (c == null && placeholder && Placeholders.CanCreate(type)) {
-        c = AddComponent(type);
-        Placeholders.Fill(c);
-      }
+      if (c == null && placeholder && Placeholders.CanCreate(type)) c = AddComponent(type, Placeholders.Fill);
       return c;
     }
     public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
@@ -110,7 +110,7 @@ namespace UnityEngine {
     public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
     public Component GetComponentInChildren(Type type, bool includeInactive) {
-      return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+      return GetComponentsInChildren(type, includeInactive).FirstOrDefault() ?? (placeholder ? GetComponent(type) : null);
     }
     public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
     public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }

@@ -1,7 +1,9 @@
 // What a scene file would hold, made blank: each null serialized field of a UnityEngine.Object
 // type gets a placeholder (a GameObject, or a component of the field's type on a new child, filled
 // the same way; a game component the scene already holds is reused, as a scene's
-// cross-references are). Sprites, clips and other assets are blank objects of their type.
+// cross-references are; an array made with a fixed size, or a list made with a capacity, gets one
+// in each slot). Sprites, clips and other assets are blank objects of their type. A placeholder asked
+// for a child or component it lacks (Find, GetComponent, GetComponentInChildren) gets one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,7 +35,11 @@ namespace UnityEngine {
     static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth) {
       if (current is Object o && o) return current;
       if (current != null && !(current is Object)) {
-        if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
+        if (current is Array arr && !t.GetElementType().IsValueType)
+          for (int i = 0; i < arr.Length; i++) { var e = arr.GetValue(i); if (e == null || e is Object eo && !eo) arr.SetValue(Slot(t.GetElementType(), name + i, owner, shared, depth), i); }
+        else if (current is IList list && list.Count == 0 && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+          for (int i = 0, n = (int)t.GetProperty("Capacity").GetValue(current); i < n; i++) list.Add(Slot(t.GetGenericArguments()[0], name + i, owner, shared, depth));
+        else if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
         return current;
       }
       if (t == typeof(GameObject)) return Child(owner, name).gameObject;
@@ -45,9 +51,7 @@ namespace UnityEngine {
         }
         if (!CanCreate(t)) return current;
         var go = Child(owner, name).gameObject;
-        var c = go.AddComponent(t);
-        Fill(c, shared, depth + 1);
-        return c;
+        return go.AddComponent(t, x => Fill(x, shared, depth + 1));
       }
       if (typeof(Object).IsAssignableFrom(t)) {
         if (t.IsAbstract) return current;
@@ -66,6 +70,12 @@ namespace UnityEngine {
       return current;
     }
 
+    /// <summary>One entry of a sized array or list: a placeholder, a blank string or a default value.</summary>
+    static object Slot(Type t, string name, Component owner, Assembly shared, int depth) {
+      if (t == typeof(string)) return "";
+      return t.IsValueType ? Activator.CreateInstance(t) : Make(t, name, null, owner, shared, depth + 1);
+    }
+
     static void FillPlain(object plain, Component owner, Assembly shared, int depth) {
       if (depth > 4) return;
       var t = plain.GetType();
@@ -79,7 +89,7 @@ namespace UnityEngine {
       }
     }
 
-    static Transform Child(Component owner, string name) {
+    internal static Transform Child(Component owner, string name) {
       var go = new GameObject(name, true);
       go.placeholder = true;
       go.transform.SetParentRaw(owner.transform);

@@ -61,8 +61,9 @@ namespace UnityEngine {
     public Transform Find(string n) {
       var t = this;
       foreach (var part in n.Split('/')) {
-        t = t.children.FirstOrDefault(c => c.gameObject.name == part);
-        if (t == null) return null;
+        var next = t.children.FirstOrDefault(c => c.gameObject.name == part);
+        if (next == null && !t.gameObject.placeholder) return null;
+        t = next ?? Placeholders.Child(t, part);
       }
       return t;
     }

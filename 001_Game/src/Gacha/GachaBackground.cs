@@ -29,7 +29,7 @@ namespace Gacha {
 		/// <summary>
 		/// Order matters: index 0 is for rarity 3, 1 for rarity 4 and 2 for rarity 5.
 		/// </summary>
-		[SerializeField] private Info[] infos;
+		[SerializeField] private Info[] infos = new Info[3];
 
 		/// <summary>
 		/// セットアップする

@@ -42,7 +42,7 @@ namespace Gacha
 		[SerializeField]
 		private Image background = null;
 		[SerializeField]
-		private Image[] egg = null;
+		private Image[] egg = new Image[2];
 
 		[SerializeField]
 		private Transform characterParent = null;

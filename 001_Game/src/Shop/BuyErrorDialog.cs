@@ -31,7 +31,7 @@ namespace Shop
 		/// <summary>
 		/// メッセージ一覧.
 		/// </summary>
-		[Multiline(2), SerializeField] private List<string> messages = new List<string>();
+		[Multiline(2), SerializeField] private List<string> messages = new List<string>(9);
 
 		void Start () 
 		{

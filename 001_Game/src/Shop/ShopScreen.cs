@@ -21,7 +21,7 @@ namespace Shop
 		private ShopScene shopScene;
 
 		[SerializeField]
-		private List<GameObject> shops;
+		private List<GameObject> shops = new List<GameObject>(5);
 
 		[SerializeField]
 		private ShopItemList shopItemList;
@@ -36,7 +36,7 @@ namespace Shop
 		private BuyConfirmDialog buyConfirmDialog;
 
 		[SerializeField]
-		private List<Clerk> clerks;
+		private List<Clerk> clerks = new List<Clerk>(5);
 
 		[SerializeField]
 		private ItemNumView itemNumView;

@@ -18,7 +18,7 @@ namespace Tutorial
 		[SerializeField]
 		private GameObject frame;
 		[SerializeField]
-		private HelpId[] helpIds;
+		private HelpId[] helpIds = new HelpId[Enum.GetValues(typeof(Timing)).Length];
 		[SerializeField]
 		private Image[] images;
 		[SerializeField]

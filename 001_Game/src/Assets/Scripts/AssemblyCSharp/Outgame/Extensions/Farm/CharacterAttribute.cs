@@ -7,9 +7,9 @@ namespace Farm
 	public class CharacterAttibute : MonoBehaviour
 	{
 		[SerializeField] Image iconImage;
-		[SerializeField] List<Sprite> iconSprites;
+		[SerializeField] List<Sprite> iconSprites = new List<Sprite>(6);
 		[SerializeField] Image weightImage;
-		[SerializeField] List<Sprite> weightSprites;
+		[SerializeField] List<Sprite> weightSprites = new List<Sprite>(3);
 
 		public void Setup(CharacterData data)
 		{
