@@ -101,19 +101,19 @@ public static class UnityPlayer {
   }
 
   /// <summary>The active, enabled component of the type, the active scene's first.</summary>
-  public static Component Find(Type type) {
+  public static Component Find(Type type, int index = 0) {
     var found = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>()
       .Where(c => !(c is Behaviour b) || b.isActiveAndEnabled)
-      .OrderBy(c => c.gameObject.scene == SceneManager.GetActiveScene() ? 0 : 1).FirstOrDefault();
+      .OrderBy(c => c.gameObject.scene == SceneManager.GetActiveScene() ? 0 : 1).Skip(index).FirstOrDefault();
     return found ?? throw new ArgumentException("no active " + type.Name);
   }
 
   static void Click(string rest) {
     var parts = rest.Split(new[] { ' ' }, 2);
-    int dot = parts[0].LastIndexOf('.');
-    var type = FindType(parts[0].Substring(0, dot));
+    int dot = parts[0].LastIndexOf('.'), hash = parts[0].IndexOf('#');
+    var type = FindType(parts[0].Substring(0, hash < 0 ? dot : hash));
     var name = parts[0].Substring(dot + 1);
-    var target = Find(type);
+    var target = Find(type, hash < 0 ? 0 : int.Parse(parts[0].Substring(hash + 1, dot - hash - 1)));
     var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name).ToArray();
     var method = methods.FirstOrDefault(m => m.GetParameters().Length == (parts.Length > 1 ? 1 : 0))
       ?? methods.FirstOrDefault() ?? throw new ArgumentException("no handler " + parts[0]);

@@ -1,12 +1,14 @@
 // What a scene file would hold, made blank: each null serialized field of a UnityEngine.Object
 // type gets a placeholder (a GameObject, or a component of the field's type on a new child, filled
-// the same way; a game component the scene already holds is reused, as a scene's
-// cross-references are; an array made with a fixed size, or a list made with a capacity, gets one
-// in each slot). Sprites, clips and other assets are blank objects of their type. A placeholder asked
-// for a child or component it lacks (Find, GetComponent, GetComponentInChildren) gets one.
+// the same way; a game component on an owner's parent, or on the scene's root or its children, is
+// reused, as a scene's cross-references are; an array made with a fixed size, or a list made with a
+// capacity, gets one in each slot). Sprites, clips and other assets are blank objects of their type.
+// A placeholder asked for a child or component it lacks (Find, GetComponent, GetComponentInChildren)
+// gets one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine {
@@ -46,7 +48,10 @@ namespace UnityEngine {
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
       if (typeof(Component).IsAssignableFrom(t)) {
         if (typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
-          var existing = owner.transform.root.gameObject.GetComponentInChildren(t, true);
+          Component existing = null;
+          for (var a = owner.transform; a != null && existing == null; a = a.parent) existing = a.gameObject.GetComponentRaw(t);
+          var root = owner.transform.root;
+          existing = existing ?? root.gameObject.GetComponentsInChildren(t, true).FirstOrDefault(c => c.transform == root || c.transform.parent == root);
           if (existing != null) return existing;
         }
         if (!CanCreate(t)) return current;
