@@ -106,7 +106,7 @@ public class GameController : MonoBehaviour
     [SerializeField]
     protected GameObject judgeText;
     [SerializeField]
-    private List<Player> players = new List<Player>();
+    private List<Player> players = new List<Player>(4);
     [SerializeField]
     protected MessageBox arenaClosedDialog;
     [SerializeField]

@@ -16,7 +16,7 @@ public class GimmickManager : MonoBehaviour {
 	/// 障害物プレハブリスト
 	/// </summary>
 	[SerializeField]
-	private List<GimmickInfo> gimmickPrefabs;
+	private List<GimmickInfo> gimmickPrefabs = new List<GimmickInfo>(2);
 	[Serializable]
 	public class GimmickInfo
 	{

@@ -52,7 +52,7 @@ public class GoalEffectManager : MonoBehaviour, IEscapeHandler {
 	/// <summary>
 	/// リザルト情報トランスフォーム
 	/// </summary>
-	[SerializeField] RectTransform[] statsRoot;
+	[SerializeField] RectTransform[] statsRoot = new RectTransform[4];
 
 	/// <summary>
 	/// 次リザルトボタン押下可能イメージ

@@ -23,6 +23,10 @@ namespace GameServer {
     public List<Unit> units = new List<Unit>();
     public Dictionary<string, int> items = new Dictionary<string, int>();
     public List<int> follows = new List<int>(), followers = new List<int>();
+    /// <summary>Races: open log id -> "kind:stage id"; per stage, bit 0 cleared and bits 1-3 missions done; best seconds.</summary>
+    public Dictionary<string, string> race_logs = new Dictionary<string, string>();
+    public Dictionary<string, int> race_clear = new Dictionary<string, int>();
+    public Dictionary<string, double> race_best = new Dictionary<string, double>();
   }
 
   public sealed class Chara {
@@ -45,7 +49,17 @@ namespace GameServer {
     public readonly JsonObject Seed;
     readonly Dictionary<string, string> settings = new Dictionary<string, string>();
 
+    public readonly string DataDir;
+    readonly Dictionary<string, JsonObject> data = new Dictionary<string, JsonObject>();
+    /// <summary>A data file of the data folder (NAME.json), read once.</summary>
+    public JsonObject Data(string name) {
+      JsonObject o;
+      if (!data.TryGetValue(name, out o)) data[name] = o = JsonNode.Parse(File.ReadAllText(Path.Combine(DataDir, name + ".json"))).AsObject();
+      return o;
+    }
+
     public Store(string dataDir, string runDir) {
+      DataDir = dataDir;
       Seed = JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, "seed.json"))).AsObject();
       foreach (var row in JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, "bundles", "master", "SettingMasterAsset.json")))["data"].AsArray())
         settings[(string)row["key"]] = (string)row["value"];

@@ -79,13 +79,16 @@ namespace UnityEngine {
 
     // ---- components ----
     public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-    public Component AddComponent(Type type) {
+    public Component AddComponent(Type type) { return AddComponent(type, false); }
+    /// <summary>With fill, its serialized fields get placeholders before Awake, as a scene or prefab file's are.</summary>
+    internal Component AddComponent(Type type, bool fill) {
       if (type == typeof(Transform) || type == typeof(RectTransform)) return transformRef;
       foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-        if (rc.type != null && GetComponentRaw(rc.type) == null) AddComponent(rc.type);
+        if (rc.type != null && GetComponentRaw(rc.type) == null) AddComponent(rc.type, placeholder);
       }
       var c = (Component)Activator.CreateInstance(type, true);
       AttachRaw(c);
+      if (fill) Placeholders.Fill(c);
       if (activeInHierarchy) Engine.Awaken(c);
       return c;
     }
@@ -98,8 +101,7 @@ namespace UnityEngine {
     public Component GetComponent(Type type) {
       var c = GetComponentRaw(type);
       if (c == null && placeholder && Placeholders.CanCreate(type)) {
-        c = AddComponent(type);
-        Placeholders.Fill(c);
+        c = AddComponent(type, true);
       }
       return c;
     }
@@ -110,7 +112,7 @@ namespace UnityEngine {
     public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
     public Component GetComponentInChildren(Type type, bool includeInactive) {
-      return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+      return GetComponentsInChildren(type, includeInactive).FirstOrDefault() ?? (placeholder ? GetComponent(type) : null);
     }
     public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
     public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }

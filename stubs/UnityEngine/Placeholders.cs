@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Linq;
 
 namespace UnityEngine {
   public static class Placeholders {
@@ -30,8 +31,18 @@ namespace UnityEngine {
       }
     }
 
-    static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth) {
+    static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth, bool reuse = true) {
       if (current is Object o && o) return current;
+      if (current is Array arr && typeof(Object).IsAssignableFrom(t.GetElementType())) {
+        for (int i = 0; i < arr.Length; i++)
+          if (!(arr.GetValue(i) is Object e && e)) arr.SetValue(Make(t.GetElementType(), name + i, null, owner, shared, depth, false), i);
+        return current;
+      }
+      if (current is IList list && t.IsGenericType && list.Count == 0) {
+        int n = (int)t.GetProperty("Capacity").GetValue(current);
+        for (int i = 0; i < n; i++) { var e = Make(t.GetGenericArguments()[0], name + i, null, owner, shared, depth, false); if (e != null) list.Add(e); }
+        return current;
+      }
       if (current != null && !(current is Object)) {
         if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
         return current;
@@ -39,14 +50,17 @@ namespace UnityEngine {
       if (t == typeof(GameObject)) return Child(owner, name).gameObject;
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
       if (typeof(Component).IsAssignableFrom(t)) {
-        if (typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
-          var existing = owner.transform.root.gameObject.GetComponentInChildren(t, true);
+        if (reuse && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
+          var existing = owner.transform.root.gameObject.GetComponentsInChildren(t, true).FirstOrDefault();
           if (existing != null) return existing;
         }
         if (!CanCreate(t)) return current;
         var go = Child(owner, name).gameObject;
+        go.activeSelfRaw = false;
         var c = go.AddComponent(t);
         Fill(c, shared, depth + 1);
+        go.activeSelfRaw = true;
+        if (go.activeInHierarchy) Engine.Propagate(go, true);
         return c;
       }
       if (typeof(Object).IsAssignableFrom(t)) {

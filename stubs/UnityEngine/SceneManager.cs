@@ -99,10 +99,11 @@ namespace UnityEngine.SceneManagement {
       if (type != null) {
         var root = new GameObject(sceneName, true);
         root.activeSelfRaw = false;
+        root.placeholder = true;
         root.sceneData = sd;
         sd.roots.Add(root);
-        var c = root.AddComponent(type);
-        Placeholders.Fill(c);
+        root.AddComponent(type);
+        foreach (var c in root.GetComponents<MonoBehaviour>()) Placeholders.Fill(c);
         sd.isLoaded = true;
         root.SetActive(true);
       }

@@ -61,7 +61,9 @@ namespace UnityEngine {
     public Transform Find(string n) {
       var t = this;
       foreach (var part in n.Split('/')) {
+        var parent = t;
         t = t.children.FirstOrDefault(c => c.gameObject.name == part);
+        if (t == null && parent.gameObject.placeholder) { t = Placeholders.Blank<GameObject>(part).transform; t.SetParent(parent, false); }
         if (t == null) return null;
       }
       return t;

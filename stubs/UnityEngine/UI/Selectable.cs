@@ -13,7 +13,8 @@ namespace UnityEngine.UI {
     public bool interactable = true;
     public Graphic targetGraphic;
     public ColorBlock colors = new ColorBlock { disabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5019608f) };
-    public Image image { get { return targetGraphic as Image; } }
+    /// <summary>The target graphic, by default the Image beside it (as the editor sets it on a new Button).</summary>
+    public Image image { get { if (targetGraphic == null) targetGraphic = GetComponent<Image>(); return targetGraphic as Image; } }
   }
 
   public class Button : Selectable {

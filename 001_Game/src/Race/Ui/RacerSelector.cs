@@ -12,7 +12,7 @@ namespace Race.Ui
 	public class RacerSelector : MonoBehaviour
 	{
 		[SerializeField]
-		private List<SkillButton> skillButtons;
+		private List<SkillButton> skillButtons = new List<SkillButton>(3);
 
 		private Player player;
 		private Coroutine mistCoroutine;
