@@ -47,7 +47,7 @@ namespace UnityEngine {
         if (!t.IsArray && !(current is IList)) FillPlain(current, owner, shared, depth + 1);
         return current;
       }
-      if (t == typeof(GameObject)) return Child(owner, name).gameObject;
+      if (t == typeof(GameObject)) { var g = Child(owner, name).gameObject; if (SceneFiles.Inactive.Contains(owner.GetType().FullName + "." + name)) g.SetActive(false); return g; }
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
       if (typeof(Component).IsAssignableFrom(t)) {
         if (reuse && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
@@ -59,7 +59,7 @@ namespace UnityEngine {
         go.activeSelfRaw = false;
         var c = go.AddComponent(t);
         Fill(c, shared, depth + 1);
-        go.activeSelfRaw = true;
+        go.activeSelfRaw = !SceneFiles.Inactive.Contains(owner.GetType().FullName + "." + name);
         if (go.activeInHierarchy) Engine.Propagate(go, true);
         return c;
       }

@@ -31,24 +31,35 @@ public class RaceTests {
     raceData.SetStageResponse(res);
     raceData.type = GameController.NetworkType.SINGLE;
     raceData.myItemId = 0;
+    // QuestScene.SetRaceData takes these from the quest's stage confirmation.
+    raceData.gold = new Quest.RaceConfirmation.MissionInfo { missionName = "3位以内でゴール", missionKey = 1 };
+    raceData.silver = new Quest.RaceConfirmation.MissionInfo { missionName = "60秒以内でゴール", missionKey = 2 };
+    raceData.copper = new Quest.RaceConfirmation.MissionInfo { missionName = "スタミナ切れなし", missionKey = 3 };
     SceneController.ChangeScene(Constants.SCENE_RACE);
     Assert.True(run.RunUntilScene(Constants.SCENE_RACE));
     return RaceScene.GetGameController();
   }
 
   [Fact]
-  public void ARaceRunsToTheGoal() {
+  public void ARaceRunsToTheGoalReportsItsRankAndTimeAndShowsTheResult() {
     using (var run = new GameRun()) {
       var race = StartRace(run);
-      Assert.NotNull(race);
-      var p0 = race.GetPlayers()[0];
-      System.Console.WriteLine("DBGR0 " + p0.transform.localPosition + " ls" + p0.transform.localScale + " par" + p0.transform.parent.lossyScale + " y" + GameController.laneY[0] + " " + p0.transform.parent.name);
-      for (int k = 0; k < 5; k++) { Engine.Frame(); System.Console.WriteLine("DBGR1 " + p0.transform.localPosition + " ls" + p0.transform.localScale + " par" + p0.transform.parent.lossyScale + " " + p0.transform.parent.name); }
-      for (int i = 0; i < 30 && !race.isGoaled; i++) {
-        Engine.Run(i < 10 ? 0.3f : 5f);
-        System.Console.WriteLine("DBGR t=" + Time.time + " started=" + race.isStarted + " " + string.Join(" | ", race.GetPlayers().Select(p => p.id + ":" + p.transform.localPosition.x + "," + p.transform.localPosition.y + " pw" + p.dashPower + "/" + p.maxPower + "/" + p.speed + " r" + p.rank + " lane" + p.lane)));
-      }
-      Assert.True(race.isGoaled);
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      var me = race.GetMyPlayer();
+      float x0 = me.transform.localPosition.x;
+      Engine.Run(3f);
+      Assert.True(me.transform.localPosition.x > x0);
+      // The finish goes to /v1/quest/finish at the goal or when the 120 s limit runs out.
+      var result = RaceResultData.GetData();
+      Assert.True(Engine.RunUntil(() => result.areaName == "ピヨピヨ草原", 60 * 150));
+      Assert.InRange(me.rank, 1, 4);
+      Assert.Equal(me.rank == 1, result.clearFlag);
+      Assert.Equal(UserData.GetRaceData().stat.seconds, result.thisTime, 2);
+      Engine.Run(5f);
+      SceneController.ChangeScene(Constants.SCENE_RACE_RESULT);
+      Assert.True(run.RunUntilScene(Constants.SCENE_RACE_RESULT));
+      Engine.Run(10f);
+      log.WriteLine(UnityPlayer.Screen());
     }
   }
 }

@@ -224,7 +224,7 @@ namespace Race.Ui
 			button.interactable = b;
 			// The "boost off" text is hidden when full power is held back only by a penalty or
 			// sandstorm, where the gray button shows instead.
-			boostOffText.SetActive(!b && !((penalty.GetActive() || sandstormMark.GetActive()) && myPlayer != null && myPlayer.dashPower >= myPlayer.maxPower));
+			boostOffText.SetActive(!b && !((penalty.GetActive() || sandstormMark.GetActive()) && myPlayer.dashPower >= myPlayer.maxPower));
 			boostEffect.SetActive(b);
 		}
 
