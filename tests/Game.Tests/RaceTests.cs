@@ -9,7 +9,11 @@ using Xunit.Abstractions;
 
 public class RaceTests {
   readonly ITestOutputHelper log;
-  public RaceTests(ITestOutputHelper log) { this.log = log; }
+  public RaceTests(ITestOutputHelper log) {
+    this.log = log;
+    // Each test starts on a fresh server: the save data of the previous run (its uuid) goes with it.
+    typeof(SaveData).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+  }
 
   /// <summary>Boots to the title, starts the stage as QuestScene does (its change to the race is stopped by the service-end check) and opens the race.</summary>
   static RaceController StartRace(GameRun run, int stage = 1001) {
