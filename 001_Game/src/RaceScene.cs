@@ -13,7 +13,7 @@ using ExitGames.Client.Photon;
 /// <summary>
 /// レースシーン.
 /// </summary>
-[RequireComponent(typeof(GameController))]
+[RequireComponent(typeof(RaceController))]
 public class RaceScene : BaseGameScene, IEscapeHandler
 {
     [SerializeField] private PauseWindow pauseWindow = null;

@@ -97,7 +97,8 @@ namespace GameServer {
       foreach (var pair in s.Split('&', StringSplitOptions.RemoveEmptyEntries)) {
         int i = pair.IndexOf('=');
         var key = WebUtility.UrlDecode(i < 0 ? pair : pair.Substring(0, i));
-        form[key] = i < 0 ? "" : WebUtility.UrlDecode(pair.Substring(i + 1));
+        var v = i < 0 ? "" : WebUtility.UrlDecode(pair.Substring(i + 1));
+        form[key] = key.EndsWith("[]") && form.ContainsKey(key) ? form[key] + "," + v : v;
       }
       return form;
     }

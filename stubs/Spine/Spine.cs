@@ -186,7 +186,8 @@ namespace Spine.Unity {
 
   public class SkeletonGraphic : UnityEngine.UI.MaskableGraphic {
     public SkeletonDataAsset skeletonDataAsset;
-    public string startingAnimation = "";
+    /// <summary>A blank scene's skeleton starts its default animation, as the editor sets one.</summary>
+    public string startingAnimation = "animation";
     public bool startingLoop;
     public float timeScale = 1f;
     public bool freeze;

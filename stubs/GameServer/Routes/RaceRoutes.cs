@@ -1,0 +1,167 @@
+// Stand-in for the game server's race routes: /v1/quest/start, /v1/quest/finish, /v1/event/finish,
+// /v1/quest/treasure, /v1/member/add_stamina. Stages, rivals and rewards come from data/race.json.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer {
+  public sealed partial class Member {
+    /// <summary>Races: open log id -> "kind:stage id"; per stage, bit 0 cleared and bits 1-3 missions done; best seconds.</summary>
+    public Dictionary<string, string> race_logs = new Dictionary<string, string>();
+    public Dictionary<string, int> race_clear = new Dictionary<string, int>();
+    public Dictionary<string, double> race_best = new Dictionary<string, double>();
+  }
+
+  sealed class RaceRoutes : Routes {
+    static readonly JsonObject data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "race.json"))).AsObject();
+
+    public override void Register(IDictionary<string, Handler> map) {
+      map.TryAdd("/v1/quest/start", req => Start(req, "quest"));
+      map.TryAdd("/v1/event/start", req => Start(req, "event"));
+      map["/v1/quest/finish"] = req => Finish(req, "quest");
+      map["/v1/event/finish"] = req => Finish(req, "event");
+      map["/v1/quest/treasure"] = Treasure;
+      map.TryAdd("/v1/member/add_stamina", AddStamina);
+    }
+
+    static JsonObject Stage(Request req, string id) {
+      var s = data["stages"][id ?? ""] as JsonObject;
+      if (s == null) throw new ApiError(400, "cant play this area");
+      return s;
+    }
+
+    /// <summary>Pays the stage's stamina and opens a race log; the answer holds the stage, its rows and the team.</summary>
+    static JsonObject Start(Request req, string kind) {
+      var m = req.Auth();
+      var st = Stage(req, req["stage_id"]);
+      var stage = st["stage"].AsObject();
+      int cost = int.Parse((string)stage["stamina"]);
+      req.Store.HealSeconds(m, req.Now);
+      if (m.stamina < cost) throw new ApiError(400, "shortage stamina");
+      var unit = m.units.Find(u => u.no.ToString() == req["no"]) ?? throw new ApiError(400, "invalid unit");
+      m.stamina -= cost;
+      var logId = Json.Time(req.Now) + m.id + m.race_logs.Count;
+      m.race_logs[logId] = kind + ":" + (string)stage["id"];
+      var u = Json.Unit(m, unit, req.Store);
+      u["leader_character"] = u["leader"]?.DeepClone();
+      u.Remove("leader");
+      var ids = new[] { "team1_enemy1_id", "team1_enemy2_id", "team1_enemy3_id", "team2_enemy1_id", "team2_enemy2_id", "team2_enemy3_id", "team3_enemy1_id", "team3_enemy2_id", "team3_enemy3_id" }
+        .Select(k => (string)stage[k]).Distinct();
+      Func<string, string, JsonObject> rows = (list, key) => {
+        var o = new JsonObject();
+        foreach (var g in (stage[list] as JsonArray ?? new JsonArray()).Select(n => (string)n[key]).Distinct()) o[g] = data[list == "lanes" ? "lanes" : "gimmicks"][g].DeepClone();
+        return o;
+      };
+      var res = new JsonObject {
+        ["unit"] = u, ["items"] = req.Store.Seed["items"].DeepClone(), ["gimmicks"] = rows("gimmicks", "gimmick_id"), ["lanes"] = rows("lanes", "lane_id"),
+        ["race_items"] = data["race_items"].DeepClone(), ["stage"] = stage.DeepClone(),
+        ["enemies"] = new JsonObject(ids.Select(i => KeyValuePair.Create(i, data["enemies"][i].DeepClone()))), ["log_id"] = logId
+      };
+      var boss = data["bosses"][(string)stage["boss_id"]];
+      if (boss != null) res["boss"] = boss.DeepClone();
+      return res;
+    }
+
+    static bool Met(JsonNode mission, Request req) {
+      int v = (int)mission["value"];
+      switch ((string)mission["kind"]) {
+        case "rank": return int.Parse(req["rank"]) <= v;
+        case "time": return Seconds(req) <= v;
+        default: return int.Parse(req["num_stamina_zero"] ?? "0") == 0;
+      }
+    }
+
+    static double Seconds(Request req) { return double.Parse((req["seconds"] ?? "0").Replace(',', '.'), CultureInfo.InvariantCulture); }
+
+    static void Give(Member m, JsonNode gift) {
+      if (gift == null) return;
+      int n = int.Parse((string)gift["num"]);
+      if ((string)gift["kind"] == "1") m.coin += n;
+      else { int have; m.items.TryGetValue((string)gift["id"], out have); m.items[(string)gift["id"]] = have + n; }
+    }
+
+    /// <summary>Closes the race log: clear by rank, coin and exp, the goal gift on a first clear, missions done for the first time, treasures picked up.</summary>
+    static JsonObject Finish(Request req, string kind) {
+      var m = req.Auth();
+      string log;
+      if (req["log_id"] == null || !m.race_logs.TryGetValue(req["log_id"], out log) || !log.StartsWith(kind + ":")) throw new ApiError(400, "invalid log id");
+      m.race_logs.Remove(req["log_id"]);
+      var sid = log.Substring(kind.Length + 1);
+      var st = Stage(req, sid);
+      int rank = int.Parse(req["rank"]), old; m.race_clear.TryGetValue(sid, out old);
+      bool clear = rank >= 1 && rank <= (int)st["clear_rank"];
+      double sec = Seconds(req), best;
+      bool hadBest = m.race_best.TryGetValue(sid, out best);
+      long oldCoin = m.coin;
+      var result = new JsonObject {
+        ["id"] = sid, ["flg_clear"] = clear ? "1" : "0", ["area_name"] = (string)st["area_name"], ["stage_name"] = (string)st["stage"]["name"],
+        ["clear_content"] = (string)st["stage"]["content"], ["clear_exp"] = clear ? ((int)st["exp"]).ToString() : "0",
+        ["goal_gift_kind"] = "0", ["goal_gift_id"] = "0", ["goal_gift_num"] = "0", ["old_coin"] = oldCoin.ToString(),
+        ["this_time"] = Json.S(sec), ["best_time"] = hadBest ? Json.S(best) : "",
+        ["boost_item_id_4_coin"] = "", ["boost_item_id_4_exp"] = "", ["boost_item_id_4_item"] = ""
+      };
+      int now = old;
+      if (clear) {
+        m.coin += (int)st["coin"];
+        m.exp += (int)st["exp"];
+        var ranks = req.Store.Seed["rank_exp"].AsArray().Select(n => (int)n).ToArray();
+        while (m.rank < ranks.Length && m.exp >= ranks[m.rank]) m.rank++;
+        if ((old & 1) == 0) {
+          var g = st["goal_gift"];
+          result["goal_gift_kind"] = (string)g["kind"]; result["goal_gift_id"] = (string)g["id"]; result["goal_gift_num"] = (string)g["num"];
+          Give(m, g);
+        }
+        now |= 1;
+        if (!hadBest || sec < best) m.race_best[sid] = sec;
+      }
+      var missions = st["missions"].AsArray();
+      for (int i = 0; i < 3; i++) {
+        var ms = missions[i];
+        bool was = (old & (2 << i)) != 0, done = was || (rank >= 1 && Met(ms, req));
+        if (done && !was) { Give(m, ms["reward"]); now |= 2 << i; }
+        var p = "mission" + (i + 1);
+        result["flg_" + p + "_old"] = was ? "1" : "0"; result["flg_" + p + "_new"] = done ? "1" : "0";
+        result[p + "_content"] = (string)ms["content"]; result[p + "_kind"] = (string)ms["reward"]["kind"];
+        result[p + "_id"] = (string)ms["reward"]["id"]; result[p + "_num"] = (string)ms["reward"]["num"];
+      }
+      m.race_clear[sid] = now;
+      var treasures = new JsonArray();
+      foreach (var t in (req["treasure_id[]"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Distinct()) {
+        var item = st["treasure_items"][t];
+        if (item == null) continue;
+        Give(m, new JsonObject { ["kind"] = "7", ["id"] = (string)item["id"], ["num"] = (string)item["num"] });
+        treasures.Add(new JsonObject { ["flg_success"] = "1", ["item_id"] = (string)item["id"], ["item_num"] = (string)item["num"], ["treasure_id"] = t });
+      }
+      var chars = new JsonObject();
+      foreach (var c in m.characters) chars[c.id.ToString()] = Json.Character(m, c, req.Store);
+      return new JsonObject { ["result"] = result, ["treasures"] = treasures, ["items"] = req.Store.Seed["items"].DeepClone(), ["characters"] = chars, ["item_overflow"] = new JsonObject() };
+    }
+
+    /// <summary>Whether the open race's stage holds that treasure number.</summary>
+    static JsonObject Treasure(Request req) {
+      var m = req.Auth();
+      string log;
+      if (req["log_id"] == null || !m.race_logs.TryGetValue(req["log_id"], out log)) throw new ApiError(400, "invalid log id");
+      var st = Stage(req, log.Substring(log.IndexOf(':') + 1));
+      if (st["treasure_items"][req["no"] ?? ""] == null) throw new ApiError(400, "invalid treasure");
+      return new JsonObject { ["log_id"] = req["log_id"] };
+    }
+
+    /// <summary>Refills stamina to its maximum for stamina_heal_use_diamond diamonds, free ones first.</summary>
+    static JsonObject AddStamina(Request req) {
+      var m = req.Auth();
+      int max = req.Store.Setting("stamina_max"), cost = req.Store.Setting("stamina_heal_use_diamond");
+      req.Store.HealSeconds(m, req.Now);
+      if (m.stamina >= max) throw new ApiError(400, "max stamina");
+      if (m.diamond_free + m.diamond_charge < cost) throw new ApiError(400, "shortage diamond");
+      long free = Math.Min(m.diamond_free, cost);
+      m.diamond_free -= free;
+      m.diamond_charge -= cost - free;
+      m.stamina += max;
+      return null;
+    }
+  }
+}
