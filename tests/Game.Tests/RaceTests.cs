@@ -62,4 +62,36 @@ public class RaceTests {
       log.WriteLine(UnityPlayer.Screen());
     }
   }
+
+  static T Send<T>(T con, int code = 200) where T : Base.Net.HttpConnection {
+    con.Connect();
+    Assert.True(Engine.RunUntil(() => con.isDone, 600));
+    Assert.Equal(code, con.responseCode);
+    return con;
+  }
+
+  static QuestFinishConnection Finish(string log, int rank, float seconds, int staminaZero, params string[] treasures) {
+    return new QuestFinishConnection(log, rank, seconds, 0, 0, null, null, 0, 0, null, 0, 0, 0, staminaZero, null, treasures.ToList(), false, false, false, 0, 0, 0, 0);
+  }
+
+  [Fact]
+  public void TheFinishClearsByRankGivesFirstTimeRewardsOnceAndClosesTheRaceLog() {
+    using (var run = new GameRun()) {
+      Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
+      var log = Send(new QuestStartConnection(1001, 1)).GetResponse().log_id;
+      // A lost race: no clear, no exp; only the missions it meets (3rd place, under 60 s, stamina kept) are new.
+      var lost = Send(Finish(log, 3, 50.5f, 0, "1")).GetResponse();
+      Assert.Equal(new[] { "0", "0", "1", "1", "1" }, new[] { lost.result.flg_clear, lost.result.clear_exp, lost.result.flg_mission1_new, lost.result.flg_mission2_new, lost.result.flg_mission3_new });
+      Assert.Equal("700101", Assert.Single(lost.treasures).item_id);
+      // The log is closed: the same finish again is refused.
+      Send(Finish(log, 1, 40f, 0), 400);
+      // A won race: cleared with the goal gift (first clear); missions done before stay done.
+      var won = Send(Finish(Send(new QuestStartConnection(1001, 1)).GetResponse().log_id, 1, 70f, 1)).GetResponse().result;
+      Assert.Equal(new[] { "1", "10", "7", "1", "1" }, new[] { won.flg_clear, won.clear_exp, won.goal_gift_kind, won.flg_mission1_old, won.flg_mission2_new });
+      Assert.Equal("", lost.result.best_time);
+      Assert.Equal("70", won.this_time);
+      // An unknown stage cannot start.
+      Send(new QuestStartConnection(9999, 1), 400);
+    }
+  }
 }
