@@ -16,7 +16,7 @@ namespace UnityEngine {
     /// <summary>What a scene holds: "Type.field" -> count [component type [field=value|i|^rootField]...] for an array
     /// or list (others start empty), "new [field=value]..." for a component of its own, "off" for an object held
     /// closed; "Type.field[i]" -> values of element i; "RootType+" -> the components the scene holds beside its
-    /// root's references.</summary>
+    /// root's references ("=Type": on the root's own object).</summary>
     public static readonly Dictionary<string, string[]> Arrays = new Dictionary<string, string[]>();
 
     internal static bool CanCreate(Type t) {
@@ -28,9 +28,9 @@ namespace UnityEngine {
     public static void Fill(Component c) {
       string[] parts;
       if (Arrays.TryGetValue(c.GetType().Name + "+", out parts))
-        foreach (var p in parts) Child(c, p).gameObject.AddComponent(c.GetType().Assembly.GetTypes().First(x => x.FullName == p));
+        foreach (var p in parts) (p[0] == '=' ? c.gameObject : Child(c, p).gameObject).AddComponent(c.GetType().Assembly.GetTypes().First(x => x.FullName == p.TrimStart('=')));
       Fill(c, c.GetType().Assembly, 0);
-      foreach (var x in c.GetComponentsInChildren<Component>(true)) if (x != c && parts != null && parts.Contains(x.GetType().FullName)) Fill(x, c.GetType().Assembly, 1);
+      foreach (var x in c.GetComponentsInChildren<Component>(true)) if (x != c && parts != null && (parts.Contains(x.GetType().FullName) || parts.Contains("=" + x.GetType().FullName))) Fill(x, c.GetType().Assembly, 1);
       foreach (var r in refs) {
         var v = c.GetType().GetField(r.Item3, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(c);
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
