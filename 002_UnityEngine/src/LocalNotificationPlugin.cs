@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Local notifications of the device through the native plug-in; what is scheduled is also kept
-/// in Scheduled and logged.
+/// in Scheduled and printed.
 /// </summary>
 public class LocalNotificationPlugin
 {
@@ -23,7 +23,7 @@ public class LocalNotificationPlugin
     public static void ScheduleLocalNotification(DateTime time, string message)
     {
         scheduled.Add(new KeyValuePair<DateTime, string>(time, message));
-        Debug.Log("LocalNotification scheduled : " + time.ToString("yyyy/MM/dd HH:mm:ss") + " " + message);
+        Console.WriteLine("[LocalNotification] scheduled " + time.ToString("yyyy/MM/dd HH:mm:ss") + " " + message);
 
         long delaySeconds = Math.Max(0L, (long)(time - DateTime.Now).TotalSeconds);
         plugin.CallStatic("scheduleLocalNotification", delaySeconds, message);

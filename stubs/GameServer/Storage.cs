@@ -1,5 +1,6 @@
 // Stand-in for the asset storage: AssetBundle/Android/version.json and each bundle as a zip of the
-// files in data/bundles/<bundleName>/ (hash = MD5 hex of the zip bytes).
+// files in data/bundles/<bundleName>/ (hash = MD5 hex of the zip bytes); the bundles named in
+// data/bundles.txt and data/bundles.*.txt.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +18,8 @@ namespace GameServer {
     public string DataVersion { get; private set; }
 
     public Storage(string bundleDir, string listFile) {
-      var names = File.ReadAllLines(listFile).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")).ToList();
+      var lists = new[] { listFile }.Concat(Directory.GetFiles(Path.GetDirectoryName(listFile), Path.GetFileNameWithoutExtension(listFile) + ".*.txt").OrderBy(f => f, StringComparer.Ordinal));
+      var names = lists.SelectMany(File.ReadAllLines).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")).Distinct().ToList();
       var hashes = new JsonObject();
       var all = new StringBuilder();
       foreach (var name in names) {

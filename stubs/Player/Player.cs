@@ -100,6 +100,7 @@ public static class UnityPlayer {
       case "input": SetInput(rest); break;
       case "scenes": Scenes(); break;
       case "screen": Console.Write(Screen()); break;
+      case "pause": Engine.ApplicationPause(bool.Parse(rest)); Engine.Frame(); break;
       case "log": Debug.unityLogger.logEnabled = rest != "off"; break;
       default: Console.WriteLine("! unknown command " + parts[0]); break;
     }
