@@ -82,7 +82,7 @@ namespace UnityEngine {
         var e = t.GetGenericArguments()[0];
         int n = spec != null && !off && spec[0] != "new" ? int.Parse(spec[0]) : current == null || !(typeof(Object).IsAssignableFrom(e)) ? 0 : (int)t.GetProperty("Capacity").GetValue(current);
         for (int i = 0; i < n; i++) {
-          var x = e == typeof(string) ? name + i : Make(e, name + i, null, owner, shared, depth, null, false);
+          var x = e == typeof(string) ? name + i : e.IsValueType ? Activator.CreateInstance(e) : Make(e, name + i, null, owner, shared, depth, null, false);
           if (x is Component xc) elements.Add(xc.gameObject); else if (x is GameObject xg) elements.Add(xg);
           l.Add(x);
         }

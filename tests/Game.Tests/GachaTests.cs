@@ -1,0 +1,97 @@
+using System.Linq;
+using Gacha;
+using Game;
+using Game.Core.Net;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 27 to 30: gacha list, rates and contents, draw, draw movie, result and pick-up result.</summary>
+[Collection("Shop and gacha")]
+public class GachaTests {
+  static readonly string[] NORMAL_POOL = { "130101", "130201", "140101", "150101" };
+
+  static GachaTopItemInfo[] Infos() { return ShopTests.Field<GachaTopItemInfo[]>(GachaScene.GetInstance(), "gachaTopItemInfos"); }
+  static GachaTop Top() { return ShopTests.Field<GachaTop>(GachaScene.GetInstance(), "gachaTop"); }
+
+  /// <summary>Presses the draw button of that gacha and kind and answers yes.</summary>
+  static void Draw(int gacha, int buttonKind) {
+    var info = Infos().First(i => i.Id == gacha).ExecutionButtonInfos.First(b => b != null && b.ButtonKind == buttonKind);
+    UserData.GetGachaData().gachaDrawResponse = null;
+    info.OnCkickButton(info);
+    Engine.Run(1f);
+    ShopTests.Field<GachaExecutionConfirmation>(Top(), "gachaExecutionConfirmation").OnClickYes();
+    Engine.RunUntil(() => UserData.GetGachaData().gachaDrawResponse != null, 480);
+    Engine.Run(1f);
+  }
+
+  [Fact]
+  public void TheTopListsTheGachasAndTheContentsShowTheRarityRates() {
+    {
+      var run = ShopTests.Open(Constants.SCENE_GACHA);
+      Assert.Equal(new[] { "ノーマルガチャ", "チケットガチャ" }, Infos().Select(i => i.ExecutionButtonInfos[0].Name));
+      Assert.Equal(new[] { 150101, 140101 }, Infos()[0].PickUpInfos.Select(p => p.DataId));
+      Infos()[0].OnClickGachaContents(Infos()[0]);
+      Engine.Run(2f);
+      Assert.True(ShopTests.Field<GachaContents>(Top(), "gachaContents").gameObject.activeSelf);
+      var screen = UnityPlayer.Screen();
+      Assert.Contains("rea5Ratio: Text \"･･･5%\"", screen);
+      Assert.Contains("rea3Ratio: Text \"･･･80%\"", screen);
+    }
+  }
+
+  [Fact]
+  public void DrawsSpendTheButtonCostAndAddTheDrawnCharactersAndShortagesOpenTheirDialogs() {
+    {
+      var run = ShopTests.Open(Constants.SCENE_GACHA);
+      var player = UserData.GetPlayerData();
+      int characters = player.characterList.Count;
+      // The collection shares one member: a ten draw (90) first, then single draws (10) while the diamonds last.
+      long diamond = player.diamond;
+      Draw(1, 2);
+      var results = UserData.GetGachaData().gachaDrawResponse.results;
+      Assert.Equal(diamond - 90, player.diamond);
+      Assert.Equal(characters + 10, player.characterList.Count);
+      Assert.Equal(10, results.Length);
+      Assert.All(results, r => Assert.Contains(r.character_id, NORMAL_POOL));
+      Assert.Equal(Constants.SCENE_GACHA, run.ActiveScene);
+      for (characters += 10; player.diamond >= 10; characters++) {
+        diamond = player.diamond;
+        Draw(1, 1);
+        Assert.Equal(diamond - 10, player.diamond);
+        Assert.Equal(characters + 1, player.characterList.Count);
+        Assert.Single(UserData.GetGachaData().gachaDrawResponse.results);
+      }
+
+      Draw(1, 1);
+      Assert.Null(UserData.GetGachaData().gachaDrawResponse);
+      Assert.True(ShopTests.Field<DiamondShortage>(Top(), "diamondShortage").gameObject.activeSelf);
+      Assert.Equal(characters, player.characterList.Count);
+      Draw(2, 4);
+      Assert.True(ShopTests.Field<ItemShortage>(Top(), "itemShortage").gameObject.activeSelf);
+    }
+  }
+
+  [Fact]
+  public void TheMoviePickupAndResultScenesShowTheDrawJustMadeAndTheReviewAnswerIsKept() {
+    {
+      var run = ShopTests.Open(Constants.SCENE_GACHA);
+      Draw(1, 1);
+      Assert.NotNull(UserData.GetGachaData().gachaDrawResponse);
+      SceneController.ChangeScene(Constants.SCENE_GACHA_MOVIE);
+      Assert.True(run.RunUntilScene(Constants.SCENE_GACHA_MOVIE));
+      UnityPlayer.Find(typeof(GachaMovie.GachaMovieController)).SendMessage("OnClickSkip");
+      Engine.Run(3f);
+      SceneController.ChangeScene("GachaResult");
+      Assert.True(run.RunUntilScene("GachaResult"));
+      Engine.Run(3f);
+
+      SaveData.GetInstance().reviewFlag = false;
+      SceneController.ChangeScene(Constants.SCENE_GACHA);
+      Assert.True(run.RunUntilScene(Constants.SCENE_GACHA));
+      var review = ShopTests.Field<AppReviewDialog>(Top(), "appReviewDialog");
+      review.OnDoNotEvaluateClick();
+      Assert.True(SaveData.GetInstance().reviewFlag);
+      Assert.False(review.Open());
+    }
+  }
+}
