@@ -16,7 +16,11 @@ namespace GameServer {
 
     public string DataVersion { get; private set; }
 
+    /// <summary>Plain files (news pages, banners) served as they are from data/storage/.</summary>
+    readonly string plainDir;
+
     public Storage(string bundleDir, string listFile) {
+      plainDir = Path.Combine(Path.GetDirectoryName(listFile), "storage");
       var names = File.ReadAllLines(listFile).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")).ToList();
       var hashes = new JsonObject();
       var all = new StringBuilder();
@@ -35,7 +39,9 @@ namespace GameServer {
     /// <summary>The file at this storage path, or null.</summary>
     public byte[] Get(string path) {
       byte[] b;
-      return files.TryGetValue(path, out b) ? b : null;
+      if (files.TryGetValue(path, out b)) return b;
+      var f = Path.Combine(plainDir, path.Replace('/', Path.DirectorySeparatorChar));
+      return !path.Contains("..") && File.Exists(f) ? File.ReadAllBytes(f) : null;
     }
 
     /// <summary>A zip of the folder's files, with fixed times so the hash stays the same across runs.</summary>

@@ -150,7 +150,7 @@ public class FarmTests {
   [Fact]
   public void TrainingStartAndReturnGiveTheCourseExp() {
     using (var run = OpenFarm()) {
-      long coin = UserData.GetPlayerData().coin;
+      long coin = UserData.GetPlayerData().coin, diamond = UserData.GetPlayerData().freeDiamond;
       Menu(2).OnClickTraining();
       Engine.Run(1);
       Find<TrainingInfoPane>().OnClickStart();
@@ -164,7 +164,7 @@ public class FarmTests {
       Find<TrainingReturnDialog>().OnClickYes();
       Assert.True(Engine.RunUntil(() => PlayerData.GetCharacterData(2).trainingCourseId == 0, 600));
       Assert.InRange(PlayerData.GetCharacterData(2).exp, 50, 100);
-      Assert.Equal(90, UserData.GetPlayerData().freeDiamond);
+      Assert.Equal(diamond - 10, UserData.GetPlayerData().freeDiamond);
       Assert.True(Find<TrainingFinishDialog>().isActiveAndEnabled);
     }
   }

@@ -12,7 +12,6 @@ namespace GameServer {
       map["/v1/member/message"] = Message;
       map["/v1/member/collections"] = req => new JsonObject { ["member_collections"] = Social.Collections(Social.Auth(req)) };
       map["/v1/member/collectionRead"] = CollectionRead;
-      map["/v1/member/button"] = req => { req.Auth(); return null; };
     }
 
     /// <summary>The member member_id names (the asker when empty), seen from the asker.</summary>

@@ -1,0 +1,177 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Game;
+using Game.Core.Net;
+using UnityEngine;
+using Xunit;
+
+public class HomeTests : IDisposable {
+  /// <summary>Home records the day it was entered in the process-wide BaseSystem; later tests start without it.</summary>
+  public void Dispose() { if (BaseSystem.GetInstance() != null) BaseSystem.SetLastDateTime(default(DateTime)); }
+
+  static T Active<T>() where T : Component { return (T)UnityPlayer.Find(typeof(T)); }
+  static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
+
+  /// <summary>Boots to the title, raises the member's step through /v1/member/step (past the tutorial when asked) and opens Home.</summary>
+  static void OpenHome(GameRun run, bool pastTutorial) {
+    // A new server knows no member of an earlier run: the save starts empty, as on a new install.
+    SaveData.Delete();
+    // Nor are an earlier run's asset bundles or their loader in this one.
+    var abm = typeof(AssetBundles.AssetBundleManager);
+    abm.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    foreach (var name in new[] { "loadedBundles", "downloadings", "downloadingErrors", "inProgress" }) {
+      var v = abm.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+      if (v is System.Collections.IDictionary d) d.Clear(); else ((System.Collections.IList)v).Clear();
+    }
+    Assert.True(run.RunUntilScene(Constants.SCENE_TITLE), string.Join(",", run.activated) + " " + UnityPlayer.Screen().Substring(0, Math.Min(600, UnityPlayer.Screen().Length)));
+    Debug.unityLogger.logEnabled = true;
+    while (pastTutorial && UserData.GetPlayerData().step < 30) {
+      var c = new MemberStepConnection();
+      c.Connect(false);
+      Assert.True(Engine.RunUntil(() => c.isDone, 600));
+    }
+    SceneController.ChangeScene(Constants.SCENE_HOME);
+    Assert.True(run.RunUntilScene(Constants.SCENE_LOGIN_BONUS));
+  }
+
+  /// <summary>Closes the login-bonus pages one by one until the scene goes back.</summary>
+  static void CloseBonuses(GameRun run) {
+    for (int i = 0; i < 3 && run.ActiveScene == Constants.SCENE_LOGIN_BONUS; i++) {
+      Active<LoginBonus.LoginBonusList>().OnClickClose();
+      Engine.Run(2);
+    }
+  }
+
+  [Fact]
+  public void HomeShowsTheHeaderFromTheServerThenTheNewLoginBonusesThenTheUnseenNews() {
+    using (var run = new GameRun()) {
+      OpenHome(run, true);
+      var player = UserData.GetPlayerData();
+      // Day one of the normal bonus (1000 coins), of the campaign (20 diamonds) and the VIP bonus (5).
+      Assert.Equal(4000, player.coin);
+      Assert.Equal(125, player.diamond);
+      Assert.Contains("activityNumText: Text \"30 / 30\"", UnityPlayer.Screen());
+      Assert.Equal(LoginBonusScene.Mode.NEW_BONUS, LoginBonusScene.GetStartMode());
+      CloseBonuses(run);
+      Assert.True(run.RunUntilScene(Constants.SCENE_INFORMATION));
+      Assert.Equal(new[] { Constants.SCENE_HOME, Constants.SCENE_INFORMATION }, SceneController.sceneStack);
+      Assert.True(SaveData.GetInstance().lastOpenHomeTime > 0);
+    }
+  }
+
+  [Fact]
+  public void TheLampAndTheTreasureChickPayOnceTheirTimeHasComeAndNotBefore() {
+    using (var run = new GameRun()) {
+      OpenHome(run, false);
+      CloseBonuses(run);
+      Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
+      long coin = Field<long>(UserData.GetPlayerData(), "realCoin"), diamond = UserData.GetPlayerData().diamond;
+      var panel = Active<CharacterPanel>();
+      panel.OnClickLamp();
+      Engine.Run(3);
+      // Up to step 18 the header's coin stays 0 and the balance is held back.
+      Assert.Equal(0, UserData.GetPlayerData().coin);
+      Assert.Equal(coin + 500, Field<long>(UserData.GetPlayerData(), "realCoin"));
+      Assert.True(UserData.GetPlayerData().lampTime > ServerDateTime.Now.AddMinutes(50));
+      // Pressed again while the reward dialog is still up: the server gives nothing before the lamp's time.
+      panel.OnClickLamp();
+      Engine.Run(3);
+      Assert.Equal(coin + 500, Field<long>(UserData.GetPlayerData(), "realCoin"));
+      Active<Home.BonusDialog>().OnClickClose();
+      Engine.Run(2);
+
+      HomeScene.GetInstance().OnClickTreasure();
+      Engine.Run(3);
+      Assert.Equal(diamond + 5, UserData.GetPlayerData().diamond);
+      Assert.Contains("ぴよダイヤ", UnityPlayer.Screen());
+      Active<Home.BonusDialog>().OnClickClose();
+      Engine.Run(2);
+      // The chick has gone home; until treasure_chick_on passes, a press does nothing.
+      HomeScene.GetInstance().OnClickTreasure();
+      Engine.Run(3);
+      Assert.Equal(diamond + 5, UserData.GetPlayerData().diamond);
+    }
+  }
+
+  [Fact]
+  public void TheMenuOpensOverHomeAndItsHelpIconPushesTheButtonThenOpensTheHelpPage() {
+    using (var run = new GameRun()) {
+      OpenHome(run, false);
+      CloseBonuses(run);
+      Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
+      HomeScene.GetInstance().OnClickMenu();
+      Assert.True(run.RunUntilScene(Constants.SCENE_MENU));
+      Assert.Equal(new[] { Constants.SCENE_HOME, Constants.SCENE_MENU }, SceneController.sceneStack);
+      Active<MenuMain>().OnClickIcon(4);
+      Assert.True(run.RunUntilScene(Constants.SCENE_WEB_VIEW));
+      var web = UserData.GetWebViewData();
+      Assert.Equal(WebViewData.Title.Help, web.title);
+      Assert.EndsWith("/web/help.html", web.url);
+      Assert.False(UserData.GetPlayerData().prevMainMenu);
+    }
+  }
+
+  [Fact]
+  public void EscapeOnHomeDuringTheTutorialDoesNothing() {
+    using (var run = new GameRun()) {
+      OpenHome(run, false);
+      CloseBonuses(run);
+      Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
+      Engine.Run(1);
+      // Below the tutorial's last step the farm counts as open, so the quit dialog is not offered.
+      Assert.False(HomeScene.GetInstance().OnEscape());
+      Assert.False(Field<YesNoDialog>(HomeScene.GetInstance(), "applicationQuitDialog").gameObject.activeSelf);
+    }
+  }
+
+  [Fact]
+  public void TheHeaderRefillIsRefusedAtFullStaminaAndWithoutDiamondsShowsTheShortage() {
+    using (var run = new GameRun()) {
+      OpenHome(run, false);
+      CloseBonuses(run);
+      Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
+      var header = Active<CommonHeader>();
+      long diamond = UserData.GetPlayerData().diamond;
+      header.OnClickAddActivity();
+      Engine.Run(1);
+      Active<YesNoDialog>().OnClickYes();
+      Engine.Run(3);
+      // Stamina is full: the server answers "max stamina" and spends nothing.
+      Assert.True(Field<MessageBox>(header, "recoveryNotDialog").gameObject.activeSelf);
+      Assert.Equal(diamond, UserData.GetPlayerData().diamond);
+      Field<MessageBox>(header, "recoveryNotDialog").OnClickClose();
+      Engine.Run(1);
+      // With no diamonds the header shows the shortage dialog without asking the server.
+      UserData.GetPlayerData().freeDiamond = 0;
+      UserData.GetPlayerData().chargeDiamond = 0;
+      header.OnClickAddActivity();
+      Engine.Run(1);
+      Active<YesNoDialog>().OnClickYes();
+      Engine.Run(2);
+      Assert.True(Field<YesNoDialog>(header, "diamondShortage").gameObject.activeSelf);
+    }
+  }
+
+  static HomeResponse.LoginBonusData Bonus(string taked, string expiry = null) {
+    return new HomeResponse.LoginBonusData { flg_taked = taked, expiry = expiry };
+  }
+
+  [Fact]
+  public void ALoginBonusIsNewOnlyWhenPresentAndNotTakenAndAVipBonusLapsesAtItsExpiry() {
+    var ctx = LoginBonusContext.GetInstance();
+    ServerDateTime.SetNow("20260101120000");
+    ctx.Set(null, new HomeResponse.LoginBonuses { normal = new[] { Bonus("0") }, days = new HomeResponse.LoginBonusData[0], vips = new[] { Bonus("0", "20260101120000") } });
+    Assert.True(ctx.existsNewNormalBonus);
+    Assert.False(ctx.existsNewCampaignBonus);
+    Assert.False(ctx.existsNewVipBonus);
+    Assert.True(LoginBonusContext.ExistsNewBonus());
+    ctx.Set(null, new HomeResponse.LoginBonuses { normal = new[] { Bonus("1") }, vips = new[] { Bonus("0", "20260102000000") } });
+    Assert.False(ctx.existsNewNormalBonus);
+    Assert.True(ctx.existsNewVipBonus);
+    Assert.False(ctx.ExistsDaysBonus());
+    ctx.Init();
+    Assert.False(LoginBonusContext.ExistsNewBonus());
+    Assert.NotNull(ctx.data);
+  }
+}
