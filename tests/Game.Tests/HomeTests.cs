@@ -61,6 +61,21 @@ public class HomeTests : IDisposable {
   }
 
   [Fact]
+  public void TheNewsListShowsTheRunningNewsHighestSortFirstAndOpensOneInTheWebView() {
+    using (var run = new GameRun()) {
+      OpenHome(run, true);
+      CloseBonuses(run);
+      Assert.True(run.RunUntilScene(Constants.SCENE_INFORMATION));
+      Engine.Run(3);
+      Assert.Contains("メンテナンスのお知らせ", UnityPlayer.Screen());
+      Active<Information.InformationItem>().OnClickDetailButton();
+      Assert.True(run.RunUntilScene(Constants.SCENE_INFORMATION_WEB_VIEW));
+      Assert.Equal(WebViewData.Title.Information, UserData.GetWebViewData().title);
+      Assert.EndsWith("/news/1.html", UserData.GetWebViewData().url);
+    }
+  }
+
+  [Fact]
   public void TheLampAndTheTreasureChickPayOnceTheirTimeHasComeAndNotBefore() {
     using (var run = new GameRun()) {
       OpenHome(run, false);
