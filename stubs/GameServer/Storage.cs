@@ -17,7 +17,11 @@ namespace GameServer {
 
     public string DataVersion { get; private set; }
 
+    /// <summary>Plain files (news pages, banners) served as they are from data/storage/.</summary>
+    readonly string plainDir;
+
     public Storage(string bundleDir, string listFile) {
+      plainDir = Path.Combine(Path.GetDirectoryName(listFile), "storage");
       var lists = new[] { listFile }.Concat(Directory.GetFiles(Path.GetDirectoryName(listFile), Path.GetFileNameWithoutExtension(listFile) + ".*.txt").OrderBy(f => f, StringComparer.Ordinal));
       var names = lists.SelectMany(File.ReadAllLines).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")).Distinct().ToList();
       var hashes = new JsonObject();
@@ -37,7 +41,9 @@ namespace GameServer {
     /// <summary>The file at this storage path, or null.</summary>
     public byte[] Get(string path) {
       byte[] b;
-      return files.TryGetValue(path, out b) ? b : null;
+      if (files.TryGetValue(path, out b)) return b;
+      var f = Path.Combine(plainDir, path.Replace('/', Path.DirectorySeparatorChar));
+      return !path.Contains("..") && File.Exists(f) ? File.ReadAllBytes(f) : null;
     }
 
     /// <summary>A zip of the folder's files, with fixed times so the hash stays the same across runs.</summary>
