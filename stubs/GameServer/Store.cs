@@ -87,6 +87,12 @@ namespace GameServer {
       m.created_on = m.stamina_on = Json.Time(now);
       m.stamina = Setting("stamina_max");
       m.arena_stamina = Setting("arena_stamina_max");
+      var over = Environment.GetEnvironmentVariable("GAMESERVER_MEMBER");
+      if (over != null) {
+        var o = JsonSerializer.SerializeToNode(m, opts).AsObject();
+        foreach (var kv in JsonNode.Parse(over).AsObject()) o[kv.Key] = kv.Value?.DeepClone();
+        m = JsonSerializer.Deserialize<Member>(o.ToJsonString(), opts);
+      }
       foreach (var c in m.characters) { c.created_on = m.created_on; m.next_character_id = Math.Max(m.next_character_id, c.id + 1); }
       state.members.Add(m);
       return m;

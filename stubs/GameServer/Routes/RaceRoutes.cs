@@ -8,13 +8,6 @@ using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer {
-  public sealed partial class Member {
-    /// <summary>Races: open log id -> "kind:stage id"; per stage, bit 0 cleared and bits 1-3 missions done; best seconds.</summary>
-    public Dictionary<string, string> race_logs = new Dictionary<string, string>();
-    public Dictionary<string, int> race_clear = new Dictionary<string, int>();
-    public Dictionary<string, double> race_best = new Dictionary<string, double>();
-  }
-
   sealed class RaceRoutes : Routes {
     static readonly JsonObject data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "race.json"))).AsObject();
 
@@ -26,6 +19,11 @@ namespace GameServer {
       map["/v1/quest/treasure"] = Treasure;
       map.TryAdd("/v1/member/add_stamina", AddStamina);
     }
+
+    /// <summary>True for a stage the race data holds (the quest map's stages are the quest routes').</summary>
+    internal static bool Holds(string id) { return data["stages"][id ?? ""] is JsonObject; }
+
+    internal static JsonObject StartQuest(Request req) { return Start(req, "quest"); }
 
     static JsonObject Stage(Request req, string id) {
       var s = data["stages"][id ?? ""] as JsonObject;

@@ -1,6 +1,6 @@
 // Stand-in for the game server's tutorial routes: /v1/member/skip (a tutorial race skipped),
 // /v1/member/tutorial_skip_1 (the three tutorial races) and _2 (the rest of the tutorial),
-// /v1/quest/area (the member's areas and stages, from data/quest.json), /v1/unit/change.
+// /v1/unit/change; the tutorial area's stages from data/quest.json (its map is QuestRoutes').
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,18 +12,17 @@ namespace GameServer {
   sealed class TutorialRoutes : Routes {
     /// <summary>TutorialScreen.Step values the skips lead to.</summary>
     const int RACE1_END = 5, STEPS_PER_RACE = 3, AREA_SELECTION = 14, TIGHTEN = 27;
-    static readonly JsonArray areas = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "quest.json")))["areas"].AsArray();
+    static readonly JsonObject areas = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "quest.json")))["areas"].AsObject();
 
     public override void Register(IDictionary<string, Handler> map) {
       map["/v1/member/skip"] = Skip;
       map["/v1/member/tutorial_skip_1"] = Skip1;
       map["/v1/member/tutorial_skip_2"] = Skip2;
-      map.TryAdd("/v1/quest/area", Area);
       map.TryAdd("/v1/unit/change", UnitChange);
     }
 
     static IEnumerable<int> Stages(int area) {
-      return areas.Where(a => (string)a["id"] == area.ToString()).SelectMany(a => a["stages"].AsArray()).Select(s => int.Parse((string)s["id"]));
+      return areas[area.ToString()]["stages"].AsArray().Select(s => int.Parse((string)s));
     }
 
     static void Clear(Member m, int stage) { if (!m.cleared_stages.Contains(stage)) m.cleared_stages.Add(stage); }
@@ -52,39 +51,6 @@ namespace GameServer {
       m.step = TIGHTEN;
       m.tutorial_end_on = req.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
       return null;
-    }
-
-    /// <summary>The area asked for, else the first with a stage left to clear; its stages open up to the first uncleared one.</summary>
-    static JsonObject Area(Request req) {
-      var m = req.Auth();
-      var area = req["area_id"] != null ? areas.FirstOrDefault(a => (string)a["id"] == req["area_id"])
-        : areas.FirstOrDefault(a => a["stages"].AsArray().Any(s => !m.cleared_stages.Contains(int.Parse((string)s["id"])))) ?? areas.Last();
-      if (area == null) throw new ApiError(400, "invalid area");
-      var all = new JsonObject();
-      foreach (var a in areas) all[(string)a["id"]] = AreaData(m, a);
-      bool open = true;
-      var stages = new JsonArray();
-      int num = 0;
-      foreach (var s in area["stages"].AsArray()) {
-        var o = s.DeepClone().AsObject();
-        bool clear = m.cleared_stages.Contains(int.Parse((string)s["id"]));
-        o["num"] = (++num).ToString();
-        o["can_play"] = open ? "1" : "0";
-        o["flg_clear"] = clear ? "1" : "0";
-        foreach (var k in new[] { "flg_new", "flg_mission1", "flg_mission2", "flg_mission3" }) o[k] = "0";
-        o["elements"] = new JsonArray();
-        open = clear;
-        stages.Add(o);
-      }
-      return new JsonObject { ["areas"] = all, ["area"] = AreaData(m, area), ["stages"] = stages, ["items"] = new JsonObject() };
-    }
-
-    static JsonObject AreaData(Member m, JsonNode a) {
-      var o = new JsonObject();
-      foreach (var k in new[] { "name", "difficulty", "sort", "color" }) o[k] = (string)a[k];
-      o["num"] = a["stages"].AsArray().Count(s => m.cleared_stages.Contains(int.Parse((string)s["id"]))).ToString();
-      o["can_play"] = "1";
-      return o;
     }
 
     /// <summary>Sets unit `no` to the member's characters given (leader among them), with an owned item or none.</summary>
