@@ -27,7 +27,6 @@ namespace GameServer {
       map["/v1/quest/detail"] = req => Race(req, req.Auth(), StageArea(req, false), null);
       map["/v1/quest/start"] = req => RaceRoutes.Holds(req["stage_id"]) ? RaceRoutes.StartQuest(req) : Start(req, false);
       map["/v1/member/boost_items"] = BoostItems;
-      map["/v1/member/add_stamina"] = AddStamina;
       map["/v1/event/area"] = EventArea;
       map["/v1/event/open"] = EventOpen;
       map["/v1/event/stages"] = EventStages;
@@ -229,20 +228,6 @@ namespace GameServer {
       var m = req.Auth();
       return new JsonObject { ["boost_items"] = new JsonArray(Map(req)["boost_items"].AsArray().Select(b => (JsonNode)new JsonObject {
         ["item_id"] = (string)b, ["item_num"] = (m.items.ContainsKey((string)b) ? m.items[(string)b] : 0).ToString() }).ToArray()) };
-    }
-
-    /// <summary>Stamina refilled by stamina_max for stamina_heal_use_diamond diamonds, free ones first.</summary>
-    static JsonObject AddStamina(Request req) {
-      var m = req.Auth();
-      int max = req.Store.Setting("stamina_max"), cost = req.Store.Setting("stamina_heal_use_diamond");
-      req.Store.HealSeconds(m, req.Now);
-      if (m.stamina >= max) throw new ApiError(400, "max stamina");
-      if (m.diamond_free + m.diamond_charge < cost) throw new ApiError(400, "shortage diamond");
-      long free = Math.Min(m.diamond_free, cost);
-      m.diamond_free -= free;
-      m.diamond_charge -= cost - free;
-      m.stamina += max;
-      return null;
     }
 
     static JsonObject EventArea(Request req) {

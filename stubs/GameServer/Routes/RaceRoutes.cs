@@ -1,5 +1,5 @@
 // Stand-in for the game server's race routes: /v1/quest/start, /v1/quest/finish, /v1/event/finish,
-// /v1/quest/treasure, /v1/member/add_stamina. Stages, rivals and rewards come from data/race.json.
+// /v1/quest/treasure. Stages, rivals and rewards come from data/race.json.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,7 +17,6 @@ namespace GameServer {
       map["/v1/quest/finish"] = req => Finish(req, "quest");
       map["/v1/event/finish"] = req => Finish(req, "event");
       map["/v1/quest/treasure"] = Treasure;
-      map.TryAdd("/v1/member/add_stamina", AddStamina);
     }
 
     /// <summary>True for a stage the race data holds (the quest map's stages are the quest routes').</summary>
@@ -148,18 +147,5 @@ namespace GameServer {
       return new JsonObject { ["log_id"] = req["log_id"] };
     }
 
-    /// <summary>Refills stamina to its maximum for stamina_heal_use_diamond diamonds, free ones first.</summary>
-    static JsonObject AddStamina(Request req) {
-      var m = req.Auth();
-      int max = req.Store.Setting("stamina_max"), cost = req.Store.Setting("stamina_heal_use_diamond");
-      req.Store.HealSeconds(m, req.Now);
-      if (m.stamina >= max) throw new ApiError(400, "max stamina");
-      if (m.diamond_free + m.diamond_charge < cost) throw new ApiError(400, "shortage diamond");
-      long free = Math.Min(m.diamond_free, cost);
-      m.diamond_free -= free;
-      m.diamond_charge -= cost - free;
-      m.stamina += max;
-      return null;
-    }
   }
 }
