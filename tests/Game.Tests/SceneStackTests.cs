@@ -62,10 +62,11 @@ public class SceneStackTests {
   public void AChangeRequestedDuringALoadRunsOnlyTheLatestAfterIt() {
     using (var run = new GameRun()) {
       Change(run, () => SceneController.ChangeScene("StackA"), "StackA");
+      int before = run.activated.Count;
       SceneController.ChangeScene("StackB");
       SceneController.ChangeScene("StackC");
       SceneController.ChangeScene("StackA");
-      Engine.RunUntil(() => !SceneController.isLoading && run.activated.Count > 3, 3600);
+      Engine.RunUntil(() => !SceneController.isLoading && run.activated.Count >= before + 2, 3600);
       Engine.Run(1f);
       Assert.DoesNotContain("StackC", run.activated);
       Assert.Equal("StackA", run.ActiveScene);
