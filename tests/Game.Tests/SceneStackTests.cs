@@ -9,6 +9,8 @@ public class StackCScene : BaseScene { }
 
 public class SceneStackTests {
   static void Change(GameRun run, System.Action change, string scene) {
+    // The boot's own changes end at the title; a change requested before that may be overtaken.
+    if (!run.ActiveScene.StartsWith("Stack")) Assert.True(run.RunUntilScene("Title"));
     change();
     Assert.True(run.RunUntilScene(scene));
   }
