@@ -34,6 +34,8 @@ namespace UnityEngine {
         }
       Fill(c, c.GetType().Assembly, 0);
       foreach (var x in c.GetComponentsInChildren<Component>(true)) if (x != c && parts != null && parts.Any(p => p.TrimStart('=') == x.GetType().FullName)) Fill(x, c.GetType().Assembly, 1);
+      // Only a root (a scene's, a persistent system's) resolves them: a component a fill adds on the way waits.
+      if (c.transform.parent != null) return;
       foreach (var r in refs) {
         var v = c.GetType().GetField(r.Item3, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(c);
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
