@@ -79,13 +79,16 @@ namespace UnityEngine {
 
     // ---- components ----
     public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-    public Component AddComponent(Type type) {
+    public Component AddComponent(Type type) { return Add(type, false); }
+    // fill: a component the scene holds, its serialized fields set before its Awake.
+    Component Add(Type type, bool fill) {
       if (type == typeof(Transform) || type == typeof(RectTransform)) return transformRef;
       foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-        if (rc.type != null && GetComponentRaw(rc.type) == null) { var r = AddComponent(rc.type); if (placeholder) Placeholders.Fill(r); }
+        if (rc.type != null && GetComponentRaw(rc.type) == null) Add(rc.type, placeholder);
       }
       var c = (Component)Activator.CreateInstance(type, true);
       AttachRaw(c);
+      if (fill) Placeholders.Fill(c);
       if (activeInHierarchy) Engine.Awaken(c);
       return c;
     }
@@ -98,8 +101,7 @@ namespace UnityEngine {
     public Component GetComponent(Type type) {
       var c = GetComponentRaw(type);
       if (c == null && placeholder && Placeholders.CanCreate(type)) {
-        c = AddComponent(type);
-        Placeholders.Fill(c);
+        c = Add(type, true);
       }
       return c;
     }

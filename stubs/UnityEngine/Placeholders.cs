@@ -14,7 +14,7 @@ namespace UnityEngine {
   public static class Placeholders {
     const int MaxDepth = 8;
     /// <summary>What a scene holds: "Type.field" -> count [component type [field=value|i|^rootField]...] for an array
-    /// or list (others start empty), "new [field=value]..." for a component of its own, "off" for an object held
+    /// or list (others start empty), "new [off] [field=value]..." for a component of its own, "off" for an object held
     /// closed; "Type.field[i]" -> values of element i; "RootType+" -> the components the scene holds beside its
     /// root's references ("=Type": on the root itself).</summary>
     public static readonly Dictionary<string, string[]> Arrays = new Dictionary<string, string[]>();
@@ -106,8 +106,9 @@ namespace UnityEngine {
         if (spec != null && spec[0] == "new" && CanCreate(t)) {
           var fresh = Child(owner, name).gameObject.AddComponent(t);
           elements.Add(fresh.gameObject);
-          Set(fresh, spec.Skip(1), 0);
+          Set(fresh, spec.Skip(1).Where(x => x != "off"), 0);
           foreach (var x in fresh.gameObject.GetComponents<Component>()) if (!(x is Transform)) Fill(x, shared, depth + 1);
+          if (spec.Contains("off")) fresh.gameObject.SetActive(false);
           return fresh;
         }
         if (reuse && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == shared) {
