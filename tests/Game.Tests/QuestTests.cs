@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
+using EventMenu;
+using EventMenu.Item;
 using Game.Core.Net;
 using Quest;
 using UnityEngine;
@@ -62,7 +64,7 @@ public class QuestTests {
     throw new ArgumentException(name);
   }
 
-  static T Active<T>() where T : Component { return (T)UnityPlayer.Find(typeof(T)); }
+  static T Active<T>(int index = 0) where T : Component { return (T)UnityPlayer.Find(typeof(T), index); }
 
   static bool Shown(GameObject go) { return go.activeInHierarchy; }
 
@@ -127,6 +129,78 @@ public class QuestTests {
   }
 
   [Fact]
+  public void AreaPagingStopsAtTheFurthestOpenAreaOfEachDifficultyAndAtTheFirst() {
+    using (var run = Open(PLAYED, "Quest")) {
+      var quest = Active<QuestController>();
+      Func<Action, int, bool> page = (click, area) => { click(); Engine.Run(3f); return quest.NowArea.Num == area; };
+      // Normal area 2 is the furthest open one: no next.
+      Assert.True(page(quest.OnClickNextArea, 2));
+      Assert.True(page(quest.OnClickPreviousArea, 1));
+      // Tough reaches only area 1, whose normal counterpart is cleared.
+      quest.OnClickDifficulty();
+      Assert.True(Engine.RunUntil(() => quest.NowDifficulty == (int)QuestController.Difficulty.Tough, 600));
+      Engine.Run(2f);
+      Assert.True(page(quest.OnClickNextArea, 1));
+      Assert.Equal((int)QuestController.Difficulty.Tough, quest.NowDifficulty);
+      Assert.True(quest.NowArea.Stages[0].GetIsSelection());
+      Assert.False(quest.NowArea.Stages[1].GetIsSelection());
+      // The tutorial area is the first of every difficulty; before it there is none.
+      Assert.True(page(quest.OnClickPreviousArea, 0));
+      Assert.Equal("はじまりの島", quest.NowArea.GetAreaName(quest.NowDifficulty));
+      Assert.True(page(quest.OnClickPreviousArea, 0));
+    }
+  }
+
+  static RaceSelectionItem StageBanner(int stageId) {
+    for (int i = 0; ; i++) {
+      var item = Active<RaceSelectionItem>(i);
+      if (Field<EventMenu.Info.RaceSelectionInfo>(item, "raceSelectionInfo").StageId == stageId) return item;
+    }
+  }
+
+  [Fact]
+  public void TheEventMenuListsTheLimitedEventOpensItWithItsKeyAndStartsAStage() {
+    using (var run = Open(PLAYED, "Quest", "EventMenu")) {
+      var banner = Active<LimitedTimeItem>();
+      Assert.Equal("期間限定の島", Field<Text>(banner, "eventStatement").text);
+      banner.OnClickBanner();
+      var yes = Active<ConditionalEventItemYes>();
+      Assert.Equal("1/1", Field<Text>(yes, "number").text);
+      Assert.Empty(Member(run)["event_open"].AsObject());
+
+      yes.OnClickYes();
+      var menu = Active<EventMenuController>();
+      Assert.True(Engine.RunUntil(() => menu.NowScene == EventMenuController.Scene.RaceSelect, 600));
+      Engine.Run(2f);
+      // The key is spent and the event open for its hour.
+      Assert.Equal(0, (int)Member(run)["items"]["900101"]);
+      Assert.Equal(ServerDateTime.Now.AddHours(1), DateTime.ParseExact((string)Member(run)["event_open"]["202"], "yyyyMMddHHmmss", null), TimeSpan.FromMinutes(1));
+
+      StageBanner(202001).OnClickBanner();
+      Assert.True(Engine.RunUntil(() => menu.NowScene == EventMenuController.Scene.RaceConfimation, 600));
+      Assert.Equal(202, menu.RaceConfirmationInfo.areaId);
+      Active<EventMenuScene>().OnClickRace();
+      Engine.Run(5f);
+      var member = Member(run);
+      Assert.Equal(25, (int)member["stamina"]);
+      Assert.Equal("event:202001", (string)member["race_logs"].AsObject().Single().Value);
+      Assert.Equal(202001, UserData.GetRaceData().stageId);
+      AssertChangeBlocked(run, "EventMenu");
+    }
+  }
+
+  [Fact]
+  public void ALimitedEventWithoutItsKeyShowsTheShortageAndStaysShut() {
+    using (var run = Open(PLAYED.Replace(",\"900101\":1", ""), "Quest", "EventMenu")) {
+      Active<LimitedTimeItem>().OnClickBanner();
+      Engine.Run(1f);
+      Assert.Equal("<color=red>0</color>/1", Field<Text>(Active<ConditionalEventItemNo>(), "number").text);
+      Assert.False(Shown(Field<ConditionalEventItemYes>(Active<LimitedTime>(), "conditionalEventItemYes").gameObject));
+      Assert.Equal(EventMenuController.Scene.EventMenu, Active<EventMenuController>().NowScene);
+    }
+  }
+
+  [Fact]
   public void StartingAStageSpendsStaminaOnTheServerAndAsksForTheRaceWithItsRaceDataAndStageMasters() {
     using (var run = Open(PLAYED, "Quest")) {
       var quest = Active<QuestController>();
@@ -153,6 +227,26 @@ public class QuestTests {
       Assert.True(MasterData.GetInstance().bossMaster.ContainsKey(1));
       Assert.Equal(3, SaveData.GetInstance().questNowStage);
       AssertChangeBlocked(run, "Quest");
+    }
+  }
+
+  [Fact]
+  public void AChosenBoostItemIsSpentWithTheStart() {
+    using (var run = Open(PLAYED, "Quest")) {
+      var quest = Active<QuestController>();
+      quest.NowArea.Stages[0].OnClick();
+      Assert.True(Engine.RunUntil(() => quest.scene == QuestController.Scene.RaceConfimation, 600));
+      Field<RaceRunCheck>(Active<QuestScene>(), "raceRunCheck").OnClickMerchandiseItem();
+      Engine.Run(2f);
+      var coin = Field<MerchandiseItem>(Active<QuestScene>(), "piyoCoin");
+      Assert.Equal("×2", Field<Text>(coin, "numberText").text);
+      Assert.Equal("×0", Field<Text>(Field<MerchandiseItem>(Active<QuestScene>(), "treasureBoxItem"), "numberText").text);
+      coin.OnClickButton();
+      Active<QuestScene>().OnClickRace();
+      Engine.Run(5f);
+      var member = Member(run);
+      Assert.Equal(1, (int)member["items"]["500101"]);
+      Assert.Equal(1, (int)member["items"]["500201"]);
     }
   }
 
