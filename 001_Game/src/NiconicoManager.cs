@@ -46,6 +46,8 @@ public class NiconicoManager : MonoBehaviour
 
     private DateTime endLiveTime;
 
+    void Start() { Setup(); }
+
     /// <summary>
     /// Ping-pongs both icons' alpha between 0 and 1. At the default step of 0.02 per frame, one
     /// fade takes 50 frames, so it runs at frame rate rather than real time.

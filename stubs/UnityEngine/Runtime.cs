@@ -268,7 +268,12 @@ namespace UnityEngine {
   public static class Resources {
     public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); Engine.AddPending(op); return op; }
     public static T Load<T>(string path) where T : Object { return Placeholders.Blank<T>(Path.GetFileName(path)); }
-    public static Object Load(string path) { return Placeholders.Blank<GameObject>(Path.GetFileName(path)); }
+    /// <summary>The asset at path, of its own type: a ScriptableObject asset is named after its class, anything else a prefab.</summary>
+    public static Object Load(string path) {
+      var name = Path.GetFileName(path);
+      var t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(Engine.SafeTypes).FirstOrDefault(x => x.Name == name && typeof(ScriptableObject).IsAssignableFrom(x));
+      return Load(path, t ?? typeof(GameObject));
+    }
     public static Object Load(string path, Type type) {
       var m = typeof(Placeholders).GetMethod("Blank").MakeGenericMethod(type);
       return (Object)m.Invoke(null, new object[] { Path.GetFileName(path) });

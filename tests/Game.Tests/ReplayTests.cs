@@ -60,22 +60,50 @@ public class ReplayTests {
     }
   }
 
+  /// <summary>A device with the live service: the SDK's Java side answers, records each call and runs UI-thread work.</summary>
+  static object WithTheService(string cls, string method, object[] args, bool premium, List<string> calls) {
+    calls.Add(method);
+    switch (method) {
+      case "isEnabled": case "showPublishView": return true;
+      case "runOnUiThread": ((AndroidJavaRunnable)args[0])(); return null;
+      case "getCurrentUser": return "{\"user_id\":\"u1\",\"nickname\":\"n\",\"thumbnail_url\":\"\",\"thumbnail_small_url\":\"\",\"premium\":" + (premium ? "true" : "false") + "}";
+    }
+    return null;
+  }
+
   [Fact]
-  public void TheLiveEndDialogShowsExactlyTheTextOfItsType() {
-    using (var run = new GameRun()) {
-      Assert.True(Engine.RunUntil(() => CommonScene.GetInstance() != null, 600));
-      var dialog = (Component)typeof(NiconicoManager).GetField("NiconicoLiveEndDialog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-        .GetValue(CommonScene.GetInstance().getNiconicoManager());
-      string[] texts = { "DetailText", "NormalText", "PremiereText" };
-      Func<string[]> shown = () => dialog.GetComponentsInChildren<Text>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray();
-      for (int type = 0; type < 3; type++) {
-        dialog.SendMessage("setUp", type);
-        Assert.Equal(new[] { texts[type] }, shown());
+  public void ABroadcastStartedFromTheLiveDialogEndsInTheLiveEndDialogByItsEndAndThePremiumFlag() {
+    bool premium = true;
+    var calls = new List<string>();
+    AndroidJavaObject.Device = (c, m, a) => WithTheService(c, m, a, premium, calls);
+    try {
+      using (AtReplay(true)) {
+        var manager = CommonScene.GetInstance().getNiconicoManager();
+        var dialog = (Component)typeof(NiconicoManager).GetField("NiconicoLiveEndDialog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(manager);
+        Click("Replay.OpenNicoNicoDialog", "onClickLive");
+        Assert.Contains("showPublishView", calls);
+        Assert.DoesNotContain("showPublishMenu", calls);
+        var nico = NicoNico.SharedInstance.gameObject;
+        // What the SDK's Java side sends through UnitySendMessage; the text shown follows the program's end and the user.
+        Func<long, string> broadcast = end => {
+          Assert.False(dialog.gameObject.activeSelf);
+          nico.SendMessage("NicoNicoReadyForPublishing", "{\"end_time\":" + end + "}");
+          nico.SendMessage("NicoNicoDidStartPublishing");
+          nico.SendMessage("NicoNicoDidFinishPublishing");
+          Assert.True(dialog.gameObject.activeSelf);
+          var shown = dialog.GetComponentsInChildren<Text>().Single(t => t.gameObject.activeSelf).name;
+          dialog.SendMessage("OnClickClose");
+          return shown;
+        };
+        Assert.Equal("PremiereText", broadcast(1));
+        Assert.Contains("startPublishing", calls);
+        premium = false;
+        Assert.Equal("NormalText", broadcast(1));
+        Assert.Equal("DetailText", broadcast(4102444800));
+        Assert.Null(NicoNico.SharedInstance.Publisher);
       }
-      dialog.SendMessage("setUp", 3);
-      Assert.Empty(shown());
-      dialog.SendMessage("OnClickClose");
-      Assert.False(dialog.gameObject.activeSelf);
+    } finally {
+      AndroidJavaObject.Device = null;
     }
   }
 

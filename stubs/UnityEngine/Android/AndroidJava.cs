@@ -12,17 +12,22 @@ namespace UnityEngine {
     readonly string className;
     public AndroidJavaObject(string className, params object[] args) { this.className = className; }
 
-    /// <summary>A Java result: a blank object for an object type, else the type's default.</summary>
-    static T Answer<T>(string name) {
+    /// <summary>For tests only: plays a device that has a feature, answering (class, method, args); null keeps the default answer.</summary>
+    public static Func<string, string, object[], object> Device;
+
+    /// <summary>A Java result: the test device's, else a blank object for an object type, else the type's default.</summary>
+    T Answer<T>(string name, object[] args) {
+      var answer = Device?.Invoke(className, name, args);
+      if (answer != null) return (T)answer;
       if (typeof(AndroidJavaObject).IsAssignableFrom(typeof(T))) return (T)(object)new AndroidJavaObject(name);
       return default(T);
     }
 
-    public void Call(string methodName, params object[] args) { }
-    public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
-    public void CallStatic(string methodName, params object[] args) { }
-    public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
-    public T GetStatic<T>(string fieldName) { return Answer<T>(className + "." + fieldName); }
+    public void Call(string methodName, params object[] args) { Answer<object>(methodName, args); }
+    public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName, args); }
+    public void CallStatic(string methodName, params object[] args) { Answer<object>(methodName, args); }
+    public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(methodName, args); }
+    public T GetStatic<T>(string fieldName) { return Answer<T>(className + "." + fieldName, null); }
     public void Dispose() { }
   }
 
