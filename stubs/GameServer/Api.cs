@@ -56,7 +56,7 @@ namespace GameServer {
     public Api(Store store, string dataVersion) {
       this.store = store;
       this.dataVersion = dataVersion;
-      foreach (var t in typeof(Api).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Routes)) && !t.IsAbstract))
+      foreach (var t in typeof(Api).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Routes)) && !t.IsAbstract).OrderBy(t => t.Name))
         ((Routes)Activator.CreateInstance(t)).Register(routes);
     }
 
