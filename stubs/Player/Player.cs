@@ -135,7 +135,7 @@ public static class UnityPlayer {
     var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name).ToArray();
     var method = methods.FirstOrDefault(m => m.GetParameters().Length == (parts.Length > 1 ? 1 : 0))
       ?? methods.FirstOrDefault() ?? throw new ArgumentException("no handler " + parts[0]);
-    var args = method.GetParameters().Select(p => Convert(parts.Length > 1 ? parts[1] : null, p.ParameterType)).ToArray();
+    var args = method.GetParameters().Select((p, i) => i > 0 && p.HasDefaultValue ? p.DefaultValue : Convert(parts.Length > 1 ? parts[1] : null, p.ParameterType)).ToArray();
     method.Invoke(target, args);
   }
 

@@ -90,8 +90,111 @@ public class RaceTests {
       Assert.Equal(new[] { "1", "10", "7", "1", "1" }, new[] { won.flg_clear, won.clear_exp, won.goal_gift_kind, won.flg_mission1_old, won.flg_mission2_new });
       Assert.Equal("", lost.result.best_time);
       Assert.Equal("70", won.this_time);
+      // A quest map stage finishes with the map's names and its mission keys (1: first place, 2: within 60 s, 3: stamina kept).
+      var map = Send(Finish(Send(new QuestStartConnection(101001, 1)).GetResponse().log_id, 1, 61f, 0)).GetResponse().result;
+      Assert.Equal(new[] { "1", "はじまりの島", "はじめてのレース", "300101", "1", "0", "1" }, new[] { map.flg_clear, map.area_name, map.stage_name, map.goal_gift_id, map.flg_mission1_new, map.flg_mission2_new, map.flg_mission3_new });
       // An unknown stage cannot start.
       Send(new QuestStartConnection(9999, 1), 400);
+    }
+  }
+
+  [Fact]
+  public void LanesChangeOneAtATimeWithAReserveAndStopAtTheEdgesAndABoostEmptiesTheGauge() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      var me = race.GetMyPlayer();
+      // Before the start no lane change is taken.
+      Assert.False(me.IsEnabledChangeLane());
+      Assert.True(Engine.RunUntil(() => race.isStarted && !me.IsMovingLane(), 60 * 20));
+      me.ChangeLane(0);
+      Assert.True(Engine.RunUntil(() => me.lane == 0 && !me.IsMovingLane(), 600));
+      // Up from the top lane stays; down moves one lane, and a second down while moving waits as a reserve.
+      me.ChangeLaneDir(1);
+      Assert.False(me.IsMovingLane());
+      me.ChangeLaneDir(-1, true);
+      Assert.Equal(1, me.targetLane);
+      me.ChangeLaneDir(-1, true);
+      Assert.Equal(1, me.targetLane);
+      Assert.True(Engine.RunUntil(() => me.lane == 2, 600));
+      Assert.True(me.GetCanUp());
+
+      // The boost empties the gauge and counts in the race's statistics; the gauge moves by percents of its maximum, within 0..max.
+      var racer = me.GetActiveRacer();
+      int boosts = UserData.GetRaceData().stat.boostCount;
+      race.Dash(me);
+      Assert.True(racer.isBoost);
+      Assert.Equal(0f, me.dashPower);
+      Assert.Equal(boosts + 1, UserData.GetRaceData().stat.boostCount);
+      me.DecreaseBoostGauge(10);
+      Assert.Equal(0f, me.dashPower);
+      me.RecoverBoostGauge(25);
+      Assert.Equal(me.maxPower / 4, me.dashPower, 3);
+      // Past the maximum the running race caps it on its next frame.
+      me.RecoverBoostGauge(200);
+      Assert.True(me.dashPower > me.maxPower);
+      Engine.Run(0.05f);
+      Assert.Equal(me.maxPower, me.dashPower);
+      Assert.True(Engine.RunUntil(() => !racer.isBoost, 60 * 30));
+    }
+  }
+
+  [Fact]
+  public void StaminaStaysWithinItsRangeCountsRunningOutOnceStopsWhenToldAndTheSkillCoolsDown() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      var me = race.GetMyPlayer();
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      Engine.Run(1f);
+      var racer = me.GetActiveRacer();
+      var stat = UserData.GetRaceData().stat;
+      Assert.True(racer.stamina < racer.staminaMax);
+      // Running out counts on the change that reaches zero, unless that change also crossed 30% or 10%
+      // (one remark a change, the highest first); more loss stays at zero and counts no more.
+      int zeros = stat.staminaZeroCount;
+      racer.AddStamina(-racer.staminaMax * 2);
+      Assert.Equal(0f, racer.stamina);
+      Assert.Equal(zeros, stat.staminaZeroCount);
+      racer.AddStamina(racer.staminaMax * 0.05f);
+      racer.AddStamina(-racer.staminaMax);
+      racer.AddStamina(-1);
+      Assert.Equal(0f, racer.stamina);
+      Assert.Equal(zeros + 1, stat.staminaZeroCount);
+      // With no stamina the racer runs at the minimum speed.
+      Engine.Run(0.5f);
+      Assert.True(racer.isBoost || racer.totalSpeed == 10f);
+      racer.FluctuationStamina(50);
+      Assert.Equal(racer.staminaMax / 2, racer.stamina, 3);
+      racer.AddStamina(racer.staminaMax);
+      Assert.Equal(racer.staminaMax, racer.stamina);
+      // A stamina stop holds it for its time, then the running drains it again.
+      racer.StaminaStop(1f);
+      Engine.Run(0.5f);
+      Assert.Equal(racer.staminaMax, racer.stamina);
+      Engine.Run(1f);
+      Assert.True(racer.stamina < racer.staminaMax);
+
+      // A skill is used only when its cool-down is over, then the cool-down starts again from the skill's wait time.
+      racer.SetSkillWaitTime(0);
+      Assert.True(racer.IsEnabledSkill());
+      var skill = me.GetActiveRacerInfo().skill;
+      Assert.True(me.UseSkill());
+      Assert.Contains(skill.id, stat.skillIds);
+      // Its wait less a step per skill level above 1, less the charge time for an evolved racer.
+      var info = racer.info;
+      Assert.Equal(Math.Max(0f, skill.waitTime - (info.skillLevel - 1) * info.skill.waitTimeLevelUp - (info.master.evolutionLevel > 0 ? info.skill.chargeTime : 0)), racer.GetSkillWaitTime(), 3);
+      float wait = skill.waitTime;
+      racer.SetSkillWaitTime(wait);
+      Assert.False(racer.IsEnabledSkill());
+      Assert.False(me.UseSkill());
+      Engine.Run(1f);
+      Assert.InRange(racer.GetSkillWaitTime(), wait - 1.1f, wait - 0.9f);
+      racer.SetSkillWaitTime(wait);
+      // A longer cool-down is capped at the full wait; a shorter one not below zero.
+      racer.SetSkillWaitTimeIncrease(50);
+      Assert.Equal(wait, racer.GetSkillWaitTime(), 3);
+      racer.SetSkillWaitTimeDecrease(150);
+      Assert.Equal(0f, racer.GetSkillWaitTime());
+      Assert.True(racer.IsEnabledSkill());
     }
   }
 }

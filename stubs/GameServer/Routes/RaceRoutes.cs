@@ -1,5 +1,5 @@
 // Stand-in for the game server's race routes: /v1/quest/start, /v1/quest/finish, /v1/event/finish,
-// /v1/quest/treasure. Stages, rivals and rewards come from data/race.json.
+// /v1/quest/treasure. Stages, rivals and rewards come from data/race.json; the quest map's stages (data/quest.json) finish here too.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,6 +10,7 @@ using System.Text.Json.Nodes;
 namespace GameServer {
   sealed class RaceRoutes : Routes {
     static readonly JsonObject data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "race.json"))).AsObject();
+    static readonly JsonObject quest = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "quest.json"))).AsObject();
 
     public override void Register(IDictionary<string, Handler> map) {
       map.TryAdd("/v1/quest/start", req => Start(req, "quest"));
@@ -25,9 +26,26 @@ namespace GameServer {
     internal static JsonObject StartQuest(Request req) { return Start(req, "quest"); }
 
     static JsonObject Stage(Request req, string id) {
-      var s = data["stages"][id ?? ""] as JsonObject;
+      var s = data["stages"][id ?? ""] as JsonObject ?? FromQuestMap(id ?? "");
       if (s == null) throw new ApiError(400, "cant play this area");
       return s;
+    }
+
+    /// <summary>A quest map stage (data/quest.json) as a race data stage, its rewards from the race data's quest_map.</summary>
+    static JsonObject FromQuestMap(string id) {
+      var st = quest["stages"][id] as JsonObject;
+      if (st == null) return null;
+      var d = quest["stage_defaults"].DeepClone().AsObject();
+      foreach (var kv in st) d[kv.Key] = kv.Value.DeepClone();
+      var area = quest["areas"].AsObject().Concat(quest["events"].AsObject()).First(a => a.Value["stages"].AsArray().Any(x => (string)x == id)).Value;
+      var q = data["quest_map"];
+      Func<string, JsonObject> reward = p => new JsonObject { ["kind"] = (string)d[p + "_kind"] ?? (string)q["goal_gift_kind"], ["id"] = (string)d[p + "_id"], ["num"] = (string)d[p + "_num"] };
+      return new JsonObject {
+        ["stage"] = new JsonObject { ["id"] = id, ["name"] = (string)d["name"], ["content"] = (string)d["clear_content"] }, ["area_name"] = (string)area["name"],
+        ["clear_rank"] = (int)q["clear_rank"], ["coin"] = (int)q["coin"], ["exp"] = (int)q["exp"], ["goal_gift"] = reward("goal_gift"), ["treasure_items"] = new JsonObject(),
+        ["missions"] = new JsonArray(Enumerable.Range(1, 3).Select(i => (JsonNode)new JsonObject { ["content"] = (string)d["mission" + i + "_content"],
+          ["kind"] = (string)q["missions"][(string)d["mission" + i + "_key"]]["kind"], ["value"] = (int)q["missions"][(string)d["mission" + i + "_key"]]["value"], ["reward"] = reward("mission" + i) }).ToArray())
+      };
     }
 
     /// <summary>Pays the stage's stamina and opens a race log; the answer holds the stage, its rows and the team.</summary>
