@@ -197,4 +197,29 @@ public class RaceTests {
       Assert.True(racer.IsEnabledSkill());
     }
   }
+
+  [Fact]
+  public void AGimmickActsOnceAPassASpeedBoardSpeedsUpAndATrapSpinsUnlessABoostBreaksIt() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      var me = race.GetMyPlayer();
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      var racer = me.GetActiveRacer();
+      var gimmicks = UnityEngine.Object.FindObjectsOfType<Gimmick>();
+      var board = gimmicks.First(g => g.type == 1 && g.alive);
+      var traps = gimmicks.Where(g => g.type == 3 && g.alive).ToArray();
+      int boards = racer.speadUpBoardSpeedInfo.Count;
+      board.Enter(racer);
+      board.Enter(racer);
+      Assert.Equal(boards + 1, racer.speadUpBoardSpeedInfo.Count);
+      traps[0].Enter(racer);
+      Assert.True(me.isSpin);
+      Assert.False(traps[0].alive);
+      Assert.True(Engine.RunUntil(() => !me.isSpin, 60 * 10));
+      race.Dash(me);
+      traps[1].Enter(racer);
+      Assert.False(me.isSpin);
+      Assert.False(traps[1].alive);
+    }
+  }
 }
