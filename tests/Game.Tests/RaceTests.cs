@@ -54,7 +54,10 @@ public class RaceTests {
       Assert.True(Engine.RunUntil(() => result.areaName == "ピヨピヨ草原", 60 * 150));
       Assert.InRange(me.rank, 1, 4);
       Assert.Equal(me.rank == 1, result.clearFlag);
-      Assert.Equal(UserData.GetRaceData().stat.seconds, result.thisTime, 2);
+      var stat = UserData.GetRaceData().stat;
+      Assert.Equal(stat.seconds, result.thisTime, 2);
+      // The finish carries the rank, time and stamina-outs the missions are judged by (3rd or better, 60 s, none).
+      Assert.Equal(new[] { me.rank <= 3, stat.seconds <= 60, stat.staminaZeroCount == 0 }, result.missionNewFlag);
       Engine.Run(5f);
       SceneController.ChangeScene(Constants.SCENE_RACE_RESULT);
       Assert.True(run.RunUntilScene(Constants.SCENE_RACE_RESULT));
