@@ -98,7 +98,7 @@ namespace GameServer {
       else { int have; m.items.TryGetValue((string)gift["id"], out have); m.items[(string)gift["id"]] = have + n; }
     }
 
-    /// <summary>Closes the race log: clear by rank, coin and exp, the goal gift on a first clear, missions done for the first time, treasures picked up.</summary>
+    /// <summary>Closes the race log: clear by rank, coin and exp, the goal gift (named always, num 0 unless given) on a first clear, missions done for the first time, treasures picked up.</summary>
     static JsonObject Finish(Request req, string kind) {
       var m = req.Auth();
       string log;
@@ -114,7 +114,7 @@ namespace GameServer {
       var result = new JsonObject {
         ["id"] = sid, ["flg_clear"] = clear ? "1" : "0", ["area_name"] = (string)st["area_name"], ["stage_name"] = (string)st["stage"]["name"],
         ["clear_content"] = (string)st["stage"]["content"], ["clear_exp"] = clear ? ((int)st["exp"]).ToString() : "0",
-        ["goal_gift_kind"] = "0", ["goal_gift_id"] = "0", ["goal_gift_num"] = "0", ["old_coin"] = oldCoin.ToString(),
+        ["goal_gift_kind"] = (string)st["goal_gift"]["kind"], ["goal_gift_id"] = (string)st["goal_gift"]["id"], ["goal_gift_num"] = "0", ["old_coin"] = oldCoin.ToString(),
         ["this_time"] = Json.S(sec), ["best_time"] = hadBest ? Json.S(best) : "",
         ["boost_item_id_4_coin"] = "", ["boost_item_id_4_exp"] = "", ["boost_item_id_4_item"] = ""
       };
@@ -125,9 +125,8 @@ namespace GameServer {
         var ranks = req.Store.Seed["rank_exp"].AsArray().Select(n => (int)n).ToArray();
         while (m.rank < ranks.Length && m.exp >= ranks[m.rank]) m.rank++;
         if ((old & 1) == 0) {
-          var g = st["goal_gift"];
-          result["goal_gift_kind"] = (string)g["kind"]; result["goal_gift_id"] = (string)g["id"]; result["goal_gift_num"] = (string)g["num"];
-          Give(m, g);
+          result["goal_gift_num"] = (string)st["goal_gift"]["num"];
+          Give(m, st["goal_gift"]);
         }
         now |= 1;
         if (!hadBest || sec < best) m.race_best[sid] = sec;
