@@ -102,7 +102,7 @@ public class RaceTests {
   }
 
   [Fact]
-  public void LanesChangeOneAtATimeWithAReserveAndStopAtTheEdgesAndABoostEmptiesTheGauge() {
+  public void LanesChangeOneAtATimeWithAReserveStopAtTheEdgesAndActByAttributeAndABoostEmptiesTheGauge() {
     using (var run = new GameRun()) {
       var race = StartRace(run);
       var me = race.GetMyPlayer();
@@ -120,6 +120,17 @@ public class RaceTests {
       Assert.Equal(1, me.targetLane);
       Assert.True(Engine.RunUntil(() => me.lane == 2, 600));
       Assert.True(me.GetCanUp());
+
+      // On an attribute lane (stage 1001's lane 1: values 32, 10, 0) the racer of that attribute drains the
+      // second value less stamina and runs faster; any other drains the fourth value more; off it, neither.
+      me.affectedAttrIdList.Add(1);
+      Engine.Run(0.05f);
+      Assert.Equal(1, me.nowAttribute);
+      Assert.Equal(new[] { -10f, 0f }, new[] { me.GetAttributeRate(1), me.GetAttributeRate(2) });
+      Assert.Equal(me.GetActiveRacerInfo().master.attribute == 1 ? SettingMaster.Get<float>("SAME_ATTRIBUTE_SPEED_UP_RATE") : 1f, me.GetAttributeSpeedScale());
+      me.affectedAttrIdList.Clear();
+      Engine.Run(0.05f);
+      Assert.Equal(1f, me.GetAttributeRate(1));
 
       // The boost empties the gauge and counts in the race's statistics; the gauge moves by percents of its maximum, within 0..max.
       var racer = me.GetActiveRacer();
