@@ -26,12 +26,7 @@ namespace UnityEngine {
 
     /// <summary>Fills the null serialized fields of a component as its scene would.</summary>
     public static void Fill(Component c) {
-      string[] parts;
-      if (Arrays.TryGetValue(c.GetType().Name + "+", out parts))
-        foreach (var p in parts) {
-          var t = c.GetType().Assembly.GetTypes().First(x => x.FullName == p.TrimStart('='));
-          if (p[0] != '=') Child(c, p).gameObject.AddComponent(t); else if (!c.GetComponent(t)) c.gameObject.AddComponent(t);
-        }
+      var parts = Held(c);
       Fill(c, c.GetType().Assembly, 0);
       foreach (var x in c.GetComponentsInChildren<Component>(true)) if (x != c && parts != null && parts.Any(p => p.TrimStart('=') == x.GetType().FullName)) Fill(x, c.GetType().Assembly, 1);
       foreach (var r in refs) {
@@ -60,8 +55,20 @@ namespace UnityEngine {
     /// <summary>Values "^field" of the scene data: the scene root's field, set once the scene is filled.</summary>
     static readonly List<Tuple<object, FieldInfo, string>> refs = new List<Tuple<object, FieldInfo, string>>();
 
+    /// <summary>The components the scene holds beside a component's references ("Type+"), e.g. a number view's digit images.</summary>
+    static string[] Held(Component c) {
+      string[] parts;
+      if (Arrays.TryGetValue(c.GetType().Name + "+", out parts))
+        foreach (var p in parts) {
+          var t = c.GetType().Assembly.GetTypes().Concat(typeof(Object).Assembly.GetTypes()).First(x => x.FullName == p.TrimStart('='));
+          if (p[0] != '=') Child(c, p).gameObject.AddComponent(t); else if (!c.GetComponent(t)) c.gameObject.AddComponent(t);
+        }
+      return parts;
+    }
+
     static void Fill(Component c, Assembly shared, int depth) {
       if (depth > MaxDepth) return;
+      if (depth > 0) Held(c);
       bool engine = c.GetType().Assembly == typeof(Object).Assembly;
       var fields = Object.SerializedFields(c.GetType(), false).ToList();
       foreach (var f in fields) {
@@ -76,7 +83,7 @@ namespace UnityEngine {
     static object Make(Type t, string name, object current, Component owner, Assembly shared, int depth, Type holder = null, bool reuse = true) {
       if (current is Object o && o) return current;
       string[] spec = null;
-      if (holder != null) Arrays.TryGetValue(holder.Name + "." + name, out spec);
+      if (holder != null && !Arrays.TryGetValue(holder.Name + "." + name, out spec) && holder.IsInstanceOfType(owner)) Arrays.TryGetValue(owner.GetType().Name + "." + name, out spec);
       bool off = spec != null && spec[0] == "off";
       if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && (current == null || ((IList)current).Count == 0)) {
         // A list the scene fills (or the code sizes with a capacity): that many entries; the scene's texts are not
@@ -99,7 +106,12 @@ namespace UnityEngine {
       if (t == typeof(string)) return current ?? "";
       if (t == typeof(UI.Graphic)) t = typeof(UI.Image);
       if (t == typeof(GameObject)) { var g = Child(owner, name).gameObject; if (off) g.SetActive(false); return g; }
-      if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
+      if (t == typeof(Transform) || t == typeof(RectTransform)) {
+        // A transform the scene fills ("N Type"): N children carrying that component, e.g. a scroll view's pages.
+        var tr = Child(owner, name);
+        for (int i = 0; spec != null && spec.Length > 1 && i < int.Parse(spec[0]); i++) { var e = Child(tr, name + i).gameObject; elements.Add(e); Element(e, spec, i, shared, depth); }
+        return tr;
+      }
       if (typeof(Component).IsAssignableFrom(t)) {
         if (spec != null && spec[0] == "new" && CanCreate(t)) {
           var fresh = Child(owner, name).gameObject.AddComponent(t);
@@ -158,7 +170,7 @@ namespace UnityEngine {
 
     /// <summary>The component an array's elements carry, with the values the scene gives it (i: the element's index).</summary>
     static void Element(GameObject go, string[] spec, int index, Assembly shared, int depth) {
-      var type = shared.GetTypes().First(x => x.FullName == spec[1] || x.Name == spec[1]);
+      var type = shared.GetTypes().Concat(typeof(Object).Assembly.GetTypes()).First(x => x.FullName == spec[1] || x.Name == spec[1]);
       var c = go.GetComponent(type) ?? go.AddComponent(type);
       Set(c, spec.Skip(2), index);
       Fill(c, shared, depth + 1);
