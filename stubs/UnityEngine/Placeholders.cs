@@ -105,12 +105,12 @@ namespace UnityEngine {
       }
       if (t == typeof(string)) return current ?? "";
       if (t == typeof(UI.Graphic)) t = typeof(UI.Image);
-      if (t == typeof(GameObject)) { var g = Child(owner, name).gameObject; if (off) g.SetActive(false); return g; }
-      if (t == typeof(Transform) || t == typeof(RectTransform)) {
-        // A transform the scene fills ("N Type"): N children carrying that component, e.g. a scroll view's pages.
+      if (t == typeof(GameObject) || t == typeof(Transform) || t == typeof(RectTransform)) {
+        // An object the scene fills ("N Type"): N children carrying that component, e.g. a scroll view's pages.
         var tr = Child(owner, name);
+        if (off) tr.gameObject.SetActive(false);
         for (int i = 0; spec != null && spec.Length > 1 && i < int.Parse(spec[0]); i++) { var e = Child(tr, name + i).gameObject; elements.Add(e); Element(e, spec, i, shared, depth); }
-        return tr;
+        return t == typeof(GameObject) ? (object)tr.gameObject : tr;
       }
       if (typeof(Component).IsAssignableFrom(t)) {
         if (spec != null && spec[0] == "new" && CanCreate(t)) {

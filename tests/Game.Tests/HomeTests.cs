@@ -4,6 +4,7 @@ using System.Reflection;
 using Game;
 using Game.Core.Net;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class HomeTests : IDisposable {
@@ -14,7 +15,7 @@ public class HomeTests : IDisposable {
   static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
 
   /// <summary>Boots to the title, raises the member's step through /v1/member/step (past the tutorial when asked) and opens Home.</summary>
-  static void OpenHome(GameRun run, bool pastTutorial) {
+  static void OpenHome(GameRun run, bool pastTutorial, string lands = Constants.SCENE_LOGIN_BONUS) {
     // A new server knows no member of an earlier run: the save starts empty, as on a new install.
     SaveData.Delete();
     // Nor are an earlier run's asset bundles or their loader in this one.
@@ -32,7 +33,7 @@ public class HomeTests : IDisposable {
       Assert.True(Engine.RunUntil(() => c.isDone, 600));
     }
     SceneController.ChangeScene(Constants.SCENE_HOME);
-    Assert.True(run.RunUntilScene(Constants.SCENE_LOGIN_BONUS));
+    Assert.True(run.RunUntilScene(lands));
   }
 
   /// <summary>Closes the login-bonus pages one by one until the scene goes back.</summary>
@@ -188,5 +189,123 @@ public class HomeTests : IDisposable {
     ctx.Init();
     Assert.False(LoginBonusContext.ExistsNewBonus());
     Assert.NotNull(ctx.data);
+  }
+
+  /// <summary>What a number view shows, read from its digit images left to right.</summary>
+  static string Digits(NumericalValueView v) {
+    return string.Concat(v.GetComponentsInChildren<Image>().Select(i => i.sprite.name == "commaSprite" ? "," : i.sprite.name.Replace("digitSprite", "")));
+  }
+
+  static int MinusHour { get { return SettingMaster.Get<int>("login_bonus_minus_hour"); } }
+
+  [Fact]
+  public void TheHeaderDropsToALowerBalanceAtOnceCountsUpToAHigherOneAndCapsTheDiamonds() {
+    using (var run = new GameRun()) {
+      OpenHome(run, true);
+      CloseBonuses(run);
+      var header = Active<CommonHeader>();
+      NumericalValueView coin = Field<NumericalValueView>(header, "coinNum"), stone = Field<NumericalValueView>(header, "stoneNum");
+      Assert.Equal("4,000", Digits(coin));
+      Assert.Equal("125", Digits(stone));
+      var player = UserData.GetPlayerData();
+      player.coin = 3500;
+      header.UpdateValues();
+      Assert.Equal("3,500", Digits(coin));
+      player.coin = 9000;
+      header.UpdateValues();
+      Assert.Equal("3,500", Digits(coin));
+      header.PlayCountUpCoinAnimation();
+      Engine.Run(0.5f);
+      Assert.Equal("3,500", Digits(coin));
+      Engine.Run(1);
+      Assert.Equal("9,000", Digits(coin));
+      player.freeDiamond = 1500000000;
+      header.Setup();
+      Assert.Equal("999,999,999", Digits(stone));
+    }
+  }
+
+  [Theory]
+  [InlineData(5, false)]
+  [InlineData(15, true)]
+  public void TheRefillSpendsItsDiamondsOnTheServerOrShowsTheShortageWhenTheyAreTooFew(int diamonds, bool refilled) {
+    // Today's bonuses already taken, so the member keeps exactly these diamonds.
+    var day = DateTime.Now.AddHours(-4).ToString("yyyyMMdd");
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", "{\"step\":30,\"stamina\":2,\"diamond_free\":" + diamonds + ",\"home\":{\"bonus_day\":\"" + day + "\",\"bonus_shown\":true}}");
+    try {
+      using (var run = new GameRun()) {
+        OpenHome(run, false, Constants.SCENE_INFORMATION);
+        var header = Active<CommonHeader>();
+        int cost = SettingMaster.Get<int>("stamina_heal_use_diamond");
+        header.OnClickAddActivity();
+        Engine.Run(1);
+        Active<YesNoDialog>().OnClickYes();
+        Engine.Run(3);
+        Assert.Equal(refilled, Field<MessageBox>(header, "recoveryMessage").gameObject.activeSelf);
+        Assert.Equal(!refilled, Field<YesNoDialog>(header, "diamondShortage").gameObject.activeSelf);
+        Assert.Equal(refilled ? diamonds - cost : diamonds, UserData.GetPlayerData().diamond);
+      }
+    } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", null); }
+  }
+
+  [Fact]
+  public void TheNewBonusesPageVipCampaignNormalAndTheCampaignPeriodTurnsAtTheBonusHour() {
+    using (var run = new GameRun()) {
+      OpenHome(run, true);
+      var list = Active<LoginBonus.LoginBonusList>();
+      Assert.EndsWith("まで", Field<Text>(list, "vipText").text);
+      list.OnClickClose();
+      Engine.Run(2);
+      int h = MinusHour;
+      string start = new DateTime(2020, 1, 1).AddHours(h).ToString("yyyy/MM/dd H:mm"), end = new DateTime(2099, 12, 31).AddHours(h).AddSeconds(-1).ToString("yyyy/MM/dd H:mm");
+      Assert.Equal(start + "～" + end, Field<Text>(list, "campaignText").text);
+      list.OnClickClose();
+      Engine.Run(2);
+      Assert.Equal("ログイン1日目", Field<Text>(list, "normalText").text);
+      list.OnClickClose();
+      Assert.True(run.RunUntilScene(Constants.SCENE_INFORMATION));
+      Assert.False(LoginBonusContext.ExistsNewBonus());
+    }
+  }
+
+  [Fact]
+  public void EnteringHomeStartsTheGameDayWhichTurnsAtTheBonusHourForEveryCheckedSceneButHome() {
+    using (var run = new GameRun()) {
+      OpenHome(run, true);
+      var entered = Field<DateTime>(BaseSystem.GetInstance(), "lastDateTime");
+      Assert.True((ServerDateTime.Now - entered).TotalMinutes < 1);
+      int h = MinusHour;
+      var turn = entered.AddHours(-h).Date.AddDays(1).AddHours(h);
+      Assert.False(BaseSystem.CheckDate(turn.AddSeconds(-1), -h));
+      Assert.True(BaseSystem.CheckDate(turn, -h));
+      Assert.False(BaseGameScene.IsDateCheckScene(Constants.SCENE_HOME));
+      Assert.True(BaseGameScene.IsDateCheckScene(Constants.SCENE_QUEST));
+    }
+  }
+
+  [Fact]
+  public void TheBannerBoardLightsTheCenteredBannersLampMovesOnAfterFiveSecondsAndOpensTheNews() {
+    using (var run = new GameRun()) {
+      OpenHome(run, true);
+      CloseBonuses(run);
+      Assert.True(run.RunUntilScene(Constants.SCENE_INFORMATION));
+      Active<InformationScene>().OnEscape();
+      Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
+      var board = Active<Home.BannerBoard>();
+      var lamps = Field<GameObject>(board, "lampGoup").GetComponentsInChildren<Image>(true);
+      board.OnCenterChanged(1);
+      Assert.Equal(new[] { "lampSprites0", "lampSprites1", "lampSprites0" }, lamps.Take(3).Select(l => l.sprite.name));
+      var content = Field<RectTransform>(Field<Farm.ScrollSnapAndLoop>(board, "scrollPanel"), "content");
+      float x = content.localPosition.x;
+      Engine.Run(4.5f);
+      Assert.Equal(x, content.localPosition.x);
+      Engine.Run(1);
+      Assert.Equal(x - 1, content.localPosition.x);
+      board.OnClickRight();
+      Assert.Equal(x - 2, content.localPosition.x);
+      board.OnClickBanner();
+      Assert.True(run.RunUntilScene(Constants.SCENE_INFORMATION));
+      Assert.Equal(new[] { Constants.SCENE_HOME, Constants.SCENE_INFORMATION }, SceneController.sceneStack);
+    }
   }
 }
