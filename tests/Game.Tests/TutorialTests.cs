@@ -195,6 +195,27 @@ public class TutorialTests {
   }
 
   [Fact]
+  public void TheHelpsArrowsFollowItsPagesAndTheBackKeyClosesItOnlyWhileOpen() {
+    using (var run = new GameRun()) {
+      TitleScreen(run);
+      var help = HelpScreen.Instance;
+      Assert.False(help.OnEscape());
+      Assert.True(help.Open(HelpScreen.Timing.Shop));
+      var pages = F<PageScrollRect>(help, "pageScrollRect");
+      GameObject right = F<GameObject>(pages, "rightButton"), left = F<GameObject>(pages, "leftButton");
+      Assert.Equal(2, pages.MaxPageNumber);
+      Assert.True(right.activeSelf && !left.activeSelf);
+      pages.OnClickNextArrow();
+      Assert.False(right.activeSelf || left.activeSelf);
+      Engine.Run(1);
+      Assert.True(left.activeSelf && !right.activeSelf);
+      Assert.True(help.OnEscape());
+      Assert.False(F<GameObject>(help, "frame").activeSelf);
+      Assert.Equal(0, pages.NowPageNumber);
+    }
+  }
+
+  [Fact]
   public void TipsOpenOnTheirTopicAndCloseWithTheirCallback() {
     using (var run = new GameRun()) {
       TitleScreen(run);
