@@ -26,6 +26,7 @@ namespace UnityEngine {
 
     /// <summary>Fills the null serialized fields of a component as its scene would.</summary>
     public static void Fill(Component c) {
+      filling++;
       string[] parts;
       if (Arrays.TryGetValue(c.GetType().Name + "+", out parts))
         foreach (var p in parts) {
@@ -34,8 +35,10 @@ namespace UnityEngine {
         }
       Fill(c, c.GetType().Assembly, 0);
       foreach (var x in c.GetComponentsInChildren<Component>(true)) if (x != c && parts != null && parts.Any(p => p.TrimStart('=') == x.GetType().FullName)) Fill(x, c.GetType().Assembly, 1);
+      if (--filling > 0) return;
       foreach (var r in refs) {
-        var v = c.GetType().GetField(r.Item3, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(c);
+        object v = c;
+        foreach (var n in r.Item3.Split('.')) v = v?.GetType().GetField(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(v);
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
         if (v != null && r.Item2.FieldType.IsInstanceOfType(v)) r.Item2.SetValue(r.Item1, v);
       }
@@ -53,12 +56,16 @@ namespace UnityEngine {
           f.SetValue(root, c);
           made.Add(c);
         }
+      filling++;
       foreach (var c in made) Fill(c, root.GetType().Assembly, 1);
+      filling--;
       Fill(root);
     }
 
-    /// <summary>Values "^field" of the scene data: the scene root's field, set once the scene is filled.</summary>
+    /// <summary>Values "^field" of the scene data: the scene root's field (or "^field.field" a field of it), set once the scene is filled.</summary>
     static readonly List<Tuple<object, FieldInfo, string>> refs = new List<Tuple<object, FieldInfo, string>>();
+    /// <summary>Fills under way: a component filled inside another's fill (a required one) leaves the refs to the outer.</summary>
+    static int filling;
 
     static void Fill(Component c, Assembly shared, int depth) {
       if (depth > MaxDepth) return;

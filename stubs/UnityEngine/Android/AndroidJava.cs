@@ -20,7 +20,13 @@ namespace UnityEngine {
 
     public void Call(string methodName, params object[] args) { }
     public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
-    public void CallStatic(string methodName, params object[] args) { }
+    /// <summary>Static Java calls with arguments the game made (a plug-in told to copy, notify...); printed as the Player runs.</summary>
+    public static readonly System.Collections.Generic.List<string> staticCalls = new System.Collections.Generic.List<string>();
+    public void CallStatic(string methodName, params object[] args) {
+      if (args.Length == 0) return;
+      staticCalls.Add(className + "." + methodName + "(" + string.Join(", ", args) + ")");
+      Console.Out.WriteLine("[Android] " + staticCalls[staticCalls.Count - 1]);
+    }
     public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
     public T GetStatic<T>(string fieldName) { return Answer<T>(className + "." + fieldName); }
     public void Dispose() { }
