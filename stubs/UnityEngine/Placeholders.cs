@@ -14,7 +14,7 @@ namespace UnityEngine {
   public static class Placeholders {
     const int MaxDepth = 8;
     /// <summary>What a scene holds: "Type.field" -> count [component type [field=value|i|^rootField]...] for an array
-    /// or list (others start empty), "new [field=value]..." for a component of its own, "off" for an object held
+    /// or list (others start empty), a value for a string or number field, "new [field=value]..." for a component of its own, "off" for an object held
     /// closed; "Type.field[i]" -> values of element i; "RootType+" -> the components the scene holds beside its
     /// root's references ("=Type": on the root itself).</summary>
     public static readonly Dictionary<string, string[]> Arrays = new Dictionary<string, string[]>();
@@ -85,6 +85,7 @@ namespace UnityEngine {
       string[] spec = null;
       if (holder != null) Arrays.TryGetValue(holder.Name + "." + name, out spec);
       bool off = spec != null && spec[0] == "off";
+      if (spec != null && (t == typeof(string) || t.IsPrimitive)) return Convert.ChangeType(spec[0], t, System.Globalization.CultureInfo.InvariantCulture);
       if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && (current == null || ((IList)current).Count == 0)) {
         // A list the scene fills (or the code sizes with a capacity): that many entries; the scene's texts are not
         // known, so a text list's entries read as the field's name and index.
