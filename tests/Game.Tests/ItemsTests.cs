@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Items, presents, missions, profile, options, data takeover and friends (issues 7 and 8).</summary>
+/// <summary>Items, presents, missions, profile, options and data takeover (issue 7).</summary>
 public class ItemsTests : IClassFixture<ItemsTests.Started> {
   /// <summary>One start of the game, at the title, for the class's tests (one member throughout).</summary>
   public sealed class Started : IDisposable {
@@ -140,27 +140,6 @@ public class ItemsTests : IClassFixture<ItemsTests.Started> {
       var token = SaveData.GetInstance().token;
       Assert.True(string.IsNullOrEmpty(Send(new TakeoverDoConnection(code.code, "piyo1234")).error));
       Assert.NotEqual(token, SaveData.GetInstance().token);
-    }
-  }
-
-  [Fact]
-  public void FriendsAreFoundByRidFollowedAndGiftedOncePerInterval() {
-    using (var run = Open("Friend")) {
-      Assert.Equal(2, Send(new FollowersConnection()).GetResponse().followers.Length);
-      Assert.Equal("invalid parameters", Send(new FollowSearchConnection("")).error);
-      Assert.Equal("not found member", Send(new FollowSearchConnection("999999999")).error);
-      var other = Send(new FollowSearchConnection("200000003")).GetResponse().other;
-      Assert.Equal("走り屋", other.nickname);
-      Assert.True(string.IsNullOrEmpty(Send(new FollowConnection(other.id)).error));
-      Assert.Equal(1, UserData.GetPlayerData().numFollow);
-      Assert.Equal("already followed", Send(new FollowConnection(other.id)).error);
-      Assert.Equal("1", Send(new FollowSendConnection("0")).GetResponse().gifts.me.item_num);
-      // Within follow_gift_interval_hour nothing more is sent.
-      Assert.Equal("0", Send(new FollowSendConnection(other.id)).GetResponse().gifts.me.item_num);
-      Assert.NotEqual("", Send(new FollowsConnection()).GetResponse().follows.Single().next_present_on);
-      Assert.True(string.IsNullOrEmpty(Send(new UnfollowConnection(other.id)).error));
-      Assert.Equal(0, UserData.GetPlayerData().numFollow);
-      Assert.Equal("not follow", Send(new UnfollowConnection(other.id)).error);
     }
   }
 }

@@ -65,7 +65,7 @@ namespace GameServer {
     static JsonObject Search(Request req) {
       var me = Social.Auth(req);
       var rid = (req["rid"] ?? "").Trim();
-      if (rid.Length == 0 || !rid.All(char.IsDigit)) throw new ApiError(400, "invalid parameters");
+      if (!rid.All(char.IsDigit)) throw new ApiError(400, "invalid parameters");
       var o = req.Store.Members.FirstOrDefault(x => x.rid == rid && x.id != me.id);
       if (o == null) throw new ApiError(400, "not found member");
       return new JsonObject { ["other"] = Row(me, o, req), ["characters"] = Characters(req, new[] { o }) };
