@@ -79,13 +79,16 @@ namespace UnityEngine {
 
     // ---- components ----
     public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-    public Component AddComponent(Type type) {
+    public Component AddComponent(Type type) { return AddComponent(type, false); }
+    /// <summary>fill: a placeholder's part, filled as its prefab holds it before Awake runs.</summary>
+    Component AddComponent(Type type, bool fill) {
       if (type == typeof(Transform) || type == typeof(RectTransform)) return transformRef;
       foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true)) {
         if (rc.type != null && GetComponentRaw(rc.type) == null) { var r = AddComponent(rc.type); if (placeholder) Placeholders.Fill(r); }
       }
       var c = (Component)Activator.CreateInstance(type, true);
       AttachRaw(c);
+      if (fill) Placeholders.Fill(c);
       if (activeInHierarchy) Engine.Awaken(c);
       return c;
     }
@@ -98,8 +101,7 @@ namespace UnityEngine {
     public Component GetComponent(Type type) {
       var c = GetComponentRaw(type);
       if (c == null && placeholder && Placeholders.CanCreate(type)) {
-        c = AddComponent(type);
-        Placeholders.Fill(c);
+        c = AddComponent(type, true);
       }
       return c;
     }

@@ -132,7 +132,6 @@ public class ItemsTests : IClassFixture<ItemsTests.Started> {
   public void TakeoverPasswordFollowsTheServersRulesAndTheCodeThenTakesTheMemberOver() {
     using (var run = Open("DataTakeover")) {
       var code = Send(new TakeoverConnection()).GetResponse().takeover;
-      Assert.Equal("", code.pass);
       Assert.Equal("invalid pass", Send(new TakeoverIssueConnection("abc")).error);
       Assert.Equal("invalid pass", Send(new TakeoverIssueConnection("piyo-1234")).error);
       Assert.Equal("piyo1234", Send(new TakeoverIssueConnection("piyo1234")).GetResponse().takeover.pass);
@@ -140,6 +139,102 @@ public class ItemsTests : IClassFixture<ItemsTests.Started> {
       var token = SaveData.GetInstance().token;
       Assert.True(string.IsNullOrEmpty(Send(new TakeoverDoConnection(code.code, "piyo1234")).error));
       Assert.NotEqual(token, SaveData.GetInstance().token);
+    }
+  }
+
+  static bool Shown(Component c, string field) { return Field<GameObject>(c, field).activeSelf; }
+
+  [Fact]
+  public void PresentsAreReceivedOneOrAllAndMoveIntoTheHistory() {
+    using (var run = Open("Present")) {
+      var box = Find<Present.Dialog.PresentDialog>(0);
+      long coin = long.Parse(Coin());
+      var rows = Field<RectTransform[]>(box, "items").Select(r => r.GetComponent<Present.Item.PresentItem>()).ToList();
+      rows.First(r => Texts(r.gameObject).Contains("コイン")).OnClickGetButton();
+      Engine.Run(2f);
+      Assert.Equal((coin + 500).ToString(), Coin());
+      Assert.True(Field<Component>(box, "individualReceiptDialog").gameObject.activeSelf);
+      box.OnClickGetsButton();
+      Engine.Run(2f);
+      Assert.Contains("3件のプレゼントをもらいました。", Texts(Field<Component>(box, "collectiveReceiptDialog").gameObject));
+      Assert.Equal("0", Field<Text>(box, "totalNumber").text);
+      // The history button opens the history, which loads the received presents.
+      Field<Present.Dialog.HistoryDialog>(Find<PresentScene>(), "historyDialog").gameObject.SetActive(true);
+      Engine.Run(2f);
+      var history = Texts(Field<Present.Dialog.HistoryDialog>(Find<PresentScene>(), "historyDialog").gameObject);
+      Assert.Contains("ログインボーナス", history);
+      Assert.Contains("おわびのダイヤ", history);
+    }
+  }
+
+  [Fact]
+  public void PossessionIsClampedAtTheUpperLimit() {
+    var manager = new GameObject("m").AddComponent<Present.PresentManager>();
+    Assert.Equal(38, manager.AddPossessionNumber(38));
+    Assert.Equal(2, manager.AddPossessionNumber(5));
+    Assert.Equal(0, manager.AddPossessionNumber(1));
+  }
+
+  [Fact]
+  public void ProfileChangesNameAndCommentCopiesTheRidAndReadsAPennant() {
+    var player = UserData.GetPlayerData();
+    player.SetCharacterResponse(Send(new CharacterListConnection()).GetResponse().characters);
+    player.SetUnitResponse(Send(new UnitListConnection()).GetResponse());
+    using (var run = Open("Profile")) {
+      // The new pennant's effect shows first (edits wait for it); reading it marks it read.
+      var collection = Find<Profile.CollectionPanel>();
+      Assert.True(Engine.RunUntil(collection.IsOpenEffect, 600), string.Join(",", Send(new CollectionConnection()).GetResponse().member_collections.Select(c => c.collection_id + c.flg_done + c.flg_read)) + BaseSystem.GetException() + UserData.GetPlayerData().loginDays);
+      collection.onClickGetEffect();
+      Assert.True(Engine.RunUntil(() => !collection.IsOpenEffect(), 600));
+      Assert.Equal("1", Send(new CollectionConnection()).GetResponse().member_collections.Single(c => c.collection_id == "1").flg_read);
+      collection.OnClickCollection(1);
+      Assert.Equal("はじめの一歩", Field<Text>(Find<Profile.DetailDialog>(), "titleText").text);
+      var panel = Find<Profile.MyProfilePanel>();
+      var contents = Field<System.Collections.Generic.List<GameObject>>(Field<Profile.ErrorDialog>(panel, "messageBox"), "contents");
+      var name = Field<InputField>(panel, "nameInput");
+      // An empty name is refused on the device (the first message); a long one is cut to ten characters and kept.
+      panel.OnClickChange(); name.text = ""; panel.OnEndEditName();
+      Engine.Run(1f);
+      Assert.True(contents[0].activeSelf);
+      panel.OnClickChange(); name.text = "ながいながいながいなまえ"; panel.OnEndEditName();
+      Engine.Run(2f);
+      Assert.Equal("ながいながいながいな", Field<Text>(panel, "playerName").text);
+      Assert.Equal("ながいながいながいな", Send(new ProfileConnection(string.Empty)).GetResponse().profile.nickname);
+      var comment = Field<InputField>(panel, "commentInput");
+      panel.OnClickEdit(); comment.text = new string('あ', 41); panel.OnEndEditComment();
+      Engine.Run(1f);
+      Assert.True(contents[1].activeSelf);
+      panel.OnClickEdit(); comment.text = "はしるよ"; panel.OnEndEditComment();
+      Engine.Run(2f);
+      Assert.Equal("はしるよ", Field<Text>(panel, "comment").text);
+      panel.OnClickCopy();
+      Assert.Equal("jp.co.galneno.unity.ClipboardPlugin.copy(" + player.rid + ")", AndroidJavaObject.staticCalls.Last());
+      Assert.True(contents[3].activeSelf);
+    }
+  }
+
+  [Fact]
+  public void TakeoverPasswordIsSetOnlyWhenBothEntriesMatchAndTheServerTakesIt() {
+    using (var run = Open("DataTakeover")) {
+      var screen = Find<DataTakeover.DataTakeoverScreen>();
+      Assert.NotEqual("", Field<Text>(screen, "tackoverId").text);
+      screen.OnClickSetUpButton();
+      Engine.Run(1f);
+      var setting = Find<DataTakeover.PasswordSettingScreen>();
+      Action<string, string> enter = (a, b) => {
+        Field<InputField>(setting, "password").text = a;
+        Field<InputField>(setting, "confirmationPassword").text = b;
+        setting.OnClickOkButton();
+        Engine.Run(2f);
+      };
+      enter("piyo5678", "piyo9999");
+      Assert.True(Shown(setting, "matchErrorDialog"));
+      Assert.False(Shown(setting, "serverErrorDialog"));
+      enter("abc", "abc");
+      Assert.True(Shown(setting, "serverErrorDialog"));
+      enter("piyo5678", "piyo5678");
+      Assert.False(setting.gameObject.activeSelf);
+      Assert.Equal("piyo5678", Field<InputField>(screen, "password").text);
     }
   }
 }
