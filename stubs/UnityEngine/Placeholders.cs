@@ -14,7 +14,7 @@ namespace UnityEngine {
   public static class Placeholders {
     const int MaxDepth = 8;
     /// <summary>What a scene holds: "Type.field" -> count [component type [field=value|i|^rootField]...] for an array
-    /// or list (others start empty), "new [off] [field=value]..." for a component of its own, "off" for an object held
+    /// or list (others start empty), a value for a string or number field, "new [off] [field=value]..." for a component of its own, "off" for an object held
     /// closed; "Type.field[i]" -> values of element i; "RootType+" -> the components the scene holds beside its
     /// root's references ("=Type": on the root itself).</summary>
     public static readonly Dictionary<string, string[]> Arrays = new Dictionary<string, string[]>();
@@ -26,13 +26,15 @@ namespace UnityEngine {
 
     /// <summary>Fills the null serialized fields of a component as its scene would.</summary>
     public static void Fill(Component c) {
+      filling++;
       var parts = Held(c);
       Fill(c, c.GetType().Assembly, 0);
       foreach (var x in c.GetComponentsInChildren<Component>(true)) if (x != c && parts != null && parts.Any(p => p.TrimStart('=') == x.GetType().FullName)) Fill(x, c.GetType().Assembly, 1);
-      // Only a root (a scene's, a persistent system's) resolves them: a component a fill adds on the way waits.
-      if (c.transform.parent != null) return;
+      // Only the outermost fill (a scene root's, a persistent system's) resolves them: a component a fill adds on the way waits.
+      if (--filling > 0) return;
       foreach (var r in refs) {
-        var v = c.GetType().GetField(r.Item3, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(c);
+        object v = c;
+        foreach (var n in r.Item3.Split('.')) v = v?.GetType().GetField(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(v);
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
         if (v != null && r.Item2.FieldType.IsInstanceOfType(v)) r.Item2.SetValue(r.Item1, v);
       }
@@ -50,12 +52,16 @@ namespace UnityEngine {
           f.SetValue(root, c);
           made.Add(c);
         }
+      filling++;
       foreach (var c in made) Fill(c, root.GetType().Assembly, 1);
+      filling--;
       Fill(root);
     }
 
-    /// <summary>Values "^field" of the scene data: the scene root's field, set once the scene is filled.</summary>
+    /// <summary>Values "^field" of the scene data: the scene root's field (or "^field.field" a field of it), set once the scene is filled.</summary>
     static readonly List<Tuple<object, FieldInfo, string>> refs = new List<Tuple<object, FieldInfo, string>>();
+    /// <summary>Fills under way: a component filled inside another's fill (a required one) leaves the refs to the outer.</summary>
+    static int filling;
 
     /// <summary>The components the scene holds beside a component's references ("Type+"), e.g. a number view's digit images.</summary>
     static string[] Held(Component c) {
@@ -87,6 +93,7 @@ namespace UnityEngine {
       string[] spec = null;
       if (holder != null && !Arrays.TryGetValue(holder.Name + "." + name, out spec) && holder.IsInstanceOfType(owner)) Arrays.TryGetValue(owner.GetType().Name + "." + name, out spec);
       bool off = spec != null && spec[0] == "off";
+      if (spec != null && (t == typeof(string) || t.IsPrimitive)) return Convert.ChangeType(spec[0], t, System.Globalization.CultureInfo.InvariantCulture);
       if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && (current == null || ((IList)current).Count == 0)) {
         // A list the scene fills (or the code sizes with a capacity): that many entries; the scene's texts are not
         // known, so a text list's entries read as the field's name and index.

@@ -25,7 +25,15 @@ namespace UnityEngine {
 
     public void Call(string methodName, params object[] args) { Answer<object>(methodName, args); }
     public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName, args); }
-    public void CallStatic(string methodName, params object[] args) { Answer<object>(methodName, args); }
+    /// <summary>Static Java calls with arguments the game made (a plug-in told to copy, notify...); printed as the Player runs.</summary>
+    public static readonly System.Collections.Generic.List<string> staticCalls = new System.Collections.Generic.List<string>();
+    public void CallStatic(string methodName, params object[] args) {
+      if (args.Length > 0) {
+        staticCalls.Add(className + "." + methodName + "(" + string.Join(", ", args) + ")");
+        Console.Out.WriteLine("[Android] " + staticCalls[staticCalls.Count - 1]);
+      }
+      Answer<object>(methodName, args);
+    }
     public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(methodName, args); }
     public T GetStatic<T>(string fieldName) { return Answer<T>(className + "." + fieldName, null); }
     public void Dispose() { }
