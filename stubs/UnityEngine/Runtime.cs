@@ -147,10 +147,11 @@ namespace UnityEngine {
     public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
     public static bool GetKey(KeyCode key) { return held.Contains(key); }
     public static bool GetKeyUp(KeyCode key) { return false; }
-    public static bool GetMouseButtonDown(int button) { return false; }
-    public static bool GetMouseButton(int button) { return false; }
+    public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
+    public static bool GetMouseButton(int button) { return held.Contains(KeyCode.Mouse0 + button); }
     public static bool GetMouseButtonUp(int button) { return false; }
-    public static bool GetButtonDown(string name) { return false; }
+    /// <summary>The default input manager's "Fire1": mouse button 0 (the Player's `key Mouse0`).</summary>
+    public static bool GetButtonDown(string name) { return name == "Fire1" && GetMouseButtonDown(0); }
     public static float GetAxis(string name) { return 0f; }
   }
 

@@ -94,4 +94,70 @@ public class GachaTests {
       Assert.False(review.Open());
     }
   }
+
+  /// <summary>A draw of those results ("id" new, "id!" converted) over the list's pick-up characters, as the draw leaves it; no diamonds spent.</summary>
+  static GachaData Drawn(params string[] ids) {
+    var list = new GachaListConnection();
+    list.Connect(false);
+    Engine.RunUntil(() => list.isDone, 600);
+    var gacha = UserData.GetGachaData();
+    var all = list.GetResponse().characters;
+    gacha.gachaDrawResponse = new GachaDrawResponse { characters = ids.Select(i => i.TrimEnd('!')).Distinct().ToDictionary(i => i, i => all[i]),
+      results = ids.Select(i => new GachaResultData { kind = "2", character_id = i.TrimEnd('!'), flg_convert = i.EndsWith("!") ? "1" : "0" }).ToArray() };
+    gacha.emissionsCount = 0;
+    gacha.pickupCharacterLoader = null;
+    return gacha;
+  }
+
+  [Fact]
+  public void ThePickupShowsEachNewCharacterInTurnAndAConvertedOneEndsIt() {
+    {
+      var run = ShopTests.Open(Constants.SCENE_GACHA);
+      var gacha = Drawn("150101", "140101", "150101!", "140101");
+      SceneController.ChangeScene("GachaResultPickup");
+      Assert.True(run.RunUntilScene("GachaResultPickup"));
+      Engine.Run(1f);
+      var pickup = (GachaResultPickup.GachaResultPickupController)UnityPlayer.Find(typeof(GachaResultPickup.GachaResultPickupController));
+      var name = ShopTests.Field<UnityEngine.UI.Text>(pickup, "characterName");
+      Assert.Equal("ホウオウ", name.text);
+      foreach (var shown in new[] { "ハヤブサ", "ハヤブサ" }) {
+        ShopTests.Field<Animator>(pickup, "animator").Play("Pickup_5detail");
+        Input.PressKey(KeyCode.Mouse0);
+        Engine.Frame();
+        Assert.Equal(shown, name.text);
+      }
+      Assert.Equal(2, gacha.emissionsCount);
+      Assert.True(ShopTests.Field<bool>(pickup, "isEnd"));
+    }
+  }
+
+  [Fact]
+  public void TheReviewIsAskedOnceAfterARarity5DrawOutsideTheTutorialAndOnlyEvaluateOrNeverAreKept() {
+    {
+      var run = ShopTests.Open(Constants.SCENE_GACHA);
+      var gacha = Drawn("150101");
+      var review = ShopTests.Field<AppReviewDialog>(Top(), "appReviewDialog");
+      var player = UserData.GetPlayerData();
+      int step = player.step;
+      gacha.reviewDialogFlag = true;
+      player.step = 28;
+      Assert.False(review.Open());
+      Drawn("140101");
+      player.step = 29;
+      Assert.False(review.Open());
+      Drawn("150101");
+      player.step = 29;
+      foreach (var answer in new System.Action[] { review.OnNextTimeClick, review.OnEvaluateClick, review.OnDoNotEvaluateClick }) {
+        SaveData.GetInstance().reviewFlag = false;
+        gacha.reviewDialogFlag = true;
+        Assert.True(review.Open());
+        Assert.False(review.Open());
+        Application.openedUrls.Clear();
+        answer();
+        Assert.Equal(answer != review.OnNextTimeClick, SaveData.GetInstance().reviewFlag);
+        Assert.Equal(answer == review.OnEvaluateClick, Application.openedUrls.Count == 1);
+      }
+      player.step = step;
+    }
+  }
 }
