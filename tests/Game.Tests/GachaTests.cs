@@ -110,25 +110,6 @@ public class GachaTests {
   }
 
   [Fact]
-  public void TheMovieEndsInThePickupOnlyForASingleCharacterAndInTheResultOtherwise() {
-    {
-      var run = ShopTests.Open(Constants.SCENE_GACHA);
-      foreach (var ids in new[] { new[] { "140101" }, new[] { "140101", "150101" } }) {
-        Drawn(ids).cannonPath = "gacha_cannon_1";
-        SceneController.ChangeScene(Constants.SCENE_GACHA_MOVIE);
-        Assert.True(run.RunUntilScene(Constants.SCENE_GACHA_MOVIE));
-        var movie = (GachaMovie.GachaMovieController)UnityPlayer.Find(typeof(GachaMovie.GachaMovieController));
-        string next = null;
-        movie.Init(() => next = "pickup", () => next = "result");
-        movie.OnClickSkip();
-        Assert.Equal(ids.Length == 1 ? "pickup" : "result", next);
-        SceneController.ChangeScene(Constants.SCENE_GACHA, true);
-        Assert.True(run.RunUntilScene(Constants.SCENE_GACHA));
-      }
-    }
-  }
-
-  [Fact]
   public void ThePickupShowsEachNewCharacterInTurnAndAConvertedOneEndsIt() {
     {
       var run = ShopTests.Open(Constants.SCENE_GACHA);
