@@ -313,7 +313,7 @@ public class PlayerData
         {
             this.arenaRank = 0;  
         }
-        this.arenaTrophy = StringUtil.ToInt( member.trophy );
+        this.trophy = this.arenaTrophy = StringUtil.ToInt( member.trophy );
         this.arenaMaxTrophy = StringUtil.ToInt( member.num_trophy );
         this.viewCompCollection = StringUtil.ToInt(member.collection);
     }

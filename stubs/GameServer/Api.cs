@@ -63,7 +63,7 @@ namespace GameServer {
     public string Handle(string path, Dictionary<string, string> form, out int code) {
       JsonObject res;
       lock (store) {
-        var req = new Request(form, store, DateTime.Now);
+        var req = new Request(form, store, DateTime.Now + Shift());
         Handler h;
         try {
           if (!routes.TryGetValue(path, out h)) throw new ApiError(404, "not found");
@@ -89,6 +89,14 @@ namespace GameServer {
       }
       var json = res.ToJsonString(jsonOut);
       return form.ContainsKey("no_crypt") && form["no_crypt"] == "1" ? json : Encrypt(json);
+    }
+
+    static TimeSpan? shift;
+    /// <summary>GAME_SERVER_CLOCK=HH:MM: the server's clock reads that time of today at its first answer, then runs on.</summary>
+    static TimeSpan Shift() {
+      var c = Environment.GetEnvironmentVariable("GAME_SERVER_CLOCK");
+      if (string.IsNullOrEmpty(c)) return TimeSpan.Zero;
+      return (shift = shift ?? TimeSpan.Parse(c) - DateTime.Now.TimeOfDay).Value;
     }
 
     static string Encrypt(string json) {

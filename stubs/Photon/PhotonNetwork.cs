@@ -229,6 +229,14 @@ public static class PhotonNetwork {
     if (r == room) Later(() => Send("OnPhotonPlayerDisconnected", p));
   }
 
+  /// <summary>For tests: a cloud with no rooms and this client not connected, as a new process starts.</summary>
+  public static void Reset() {
+    rooms.Clear(); pending.Clear();
+    room = null; lobby = null; queue = null; roomListDirty = false;
+    connectionStateDetailed = ClientState.PeerCreated;
+    player.ID = -1; player.CustomProperties.Clear();
+  }
+
   // ---- the cloud ----
   static Room Find(string name) { return rooms.FirstOrDefault(r => r.Name == name); }
 

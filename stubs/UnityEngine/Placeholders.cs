@@ -14,7 +14,7 @@ namespace UnityEngine {
   public static class Placeholders {
     const int MaxDepth = 8;
     /// <summary>What a scene holds: "Type.field" -> count [component type [field=value|i|^rootField]...] for an array
-    /// or list (others start empty), "new [field=value]..." for a component of its own, "off" for an object held
+    /// or list (others start empty), "new [nested] [field=value]..." for a component of its own (nested: inside a panel of its own), "off" for an object held
     /// closed; "Type.field[i]" -> values of element i; "RootType+" -> the components the scene holds beside its
     /// root's references ("=Type": on the root itself).</summary>
     public static readonly Dictionary<string, string[]> Arrays = new Dictionary<string, string[]>();
@@ -98,13 +98,13 @@ namespace UnityEngine {
       }
       if (t == typeof(string)) return current ?? "";
       if (t == typeof(UI.Graphic)) t = typeof(UI.Image);
-      if (t == typeof(GameObject)) { var g = Child(owner, name).gameObject; if (off) g.SetActive(false); return g; }
+      if (t == typeof(GameObject)) { var g = Child(owner, name).gameObject; if (off) g.SetActive(false); if (spec != null && spec[0] == "new") Element(g, spec, 0, shared, depth); return g; }
       if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(owner, name);
       if (typeof(Component).IsAssignableFrom(t)) {
         if (spec != null && spec[0] == "new" && CanCreate(t)) {
-          var fresh = Child(owner, name).gameObject.AddComponent(t);
+          var fresh = Child(spec.Contains("nested") ? Child(owner, name + "Panel") : owner.transform, name).gameObject.AddComponent(t);
           elements.Add(fresh.gameObject);
-          Set(fresh, spec.Skip(1), 0);
+          Set(fresh, spec.Skip(1).Where(x => x != "nested"), 0);
           foreach (var x in fresh.gameObject.GetComponents<Component>()) if (!(x is Transform)) Fill(x, shared, depth + 1);
           return fresh;
         }
@@ -158,7 +158,7 @@ namespace UnityEngine {
 
     /// <summary>The component an array's elements carry, with the values the scene gives it (i: the element's index).</summary>
     static void Element(GameObject go, string[] spec, int index, Assembly shared, int depth) {
-      var type = shared.GetTypes().First(x => x.FullName == spec[1] || x.Name == spec[1]);
+      var type = shared.GetTypes().FirstOrDefault(x => x.FullName == spec[1] || x.Name == spec[1]) ?? Type.GetType(spec[1], true);
       var c = go.GetComponent(type) ?? go.AddComponent(type);
       Set(c, spec.Skip(2), index);
       Fill(c, shared, depth + 1);

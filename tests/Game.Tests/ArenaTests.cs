@@ -1,0 +1,185 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using Arena;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+
+public class ArenaTests {
+  readonly ITestOutputHelper output;
+  public ArenaTests(ITestOutputHelper output) { this.output = output; }
+
+  /// <summary>A fresh start (member seeded with GAMESERVER_MEMBER, tutorial done), then the scene opened as the editor plays it.</summary>
+  static GameRun Open(string member, string scene) {
+    ResetGame();
+    PhotonNetwork.Reset();
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", "{\"step\":30" + member + "}");
+    var run = new GameRun();
+    Assert.True(run.RunUntilScene(Game.Constants.SCENE_TITLE));
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", null);
+    SceneController.ChangeScene(scene);
+    Assert.True(run.RunUntilScene(scene));
+    Engine.Run(3f);
+    return run;
+  }
+
+  static void ResetGame() {
+    foreach (var t in new[] { typeof(SaveData), typeof(UserData), typeof(MasterData), typeof(ArenaData), typeof(FriendRaceData), typeof(AssetBundles.AssetBundleManager) })
+      foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)) {
+        var v = f.GetValue(null);
+        if (v is System.Collections.IDictionary d) d.Clear();
+        else if (v is System.Collections.IList l) l.Clear();
+        else if (!f.IsInitOnly && !f.IsLiteral && !f.FieldType.IsValueType && f.FieldType != typeof(string)) f.SetValue(null, null);
+      }
+    foreach (var t in typeof(SaveData).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)) {
+      var f = t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+      if (f != null && !f.IsInitOnly && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+    }
+    typeof(SaveData).GetField("loadedSlot", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
+    BaseGameScene.initializedAssets = false;
+  }
+
+  static T Field<T>(object o, string name) {
+    for (var t = o.GetType(); t != null; t = t.BaseType) {
+      var f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+      if (f != null) return (T)f.GetValue(o);
+    }
+    throw new ArgumentException(name);
+  }
+
+  static JsonObject Member(GameRun run) {
+    return JsonNode.Parse(File.ReadAllText(Path.Combine(run.dataDir, "gameserver.json")))["members"][0].AsObject();
+  }
+
+  /// <summary>Arena opened, its first-visit help closed (as its OK button does).</summary>
+  static GameRun OpenArena(string member = "") {
+    var run = Open(",\"trophy\":120,\"num_trophy\":150" + member, "Arena");
+    foreach (var h in UnityEngine.Object.FindObjectsOfType<Tutorial.HelpScreen>()) if (Field<GameObject>(h, "frame").activeSelf) h.OnClickOkButton();
+    Engine.Run(1f);
+    return run;
+  }
+
+  static ArenaScene Arena { get { return ArenaScene.GetInstance(); } }
+  static MatchingLobby Lobby { get { return Field<MatchingLobby>(Arena, "matchingLobby"); } }
+  static bool Shown(object o, string field) { var v = Field<object>(o, field); return (v as GameObject ?? ((Component)v).gameObject).activeInHierarchy; }
+
+  [Fact]
+  public void ArenaMenuShowsRankTrophiesStaminaAndHours() {
+    using (var run = OpenArena()) {
+      var menu = Field<MainMenu>(Arena, "mainMenu");
+      Assert.True(menu.gameObject.activeInHierarchy);
+      Assert.Equal("120", Field<Text>(menu, "trophyCount").text);
+      Assert.Equal("5/5", Field<Text>(menu, "rewardCount").text);
+      Assert.Equal("12:00～23:00", Field<Text>(menu, "openTimeText").text);
+      Assert.Equal(2, ArenaData.GetCurrentArenaRank());
+    }
+  }
+
+  [Fact]
+  public void CreateRoomShowsItsIdAndWaits() {
+    using (var run = OpenArena()) {
+      Arena.OnClickCreateRoomButton();
+      Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null, 600));
+      Engine.Run(2f);
+      var id = Field<Text>(Lobby, "roomId").text;
+      Assert.Matches("^[0-9]{5}$", id);
+      Assert.Equal(id, PhotonNetwork.room.Name);
+      Assert.True(Shown(Lobby, "roomIdWindow"));
+      Assert.Equal(1, PhotonNetwork.room.PlayerCount);
+      Assert.Equal(MatchingLobby.PlayerMatchingState.CREATED_FRIENDROOM, (MatchingLobby.PlayerMatchingState)PhotonNetwork.room.CustomProperties["matchingState"]);
+    }
+  }
+
+  [Fact]
+  public void RandomMatchingWithNobodyTimesOut() {
+    using (var run = OpenArena()) {
+      Arena.OnClickRandomMatchingButton();
+      Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null, 600));
+      float made = Time.time;
+      Assert.Equal(MatchingLobby.PlayerMatchingState.WAIT_TEAMMATE, (MatchingLobby.PlayerMatchingState)PhotonNetwork.room.CustomProperties["matchingState"]);
+      Assert.True(Engine.RunUntil(() => Shown(Lobby, "timeoutDialog"), 60 * 60));
+      Assert.InRange(Time.time - made, SettingMaster.Get<float>("ARENA_RANDOM_ROOM_TIMEOUT"), SettingMaster.Get<float>("ARENA_RANDOM_ROOM_TIMEOUT") + 1);
+      Engine.Run(1f);
+      Assert.Null(PhotonNetwork.room);
+    }
+  }
+
+  [Fact]
+  public void WrongRoomIdIsRefused() {
+    using (var run = OpenArena()) {
+      Arena.OnClickJoinRoomButton();
+      var input = Field<InputRoomId>(Arena, "inputRoomId");
+      foreach (var d in new[] { 1, 2, 3, 4, 5 }) input.OnClickNumberButton(d);
+      input.OnClickJoinButton();
+      Assert.True(Engine.RunUntil(() => Arena.notFoundRoomDialog.gameObject.activeInHierarchy, 600));
+      Assert.Null(PhotonNetwork.room);
+      Assert.False(input.gameObject.activeSelf);
+    }
+  }
+
+  [Fact]
+  public void RandomMatchingJoinsOnlyARoomWhoseTrophyRangeHoldsThePlayer() {
+    using (var run = OpenArena()) {
+      Func<string, int, ExitGames.Client.Photon.Hashtable> room = (owner, rate) => new ExitGames.Client.Photon.Hashtable {
+        { "matchingState", MatchingLobby.PlayerMatchingState.WAIT_TEAMMATE }, { "arenaRank", 2 }, { MatchingLobby.ROOM_KEY_PLAYER_ID, owner },
+        { "playerRate", rate }, { "nowRateMax", rate + 100 }, { "nowRateMin", rate - 100 } };
+      PhotonNetwork.AddRemotePlayer("far", null, new RoomOptions { MaxPlayers = 2, CustomRoomProperties = room("901", 300) }, Arena.arenaLobby);
+      PhotonNetwork.AddRemotePlayer("near", null, new RoomOptions { MaxPlayers = 2, CustomRoomProperties = room("902", 200) }, Arena.arenaLobby);
+      Arena.OnClickRandomMatchingButton();
+      Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null, 600));
+      Assert.Equal("near", PhotonNetwork.room.Name);
+      Assert.Equal(2, PhotonNetwork.room.PlayerCount);
+    }
+  }
+
+  [Fact]
+  public void StaminaRefillWithDiamondsStartsTheMatching() {
+    using (var run = OpenArena(",\"arena_stamina\":0,\"diamond_free\":100")) {
+      Arena.OnClickCreateRoomButton();
+      var warning = Field<RewardWarning>(Arena, "rewardWarning");
+      Assert.True(warning.gameObject.activeInHierarchy);
+      Assert.True(Field<Button>(warning, "usePiyoDiamondButton").interactable);
+      Arena.OnClickUseDiamondButton();
+      Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null, 600));
+      var m = Member(run);
+      Assert.Equal(5, (int)m["arena_stamina"]);
+      Assert.Equal(95, (int)m["diamond_free"]);
+      Assert.True(ArenaData.GetInstance().flagReward);
+    }
+  }
+
+  [Fact]
+  public void StaminaRefillWithoutDiamondsShowsTheShortage() {
+    using (var run = OpenArena(",\"arena_stamina\":0,\"diamond_free\":3")) {
+      Arena.OnClickCreateRoomButton();
+      var warning = Field<RewardWarning>(Arena, "rewardWarning");
+      Assert.True(warning.gameObject.activeInHierarchy);
+      Assert.False(Field<Button>(warning, "usePiyoDiamondButton").interactable);
+      Assert.Equal(Color.red, Field<Text>(warning, "piyoDiamondCount").color);
+      Arena.OnClickUseDiamondButton();
+      Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("エラーが発生しました"), 600));
+      Assert.Equal(0, (int)Member(run)["arena_stamina"]);
+      Assert.Null(PhotonNetwork.room);
+    }
+  }
+
+  [Fact]
+  public void ArenaHoursFollowTheSettings() {
+    using (var run = OpenArena()) {
+      var data = ArenaData.GetInstance();
+      Func<string, bool> over = hhmm => { Game.Core.Net.ServerDateTime.SetNow(DateTime.Today.ToString("yyyyMMdd") + hhmm + "00"); return data.IsArenaOverTime(); };
+      Assert.True(over("1159"));
+      Assert.False(over("1200"));
+      Assert.False(over("2259"));
+      Assert.True(over("2300"));
+      Assert.True(over("0200"));
+      Arena.OnClickRandomMatchingButton();
+      Assert.True(Shown(Arena, "arenaOverTimeDialog"));
+      Assert.Null(PhotonNetwork.room);
+    }
+  }
+}
