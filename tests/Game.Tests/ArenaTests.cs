@@ -13,7 +13,8 @@ public class ArenaTests {
   readonly ITestOutputHelper output;
   public ArenaTests(ITestOutputHelper output) { this.output = output; }
 
-  /// <summary>A fresh start (member seeded with GAMESERVER_MEMBER, tutorial done), then the scene opened as the editor plays it.</summary>
+  /// <summary>A fresh start (member seeded with GAMESERVER_MEMBER, tutorial done), then Quest (its first-entry loads: units,
+  /// items) and the scene opened as the editor plays them.</summary>
   static GameRun Open(string member, string scene) {
     ResetGame();
     PhotonNetwork.Reset();
@@ -21,9 +22,11 @@ public class ArenaTests {
     var run = new GameRun();
     Assert.True(run.RunUntilScene(Game.Constants.SCENE_TITLE));
     Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", null);
-    SceneController.ChangeScene(scene);
-    Assert.True(run.RunUntilScene(scene));
-    Engine.Run(3f);
+    foreach (var name in new[] { "Quest", scene }) {
+      SceneController.ChangeScene(name);
+      Assert.True(run.RunUntilScene(name));
+      Engine.Run(3f);
+    }
     return run;
   }
 
