@@ -132,6 +132,7 @@ public class ArenaTests {
         { "playerRate", rate }, { "nowRateMax", rate + 100 }, { "nowRateMin", rate - 100 } };
       PhotonNetwork.AddRemotePlayer("far", null, new RoomOptions { MaxPlayers = 2, CustomRoomProperties = room("901", 300) }, Arena.arenaLobby);
       PhotonNetwork.AddRemotePlayer("near", null, new RoomOptions { MaxPlayers = 2, CustomRoomProperties = room("902", 200) }, Arena.arenaLobby);
+      Engine.Run(0.5f);
       Arena.OnClickRandomMatchingButton();
       Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null, 600));
       Assert.Equal("near", PhotonNetwork.room.Name);

@@ -27,16 +27,18 @@ namespace GameServer {
       return new JsonObject { ["course"] = ArenaRoutes.data["courses"].DeepClone(), ["stamp"] = ArenaRoutes.data["friend_stamps"].DeepClone(), ["residue_first_meeting"] = Left(req, m).ToString() };
     }
 
-    /// <summary>Opens a race log on the course; opponent1 must be another member, opponents 2 and 3 may be left out.</summary>
+    /// <summary>Opens a race log on the course; opponent1 must name another member id, opponents 2 and 3 may be left out
+    /// (a member this server does not hold comes as no profile).</summary>
     static JsonObject Start(Request req) {
       var m = req.Auth();
       var course = ArenaRoutes.data["courses"][req["course_id"] ?? ""] ?? throw new ApiError(400, "unknown course");
       var others = new[] { "opponent1_member_id", "opponent2_member_id", "opponent3_member_id" }.Select(k => ArenaRoutes.Other(req, req[k], null)).ToArray();
-      if (others[0] == null) throw new ApiError(400, "no opponent");
+      int first;
+      if (!int.TryParse(req["opponent1_member_id"], out first) || first <= 0 || first == m.id) throw new ApiError(400, "no opponent");
       var res = ArenaRoutes.Race(req, m, (string)course["stage_id"]);
       var f = m.friend_race;
       f.log_id = f.next_log++;
-      f.opponents = others.Where(o => o != null).Select(o => int.Parse((string)o["profile"]["id"])).ToList();
+      f.opponents = new[] { "opponent1_member_id", "opponent2_member_id", "opponent3_member_id" }.Select(k => { int n; return int.TryParse(req[k], out n) ? n : 0; }).Where(n => n > 0).ToList();
       res["log_id"] = f.log_id.ToString();
       res["course"] = course.DeepClone();
       for (int i = 0; i < 3; i++) res["opponent" + (i + 1)] = others[i];
@@ -51,7 +53,7 @@ namespace GameServer {
       f.log_id = 0;
       var first = f.opponents.Where(id => !f.met.Contains(id)).Take(Left(req, m)).ToList();
       f.met.AddRange(first);
-      var notFollow = f.opponents.Where(id => !m.follows.Contains(id)).Select(id => (JsonNode)ArenaRoutes.Other(req, id.ToString(), null)).ToArray();
+      var notFollow = f.opponents.Where(id => !m.follows.Contains(id)).Select(id => (JsonNode)ArenaRoutes.Other(req, id.ToString(), null)).Where(o => o != null).ToArray();
       return new JsonObject { ["not_follow_members"] = new JsonArray(notFollow), ["num_first_meeting"] = first.Count.ToString(), ["items"] = req.Store.Seed["items"].DeepClone() };
     }
   }
