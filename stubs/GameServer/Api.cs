@@ -91,12 +91,14 @@ namespace GameServer {
       return form.ContainsKey("no_crypt") && form["no_crypt"] == "1" ? json : Encrypt(json);
     }
 
-    static TimeSpan? shift;
-    /// <summary>GAME_SERVER_CLOCK=HH:MM: the server's clock reads that time of today at its first answer, then runs on.</summary>
+    static string clock;
+    static TimeSpan shift;
+    /// <summary>GAME_SERVER_CLOCK=HH:MM: the server's clock reads that time of today when the setting is first seen, then runs on.</summary>
     static TimeSpan Shift() {
       var c = Environment.GetEnvironmentVariable("GAME_SERVER_CLOCK");
       if (string.IsNullOrEmpty(c)) return TimeSpan.Zero;
-      return (shift = shift ?? TimeSpan.Parse(c) - DateTime.Now.TimeOfDay).Value;
+      if (c != clock) { clock = c; shift = TimeSpan.Parse(c) - DateTime.Now.TimeOfDay; }
+      return shift;
     }
 
     static string Encrypt(string json) {

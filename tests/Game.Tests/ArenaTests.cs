@@ -19,6 +19,7 @@ public class ArenaTests {
     ResetGame();
     PhotonNetwork.Reset();
     Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", "{\"step\":30" + member + "}");
+    Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK", "13:00");
     var run = new GameRun();
     Assert.True(run.RunUntilScene(Game.Constants.SCENE_TITLE));
     Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", null);
@@ -60,7 +61,7 @@ public class ArenaTests {
 
   /// <summary>Arena opened, its first-visit help closed (as its OK button does).</summary>
   static GameRun OpenArena(string member = "") {
-    var run = Open(",\"trophy\":120,\"num_trophy\":150" + member, "Arena");
+    var run = Open(member.Contains("trophy") ? member : ",\"trophy\":120,\"num_trophy\":150" + member, "Arena");
     foreach (var h in UnityEngine.Object.FindObjectsOfType<Tutorial.HelpScreen>()) if (Field<GameObject>(h, "frame").activeSelf) h.OnClickOkButton();
     Engine.Run(1f);
     return run;
@@ -184,6 +185,87 @@ public class ArenaTests {
       Arena.OnClickRandomMatchingButton();
       Assert.True(Shown(Arena, "arenaOverTimeDialog"));
       Assert.Null(PhotonNetwork.room);
+    }
+  }
+
+  static T Call<T>(Game.Core.Net.BaseTokenConnection con) where T : Game.Core.Net.BaseResponse {
+    con.Connect();
+    Assert.True(Engine.RunUntil(() => con.isDone, 600));
+    return (T)Field<Game.Core.Net.BaseResponse>(con, "responseObject");
+  }
+
+  /// <summary>An arena race of the pair (ranks as given) from /v1/arena/start to /v1/arena/finish, through the game's connections.</summary>
+  static Game.Core.Net.ArenaFinishResponse Race(string arenaId, int rank, int partner, int o1, int o2) {
+    var start = Call<Game.Core.Net.ArenaStartResponse>(new Game.Core.Net.ArenaStartConnection(arenaId, "0", "0", "0", "0", "0", "0", "1", "1", "1"));
+    return Call<Game.Core.Net.ArenaFinishResponse>(new Game.Core.Net.ArenaFinishConnection(start.log_id, rank.ToString(), partner.ToString(), o1.ToString(), o2.ToString(),
+      "60", "61", "62", "63", "0", "0", "0", "0", null, null, 0, false, false));
+  }
+
+  [Fact]
+  public void TrophiesPastAnArenasBoundsMoveTheMemberOnceWithTheFirstArrivalReward() {
+    using (var run = OpenArena(",\"trophy\":80")) {
+      Assert.Equal(1, ArenaData.GetCurrentArenaRank());
+      var won = Race("1", 1, 3, 2, 4);
+      Assert.Equal("80", won.result.before_trophy);
+      Assert.Equal("110", won.result.trophy);
+      Assert.Equal("0", won.result.flg_12_finish);
+      var moved = Call<Game.Core.Net.ArenaResponse>(new Game.Core.Net.ArenaConnection());
+      Assert.Equal("2", moved.current_arena_id);
+      Assert.Equal("1", moved.arena_transition.before_arena_id);
+      Assert.Equal("1", moved.arena_transition.is_first);
+      Assert.Equal("900101", moved.arena_transition.first_reward.reward1.data_id);
+      Assert.Null(Call<Game.Core.Net.ArenaResponse>(new Game.Core.Net.ArenaConnection()).arena_transition);
+      var lost = Race("2", 3, 4, 1, 2);
+      Assert.Equal("95", lost.result.trophy);
+      var back = Call<Game.Core.Net.ArenaResponse>(new Game.Core.Net.ArenaConnection());
+      Assert.Equal("1", back.current_arena_id);
+      Assert.Equal("0", back.arena_transition.is_first);
+      Assert.Equal(100 + 10, (int)Member(run)["diamond_free"]);
+      Assert.Equal(5 - 2, (int)Member(run)["arena_stamina"]);
+    }
+  }
+
+  [Fact]
+  public void AOneTwoFinishIsFlaggedAndALossNeverTakesTrophiesBelowZero() {
+    using (var run = OpenArena(",\"trophy\":5")) {
+      var lost = Race("1", 3, 4, 1, 2);
+      Assert.Equal("0", lost.result.trophy);
+      Assert.Equal("1", lost.result.flg_12_finish_block);
+      var won = Race("1", 2, 1, 3, 4);
+      Assert.Equal("1", won.result.flg_12_finish);
+      Assert.Equal("30", won.result.trophy);
+      ArenaResultData.GetInstance().SetFinishResponse(won);
+      Assert.Equal(30, ArenaResultData.GetInstance().trophy);
+      Assert.True(ArenaResultData.GetInstance().isOneTwoFinish);
+    }
+  }
+
+  static object Seq(string name) { return Enum.Parse(typeof(FriendRaceMenu.FriendMatchingLoby).GetNestedType("SEQ", BindingFlags.NonPublic), name); }
+
+  [Fact]
+  public void FriendRaceRoomWithATestPlayerGoesThroughReadyAndStartToTheServer() {
+    using (var run = Open("", "FriendRaceMenu")) {
+      foreach (var h in UnityEngine.Object.FindObjectsOfType<Tutorial.HelpScreen>()) if (Field<GameObject>(h, "frame").activeSelf) h.OnClickOkButton();
+      var menu = FriendRaceMenu.FriendRaceMenu.GetInstance();
+      var select = Field<FriendRaceMenu.SelectMode>(menu, "selectMode");
+      select.OnClickParent();
+      Assert.True(Field<FriendRaceMenu.FriendRaceRuleSetting>(select, "ruleSetting").gameObject.activeInHierarchy);
+      menu.OnClickCreateRoom();
+      Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null, 600));
+      Engine.Run(2f);
+      Assert.Equal(1, (int)PhotonNetwork.room.CustomProperties["courseId"]);
+      var lobby = Field<FriendRaceMenu.FriendMatchingLoby>(menu, "friendMatchingLoby");
+      var props = new ExitGames.Client.Photon.Hashtable();
+      foreach (var kv in PhotonNetwork.player.CustomProperties) props[kv.Key] = kv.Value;
+      props["userID"] = "2"; props["playerNum"] = 2; props["matchingState"] = Seq("SEQ_READY_RACE");
+      var guest = PhotonNetwork.AddRemotePlayer(PhotonNetwork.room.Name, props);
+      Engine.Run(1f);
+      Field<PhotonView>(lobby, "view").ReceiveRpc("SetPlayer", 2);
+      Engine.Run(1f);
+      lobby.OnClickStart();
+      Assert.True(Engine.RunUntil(() => (int)Member(run)["friend_race"]["next_log"] == 2, 1200));
+      Assert.False(PhotonNetwork.room.IsOpen);
+      Assert.Equal(2, PhotonNetwork.room.PlayerCount);
     }
   }
 }
