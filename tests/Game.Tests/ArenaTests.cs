@@ -7,11 +7,13 @@ using Arena;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
-public class ArenaTests {
-  readonly ITestOutputHelper output;
-  public ArenaTests(ITestOutputHelper output) { this.output = output; }
+public class ArenaTests : IDisposable {
+  /// <summary>Each test runs with the server's clock at 13:00 (inside the arena hours); after it, the real clock and an empty Photon cloud.</summary>
+  public void Dispose() {
+    Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK", null);
+    PhotonNetwork.Reset();
+  }
 
   /// <summary>A fresh start (member seeded with GAMESERVER_MEMBER, tutorial done), then Quest (its first-entry loads: units,
   /// items) and the scene opened as the editor plays them.</summary>
