@@ -14,7 +14,7 @@ namespace UnityEngine {
   public static class Placeholders {
     const int MaxDepth = 8;
     /// <summary>What a scene holds: "Type.field" -> count [component type [field=value|i|^rootField]...] for an array
-    /// or list (others start empty), a value for a string or number field, "new [off] [field=value]..." for a component of its own, "off" for an object held
+    /// or list (others start empty), a value for a string or number field, "new [off] [nested] [field=value]..." for a component of its own (nested: inside a panel of its own), "off" for an object held
     /// closed; "Type.field[i]" -> values of element i; "RootType+" -> the components the scene holds beside its
     /// root's references ("=Type": on the root itself).</summary>
     public static readonly Dictionary<string, string[]> Arrays = new Dictionary<string, string[]>();
@@ -118,14 +118,15 @@ namespace UnityEngine {
         // An object the scene fills ("N Type"): N children carrying that component, e.g. a scroll view's pages.
         var tr = Child(owner, name);
         if (off) tr.gameObject.SetActive(false);
-        for (int i = 0; spec != null && spec.Length > 1 && i < int.Parse(spec[0]); i++) { var e = Child(tr, name + i).gameObject; elements.Add(e); Element(e, spec, i, shared, depth); }
+        if (spec != null && spec[0] == "new") Element(tr.gameObject, spec, 0, shared, depth);
+        else for (int i = 0; spec != null && spec.Length > 1 && i < int.Parse(spec[0]); i++) { var e = Child(tr, name + i).gameObject; elements.Add(e); Element(e, spec, i, shared, depth); }
         return t == typeof(GameObject) ? (object)tr.gameObject : tr;
       }
       if (typeof(Component).IsAssignableFrom(t)) {
         if (spec != null && spec[0] == "new" && CanCreate(t)) {
-          var fresh = Child(owner, name).gameObject.AddComponent(t);
+          var fresh = Child(spec.Contains("nested") ? Child(owner, name + "Panel") : owner.transform, name).gameObject.AddComponent(t);
           elements.Add(fresh.gameObject);
-          Set(fresh, spec.Skip(1).Where(x => x != "off"), 0);
+          Set(fresh, spec.Skip(1).Where(x => x != "off" && x != "nested"), 0);
           foreach (var x in fresh.gameObject.GetComponents<Component>()) if (!(x is Transform)) Fill(x, shared, depth + 1);
           if (spec.Contains("off")) fresh.gameObject.SetActive(false);
           return fresh;
@@ -180,7 +181,7 @@ namespace UnityEngine {
 
     /// <summary>The component an array's elements carry, with the values the scene gives it (i: the element's index).</summary>
     static void Element(GameObject go, string[] spec, int index, Assembly shared, int depth) {
-      var type = shared.GetTypes().Concat(typeof(Object).Assembly.GetTypes()).First(x => x.FullName == spec[1] || x.Name == spec[1]);
+      var type = shared.GetTypes().Concat(typeof(Object).Assembly.GetTypes()).FirstOrDefault(x => x.FullName == spec[1] || x.Name == spec[1]) ?? Type.GetType(spec[1], true);
       var c = go.GetComponent(type) ?? go.AddComponent(type);
       Set(c, spec.Skip(2), index);
       Fill(c, shared, depth + 1);
