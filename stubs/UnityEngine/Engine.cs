@@ -88,7 +88,7 @@ namespace UnityEngine {
       if (!(c is Behaviour b)) return;
       if (c is MonoBehaviour mb) {
         Wake(mb);
-        if (mb.enabledRaw && mb.gameObject.activeInHierarchy && !mb.destroyed) Message(mb, "OnEnable");
+        if (mb.enabledRaw && mb.gameObject.activeInHierarchy && !mb.destroyed) { mb.live = true; Message(mb, "OnEnable"); }
       }
     }
     internal static void Wake(MonoBehaviour mb) {
@@ -98,10 +98,10 @@ namespace UnityEngine {
       Message(mb, "Awake");
     }
     internal static void Enable(Behaviour b) {
-      if (b is MonoBehaviour mb) { if (!mb.awoken) Awaken(mb); else Message(mb, "OnEnable"); }
+      if (b is MonoBehaviour mb) { if (!mb.awoken) Awaken(mb); else { mb.live = true; Message(mb, "OnEnable"); } }
     }
     internal static void Disable(Behaviour b) {
-      if (b is MonoBehaviour mb && mb.awoken) Message(mb, "OnDisable");
+      if (b is MonoBehaviour mb && mb.awoken) { mb.live = false; Message(mb, "OnDisable"); }
     }
     internal static void Destroyed(Component c) {
       if (c is MonoBehaviour mb) {
@@ -121,7 +121,7 @@ namespace UnityEngine {
           if (!go.activeInHierarchy) return;
           Awaken(c);
         } else if (c is MonoBehaviour mb) {
-          if (mb.awoken && mb.enabledRaw) Message(mb, "OnDisable");
+          if (mb.awoken && mb.enabledRaw) { mb.live = false; Message(mb, "OnDisable"); }
           mb.StopAllCoroutines();
         }
       }

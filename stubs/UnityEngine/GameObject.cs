@@ -258,6 +258,6 @@ namespace UnityEngine {
         }
       }
     }
-    public bool isActiveAndEnabled { get { return enabledRaw && gameObjectRef != null && gameObjectRef.activeInHierarchy; } }
+    public bool isActiveAndEnabled { get { return enabledRaw && gameObjectRef != null && gameObjectRef.activeInHierarchy && !(this is MonoBehaviour mb && !mb.live); } }
   }
 }

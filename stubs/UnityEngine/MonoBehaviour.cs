@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
   public class MonoBehaviour : Behaviour {
-    internal bool awoken, started;
+    internal bool awoken, started, live;
     internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
     public bool useGUILayout { get; set; }
