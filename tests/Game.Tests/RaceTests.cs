@@ -236,4 +236,42 @@ public class RaceTests {
       Assert.False(traps[1].alive);
     }
   }
+  [Fact]
+  public void ItemsActOnTheirUserByTheirMasterRowsAndEachUseIsLoggedUnderTheRacersOwnItem() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      var me = race.GetMyPlayer();
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      var racer = me.GetActiveRacer();
+      var stat = UserData.GetRaceData().stat;
+      int logged = stat.itemIds.Count;
+      // Green potion (910001, param 30): 30% of the stamina back at once.
+      racer.AddStamina(-racer.staminaMax);
+      racer.FluctuationStamina(10);
+      me.UseItem(Race.Item.ItemManager.GREEN_POTION);
+      Assert.Equal(racer.staminaMax * 0.4f, racer.stamina, 3);
+      // Yellow potion (param 50): the skill wait less half of its full wait.
+      float full = racer.GetSkillWaitTime();
+      racer.SetSkillWaitTime(full);
+      me.UseItem(Race.Item.ItemManager.YELLOW_POTION);
+      Assert.Equal(full / 2, racer.GetSkillWaitTime(), 1);
+      // Blue potion (param 40): 40% of the boost gauge.
+      me.DecreaseBoostGauge(100);
+      me.UseItem(Race.Item.ItemManager.BLUE_POTION);
+      Assert.Equal(me.maxPower * 0.4f, me.dashPower, 1);
+      // Snail engine (3000 ms at 150%): a speed-up that ends after its time; the boost (2000 ms): a dash for its time.
+      int speeds = racer.otherSpeedInfo.Count;
+      me.UseItem(Race.Item.ItemManager.SNAIL_ENGINE);
+      me.UseItem(Race.Item.ItemManager.BOOST_ITEM);
+      Assert.Equal(speeds + 1, racer.otherSpeedInfo.Count);
+      Assert.True(racer.otherSpeedInfo.Last().isSpeedUp);
+      Assert.True(racer.isAfterJumpBoost);
+      Engine.Run(2.5f);
+      Assert.False(racer.isAfterJumpBoost);
+      Engine.Run(2f);
+      Assert.DoesNotContain(racer.otherSpeedInfo, s => s.state == GimmickSpeedInfo.State.ACTIVE && s.isSpeedUp);
+      // Each use logs the racer's own held item (not the used id).
+      Assert.Equal(Enumerable.Repeat(me.itemId.ToString(), 5), stat.itemIds.Skip(logged));
+    }
+  }
 }
