@@ -274,4 +274,27 @@ public class RaceTests {
       Assert.Equal(Enumerable.Repeat(me.itemId.ToString(), 5), stat.itemIds.Skip(logged));
     }
   }
+  [Fact]
+  public void TheBossComesPastItsStartCheckpointShootsAfterItsWaitAndLeavesOnceItsHpIsGone() {
+    using (var run = new GameRun()) {
+      // Stage 1002: the boss (hp 20, attack pattern 1: one shot after 2 s) between checkpoints 1 and 3.
+      var race = StartRace(run, 1002);
+      var boss = race.bossManager;
+      var me = race.GetMyPlayer();
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      Assert.False(boss.IsActive());
+      Assert.True(Engine.RunUntil(() => boss.IsActive(), 60 * 60));
+      Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Ammo>().Any(a => a.type == Ammo.AmmoType.BOSS), 60 * 10));
+      // Damage counts only when not negative; the hit that empties the hp fells it for the racer who made it, and it leaves.
+      var stat = UserData.GetRaceData().stat;
+      boss.AddDamage(me, -50);
+      boss.AddDamage(me, 10);
+      Assert.False(stat.isBossDestroyed);
+      Engine.Run(2f);
+      boss.AddDamage(me, 10);
+      Assert.True(stat.isBossDestroyed && stat.isBossDestroyedByMe);
+      Assert.Equal(me.id, UserData.GetRaceData().destroyBossPlayerId);
+      Assert.True(Engine.RunUntil(() => !boss.IsActive(), 60 * 10));
+    }
+  }
 }
