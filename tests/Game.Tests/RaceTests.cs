@@ -297,4 +297,40 @@ public class RaceTests {
       Assert.True(Engine.RunUntil(() => !boss.IsActive(), 60 * 10));
     }
   }
+  [Fact]
+  public void ComputerRacersUseAnItemAndAFullBoostAfterTheirLevelsWaitNotAtLevelOneHoldOneItemAndSwitchARacerOutOfStamina() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      Engine.Run(1f);
+      // The teams' first racers: rivals A (AI level 1), B (2) and C (3).
+      var cpus = race.GetPlayers().Where(p => !p.IsMine()).ToArray();
+      var low = cpus.First(p => p.GetActiveRacer().enemyAi.useItem == 1);
+      var mid = cpus.First(p => p.GetActiveRacer().enemyAi.useItem == 2);
+      low.GetActiveRacer().AddStamina(100);
+      foreach (var p in new[] { low, mid }) p.GetActiveRacer().enemyAi.AddItemEnemy(p, 910001);
+      mid.GetActiveRacer().enemyAi.AddItemEnemy(mid, 910003);
+      Assert.Equal(910001, mid.itemId);
+      // Level 2 uses it once held for its wait (0.4 s): the green potion gives 30% of the stamina back; level 1 keeps it.
+      var racer = mid.GetActiveRacer();
+      racer.AddStamina(racer.staminaMax / 2 - racer.stamina);
+      float before = racer.stamina, t0 = Time.time;
+      Assert.True(Engine.RunUntil(() => { if (mid.itemCount > 0) before = racer.stamina; return mid.itemCount == 0; }, 120));
+      Assert.InRange(Time.time - t0, 0.4f, 0.5f);
+      Assert.True(racer.stamina > before + racer.staminaMax * 0.25f);
+      Engine.Run(1f);
+      Assert.Equal(1, low.itemCount);
+      // A full gauge: level 2 boosts after its wait, level 1 never.
+      foreach (var p in new[] { low, mid }) { p.DecreaseBoostGauge(100); p.RecoverBoostGauge(100); }
+      Engine.Run(0.5f);
+      Assert.Equal(low.maxPower, low.dashPower);
+      Assert.True(mid.dashPower < mid.maxPower);
+      // At any level a racer nearly out of stamina (level 1: 0.1%) is switched for the one with the most.
+      var first = low.GetActiveRacer();
+      first.AddStamina(-first.staminaMax);
+      Engine.Run(0.1f);
+      Assert.NotSame(first, low.GetActiveRacer());
+      Assert.Equal(low.racerList.Where(r => r != first).Max(r => r.stamina / r.info.staminaMax), low.GetActiveRacer().stamina / low.GetActiveRacer().info.staminaMax, 1);
+    }
+  }
 }
