@@ -236,4 +236,101 @@ public class RaceTests {
       Assert.False(traps[1].alive);
     }
   }
+  [Fact]
+  public void ItemsActOnTheirUserByTheirMasterRowsAndEachUseIsLoggedUnderTheRacersOwnItem() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      var me = race.GetMyPlayer();
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      var racer = me.GetActiveRacer();
+      var stat = UserData.GetRaceData().stat;
+      int logged = stat.itemIds.Count;
+      // Green potion (910001, param 30): 30% of the stamina back at once.
+      racer.AddStamina(-racer.staminaMax);
+      racer.FluctuationStamina(10);
+      me.UseItem(Race.Item.ItemManager.GREEN_POTION);
+      Assert.Equal(racer.staminaMax * 0.4f, racer.stamina, 3);
+      // Yellow potion (param 50): the skill wait less half of its full wait.
+      float full = racer.GetSkillWaitTime();
+      racer.SetSkillWaitTime(full);
+      me.UseItem(Race.Item.ItemManager.YELLOW_POTION);
+      Assert.Equal(full / 2, racer.GetSkillWaitTime(), 1);
+      // Blue potion (param 40): 40% of the boost gauge.
+      me.DecreaseBoostGauge(100);
+      me.UseItem(Race.Item.ItemManager.BLUE_POTION);
+      Assert.Equal(me.maxPower * 0.4f, me.dashPower, 1);
+      // Snail engine (3000 ms at 150%): a speed-up that ends after its time; the boost (2000 ms): a dash for its time.
+      int speeds = racer.otherSpeedInfo.Count;
+      me.UseItem(Race.Item.ItemManager.SNAIL_ENGINE);
+      me.UseItem(Race.Item.ItemManager.BOOST_ITEM);
+      Assert.Equal(speeds + 1, racer.otherSpeedInfo.Count);
+      Assert.True(racer.otherSpeedInfo.Last().isSpeedUp);
+      Assert.True(racer.isAfterJumpBoost);
+      Engine.Run(2.5f);
+      Assert.False(racer.isAfterJumpBoost);
+      Engine.Run(2f);
+      Assert.DoesNotContain(racer.otherSpeedInfo, s => s.state == GimmickSpeedInfo.State.ACTIVE && s.isSpeedUp);
+      // Each use logs the racer's own held item (not the used id).
+      Assert.Equal(Enumerable.Repeat(me.itemId.ToString(), 5), stat.itemIds.Skip(logged));
+    }
+  }
+  [Fact]
+  public void TheBossComesPastItsStartCheckpointShootsAfterItsWaitAndLeavesOnceItsHpIsGone() {
+    using (var run = new GameRun()) {
+      // Stage 1002: the boss (hp 20, attack pattern 1: one shot after 2 s) between checkpoints 1 and 3.
+      var race = StartRace(run, 1002);
+      var boss = race.bossManager;
+      var me = race.GetMyPlayer();
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      Assert.False(boss.IsActive());
+      Assert.True(Engine.RunUntil(() => boss.IsActive(), 60 * 60));
+      Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Ammo>().Any(a => a.type == Ammo.AmmoType.BOSS), 60 * 10));
+      // Damage counts only when not negative; the hit that empties the hp fells it for the racer who made it, and it leaves.
+      var stat = UserData.GetRaceData().stat;
+      boss.AddDamage(me, -50);
+      boss.AddDamage(me, 10);
+      Assert.False(stat.isBossDestroyed);
+      Engine.Run(2f);
+      boss.AddDamage(me, 10);
+      Assert.True(stat.isBossDestroyed && stat.isBossDestroyedByMe);
+      Assert.Equal(me.id, UserData.GetRaceData().destroyBossPlayerId);
+      Assert.True(Engine.RunUntil(() => !boss.IsActive(), 60 * 10));
+    }
+  }
+  [Fact]
+  public void ComputerRacersUseAnItemAndAFullBoostAfterTheirLevelsWaitNotAtLevelOneHoldOneItemAndSwitchARacerOutOfStamina() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      Engine.Run(1f);
+      // The teams' first racers: rivals A (AI level 1), B (2) and C (3).
+      var cpus = race.GetPlayers().Where(p => !p.IsMine()).ToArray();
+      var low = cpus.First(p => p.GetActiveRacer().enemyAi.useItem == 1);
+      var mid = cpus.First(p => p.GetActiveRacer().enemyAi.useItem == 2);
+      low.GetActiveRacer().AddStamina(100);
+      foreach (var p in new[] { low, mid }) p.GetActiveRacer().enemyAi.AddItemEnemy(p, 910001);
+      mid.GetActiveRacer().enemyAi.AddItemEnemy(mid, 910003);
+      Assert.Equal(910001, mid.itemId);
+      // Level 2 uses it once held for its wait (0.4 s): the green potion gives 30% of the stamina back; level 1 keeps it.
+      var racer = mid.GetActiveRacer();
+      racer.AddStamina(racer.staminaMax / 2 - racer.stamina);
+      float before = racer.stamina, t0 = Time.time;
+      Assert.True(Engine.RunUntil(() => { if (mid.itemCount > 0) before = racer.stamina; return mid.itemCount == 0; }, 120));
+      Assert.InRange(Time.time - t0, 0.4f, 0.5f);
+      Assert.True(racer.stamina > before + racer.staminaMax * 0.25f);
+      Engine.Run(1f);
+      Assert.Equal(1, low.itemCount);
+      // A full gauge: level 2 boosts after its wait, level 1 never.
+      foreach (var p in new[] { low, mid }) { p.DecreaseBoostGauge(100); p.RecoverBoostGauge(100); }
+      Engine.Run(0.5f);
+      Assert.Equal(low.maxPower, low.dashPower);
+      Assert.True(mid.dashPower < mid.maxPower);
+      // At any level a racer nearly out of stamina (level 1: 0.1%) is switched for the one with the most.
+      var first = low.GetActiveRacer();
+      first.AddStamina(-first.staminaMax);
+      Engine.Run(0.1f);
+      Assert.NotSame(first, low.GetActiveRacer());
+      Assert.Equal(low.racerList.Where(r => r != first).Max(r => r.stamina / r.info.staminaMax), low.GetActiveRacer().stamina / low.GetActiveRacer().info.staminaMax, 1);
+    }
+  }
 }
