@@ -137,7 +137,10 @@ namespace UnityEngine {
           if (existing != null) return existing;
         }
         if (!CanCreate(t)) return current;
-        var go = Child(owner, name).gameObject;
+        // A prefab the scene references is an asset: held apart, closed, so no search of the scene's open objects finds it.
+        var asset = spec == null && name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) ? Child(owner, name + "Asset") : null;
+        if (asset != null) asset.gameObject.SetActive(false);
+        var go = Child(asset ?? owner.transform, name).gameObject;
         if (off) go.SetActive(false);
         if (!reuse) elements.Add(go);
         var c = go.AddComponent(t);

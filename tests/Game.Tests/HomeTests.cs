@@ -33,7 +33,7 @@ public class HomeTests : IDisposable {
       Assert.True(Engine.RunUntil(() => c.isDone, 600));
     }
     SceneController.ChangeScene(Constants.SCENE_HOME);
-    Assert.True(run.RunUntilScene(lands));
+    Assert.True(run.RunUntilScene(lands), string.Join(",", run.activated) + " " + BaseSystem.GetException() + " " + DateTime.Now + " " + LoginBonusContext.ExistsNewBonus() + " " + UnityPlayer.Screen().Length);
   }
 
   /// <summary>Closes the login-bonus pages one by one until the scene goes back.</summary>
