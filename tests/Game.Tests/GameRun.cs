@@ -47,6 +47,8 @@ public sealed class GameRun : IDisposable {
     foreach (var t in new[] { typeof(UserData), typeof(ProfileContext), typeof(LoginBonusContext), typeof(EvolutionContext) })
       t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
     BaseGameScene.initializedAssets = BaseGameScene.loadedBundles = VersionCheckScene.loggedin = false;
+    HomeScene.SetStartMode(HomeScene.Mode.HOME);
+    HomeScene.preloaded = false;
   }
 
   public void Dispose() {
