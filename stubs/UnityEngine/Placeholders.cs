@@ -36,6 +36,7 @@ namespace UnityEngine {
         object v = c;
         foreach (var n in r.Item3.Split('.')) v = v?.GetType().GetField(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(v);
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
+        else if (v is GameObject vg && typeof(Component).IsAssignableFrom(r.Item2.FieldType)) v = vg.GetComponent(r.Item2.FieldType);
         if (v != null && r.Item2.FieldType.IsInstanceOfType(v)) r.Item2.SetValue(r.Item1, v);
       }
       refs.Clear();
@@ -189,10 +190,18 @@ namespace UnityEngine {
 
     static void Set(object o, IEnumerable<string> values, int index) {
       foreach (var kv in values.Select(x => x.Split('='))) {
-        var f = o.GetType().GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        if (kv[1].StartsWith("^")) { refs.Add(Tuple.Create(o, f, kv[1].Substring(1))); continue; }
+        var on = o;
+        int dot = kv[0].LastIndexOf('.');
+        // "Type.field": a field of another component the same object holds (added if it has none).
+        if (dot > 0 && o is Component oc) {
+          var ct = o.GetType().Assembly.GetTypes().Concat(typeof(Object).Assembly.GetTypes()).First(x => x.Name == kv[0].Substring(0, dot));
+          on = oc.gameObject.GetComponentRaw(ct) ?? oc.gameObject.AddComponent(ct);
+          kv[0] = kv[0].Substring(dot + 1);
+        }
+        var f = on.GetType().GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        if (kv[1].StartsWith("^")) { refs.Add(Tuple.Create(on, f, kv[1].Substring(1))); continue; }
         var v = kv[1] == "i" ? (object)index : kv[1];
-        f.SetValue(o, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, Convert.ToInt32(v)) : Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+        f.SetValue(on, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, Convert.ToInt32(v)) : Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
       }
     }
 
