@@ -15,7 +15,7 @@ namespace UnityEngine {
     const int MaxDepth = 8;
     /// <summary>What a scene holds: "Type.field" -> count [component type [field=value|i|^rootField]...] for an array
     /// or list (others start empty), a value for a string or number field, "new [off] [nested] [field=value]..." for a component of its own (nested: inside a panel of its own), "off" for an object held
-    /// closed; "Type.field[i]" -> values of element i; "RootType+" -> the components the scene holds beside its
+    /// closed, "self" for the component on the owner's own object; "Type.field[i]" -> values of element i; "RootType+" -> the components the scene holds beside its
     /// root's references ("=Type": on the root itself).</summary>
     public static readonly Dictionary<string, string[]> Arrays = new Dictionary<string, string[]>();
 
@@ -69,7 +69,7 @@ namespace UnityEngine {
       string[] parts;
       if (Arrays.TryGetValue(c.GetType().Name + "+", out parts))
         foreach (var p in parts) {
-          var t = c.GetType().Assembly.GetTypes().Concat(typeof(Object).Assembly.GetTypes()).First(x => x.FullName == p.TrimStart('='));
+          var t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(Engine.SafeTypes).First(x => x.FullName == p.TrimStart('='));
           if (p[0] != '=') Child(c, p).gameObject.AddComponent(t); else if (!c.GetComponent(t)) c.gameObject.AddComponent(t);
         }
       return parts;
@@ -108,6 +108,8 @@ namespace UnityEngine {
         }
         return l;
       }
+      // The scene's array replaces the one the code starts the field with.
+      if (current is Array ca && spec != null && !off && spec[0] != "new" && ca.Length != int.Parse(spec[0])) current = null;
       if (current != null && !(current is Object)) {
         if (current is Array arr) for (int i = 0; i < arr.Length; i++) arr.SetValue(Make(t.GetElementType(), name + i, arr.GetValue(i), owner, shared, depth, null, false), i);
         else if (!(current is IList)) FillPlain(current, owner, shared, depth + 1);
@@ -124,6 +126,8 @@ namespace UnityEngine {
         return t == typeof(GameObject) ? (object)tr.gameObject : tr;
       }
       if (typeof(Component).IsAssignableFrom(t)) {
+        // "self": the component of that type on the owner's own object, as a prefab's root refers to its own parts.
+        if (spec != null && spec[0] == "self") return owner.GetComponent(t) ?? owner.gameObject.AddComponent(t);
         if (spec != null && spec[0] == "new" && CanCreate(t)) {
           var fresh = Child(spec.Contains("nested") ? Child(owner, name + "Panel") : owner.transform, name).gameObject.AddComponent(t);
           elements.Add(fresh.gameObject);

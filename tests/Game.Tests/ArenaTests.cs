@@ -242,6 +242,59 @@ public class ArenaTests : IDisposable {
     }
   }
 
+  /// <summary>Another member on the game server (a new account), as the other seats of a room are.</summary>
+  static string NewMember(GameRun run) {
+    var api = Environment.GetEnvironmentVariable("UNITY_HOST_MAP").Split(';')[0].Split('=')[1];
+    new System.Net.Http.HttpClient().PostAsync(api + "/v1/initialize", new System.Net.Http.StringContent("")).Result.EnsureSuccessStatusCode();
+    return JsonNode.Parse(File.ReadAllText(Path.Combine(run.dataDir, "gameserver.json")))["members"].AsArray().Last()["id"].ToString();
+  }
+
+  [Fact]
+  public void AnArenaRaceStartedInTheLobbyHoldsTheFourSeatsSessionAndRunsOverTheRoom() {
+    using (var run = OpenArena(",\"trophy\":80")) {
+      Arena.OnClickCreateRoomButton();
+      Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null, 600));
+      Engine.Run(2f);
+      // A room of four seats: this client (seat 1, the host) and three test-added players, each a member of the server.
+      PhotonNetwork.room.MaxPlayers = 4;
+      foreach (var n in new[] { 2, 3, 4 }) {
+        var props = new ExitGames.Client.Photon.Hashtable();
+        foreach (var kv in PhotonNetwork.player.CustomProperties) props[kv.Key] = kv.Value;
+        props["id"] = NewMember(run); props["name"] = "racer" + n; props["playerNum"] = n; props["readyRace"] = true;
+        PhotonNetwork.AddRemotePlayer(PhotonNetwork.room.Name, props);
+      }
+      Engine.Run(1f);
+      Field<PhotonView>(Lobby, "view").ReceiveRpc("StartArenaRace");
+      // The lobby's change into the race is stopped by the service-end check (in force); the race is opened as `scene Race` does.
+      Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("タイトルへ戻ります"), 600));
+      var data = ArenaData.GetInstance();
+      Assert.Equal(GameController.NetworkType.ARENA_SERVER, UserData.GetRaceData().type);
+      Assert.Equal(1, (int)data.myPropatie["playerNum"]);
+      Assert.Equal(4, data.customPropaties.Count);
+      Assert.Equal(1, data.minMemberArenaRank);
+      Assert.NotNull(data.response.partner.profile);
+      Assert.Equal(data.response.log_id, (string)Member(run)["arena"]["log_id"]);
+      SceneController.ChangeScene(Game.Constants.SCENE_RACE);
+      Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE, 600));
+      // The other seats' clients take each step of the race's set-up as this one does.
+      Func<bool> mirror = () => {
+        foreach (var p in PhotonNetwork.otherPlayers)
+          foreach (System.Collections.DictionaryEntry kv in PhotonNetwork.player.CustomProperties)
+            if (kv.Value is bool b && (b || !p.CustomProperties.ContainsKey(kv.Key)) && !(p.CustomProperties[kv.Key] is bool pb && pb)) p.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { kv.Key, b } });
+        return false;
+      };
+      var race = RaceScene.GetGameController();
+      Assert.True(Engine.RunUntil(() => mirror() || race.isStarted, 60 * 60));
+      Assert.Equal(new[] { 1, 2, 3, 4 }, race.GetPlayers().Select(p => p.id).OrderBy(i => i));
+      Assert.Equal(new[] { 1 }, race.GetPlayers().Where(p => p.IsMine()).Select(p => p.id));
+      Assert.Same(race.GetMyPlayer(), data.player);
+      Assert.True(data.existPartner && data.existOpponent1 && data.existOpponent2);
+      float x0 = race.GetMyPlayer().transform.localPosition.x;
+      Engine.Run(3f);
+      Assert.True(race.GetMyPlayer().transform.localPosition.x > x0);
+    }
+  }
+
   static object Seq(string name) { return Enum.Parse(typeof(FriendRaceMenu.FriendMatchingLoby).GetNestedType("SEQ", BindingFlags.NonPublic), name); }
 
   [Fact]
