@@ -15,7 +15,7 @@ namespace UnityEngine {
     const int MaxDepth = 8;
     /// <summary>What a scene holds: "Type.field" -> count [component type [field=value|i|^rootField]...] for an array
     /// or list (others start empty), a value for a string or number field, "new [off] [nested] [field=value]..." for a component of its own (nested: inside a panel of its own), "off" for an object held
-    /// closed; "Type.field[i]" -> values of element i; "RootType+" -> the components the scene holds beside its
+    /// closed, "self" for the component on the owner's own object; "Type.field[i]" -> values of element i; "RootType+" -> the components the scene holds beside its
     /// root's references ("=Type": on the root itself).</summary>
     public static readonly Dictionary<string, string[]> Arrays = new Dictionary<string, string[]>();
 
@@ -36,6 +36,7 @@ namespace UnityEngine {
         object v = c;
         foreach (var n in r.Item3.Split('.')) v = v?.GetType().GetField(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(v);
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
+        else if (v is GameObject vg && typeof(Component).IsAssignableFrom(r.Item2.FieldType)) v = vg.GetComponent(r.Item2.FieldType);
         if (v != null && r.Item2.FieldType.IsInstanceOfType(v)) r.Item2.SetValue(r.Item1, v);
       }
       refs.Clear();
@@ -68,7 +69,7 @@ namespace UnityEngine {
       string[] parts;
       if (Arrays.TryGetValue(c.GetType().Name + "+", out parts))
         foreach (var p in parts) {
-          var t = c.GetType().Assembly.GetTypes().Concat(typeof(Object).Assembly.GetTypes()).First(x => x.FullName == p.TrimStart('='));
+          var t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(Engine.SafeTypes).First(x => x.FullName == p.TrimStart('='));
           if (p[0] != '=') Child(c, p).gameObject.AddComponent(t); else if (!c.GetComponent(t)) c.gameObject.AddComponent(t);
         }
       return parts;
@@ -107,6 +108,8 @@ namespace UnityEngine {
         }
         return l;
       }
+      // The scene's array replaces the one the code starts the field with.
+      if (current is Array ca && spec != null && !off && spec[0] != "new" && ca.Length != int.Parse(spec[0])) current = null;
       if (current != null && !(current is Object)) {
         if (current is Array arr) for (int i = 0; i < arr.Length; i++) arr.SetValue(Make(t.GetElementType(), name + i, arr.GetValue(i), owner, shared, depth, null, false), i);
         else if (!(current is IList)) FillPlain(current, owner, shared, depth + 1);
@@ -123,6 +126,8 @@ namespace UnityEngine {
         return t == typeof(GameObject) ? (object)tr.gameObject : tr;
       }
       if (typeof(Component).IsAssignableFrom(t)) {
+        // "self": the component of that type on the owner's own object, as a prefab's root refers to its own parts.
+        if (spec != null && spec[0] == "self") return owner.GetComponent(t) ?? owner.gameObject.AddComponent(t);
         if (spec != null && spec[0] == "new" && CanCreate(t)) {
           var fresh = Child(spec.Contains("nested") ? Child(owner, name + "Panel") : owner.transform, name).gameObject.AddComponent(t);
           elements.Add(fresh.gameObject);
@@ -192,10 +197,18 @@ namespace UnityEngine {
 
     static void Set(object o, IEnumerable<string> values, int index) {
       foreach (var kv in values.Select(x => x.Split('='))) {
-        var f = o.GetType().GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        if (kv[1].StartsWith("^")) { refs.Add(Tuple.Create(o, f, kv[1].Substring(1))); continue; }
+        var on = o;
+        int dot = kv[0].LastIndexOf('.');
+        // "Type.field": a field of another component the same object holds (added if it has none).
+        if (dot > 0 && o is Component oc) {
+          var ct = o.GetType().Assembly.GetTypes().Concat(typeof(Object).Assembly.GetTypes()).First(x => x.Name == kv[0].Substring(0, dot));
+          on = oc.gameObject.GetComponentRaw(ct) ?? oc.gameObject.AddComponent(ct);
+          kv[0] = kv[0].Substring(dot + 1);
+        }
+        var f = on.GetType().GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        if (kv[1].StartsWith("^")) { refs.Add(Tuple.Create(on, f, kv[1].Substring(1))); continue; }
         var v = kv[1] == "i" ? (object)index : kv[1];
-        f.SetValue(o, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, Convert.ToInt32(v)) : Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+        f.SetValue(on, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, Convert.ToInt32(v)) : Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
       }
     }
 
