@@ -18,7 +18,7 @@ public class ArenaTests : IDisposable {
   /// <summary>A fresh start (member seeded with GAMESERVER_MEMBER, tutorial done), then Quest (its first-entry loads: units,
   /// items) and the scene opened as the editor plays them.</summary>
   static GameRun Open(string member, string scene) {
-    ResetGame();
+    GameRun.ResetGame();
     PhotonNetwork.Reset();
     Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", "{\"step\":30" + member + "}");
     Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK", "13:00");
@@ -31,22 +31,6 @@ public class ArenaTests : IDisposable {
       Engine.Run(3f);
     }
     return run;
-  }
-
-  static void ResetGame() {
-    foreach (var t in new[] { typeof(SaveData), typeof(UserData), typeof(MasterData), typeof(ArenaData), typeof(FriendRaceData), typeof(AssetBundles.AssetBundleManager) })
-      foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)) {
-        var v = f.GetValue(null);
-        if (v is System.Collections.IDictionary d) d.Clear();
-        else if (v is System.Collections.IList l) l.Clear();
-        else if (!f.IsInitOnly && !f.IsLiteral && !f.FieldType.IsValueType && f.FieldType != typeof(string)) f.SetValue(null, null);
-      }
-    foreach (var t in typeof(SaveData).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)) {
-      var f = t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
-      if (f != null && !f.IsInitOnly && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
-    }
-    typeof(SaveData).GetField("loadedSlot", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
-    BaseGameScene.initializedAssets = false;
   }
 
   static T Field<T>(object o, string name) {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -49,6 +50,24 @@ public sealed class GameRun : IDisposable {
     BaseGameScene.initializedAssets = BaseGameScene.loadedBundles = VersionCheckScene.loggedin = false;
     HomeScene.SetStartMode(HomeScene.Mode.HOME);
     HomeScene.preloaded = false;
+  }
+
+  /// <summary>Drops the game's own static state of an earlier run (save data, user and master data,
+  /// arena and friend race sessions, loaded bundles), as a new process would start.</summary>
+  public static void ResetGame() {
+    foreach (var t in new[] { typeof(SaveData), typeof(UserData), typeof(MasterData), typeof(ArenaData), typeof(FriendRaceData), typeof(AssetBundles.AssetBundleManager) })
+      foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)) {
+        var v = f.GetValue(null);
+        if (v is System.Collections.IDictionary d) d.Clear();
+        else if (v is System.Collections.IList l) l.Clear();
+        else if (!f.IsInitOnly && !f.IsLiteral && !f.FieldType.IsValueType && f.FieldType != typeof(string)) f.SetValue(null, null);
+      }
+    foreach (var t in typeof(SaveData).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)) {
+      var f = t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+      if (f != null && !f.IsInitOnly && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+    }
+    typeof(SaveData).GetField("loadedSlot", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
+    BaseGameScene.initializedAssets = false;
   }
 
   public void Dispose() {

@@ -21,7 +21,7 @@ public class QuestTests {
   /// <summary>A fresh start with the member seeded so (GAMESERVER_MEMBER), then each scene opened as the
   /// editor plays it; Quest first, as it makes the first-entry loads the other scenes rely on.</summary>
   static GameRun Open(string member, params string[] scenes) {
-    ResetGame();
+    GameRun.ResetGame();
     Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", "{" + member + "}");
     var run = new GameRun();
     Assert.True(run.RunUntilScene(Game.Constants.SCENE_TITLE));
@@ -32,24 +32,6 @@ public class QuestTests {
       Engine.Run(3f);
     }
     return run;
-  }
-
-  /// <summary>Drops the game's own static state of an earlier run (save data, user and master data,
-  /// loaded bundles), as a new process would start.</summary>
-  static void ResetGame() {
-    foreach (var t in new[] { typeof(SaveData), typeof(UserData), typeof(MasterData), typeof(ArenaData), typeof(AssetBundles.AssetBundleManager) })
-      foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)) {
-        var v = f.GetValue(null);
-        if (v is System.Collections.IDictionary d) d.Clear();
-        else if (v is System.Collections.IList l) l.Clear();
-        else if (!f.IsInitOnly && !f.IsLiteral && !f.FieldType.IsValueType && f.FieldType != typeof(string)) f.SetValue(null, null);
-      }
-    foreach (var t in typeof(SaveData).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)) {
-      var f = t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
-      if (f != null && !f.IsInitOnly && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
-    }
-    typeof(SaveData).GetField("loadedSlot", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
-    BaseGameScene.initializedAssets = false;
   }
 
   static JsonObject Member(GameRun run) {
