@@ -33,9 +33,15 @@ namespace UnityEngine {
       // Only the outermost fill (a scene root's, a persistent system's) resolves them: a component a fill adds on the way waits.
       if (--filling > 0) return;
       foreach (var r in refs) {
-        object v = c;
-        foreach (var n in r.Item3.Split('.')) v = v?.GetType().GetField(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(v);
+        Func<object, object> walk = v0 => { foreach (var n in r.Item3.Split('.')) v0 = v0?.GetType().GetField(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(v0); return v0; };
+        var v = walk(c) ?? walk(r.Item1);
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
+        // A list of the components an object's children carry (e.g. the racers under their group).
+        else if (v is GameObject va && typeof(IList).IsAssignableFrom(r.Item2.FieldType)) {
+          var l = (IList)Activator.CreateInstance(r.Item2.FieldType);
+          foreach (var x in va.GetComponentsInChildren(r.Item2.FieldType.GetGenericArguments()[0], true)) l.Add(x);
+          v = l;
+        }
         else if (v is GameObject vg && typeof(Component).IsAssignableFrom(r.Item2.FieldType)) v = vg.GetComponent(r.Item2.FieldType);
         if (v != null && r.Item2.FieldType.IsInstanceOfType(v)) r.Item2.SetValue(r.Item1, v);
       }
@@ -59,7 +65,7 @@ namespace UnityEngine {
       Fill(root);
     }
 
-    /// <summary>Values "^field" of the scene data: the scene root's field (or "^field.field" a field of it), set once the scene is filled.</summary>
+    /// <summary>Values "^field" of the scene data: the scene root's field (or "^field.field" a field of it; else the owner's own), set once the scene is filled.</summary>
     static readonly List<Tuple<object, FieldInfo, string>> refs = new List<Tuple<object, FieldInfo, string>>();
     /// <summary>Fills under way: a component filled inside another's fill (a required one) leaves the refs to the outer.</summary>
     static int filling;
@@ -82,6 +88,8 @@ namespace UnityEngine {
       var fields = Object.SerializedFields(c.GetType(), false).ToList();
       foreach (var f in fields) {
         if (engine && !f.IsPublic || refs.Exists(r => r.Item1 == c && r.Item2 == f)) continue;
+        string[] to;
+        if (Arrays.TryGetValue(f.DeclaringType.Name + "." + f.Name, out to) && to[0][0] == '^') { refs.Add(Tuple.Create((object)c, f, to[0].Substring(1))); continue; }
         var v = f.GetValue(c);
         // Two fields of one type in a component are two objects of the scene, not one shared.
         var nv = Make(f.FieldType, f.Name, v, c, shared, depth, f.DeclaringType, fields.Count(g => g.FieldType == f.FieldType) == 1);
@@ -208,6 +216,8 @@ namespace UnityEngine {
         var f = on.GetType().GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         if (kv[1].StartsWith("^")) { refs.Add(Tuple.Create(on, f, kv[1].Substring(1))); continue; }
         var v = kv[1] == "i" ? (object)index : kv[1];
+        // A position ("Transform.localPosition=x,y,z"): where the scene places the object.
+        if (f.FieldType == typeof(Vector3)) { var xyz = kv[1].Split(',').Select(n => float.Parse(n, System.Globalization.CultureInfo.InvariantCulture)).ToArray(); f.SetValue(on, new Vector3(xyz[0], xyz[1], xyz[2])); continue; }
         f.SetValue(on, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, Convert.ToInt32(v)) : Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
       }
     }

@@ -234,7 +234,7 @@ public class ArenaTests : IDisposable {
   }
 
   [Fact]
-  public void AnArenaRaceStartedInTheLobbyHoldsTheFourSeatsSessionAndRunsOverTheRoom() {
+  public void AnArenaRaceStartedInTheLobbyRunsOverTheRoomToTheFinishAndItsResult() {
     using (var run = OpenArena(",\"trophy\":80")) {
       Arena.OnClickCreateRoomButton();
       Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null, 600));
@@ -258,6 +258,8 @@ public class ArenaTests : IDisposable {
       Assert.Equal(1, data.minMemberArenaRank);
       Assert.NotNull(data.response.partner.profile);
       Assert.Equal(data.response.log_id, (string)Member(run)["arena"]["log_id"]);
+      // The race transition (set as the Player's `scene Race` sets it, by BaseGameScene.CheckNextScene) notes the arena raced in.
+      CommonScene.SetRaceTransition();
       SceneController.ChangeScene(Game.Constants.SCENE_RACE);
       Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE, 600));
       // The other seats' clients take each step of the race's set-up as this one does.
@@ -276,6 +278,21 @@ public class ArenaTests : IDisposable {
       float x0 = race.GetMyPlayer().transform.localPosition.x;
       Engine.Run(3f);
       Assert.True(race.GetMyPlayer().transform.localPosition.x > x0);
+      // All run to the goal; once every seat has ended, /v1/arena/finish takes the ranks: a one-two finish wins the arena's points.
+      Assert.True(Engine.RunUntil(() => mirror() || Field<GoalEffectManager>(race, "goalEffectManager").isShowNextButton, 60 * 200));
+      Assert.Equal(new[] { 1, 2 }, new[] { data.player.rank, data.partner.rank }.OrderBy(r => r));
+      Assert.Equal(110, (int)Member(run)["trophy"]);
+      Assert.Equal(30, ArenaResultData.GetInstance().trophy);
+      // The game's change to the result is stopped by the service-end check (in force); the result is opened as `scene ArenaResult` does.
+      race.OnClickBack();
+      Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("タイトルへ戻ります"), 600));
+      SceneController.ChangeScene("ArenaResult");
+      Assert.True(Engine.RunUntil(() => run.ActiveScene == "ArenaResult", 600));
+      var result = UnityEngine.Object.FindObjectOfType<ArenaResultScene>();
+      Assert.True(Engine.RunUntil(() => Field<GameObject>(result, "touchScreen").activeSelf, 60 * 30));
+      Assert.Equal("+30", Field<Text>(Field<PlayerInfo>(Field<MatchingWaitCharacter[]>(result, "characterInfos")[0], "playerInfo"), "trophyCountText").text);
+      Assert.Same(Field<Sprite>(result, "winSprite"), Field<Image>(result, "winLoseLogo").sprite);
+      Assert.True(Field<GameObject>(result, "oneTwoFinish").activeSelf);
     }
   }
 
