@@ -293,6 +293,12 @@ public class ArenaTests : IDisposable {
       Assert.Equal("+30", Field<Text>(Field<PlayerInfo>(Field<MatchingWaitCharacter[]>(result, "characterInfos")[0], "playerInfo"), "trophyCountText").text);
       Assert.Same(Field<Sprite>(result, "winSprite"), Field<Image>(result, "winLoseLogo").sprite);
       Assert.True(Field<GameObject>(result, "oneTwoFinish").activeSelf);
+      // The arena opened again shows the win's rewards, then (80 + 30 trophies past the first arena's bounds) the rank-up.
+      SceneController.ChangeScene("Arena");
+      Assert.True(Engine.RunUntil(() => run.ActiveScene == "Arena" && Shown(Arena, "getRewardDialog") && Field<Button>(Field<object>(Arena, "getRewardDialog"), "okButton").interactable, 60 * 30));
+      Field<MessageBox>(Arena, "getRewardDialog").OnClickClose();
+      Assert.True(Engine.RunUntil(() => Shown(Arena, "rankUpDialog"), 600));
+      Assert.Equal("1", ArenaData.GetInstance().transition.before_arena_id);
     }
   }
 
