@@ -121,9 +121,8 @@ public class GachaTests {
       var name = ShopTests.Field<UnityEngine.UI.Text>(pickup, "characterName");
       Assert.Equal("ホウオウ", name.text);
       foreach (var shown in new[] { "ハヤブサ", "ハヤブサ" }) {
-        ShopTests.Field<Animator>(pickup, "animator").Play("Pickup_5detail");
-        Input.PressKey(KeyCode.Mouse0);
-        Engine.Frame();
+        // A tap shows the character's profile (its detail); the next tap moves to the next character.
+        foreach (var tap in new[] { 1, 2 }) { Input.PressKey(KeyCode.Mouse0); Engine.Frame(); }
         Assert.Equal(shown, name.text);
       }
       Assert.Equal(2, gacha.emissionsCount);

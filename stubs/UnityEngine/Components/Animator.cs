@@ -1,6 +1,7 @@
-// Stand-in for Unity's Mecanim types (Animator, RuntimeAnimatorController, AnimationClip, AnimationCurve...): keeps the state played, parameters, speed and elapsed time; a state's length is its clip's (0 unless set); exit-time transitions only where scene data names them; nothing moves or draws.
+// Stand-in for Unity's Mecanim types (Animator, RuntimeAnimatorController, AnimationClip, AnimationCurve...): keeps the state played, parameters, speed and elapsed time; a state's length is its clip's (0 unless set); exit-time and trigger transitions only where scene data names them; nothing moves or draws.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace UnityEngine {
@@ -45,7 +46,8 @@ namespace UnityEngine {
     float speedValue = 1f;
 
     public RuntimeAnimatorController runtimeAnimatorController;
-    /// <summary>Scene data: the controller's exit-time transitions, "State>Next,...": a state whose clip has played moves on.</summary>
+    /// <summary>Scene data: the controller's transitions, "State>Next,...": a state whose clip has played moves on
+    /// ("State>Next@trigger": once that trigger is set, which it uses up).</summary>
     public string exits = "";
     public AnimatorUpdateMode updateMode { get; set; }
     public bool applyRootMotion { get; set; }
@@ -84,7 +86,13 @@ namespace UnityEngine {
 
     public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) {
       var s = Layer(layerIndex);
-      foreach (var e in exits.Split(',')) if (e.Contains(">") && e.Split('>')[0] == s.name && Elapsed(s) >= ClipLength(s.name)) { Play(e.Split('>')[1], layerIndex); break; }
+      foreach (var e in exits.Split(',')) {
+        var to = e.Split('>').Last().Split('@');
+        if (!e.Contains(">") || e.Split('>')[0] != s.name || (to.Length > 1 ? !GetBool(to[1]) : Elapsed(s) < ClipLength(s.name))) continue;
+        if (to.Length > 1) ResetTrigger(to[1]);
+        Play(to[0], layerIndex);
+        break;
+      }
       float len = ClipLength(s.name);
       return new AnimatorStateInfo {
         fullPathHash = s.fullHash, shortNameHash = s.shortHash, length = len,
