@@ -48,17 +48,22 @@ namespace UnityEngine {
       refs.Clear();
     }
 
-    /// <summary>Fills a scene root: the game components its fields name sit right under it (as in the scene), then
-    /// everything is filled.</summary>
+    /// <summary>Fills a scene root: the game components its fields name sit right under it (as in the scene; "off": held
+    /// closed), then everything is filled.</summary>
     public static void FillRoot(Component root) {
       var made = new List<Component>();
-      foreach (var f in Object.SerializedFields(root.GetType(), false))
+      foreach (var f in Object.SerializedFields(root.GetType(), false)) {
+        string[] spec;
+        bool held = Arrays.TryGetValue(f.DeclaringType.Name + "." + f.Name, out spec);
         if (f.GetValue(root) == null && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == root.GetType().Assembly
-          && CanCreate(f.FieldType) && !Arrays.ContainsKey(f.DeclaringType.Name + "." + f.Name) && root.GetComponentInChildren(f.FieldType, true) == null) {
-          var c = Child(root, f.Name).gameObject.AddComponent(f.FieldType);
+          && CanCreate(f.FieldType) && (!held || spec[0] == "off") && root.GetComponentInChildren(f.FieldType, true) == null) {
+          var go = Child(root, f.Name).gameObject;
+          if (held) go.SetActive(false);
+          var c = go.AddComponent(f.FieldType);
           f.SetValue(root, c);
           made.Add(c);
         }
+      }
       filling++;
       foreach (var c in made) Fill(c, root.GetType().Assembly, 1);
       filling--;

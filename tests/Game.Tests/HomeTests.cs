@@ -295,14 +295,17 @@ public class HomeTests : IDisposable {
       var lamps = Field<GameObject>(board, "lampGoup").GetComponentsInChildren<Image>(true);
       board.OnCenterChanged(1);
       Assert.Equal(new[] { "lampSprites0", "lampSprites1", "lampSprites0" }, lamps.Take(3).Select(l => l.sprite.name));
-      var content = Field<RectTransform>(Field<Farm.ScrollSnapAndLoop>(board, "scrollPanel"), "content");
-      float x = content.localPosition.x;
+      // Five seconds after the last change the board moves on to the next banner (looping); once there, the right button to the one after.
+      var panel = Field<Farm.ScrollSnapAndLoop>(board, "scrollPanel");
+      int center = Field<int>(panel, "centerIndex"), count = Field<System.Collections.IList>(board, "banners").Count;
       Engine.Run(4.5f);
-      Assert.Equal(x, content.localPosition.x);
+      Assert.Equal(center, Field<int>(panel, "centerIndex"));
       Engine.Run(1);
-      Assert.Equal(x - 1, content.localPosition.x);
+      Assert.Equal((center + 1) % count, Field<int>(panel, "centerIndex"));
+      Engine.Run(1);
       board.OnClickRight();
-      Assert.Equal(x - 2, content.localPosition.x);
+      Engine.Run(1);
+      Assert.Equal((center + 2) % count, Field<int>(panel, "centerIndex"));
       board.OnClickBanner();
       Assert.True(run.RunUntilScene(Constants.SCENE_INFORMATION));
       Assert.Equal(new[] { Constants.SCENE_HOME, Constants.SCENE_INFORMATION }, SceneController.sceneStack);

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI's ScrollRect, layout components and CanvasScaler. ScrollRect moves
 // its content for drags, normalized positions and inertia (bounds are not enforced); the layout
-// components keep their settings and arrange nothing.
+// components keep their settings, and only a horizontal group arranges (its children in a row).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -113,7 +113,18 @@ namespace UnityEngine.UI {
   public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup {
     public float spacing;
   }
-  public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+  public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup {
+    int laidOut;
+    /// <summary>When its active children change, lays them out in a row (left padding, widths, spacing), as a layout rebuild does.</summary>
+    void LateUpdate() {
+      var row = new System.Collections.Generic.List<RectTransform>();
+      for (int i = 0; i < transform.childCount; i++) if (transform.GetChild(i) is RectTransform c && c.gameObject.activeSelf) row.Add(c);
+      if (row.Count == laidOut) return;
+      laidOut = row.Count;
+      float x = padding.left;
+      foreach (var c in row) { c.localPosition = new Vector3(x + c.sizeDelta.x * c.pivot.x, c.localPosition.y, c.localPosition.z); x += c.sizeDelta.x + spacing; }
+    }
+  }
   public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
   public class GridLayoutGroup : LayoutGroup {
     public Vector2 spacing;
