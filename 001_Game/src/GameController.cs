@@ -1184,7 +1184,7 @@ public class GameController : MonoBehaviour
         // The wait counters count Update calls, so 180 is a number of frames, not seconds.
         // Commentary fires only after the local player has stayed 180 frames in one block.
         if (currentBlockChikenWait[myNo] >= blockWaitoCountMax) {
-            blockCnt.Add(myNo);
+            blockCnt.Add(myNo + 1);
             foreach (Player player in players) {
                 playerNo = player.GetIndex();
                 if (!player.IsMine())

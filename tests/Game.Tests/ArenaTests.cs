@@ -305,7 +305,7 @@ public class ArenaTests : IDisposable {
   static object Seq(string name) { return Enum.Parse(typeof(FriendRaceMenu.FriendMatchingLoby).GetNestedType("SEQ", BindingFlags.NonPublic), name); }
 
   [Fact]
-  public void FriendRaceRoomWithATestPlayerGoesThroughReadyAndStartToTheServer() {
+  public void FriendRaceRoomWithATestPlayerGoesThroughReadyAndStartToTheRaceItsFinishAndResult() {
     using (var run = Open("", "FriendRaceMenu")) {
       foreach (var h in UnityEngine.Object.FindObjectsOfType<Tutorial.HelpScreen>()) if (Field<GameObject>(h, "frame").activeSelf) h.OnClickOkButton();
       var menu = FriendRaceMenu.FriendRaceMenu.GetInstance();
@@ -319,7 +319,7 @@ public class ArenaTests : IDisposable {
       var lobby = Field<FriendRaceMenu.FriendMatchingLoby>(menu, "friendMatchingLoby");
       var props = new ExitGames.Client.Photon.Hashtable();
       foreach (var kv in PhotonNetwork.player.CustomProperties) props[kv.Key] = kv.Value;
-      props["userID"] = "2"; props["playerNum"] = 2; props["matchingState"] = Seq("SEQ_READY_RACE");
+      props["userID"] = NewMember(run); props["playerNum"] = 2; props["matchingState"] = Seq("SEQ_READY_RACE");
       var guest = PhotonNetwork.AddRemotePlayer(PhotonNetwork.room.Name, props);
       Engine.Run(1f);
       Field<PhotonView>(lobby, "view").ReceiveRpc("SetPlayer", 2);
@@ -328,6 +328,22 @@ public class ArenaTests : IDisposable {
       Assert.True(Engine.RunUntil(() => (int)Member(run)["friend_race"]["next_log"] == 2, 1200));
       Assert.False(PhotonNetwork.room.IsOpen);
       Assert.Equal(2, PhotonNetwork.room.PlayerCount);
+      // The lobby's change into the race is stopped by the service-end check (in force); the race is opened as `scene Race` does.
+      Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("タイトルへ戻ります"), 600));
+      CommonScene.SetRaceTransition();
+      SceneController.ChangeScene(Game.Constants.SCENE_RACE);
+      Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE, 600));
+      var race = RaceScene.GetGameController();
+      Func<bool> mirror = () => {
+        foreach (System.Collections.DictionaryEntry kv in PhotonNetwork.player.CustomProperties)
+          if (kv.Value is bool b && (b || !guest.CustomProperties.ContainsKey(kv.Key)) && !(guest.CustomProperties[kv.Key] is bool gb && gb)) guest.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { kv.Key, b } });
+        return false;
+      };
+      // Both run the chicken race (the room's rule) to the goal; /v1/friend_race/finish takes this client's rank, then the result opens.
+      Assert.True(Engine.RunUntil(() => mirror() || FriendRaceData.GetData().endResponse != null, 60 * 200));
+      Assert.Equal(0, (int)Member(run)["friend_race"]["log_id"]);
+      race.OnClickBack();
+      Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE_RESULT, 600));
     }
   }
 }
