@@ -159,11 +159,13 @@ namespace UnityEngine {
         var asset = spec == null && name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) ? Child(owner, name + "Asset") : null;
         if (asset != null) asset.gameObject.SetActive(false);
         var go = Child(asset ?? owner.transform, name).gameObject;
-        if (off) go.SetActive(false);
+        // Held closed while it is filled: as a scene loads, its fields are set before its Awake.
+        go.SetActive(false);
         if (!reuse) elements.Add(go);
         var c = go.AddComponent(t);
         if (c is Camera && name == "mainCamera") go.tag = "MainCamera";
         foreach (var x in go.GetComponents<Component>()) if (!(x is Transform)) Fill(x, shared, depth + 1);
+        if (!off) go.SetActive(true);
         return c;
       }
       if (typeof(Object).IsAssignableFrom(t)) {
