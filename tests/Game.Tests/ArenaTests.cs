@@ -258,19 +258,8 @@ public class ArenaTests : IDisposable {
       Assert.Equal(1, data.minMemberArenaRank);
       Assert.NotNull(data.response.partner.profile);
       Assert.Equal(data.response.log_id, (string)Member(run)["arena"]["log_id"]);
-      // The race transition (set as the Player's `scene Race` sets it, by BaseGameScene.CheckNextScene) notes the arena raced in.
-      CommonScene.SetRaceTransition();
-      SceneController.ChangeScene(Game.Constants.SCENE_RACE);
-      Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE, 600));
-      // The other seats' clients take each step of the race's set-up as this one does.
-      Func<bool> mirror = () => {
-        foreach (var p in PhotonNetwork.otherPlayers)
-          foreach (System.Collections.DictionaryEntry kv in PhotonNetwork.player.CustomProperties)
-            if (kv.Value is bool b && (b || !p.CustomProperties.ContainsKey(kv.Key)) && !(p.CustomProperties[kv.Key] is bool pb && pb)) p.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { kv.Key, b } });
-        return false;
-      };
-      var race = RaceScene.GetGameController();
-      Assert.True(Engine.RunUntil(() => mirror() || race.isStarted, 60 * 60));
+      var race = OpenRace(run);
+      Assert.True(Engine.RunUntil(() => Mirror() || race.isStarted, 60 * 60));
       Assert.Equal(new[] { 1, 2, 3, 4 }, race.GetPlayers().Select(p => p.id).OrderBy(i => i));
       Assert.Equal(new[] { 1 }, race.GetPlayers().Where(p => p.IsMine()).Select(p => p.id));
       Assert.Same(race.GetMyPlayer(), data.player);
@@ -279,7 +268,7 @@ public class ArenaTests : IDisposable {
       Engine.Run(3f);
       Assert.True(race.GetMyPlayer().transform.localPosition.x > x0);
       // All run to the goal; once every seat has ended, /v1/arena/finish takes the ranks: a one-two finish wins the arena's points.
-      Assert.True(Engine.RunUntil(() => mirror() || Field<GoalEffectManager>(race, "goalEffectManager").isShowNextButton, 60 * 200));
+      Assert.True(Engine.RunUntil(() => Mirror() || Field<GoalEffectManager>(race, "goalEffectManager").isShowNextButton, 60 * 200));
       Assert.Equal(new[] { 1, 2 }, new[] { data.player.rank, data.partner.rank }.OrderBy(r => r));
       Assert.Equal(110, (int)Member(run)["trophy"]);
       Assert.Equal(30, ArenaResultData.GetInstance().trophy);
@@ -302,6 +291,23 @@ public class ArenaTests : IDisposable {
     }
   }
 
+  /// <summary>The race opened as the Player's `scene Race` opens it: the race transition (set by BaseGameScene.CheckNextScene)
+  /// notes the arena raced in.</summary>
+  static RaceController OpenRace(GameRun run) {
+    CommonScene.SetRaceTransition();
+    SceneController.ChangeScene(Game.Constants.SCENE_RACE);
+    Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE, 600));
+    return RaceScene.GetGameController();
+  }
+
+  /// <summary>The other seats' clients take each step of the race's set-up as this one does (false, to run on).</summary>
+  static bool Mirror() {
+    foreach (var p in PhotonNetwork.otherPlayers)
+      foreach (System.Collections.DictionaryEntry kv in PhotonNetwork.player.CustomProperties)
+        if (kv.Value is bool b && (b || !p.CustomProperties.ContainsKey(kv.Key)) && !(p.CustomProperties[kv.Key] is bool pb && pb)) p.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { kv.Key, b } });
+    return false;
+  }
+
   static object Seq(string name) { return Enum.Parse(typeof(FriendRaceMenu.FriendMatchingLoby).GetNestedType("SEQ", BindingFlags.NonPublic), name); }
 
   [Fact]
@@ -320,7 +326,7 @@ public class ArenaTests : IDisposable {
       var props = new ExitGames.Client.Photon.Hashtable();
       foreach (var kv in PhotonNetwork.player.CustomProperties) props[kv.Key] = kv.Value;
       props["userID"] = NewMember(run); props["playerNum"] = 2; props["matchingState"] = Seq("SEQ_READY_RACE");
-      var guest = PhotonNetwork.AddRemotePlayer(PhotonNetwork.room.Name, props);
+      PhotonNetwork.AddRemotePlayer(PhotonNetwork.room.Name, props);
       Engine.Run(1f);
       Field<PhotonView>(lobby, "view").ReceiveRpc("SetPlayer", 2);
       Engine.Run(1f);
@@ -330,17 +336,9 @@ public class ArenaTests : IDisposable {
       Assert.Equal(2, PhotonNetwork.room.PlayerCount);
       // The lobby's change into the race is stopped by the service-end check (in force); the race is opened as `scene Race` does.
       Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("タイトルへ戻ります"), 600));
-      CommonScene.SetRaceTransition();
-      SceneController.ChangeScene(Game.Constants.SCENE_RACE);
-      Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE, 600));
-      var race = RaceScene.GetGameController();
-      Func<bool> mirror = () => {
-        foreach (System.Collections.DictionaryEntry kv in PhotonNetwork.player.CustomProperties)
-          if (kv.Value is bool b && (b || !guest.CustomProperties.ContainsKey(kv.Key)) && !(guest.CustomProperties[kv.Key] is bool gb && gb)) guest.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { kv.Key, b } });
-        return false;
-      };
+      var race = OpenRace(run);
       // Both run the chicken race (the room's rule) to the goal; /v1/friend_race/finish takes this client's rank, then the result opens.
-      Assert.True(Engine.RunUntil(() => mirror() || FriendRaceData.GetData().endResponse != null, 60 * 200));
+      Assert.True(Engine.RunUntil(() => Mirror() || FriendRaceData.GetData().endResponse != null, 60 * 200));
       Assert.Equal(0, (int)Member(run)["friend_race"]["log_id"]);
       race.OnClickBack();
       Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE_RESULT, 600));

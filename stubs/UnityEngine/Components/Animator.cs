@@ -1,7 +1,6 @@
 // Stand-in for Unity's Mecanim types (Animator, RuntimeAnimatorController, AnimationClip, AnimationCurve...): keeps the state played, parameters, speed and elapsed time; a state's length is its clip's (0 unless set); exit-time and trigger transitions only where scene data names them; nothing moves or draws.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 
 namespace UnityEngine {
@@ -87,10 +86,10 @@ namespace UnityEngine {
     public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) {
       var s = Layer(layerIndex);
       foreach (var e in exits.Split(',')) {
-        var to = e.Split('>').Last().Split('@');
-        if (!e.Contains(">") || e.Split('>')[0] != s.name || (to.Length > 1 ? !GetBool(to[1]) : Elapsed(s) < ClipLength(s.name))) continue;
-        if (to.Length > 1) ResetTrigger(to[1]);
-        Play(to[0], layerIndex);
+        var p = e.Split('>', '@'); // state, next[, trigger]
+        if (p.Length < 2 || p[0] != s.name || (p.Length > 2 ? !GetBool(p[2]) : Elapsed(s) < ClipLength(s.name))) continue;
+        if (p.Length > 2) ResetTrigger(p[2]);
+        Play(p[1], layerIndex);
         break;
       }
       float len = ClipLength(s.name);
