@@ -213,8 +213,6 @@ namespace UnityEngine {
     internal static void AddPending(AsyncOperation op) { pendingOps.Add(op); }
     internal static void Complete(AsyncOperation op) { pendingOps.Remove(op); op.action?.Invoke(); op.Complete(); }
 
-    /// <summary>True while a scene load, a request or other queued work is outstanding.</summary>
-    public static bool Busy { get { return pendingOps.Count > 0 || pendingTasks.Count > 0; } }
 
     // ---- the frame ----
     /// <summary>Runs one frame.</summary>

@@ -45,7 +45,6 @@ namespace UnityEngine {
       }
     }
     public Scene scene { get { return new Scene(transformRef.root.gameObject.sceneData); } }
-    public bool isStatic { get; set; }
 
     public bool CompareTag(string t) { return tag == t; }
 
@@ -183,14 +182,6 @@ namespace UnityEngine {
         if (f != null) return f;
       }
       return null;
-    }
-    public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-    public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-    public static GameObject[] FindGameObjectsWithTag(string tag) {
-      var list = new List<GameObject>();
-      foreach (var root in SceneManager.AllRootObjects())
-        foreach (var t in root.GetComponentsInChildren<Transform>(false)) if (t.gameObject.tag == tag) list.Add(t.gameObject);
-      return list.ToArray();
     }
 
     internal override void DestroyNow() {

@@ -66,7 +66,6 @@ namespace UnityEngine {
     public void Normalize() { this = normalized; }
     public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
     public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
-    public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
     public static float Angle(Vector3 a, Vector3 b) { float d = a.magnitude * b.magnitude; return d < 1e-15f ? 0 : (float)(Math.Acos(Mathf.Clamp(Dot(a, b) / d, -1, 1)) * Mathf.Rad2Deg); }
     public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
     public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) { return a + (b - a) * t; }
@@ -77,7 +76,6 @@ namespace UnityEngine {
     public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
     public static Vector3 ClampMagnitude(Vector3 v, float max) { return v.sqrMagnitude > max * max ? v.normalized * max : v; }
     public static Vector3 Normalize(Vector3 v) { return v.normalized; }
-    public static Vector3 Project(Vector3 v, Vector3 n) { float s = Dot(n, n); return s < 1e-15f ? zero : n * Dot(v, n) / s; }
     public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
     public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
     public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
@@ -146,9 +144,6 @@ namespace UnityEngine {
       var r = new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
       float m = (float)Math.Sqrt(Dot(r, r)); return m == 0 ? identity : new Quaternion(r.x / m, r.y / m, r.z / m, r.w / m);
     }
-    public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegrees) {
-      float a = Angle(from, to); return a == 0 ? to : Slerp(from, to, Math.Min(1, maxDegrees / a));
-    }
     public static float Angle(Quaternion a, Quaternion b) { float d = Math.Min(Math.Abs(Dot(a, b)), 1); return d > 0.999999f ? 0 : (float)(Math.Acos(d) * 2 * Mathf.Rad2Deg); }
     public Vector3 eulerAngles {
       get {
@@ -178,9 +173,6 @@ namespace UnityEngine {
     public static Color blue { get { return new Color(0, 0, 1, 1); } }
     public static Color yellow { get { return new Color(1, 0.92156863f, 0.015686275f, 1); } }
     public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1); } }
-    public static Color grey { get { return gray; } }
-    public static Color cyan { get { return new Color(0, 1, 1, 1); } }
-    public static Color magenta { get { return new Color(1, 0, 1, 1); } }
     public static Color Lerp(Color x, Color y, float t) { t = Mathf.Clamp01(t); return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t); }
     public static Color operator *(Color c, float d) { return new Color(c.r * d, c.g * d, c.b * d, c.a * d); }
     public static Color operator *(Color x, Color y) { return new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a); }
@@ -215,7 +207,6 @@ namespace UnityEngine {
         return true;
       } catch (FormatException) { return false; }
     }
-    public static string ToHtmlStringRGB(Color c) { Color32 x = c; return string.Format("{0:X2}{1:X2}{2:X2}", x.r, x.g, x.b); }
     public static string ToHtmlStringRGBA(Color c) { Color32 x = c; return string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", x.r, x.g, x.b, x.a); }
   }
 
@@ -236,7 +227,6 @@ namespace UnityEngine {
     public Vector2 max { get { return new Vector2(xMax, yMax); } }
     public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
     public bool Contains(Vector3 p) { return Contains((Vector2)p); }
-    public bool Overlaps(Rect o) { return o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax; }
     public static Rect zero { get { return new Rect(); } }
   }
 
@@ -254,7 +244,6 @@ namespace UnityEngine {
     public const float PI = (float)Math.PI;
     public const float Deg2Rad = PI / 180f;
     public const float Rad2Deg = 180f / PI;
-    public const float Infinity = float.PositiveInfinity;
     public const float NegativeInfinity = float.NegativeInfinity;
     public const float Epsilon = float.Epsilon;
     public static float Abs(float f) { return Math.Abs(f); }
@@ -272,10 +261,7 @@ namespace UnityEngine {
     public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
     public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
     public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
-    public static float InverseLerp(float a, float b, float v) { return a != b ? Clamp01((v - a) / (b - a)) : 0f; }
-    public static float LerpAngle(float a, float b, float t) { float d = Repeat(b - a, 360); if (d > 180) d -= 360; return a + d * Clamp01(t); }
     public static float MoveTowards(float c, float t, float d) { return Math.Abs(t - c) <= d ? t : c + Math.Sign(t - c) * d; }
-    public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2f * t * t * t + 3f * t * t; return to * t + from * (1f - t); }
     public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
     public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
     public static float Exp(float p) { return (float)Math.Exp(p); }
@@ -291,18 +277,11 @@ namespace UnityEngine {
     public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
     public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
     public static float Floor(float f) { return (float)Math.Floor(f); }
-    public static float Ceil(float f) { return (float)Math.Ceiling(f); }
     public static float Round(float f) { return (float)Math.Round(f, MidpointRounding.ToEven); }
-    public static int FloorToInt(float f) { return (int)Math.Floor(f); }
     public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
     public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
     public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
-    public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
     public static bool Approximately(float a, float b) { return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), 1.1754944E-38f * 8f); }
-    public static float DeltaAngle(float c, float t) { float d = Repeat(t - c, 360f); if (d > 180f) d -= 360f; return d; }
-    public static bool IsPowerOfTwo(int v) { return v > 0 && (v & (v - 1)) == 0; }
-    public static int NextPowerOfTwo(int v) { int p = 1; while (p < v) p <<= 1; return p; }
-    public static float PerlinNoise(float x, float y) { return (float)(Math.Sin(x * 12.9898 + y * 78.233) * 0.5 + 0.5); }
   }
 
   public static class Random {
@@ -312,8 +291,6 @@ namespace UnityEngine {
     public static float value { get { return (float)rng.NextDouble(); } }
     public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
     public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
-    public static Vector2 insideUnitCircle { get { var a = value * 2 * Math.PI; var r = Math.Sqrt(value); return new Vector2((float)(Math.Cos(a) * r), (float)(Math.Sin(a) * r)); } }
-    public static Vector3 insideUnitSphere { get { return new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)).normalized * value; } }
     public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
   }
 }

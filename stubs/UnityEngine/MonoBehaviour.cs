@@ -9,7 +9,6 @@ namespace UnityEngine {
     internal bool awoken, started, live;
     internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-    public bool useGUILayout { get; set; }
 
     public Coroutine StartCoroutine(IEnumerator routine) {
       if (routine == null) throw new NullReferenceException("routine is null");
@@ -41,17 +40,11 @@ namespace UnityEngine {
     public void Invoke(string methodName, float time) {
       Engine.After(time, () => { if (this) Engine.Invoke(this, methodName, null); }, this, methodName);
     }
-    public void InvokeRepeating(string methodName, float time, float repeatRate) {
-      Action repeat = null;
-      repeat = () => { if (!this) return; Engine.Invoke(this, methodName, null); Engine.After(repeatRate, repeat, this, methodName); };
-      Engine.After(time, repeat, this, methodName);
-    }
     public void CancelInvoke() { Engine.CancelTimers(this, null); }
     public void CancelInvoke(string methodName) { Engine.CancelTimers(this, methodName); }
     public bool IsInvoking(string methodName) { return Engine.HasTimer(this, methodName); }
     public bool IsInvoking() { return Engine.HasTimer(this, null); }
 
-    public static void print(object message) { Debug.Log(message); }
   }
 
   public class YieldInstruction { }
@@ -82,7 +75,6 @@ namespace UnityEngine {
     public WaitForSeconds(float seconds) { this.seconds = seconds; }
   }
   public sealed class WaitForEndOfFrame : YieldInstruction { }
-  public sealed class WaitForFixedUpdate : YieldInstruction { }
 
   public abstract class CustomYieldInstruction : IEnumerator {
     public abstract bool keepWaiting { get; }
@@ -113,7 +105,6 @@ namespace UnityEngine {
     internal Action action;
     public bool isDone { get { return done; } }
     public float progress { get { return done ? 1f : 0f; } }
-    public bool allowSceneActivation { get; set; } = true;
     public int priority { get; set; }
     public event Action<AsyncOperation> completed;
     internal void Complete() { done = true; completed?.Invoke(this); }
@@ -128,10 +119,7 @@ namespace UnityEngine {
     public static float unscaledDeltaTime { get; internal set; }
     public static float realtimeSinceStartup { get; internal set; }
     public static float timeSinceLevelLoad { get; internal set; }
-    public static float smoothDeltaTime { get { return deltaTime; } }
     public static float fixedDeltaTime { get; set; } = 0.02f;
-    public static float maximumDeltaTime { get; set; } = 1f / 3f;
-    public static float fixedTime { get { return time; } }
     public static int frameCount { get; internal set; }
     public static float timeScale {
       get { return scale; }

@@ -19,7 +19,6 @@ namespace UnityEngine {
 
     public virtual string name { get { return objectName; } set { objectName = value; } }
 
-    public int GetInstanceID() { return instanceId; }
     public override string ToString() { return name + " (" + GetType().Name + ")"; }
     public override int GetHashCode() { return instanceId; }
     public override bool Equals(object other) { return ReferenceEquals(this, other) || (other == null && destroyed); }
@@ -191,8 +190,6 @@ namespace UnityEngine {
   // no AttributeUsage, as in Unity: allowed (and ignored) on any declaration
   public sealed class SerializeField : Attribute { }
   [AttributeUsage(AttributeTargets.Field)]
-  public sealed class HideInInspector : Attribute { }
-  [AttributeUsage(AttributeTargets.Field)]
   public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
   [AttributeUsage(AttributeTargets.Field)]
   public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
@@ -211,12 +208,6 @@ namespace UnityEngine {
   }
   [AttributeUsage(AttributeTargets.Class)]
   public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
-  [AttributeUsage(AttributeTargets.Class)]
-  public sealed class DisallowMultipleComponent : Attribute { }
-  [AttributeUsage(AttributeTargets.Class)]
-  public sealed class ExecuteInEditMode : Attribute { }
-  [AttributeUsage(AttributeTargets.Class)]
-  public sealed class CreateAssetMenuAttribute : Attribute { public string fileName; public string menuName; public int order; }
   [AttributeUsage(AttributeTargets.Method)]
   public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
 

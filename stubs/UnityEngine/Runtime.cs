@@ -26,8 +26,6 @@ namespace UnityEngine {
     static readonly Logger defaultLogger = new Logger();
     public static ILogger logger { get { return defaultLogger; } }
     public static ILogger unityLogger { get { return defaultLogger; } }
-    public static bool isDebugBuild { get { return false; } }
-    public static bool developerConsoleVisible { get; set; }
 
     internal static void Write(LogType type, object message) {
       if (!defaultLogger.logEnabled) return;
@@ -40,10 +38,8 @@ namespace UnityEngine {
     public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
     public static void LogWarning(object message) { Write(LogType.Warning, message); }
     public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
-    public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
     public static void LogError(object message) { Write(LogType.Error, message); }
     public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-    public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
     public static void LogException(Exception e) { Write(LogType.Exception, e); }
     public static void LogException(Exception e, Object context) { Write(LogType.Exception, e); }
     public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
@@ -53,13 +49,9 @@ namespace UnityEngine {
     public static void DrawLine(Vector3 a, Vector3 b, Color c, float d) { }
     public static void DrawRay(Vector3 a, Vector3 b) { }
     public static void DrawRay(Vector3 a, Vector3 b, Color c) { }
-    public static void Break() { }
   }
 
-  public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
   public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-  public enum SystemLanguage { Japanese = 22, English = 10, Unknown = 43 }
-  public enum ApplicationInstallMode { Unknown, Store, DeveloperBuild, Adhoc, Enterprise, Editor }
 
   public static class Application {
     public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -67,25 +59,15 @@ namespace UnityEngine {
     internal static void Received(string text, LogType type) { logMessageReceived?.Invoke(text, "", type); }
 
     public static int targetFrameRate { get; set; } = -1;
-    public static bool runInBackground { get; set; }
-    public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
     public static bool isEditor { get { return false; } }
-    public static bool isMobilePlatform { get { return true; } }
     public static bool isPlaying { get { return true; } }
     public static bool isFocused { get { return true; } }
     public static string version { get; set; } = "1.0.0";
     public static string unityVersion { get { return "5.6.0f3"; } }
-    public static string identifier { get { return "com.example.race"; } }
-    public static string bundleIdentifier { get { return identifier; } }
-    public static string productName { get { return "Race"; } }
-    public static string companyName { get { return "Example"; } }
-    public static SystemLanguage systemLanguage { get { return SystemLanguage.Japanese; } }
     public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-    public static ApplicationInstallMode installMode { get { return ApplicationInstallMode.Store; } }
     public static string persistentDataPath { get { return Dir("persistent"); } }
     public static string temporaryCachePath { get { return Dir("cache"); } }
     public static string dataPath { get { return Dir("data"); } }
-    public static string streamingAssetsPath { get { return Dir("StreamingAssets"); } }
     static string Dir(string name) { var p = Path.Combine(Engine.DataPath, name); Directory.CreateDirectory(p); return p; }
 
     /// <summary>URLs the game opened (a browser or store); the Player prints them.</summary>
@@ -93,11 +75,8 @@ namespace UnityEngine {
     public static void OpenURL(string url) { openedUrls.Add(url); Console.Out.WriteLine("[OpenURL] " + url); }
     public static bool quitRequested;
     public static void Quit() { quitRequested = true; Console.Out.WriteLine("[Quit]"); }
-    public static bool CanStreamedLevelBeLoaded(string name) { return true; }
   }
 
-  public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
-  public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
   public struct Resolution { public int width, height, refreshRate; }
 
@@ -107,19 +86,11 @@ namespace UnityEngine {
     public static int height { get; private set; } = 1920;
     public static float dpi { get { return 420f; } }
     public static bool fullScreen { get; set; } = true;
-    public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-    public static int sleepTimeout { get; set; }
-    public static bool autorotateToPortrait { get; set; }
-    public static bool autorotateToPortraitUpsideDown { get; set; }
-    public static bool autorotateToLandscapeLeft { get; set; }
-    public static bool autorotateToLandscapeRight { get; set; }
     public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-    public static Rect safeArea { get { return new Rect(0, 0, width, height); } }
     public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
     public static void SetResolution(int w, int h, bool full, int refresh) { SetResolution(w, h, full); }
   }
 
-  public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
   public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
   public struct Touch {
@@ -172,12 +143,8 @@ namespace UnityEngine {
     }
     static void Put(string key, object v) { values[key] = JsonSerializer.SerializeToElement(v); Save(); }
     public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(values)); }
-    public static bool HasKey(string key) { return values.ContainsKey(key); }
-    public static void DeleteKey(string key) { values.Remove(key); Save(); }
-    public static void DeleteAll() { values.Clear(); Save(); }
     public static void SetInt(string key, int v) { Put(key, v); }
     public static void SetFloat(string key, float v) { Put(key, v); }
-    public static void SetString(string key, string v) { Put(key, v); }
     public static int GetInt(string key, int def = 0) { return values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? (int)e.GetDouble() : def; }
     public static float GetFloat(string key, float def = 0f) { return values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? (float)e.GetDouble() : def; }
     public static string GetString(string key, string def = "") { return values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.String ? e.GetString() : def; }
@@ -192,11 +159,7 @@ namespace UnityEngine {
   public class Texture : Object {
     public int width { get; set; } = 1;
     public int height { get; set; } = 1;
-    public FilterMode filterMode { get; set; }
-    public TextureWrapMode wrapMode { get; set; }
   }
-  public enum FilterMode { Point, Bilinear, Trilinear }
-  public enum TextureWrapMode { Repeat, Clamp }
   public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
   public class Texture2D : Texture {
     byte[] data = new byte[0];
@@ -206,10 +169,7 @@ namespace UnityEngine {
     public byte[] EncodeToPNG() { return data; }
     public void Apply() { }
     public void ReadPixels(Rect source, int destX, int destY) { }
-    public void SetPixel(int x, int y, Color c) { }
     public Color GetPixel(int x, int y) { return Color.white; }
-    public static Texture2D whiteTexture { get { return new Texture2D(4, 4); } }
-    public static Texture2D blackTexture { get { return new Texture2D(4, 4); } }
   }
   public class RenderTexture : Texture {
     public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
@@ -220,7 +180,6 @@ namespace UnityEngine {
   public sealed class Sprite : Object {
     public Texture2D texture { get; private set; } = new Texture2D(1, 1);
     public Rect rect { get; private set; } = new Rect(0, 0, 1, 1);
-    public Rect textureRect { get { return rect; } }
     public Vector2 pivot { get; private set; }
     public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width, rect.height, 0)); } }
     public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture?.name ?? "" }; }
@@ -228,16 +187,11 @@ namespace UnityEngine {
   }
   public class Shader : Object {
     public static Shader Find(string name) { return new Shader { name = name }; }
-    public static int PropertyToID(string name) { return name.GetHashCode(); }
   }
   public class Material : Object {
     readonly Dictionary<string, object> props = new Dictionary<string, object>();
     public Shader shader { get; set; }
     public Color color { get; set; } = Color.white;
-    public Texture mainTexture { get; set; }
-    public Vector2 mainTextureOffset { get; set; }
-    public Vector2 mainTextureScale { get; set; } = Vector2.one;
-    public int renderQueue { get; set; }
     public Material(Shader shader) { this.shader = shader; }
     public Material(Material source) { shader = source.shader; color = source.color; }
     protected Material() { }
@@ -248,14 +202,8 @@ namespace UnityEngine {
     public Color GetColor(string name) { return props.TryGetValue(name, out var v) ? (Color)v : Color.white; }
     public void SetTexture(string name, Texture t) { props[name] = t; }
     public Texture GetTexture(string name) { return props.TryGetValue(name, out var v) ? (Texture)v : null; }
-    public void SetTextureOffset(string name, Vector2 o) { props[name + "_ST"] = o; }
     public void SetInt(string name, int v) { props[name] = v; }
-    public void SetVector(string name, Vector4 v) { props[name] = v; }
-    public bool HasProperty(string name) { return true; }
-    public void EnableKeyword(string k) { }
-    public void DisableKeyword(string k) { }
   }
-  public class Font : Object { }
   public class Mesh : Object { public Bounds bounds { get; set; } }
   public class TextAsset : Object {
     readonly byte[] data;
@@ -280,25 +228,14 @@ namespace UnityEngine {
       return (Object)m.Invoke(null, new object[] { Path.GetFileName(path) });
     }
     public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
-    public static void UnloadAsset(Object asset) { }
   }
 
   public static class SystemInfo {
     public static string deviceUniqueIdentifier { get { return "stand-in-device-0001"; } }
     public static string deviceModel { get { return "Stand-in Phone"; } }
-    public static string deviceName { get { return "stand-in"; } }
     public static string operatingSystem { get { return "Android OS 8.0.0 / API-26"; } }
-    public static int systemMemorySize { get { return 4096; } }
-    public static int graphicsMemorySize { get { return 1024; } }
-    public static int processorCount { get { return 4; } }
     public static bool graphicsMultiThreaded { get { return false; } }
-    public static string graphicsDeviceName { get { return "stand-in GPU"; } }
     public static float batteryLevel { get { return -1f; } }
   }
 
-  public static class QualitySettings {
-    public static int vSyncCount { get; set; }
-    public static int antiAliasing { get; set; }
-    public static void SetQualityLevel(int index) { }
-  }
 }

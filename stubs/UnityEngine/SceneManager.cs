@@ -26,9 +26,7 @@ namespace UnityEngine.SceneManagement {
     public string name { get { return data?.name; } }
     public bool isLoaded { get { return data != null && data.isLoaded; } }
     public int handle { get { return data?.handle ?? 0; } }
-    public int buildIndex { get { return -1; } }
     public string path { get { return data == null ? "" : "Assets/Scenes/" + data.name + ".unity"; } }
-    public int rootCount { get { return data?.roots.Count ?? 0; } }
     public bool IsValid() { return data != null && (data.isLoaded || SceneManager.Contains(data)); }
     public GameObject[] GetRootGameObjects() { return data == null ? new GameObject[0] : data.roots.Where(g => !g.destroyed).ToArray(); }
     public static bool operator ==(Scene a, Scene b) { return a.data == b.data; }
@@ -63,7 +61,6 @@ namespace UnityEngine.SceneManagement {
     }
 
     public static int sceneCount { get { return scenes.Count; } }
-    public static int sceneCountInBuildSettings { get { return scenes.Count; } }
     public static Scene GetSceneAt(int index) { return new Scene(scenes[index]); }
     public static Scene GetActiveScene() { return new Scene(active); }
     public static Scene GetSceneByName(string name) { return new Scene(scenes.FirstOrDefault(s => s.name == name)); }
@@ -141,7 +138,6 @@ namespace UnityEngine.SceneManagement {
 
     internal static void Drop(SceneData sd) { Unload(sd); active = null; }
 
-    public static void MoveGameObjectToScene(GameObject go, Scene scene) { go.MoveToScene(scene.data); }
 
     /// <summary>The root class of scene "X": "XScene", else "X", in any namespace.</summary>
     public static Type FindSceneType(string sceneName) {

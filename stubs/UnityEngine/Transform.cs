@@ -12,7 +12,6 @@ namespace UnityEngine {
     public Vector3 localPosition;
     public Quaternion localRotation = Quaternion.identity;
     public Vector3 localScale = Vector3.one;
-    public bool hasChanged;
 
     internal void CopyValuesFrom(Transform t) {
       localPosition = t.localPosition; localRotation = t.localRotation; localScale = t.localScale;
@@ -73,9 +72,6 @@ namespace UnityEngine {
       }
       return t;
     }
-    public Transform FindChild(string n) { return Find(n); }
-    public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentRaw) if (t == p) return true; return false; }
-    public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
 
     public int GetSiblingIndex() { return parentRaw != null ? parentRaw.children.IndexOf(this) : 0; }
     public void SetSiblingIndex(int index) {
@@ -110,8 +106,6 @@ namespace UnityEngine {
       var s = lossyScale; var v = Quaternion.Inverse(rotation) * (p - position);
       return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
     }
-    public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-    public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
     public Vector3 TransformVector(Vector3 v) { return rotation * Vector3.Scale(lossyScale, v); }
     public void Translate(Vector3 t) { localPosition += t; }
     public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
@@ -121,7 +115,6 @@ namespace UnityEngine {
     public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
     public void LookAt(Transform target) { LookAt(target.position); }
     public void LookAt(Vector3 target) { var d = target - position; if (d.sqrMagnitude > 0) rotation = Quaternion.LookRotation(d); }
-    public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
   }
 
   public enum Space { World, Self }
@@ -139,13 +132,7 @@ namespace UnityEngine {
     internal void CopyRect(RectTransform s) {
       sizeDelta = s.sizeDelta; anchorMin = s.anchorMin; anchorMax = s.anchorMax; pivot = s.pivot;
     }
-    public enum Axis { Horizontal, Vertical }
-    public enum Edge { Left, Right, Top, Bottom }
 
-    public Vector3 anchoredPosition3D {
-      get { return new Vector3(anchoredPosition.x, anchoredPosition.y, localPosition.z); }
-      set { anchoredPosition = new Vector2(value.x, value.y); localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-    }
     public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
     public Vector2 offsetMin {
       get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
@@ -155,21 +142,10 @@ namespace UnityEngine {
       get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); }
       set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
     }
-    public void SetSizeWithCurrentAnchors(Axis axis, float size) {
-      if (axis == Axis.Horizontal) sizeDelta = new Vector2(size, sizeDelta.y); else sizeDelta = new Vector2(sizeDelta.x, size);
-    }
-    public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size) {
-      SetSizeWithCurrentAnchors(edge == Edge.Left || edge == Edge.Right ? Axis.Horizontal : Axis.Vertical, size);
-    }
     public void GetWorldCorners(Vector3[] corners) {
       var r = rect;
       corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin)); corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
       corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax)); corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
-    }
-    public void GetLocalCorners(Vector3[] corners) {
-      var r = rect;
-      corners[0] = new Vector3(r.xMin, r.yMin); corners[1] = new Vector3(r.xMin, r.yMax);
-      corners[2] = new Vector3(r.xMax, r.yMax); corners[3] = new Vector3(r.xMax, r.yMin);
     }
   }
 

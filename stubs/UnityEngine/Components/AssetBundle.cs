@@ -33,7 +33,6 @@ namespace UnityEngine {
         return null;
       }
     }
-    public static AssetBundle LoadFromFile(string path) { return File.Exists(path) ? LoadFromMemory(File.ReadAllBytes(path)) : null; }
     public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) {
       var op = new AssetBundleCreateRequest();
       op.action = () => op.assetBundle = LoadFromMemory(binary);
@@ -51,10 +50,6 @@ namespace UnityEngine {
     }
 
     public bool Contains(string name) { return Find(name) != null; }
-    public string[] GetAllAssetNames() { return AssetPaths.Select(k => k.ToLowerInvariant()).ToArray(); }
-    public string[] GetAllScenePaths() {
-      return entries.Keys.Where(IsScene).Select(k => k.StartsWith("Assets/", StringComparison.OrdinalIgnoreCase) ? k : "Assets/" + k).ToArray();
-    }
 
     public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
     public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }

@@ -36,8 +36,6 @@ namespace UnityEngine.UI {
   public class VertexHelper {
     readonly List<UIVertex> vertices = new List<UIVertex>();
     readonly List<int> indices = new List<int>();
-    public int currentVertCount { get { return vertices.Count; } }
-    public int currentIndexCount { get { return indices.Count; } }
     public void Clear() { vertices.Clear(); indices.Clear(); }
     public void AddUIVertexQuad(UIVertex[] verts) {
       int b = vertices.Count;

@@ -36,7 +36,6 @@ namespace UnityEngine.UI {
     float current, min, max = 1f;
     public bool wholeNumbers;
     public SliderEvent onValueChanged = new SliderEvent();
-    public float minValue { get { return min; } set { min = value; Set(current); } }
     public float maxValue { get { return max; } set { max = value; Set(current); } }
     public float value { get { return current; } set { Set(value); } }
     void Set(float v) {
