@@ -93,11 +93,15 @@ namespace GameServer {
 
     static string clock;
     static TimeSpan shift;
-    /// <summary>GAME_SERVER_CLOCK=HH:MM: the server's clock reads that time of today when the setting is first seen, then runs on.</summary>
-    static TimeSpan Shift() {
+    /// <summary>GAME_SERVER_CLOCK=HH:MM: the server's clock reads that time of today when the setting is first seen, then runs on.
+    /// A time of day only (no day count): ArgumentException for anything else.</summary>
+    internal static TimeSpan Shift() {
       var c = Environment.GetEnvironmentVariable("GAME_SERVER_CLOCK");
       if (string.IsNullOrEmpty(c)) return TimeSpan.Zero;
-      if (c != clock) { clock = c; shift = TimeSpan.Parse(c) - DateTime.Now.TimeOfDay; }
+      TimeSpan t;
+      if (!TimeSpan.TryParseExact(c, @"hh\:mm", System.Globalization.CultureInfo.InvariantCulture, out t))
+        throw new ArgumentException("GAME_SERVER_CLOCK takes a time of day HH:MM (00:00 to 23:59), not " + c);
+      if (c != clock) { clock = c; shift = t - DateTime.Now.TimeOfDay; }
       return shift;
     }
 

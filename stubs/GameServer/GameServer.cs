@@ -16,14 +16,8 @@ namespace GameServer {
 
     public int Port { get; private set; }
 
-    /// <summary>The value for UNITY_HOST_MAP: the client's API and storage hosts mapped onto this server.</summary>
-    public string HostMap {
-      get {
-        var self = "http://127.0.0.1:" + Port;
-        return "https://api.race-app.example=" + self + ";https://api-cert.race-app.example=" + self +
-          ";https://storage.googleapis.com/lannotro-dash/JP=" + self + "/storage;https://storage.googleapis.com/static-dash/JP/REV=" + self + "/storage";
-      }
-    }
+    /// <summary>This server's address: the API at its root, the storage under /storage.</summary>
+    public string Url { get { return "http://127.0.0.1:" + Port; } }
 
     GameServer(HttpListener listener, int port, string dataDir) {
       this.listener = listener;
@@ -34,7 +28,9 @@ namespace GameServer {
       Task.Run(Loop);
     }
 
+    /// <summary>A new server; ArgumentException for a GAME_SERVER_CLOCK that is not HH:MM.</summary>
     public static GameServer Start(string dataDir) {
+      Api.Shift();
       Directory.CreateDirectory(dataDir);
       for (int attempt = 0; ; attempt++) {
         var probe = new TcpListener(IPAddress.Loopback, 0);

@@ -42,8 +42,9 @@ public static class UnityPlayer {
   /// <summary>Starts the server stand-in and loads scene Boot, as the player does at launch.</summary>
   public static GameServer.GameServer Start(string data) {
     Engine.DataPath = data ?? Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"));
-    var server = GameServer.GameServer.Start(Engine.DataPath);
-    Environment.SetEnvironmentVariable("UNITY_HOST_MAP", server.HostMap);
+    GameServer.GameServer server = null;
+    try { server = GameServer.GameServer.Start(Engine.DataPath); } catch (ArgumentException e) { Console.WriteLine("! " + e.Message); Environment.Exit(1); }
+    Environment.SetEnvironmentVariable("UNITY_HOST_MAP", HostMap(server.Url));
     if (!started) {
       started = true;
       LoadArrayCounts();
@@ -56,6 +57,19 @@ public static class UnityPlayer {
     AddSystems();
     Engine.RunInitializeMethods(RuntimeInitializeLoadType.AfterSceneLoad, game);
     return server;
+  }
+
+  /// <summary>UNITY_HOST_MAP: the API and storage hosts the game's ServerSettings names (each server type's) mapped onto the server stand-in.</summary>
+  static string HostMap(string url) {
+    var type = Game.Core.Net.ServerSettings.type;
+    var map = new System.Collections.Generic.List<string>();
+    foreach (Game.Core.Net.ServerSettings.Type t in Enum.GetValues(typeof(Game.Core.Net.ServerSettings.Type))) {
+      Game.Core.Net.ServerSettings.type = t;
+      map.Add(Game.Core.Net.ServerSettings.API_SERVER + "=" + url);
+      map.Add(Game.Core.Net.ServerSettings.STORAGE_SERVER + "=" + url + "/storage");
+    }
+    Game.Core.Net.ServerSettings.type = type;
+    return string.Join(";", map.Distinct());
   }
 
   /// <summary>What the scene files hold in serialized arrays: scenes/*.txt, lines "Type.field count [Component [field=value]...]".</summary>
@@ -95,7 +109,7 @@ public static class UnityPlayer {
     switch (parts[0]) {
       case "wait": Engine.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); break;
       case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest)); Engine.Frame(); break;
-      case "scene": SceneController.ChangeScene(NextScene(rest)); break;
+      case "scene": ChangeScene(rest); break;
       case "click": Click(rest); break;
       case "input": SetInput(rest); break;
       case "scenes": Scenes(); break;
@@ -106,10 +120,12 @@ public static class UnityPlayer {
     }
   }
 
-  /// <summary>The scene name as the game maps it (BaseGameScene.CheckNextScene: Farm opens Home in farm mode).</summary>
-  static string NextScene(string name) {
+  /// <summary>The change BaseGameScene.ChangeScene makes past its checks (its ChangeSceneRoutine): the name mapped by
+  /// CheckNextScene (Farm opens Home in farm mode), the old scenes unloaded, Menu and the like opened over the current one.</summary>
+  static void ChangeScene(string name) {
     var scene = SceneController.GetActiveBaseScene() as BaseGameScene;
-    return scene == null ? name : (string)typeof(BaseGameScene).GetMethod("CheckNextScene", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scene, new object[] { name });
+    if (scene == null) { SceneController.ChangeScene(name, BaseGameScene.IsUnloadScene(name)); return; }
+    scene.StartCoroutine((System.Collections.IEnumerator)typeof(BaseGameScene).GetMethod("ChangeSceneRoutine", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scene, new object[] { name, false, false }));
   }
 
   static Type FindType(string name) {

@@ -1,6 +1,7 @@
 // Stand-in for UnityWebRequest, WWW and WWWForm: real HTTP through HttpClient. The setting
 // UNITY_HOST_MAP ("https://api.example=http://127.0.0.1:PORT;...") maps the hosts the game names
-// onto this machine. A frame waits for the requests started in it, so runs repeat.
+// onto this machine; any other URL is answered as a device without a connection would answer it.
+// A frame waits for the requests started in it, so runs repeat.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,10 +15,10 @@ namespace UnityEngine.Networking {
     static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
     internal static HttpClient Client { get { return client; } }
 
-    /// <summary>The URL with a mapped host prefix replaced by its target.</summary>
+    /// <summary>The URL with a mapped host prefix replaced by its target; null for any other URL (it would leave this machine).</summary>
     public static string Map(string url) {
       var map = Environment.GetEnvironmentVariable("UNITY_HOST_MAP");
-      if (string.IsNullOrEmpty(map) || url == null) return url;
+      if (string.IsNullOrEmpty(map) || url == null) return null;
       foreach (var pair in map.Split(';')) {
         int i = pair.IndexOf('=');
         if (i <= 0) continue;
@@ -25,14 +26,15 @@ namespace UnityEngine.Networking {
         var to = pair.Substring(i + 1).TrimEnd('/');
         if (url.StartsWith(from, StringComparison.OrdinalIgnoreCase)) return to + url.Substring(from.Length);
       }
-      return url;
+      return null;
     }
 
     /// <summary>Sends a request; the frame that started it waits for it before it ends.</summary>
     internal static Task<(long code, byte[] body, string error, Dictionary<string, string> headers)> Send(HttpMethod method, string url, byte[] body, string contentType, Dictionary<string, string> headers, CancellationToken token) {
-      var task = Task.Run(async () => {
+      var target = Map(url);
+      var task = target == null ? Task.FromResult((0L, new byte[0], "Cannot resolve destination host", new Dictionary<string, string>())) : Task.Run(async () => {
         try {
-          var req = new HttpRequestMessage(method, Map(url));
+          var req = new HttpRequestMessage(method, target);
           if (body != null) {
             req.Content = new ByteArrayContent(body);
             if (contentType != null) req.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
