@@ -33,7 +33,7 @@ namespace GameServer {
       var others = req.Store.Members.Where(x => x.npc).ToList();
       if (others.Count == 0)
         foreach (var d in Data["members"].AsArray()) {
-          var o = req.Store.Create(req.Now);
+          var o = req.Store.Create(req.Now, true);
           o.npc = true;
           o.rid = (string)d["rid"]; o.nickname = (string)d["nickname"]; o.message = (string)d["message"];
           o.rank = (int)d["rank"]; o.login_days = (int)d["login_days"];

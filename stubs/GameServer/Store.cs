@@ -76,18 +76,18 @@ namespace GameServer {
     public Member FindTakeover(string code) { return string.IsNullOrEmpty(code) ? null : state.members.Find(m => m.takeover_code == code); }
     public IEnumerable<Member> Members { get { return state.members; } }
 
-    /// <summary>A new member from the seed's starting state.</summary>
-    public Member Create(DateTime now) {
+    /// <summary>A new member from the seed's starting state; a player's takes the GAMESERVER_MEMBER settings, an NPC's does not.</summary>
+    public Member Create(DateTime now, bool npc = false) {
       var m = JsonSerializer.Deserialize<Member>(Seed["member"].ToJsonString(), opts);
       m.id = state.next_member_id++;
-      var step = Environment.GetEnvironmentVariable("GAMESERVER_MEMBER_STEP");
+      var step = npc ? null : Environment.GetEnvironmentVariable("GAMESERVER_MEMBER_STEP");
       if (step != null) m.step = int.Parse(step);
       m.uuid = Hash("uuid", m.id.ToString(), now.Ticks.ToString());
       m.rid = (100000000 + m.id * 7919 % 900000000).ToString();
       m.created_on = m.stamina_on = Json.Time(now);
       m.stamina = Setting("stamina_max");
       m.arena_stamina = Setting("arena_stamina_max");
-      var over = Environment.GetEnvironmentVariable("GAMESERVER_MEMBER");
+      var over = npc ? null : Environment.GetEnvironmentVariable("GAMESERVER_MEMBER");
       if (over != null) {
         var o = JsonSerializer.SerializeToNode(m, opts).AsObject();
         foreach (var kv in JsonNode.Parse(over).AsObject()) o[kv.Key] = kv.Value?.DeepClone();

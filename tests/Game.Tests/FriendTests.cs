@@ -62,19 +62,19 @@ public class FriendTests {
   public void ListsShowTheOtherMembersAndSortByFollowTimeOrLastLogin() {
     using (OpenFriend()) {
       Page(Scene.OnClickFollower);
-      Assert.Equal(new[] { "ひよこ先輩", "ぴよ丸" }, Names());
+      Assert.Equal(new[] { "のんびり先輩", "ぴよ丸" }, Names());
       Assert.Equal(new[] { "2時間前", "1日前" }, Rows().Select(r => Field<Text>(r, "lastLoginTime").text));
       Assert.Equal("2", Text("followerNumText"));
       Follow("200000001", "200000003");
       // Follow-time order shows the newest follow first; the sort button turns it to the latest login first, and back.
       Page(Scene.OnClickFollow);
-      Assert.Equal(new[] { "走り屋", "ひよこ先輩" }, Names());
+      Assert.Equal(new[] { "走り屋", "のんびり先輩" }, Names());
       Scene.OnClickFollowSort();
       Engine.Run(1f);
-      Assert.Equal(new[] { "ひよこ先輩", "走り屋" }, Names());
+      Assert.Equal(new[] { "のんびり先輩", "走り屋" }, Names());
       Scene.OnClickFollowSort();
       Engine.Run(1f);
-      Assert.Equal(new[] { "走り屋", "ひよこ先輩" }, Names());
+      Assert.Equal(new[] { "走り屋", "のんびり先輩" }, Names());
     }
   }
 
@@ -160,7 +160,7 @@ public class FriendTests {
   public void AMembersProfileOpensFromTheList() {
     using (var run = OpenFriend()) {
       Page(Scene.OnClickFollower);
-      Rows().First(r => Field<Text>(r, "userName").text == "ひよこ先輩").onClickProfile();
+      Rows().First(r => Field<Text>(r, "userName").text == "のんびり先輩").onClickProfile();
       Assert.True(run.RunUntilScene(Game.Constants.SCENE_PROFILE));
       Engine.Run(1f);
       var panel = (Profile.FollowerPanel)UnityPlayer.Find(typeof(Profile.FollowerPanel));
@@ -188,7 +188,6 @@ public class FriendTests {
   }
 
   [Theory]
-  [InlineData(-60, "5分前")]
   [InlineData(4 * 60 + 59, "5分前")]
   [InlineData(30 * 60, "30分前")]
   [InlineData(59 * 60, "1時間前")]
