@@ -51,14 +51,8 @@ public abstract class NicoNicoPublisher
 
 		public class Statistics
 		{
-			public long WatchCount;
-			public long CommentCount;
-
 			public Statistics(string json)
 			{
-				var dictionary = Parse(json);
-				this.WatchCount = LongOf(dictionary, "watch_count");
-				this.CommentCount = LongOf(dictionary, "comment_count");
 			}
 		}
 	}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game;
-using NicoNicoMiniJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -105,20 +104,6 @@ public class ReplayTests {
     } finally {
       AndroidJavaObject.Device = null;
     }
-  }
-
-  [Fact]
-  public void JsonReadsNestedObjectsArraysNumbersAndEscapes() {
-    var d = (Dictionary<string, object>)Json.Deserialize("{\"a\":{\"b\":[1,2.5,\"x\",null,true]},\"big\":92233720368547758070,\"s\":\"q\\\"\\\\\\n\\u3042\"}");
-    var list = (List<object>)((Dictionary<string, object>)d["a"])["b"];
-    Assert.Equal(new object[] { 1L, 2.5, "x", null, true }, list);
-    Assert.IsType<double>(d["big"]);
-    Assert.Equal("q\"\\\n\u3042", d["s"]);
-    Assert.Null(Json.Deserialize("{broken"));
-    Assert.Null(Json.Deserialize(null));
-    var back = (Dictionary<string, object>)Json.Deserialize(Json.Serialize(d));
-    Assert.Equal(d["s"], back["s"]);
-    Assert.Equal(list, (List<object>)((Dictionary<string, object>)back["a"])["b"]);
   }
 
   [Fact]

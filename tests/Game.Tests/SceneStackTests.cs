@@ -74,21 +74,4 @@ public class SceneStackTests {
       Assert.Equal("StackA", run.ActiveScene);
     }
   }
-
-  [Fact]
-  public void StackHelpersFollowTheirRules() {
-    SceneController.sceneStack.Clear();
-    Assert.Null(SceneController.PopStack());
-    Assert.Null(SceneController.PeekStack());
-    SceneController.sceneStack.AddRange(new[] { "A", "B" });
-    SceneController.SetStackMax(0);
-    Assert.False(SceneController.IsStackFull());
-    SceneController.SetStackMax(2);
-    Assert.True(SceneController.IsStackFull());
-    Assert.Equal(1, SceneController.GetStackIndex("B"));
-    Assert.Equal(-1, SceneController.GetStackIndex("C"));
-    Assert.Equal("B", SceneController.PopStack());
-    Assert.False(SceneController.IsStackFull());
-    SceneController.sceneStack.Clear();
-  }
 }

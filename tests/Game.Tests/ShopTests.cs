@@ -202,6 +202,14 @@ public class ShopTests {
     }
   }
 
+  /// <summary>The notices the plug-in was given during the action, from the Android bridge's record: (delay in seconds, text).</summary>
+  static System.Collections.Generic.List<(long delay, string text)> Notices(Action action) {
+    int from = AndroidJavaObject.staticCalls.Count;
+    action();
+    return AndroidJavaObject.staticCalls.Skip(from).Select(c => System.Text.RegularExpressions.Regex.Match(c, @"LocalNotificationPlugin\.scheduleLocalNotification\((\d+), (.*)\)$"))
+      .Where(m => m.Success).Select(m => (long.Parse(m.Groups[1].Value), m.Groups[2].Value)).ToList();
+  }
+
   [Fact]
   public void OnPauseTheNoticesTheOptionsAllowAreScheduledAtTheirTimesAndResumeCancelsThem() {
     {
@@ -221,21 +229,23 @@ public class ShopTests {
       player.characterList.Add(trainee);
 
       var manager = UnityPlayer.Find(typeof(NotificationManager));
-      manager.SendMessage("OnApplicationPause", true);
-      var s = LocalNotificationPlugin.Scheduled;
+      int cancels = 0;
+      AndroidJavaObject.Device = (c, m, a) => { if (m == "cancelLocalNotifications") cancels++; return null; };
+      var s = Notices(() => manager.SendMessage("OnApplicationPause", true));
+      // The plug-in takes the delay from now in whole seconds.
       Assert.Equal(3, s.Count);
-      Assert.Equal(now.AddSeconds(100 + interval * 2), s.Single(n => n.Value.StartsWith("行動力")).Key);
-      Assert.Equal(now.AddHours(2), s.Single(n => n.Value.StartsWith("お宝")).Key);
-      Assert.Equal("自主トレから" + trainee.name + "が帰還したよっ！", s.Single(n => n.Key == now.AddHours(1)).Value);
-      Assert.Equal(s.Select(n => n.Key).OrderBy(t => t), s.Select(n => n.Key));
+      Assert.InRange(s.Single(n => n.text.StartsWith("行動力")).delay, 99 + interval * 2, 100 + interval * 2);
+      Assert.InRange(s.Single(n => n.text.StartsWith("お宝")).delay, 7199, 7200);
+      Assert.InRange(s.Single(n => n.text == "自主トレから" + trainee.name + "が帰還したよっ！").delay, 3599, 3600);
+      Assert.Equal(s.Select(n => n.delay).OrderBy(d => d), s.Select(n => n.delay));
       manager.SendMessage("OnApplicationPause", false);
-      Assert.Empty(LocalNotificationPlugin.Scheduled);
+      Assert.Equal(1, cancels);
+      AndroidJavaObject.Device = null;
 
       SaveData.GetInstance().enabledNoticeTrisure = false;
       SaveData.GetInstance().enabledNoticeTraining = false;
       player.activity = max;
-      manager.SendMessage("OnApplicationPause", true);
-      Assert.Empty(LocalNotificationPlugin.Scheduled);
+      Assert.Empty(Notices(() => manager.SendMessage("OnApplicationPause", true)));
       manager.SendMessage("OnApplicationPause", false);
       player.characterList.RemoveAll(c => c.id == 9001);
       save.enabledNoticeTrisure = save.enabledNoticeTraining = true;

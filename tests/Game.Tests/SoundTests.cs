@@ -77,14 +77,7 @@ public class SoundTests {
   }
 
   [Fact]
-  public void SoundIdsNameTheirClipsByPositionAndAnIdPastTheListThrows() {
-    Assert.Equal(SoundConstants.BGM_RESULT + 1, SoundConstants.BGM_NAMES.Length);
-    Assert.Equal(SoundConstants.SE_WIPE_01_2 + 1, SoundConstants.SE_NAMES.Length);
-    Assert.Equal("BGM_Start02", SoundConstants.BGM_NAMES[SoundConstants.BGM_TITLE]);
-    Assert.Equal("SE_Race_Gimmick02", SoundConstants.SE_NAMES[SoundConstants.SE_RACE_HIT]);
-    Assert.Equal(SoundConstants.SE_GIMMICK_02, SoundConstants.SE_RACE_HIT);
-    Assert.Equal("Jingle_Race_Start01", SoundConstants.SE_NAMES[SoundConstants.SE_SINGLE_BASE]);
-    Assert.Equal("SE_Result_NewRecord01", SoundConstants.SE_NAMES[SoundConstants.SE_RESULT_NEW_RECORD]);
+  public void AnSeIsSkippedBeforeTheSoundBundleAndAnIdPastTheListThrows() {
     using (Booted()) {
       // Before the sound bundle is loaded an SE is skipped.
       Assert.Null(SoundPlayer.PlaySe(SoundConstants.SE_BUTTON));

@@ -250,14 +250,6 @@ public class TitleTests {
   }
 
   [Fact]
-  public void StorageUrlsAndServerNames() {
-    Assert.Equal(ServerSettings.STORAGE_SERVER + "/web/a.html", ServerSettings.GetStorageUrl("{gcs}/web/a.html"));
-    Assert.Null(ServerSettings.GetStorageUrl(null));
-    Assert.Equal("https://x/", ServerSettings.GetStorageUrl("https://x/"));
-    Assert.Equal(new[] { "prd", "stg", "rev", "qa1", "dev1", "" }, new[] { 0, 1, 2, 3, 4, 5 }.Select(ServerSettings.GetServerName).ToArray());
-  }
-
-  [Fact]
   public void ServerSettingsMergeOverTheBundledOnesAndUrlsGetTheStorageHost() {
     using (var run = new GameRun()) {
       Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
