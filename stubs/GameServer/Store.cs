@@ -73,7 +73,6 @@ namespace GameServer {
 
     public Member Find(string uuid) { return string.IsNullOrEmpty(uuid) ? null : state.members.Find(m => m.uuid == uuid); }
     public Member Find(int id) { return state.members.Find(m => m.id == id); }
-    public Member FindTakeover(string code) { return string.IsNullOrEmpty(code) ? null : state.members.Find(m => m.takeover_code == code); }
     public IEnumerable<Member> Members { get { return state.members; } }
 
     /// <summary>A new member from the seed's starting state; a player's takes the GAMESERVER_MEMBER settings, an NPC's does not.</summary>

@@ -91,19 +91,13 @@ namespace UnityEngine.Networking {
     volatile bool done;
     public string url { get; set; }
     public string method { get; set; }
-    public int timeout { get; set; }
-    public bool chunkedTransfer { get; set; }
     public DownloadHandler downloadHandler { get; set; }
     public UploadHandler uploadHandler { get; set; }
     public long responseCode { get; private set; }
     public string error { get; private set; }
     public bool isDone { get { return done; } }
     public bool isError { get { return error != null && responseCode == 0; } }
-    public bool isNetworkError { get { return isError; } }
-    public bool isHttpError { get { return responseCode >= 400; } }
     public float downloadProgress { get { return done ? 1f : 0f; } }
-    public float uploadProgress { get { return done ? 1f : 0f; } }
-    public ulong downloadedBytes { get { return (ulong)(downloadHandler?.data.Length ?? 0); } }
 
     public UnityWebRequest() { }
     public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
@@ -123,7 +117,6 @@ namespace UnityEngine.Networking {
     }
 
     public void SetRequestHeader(string name, string value) { headers[name] = value; }
-    public string GetResponseHeader(string name) { return responseHeaders.TryGetValue(name.ToUpperInvariant(), out var v) ? v : null; }
     public Dictionary<string, string> GetResponseHeaders() { return responseHeaders; }
 
     public AsyncOperation Send() { return SendWebRequest(); }
@@ -218,7 +211,6 @@ namespace UnityEngine {
     public string error { get { return cached != null ? null : request.isDone ? request.error : null; } }
     public byte[] bytes { get { return cached ?? request.downloadHandler.data; } }
     public string text { get { return Encoding.UTF8.GetString(bytes); } }
-    public int bytesDownloaded { get { return bytes.Length; } }
     public Dictionary<string, string> responseHeaders { get { return request?.GetResponseHeaders(); } }
     public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
     public static string EscapeURL(string s) { return WWWTranscoder.URLEncode(s); }
