@@ -33,9 +33,20 @@ namespace UnityEngine {
       // Only the outermost fill (a scene root's, a persistent system's) resolves them: a component a fill adds on the way waits.
       if (--filling > 0) return;
       foreach (var r in refs) {
-        Func<object, object> walk = v0 => { foreach (var n in r.Item3.Split('.')) v0 = v0?.GetType().GetField(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(v0); return v0; };
+        // A UnityEvent given "^path.Method": that method of the object there listens, as a scene's persistent listener does.
+        bool ev = typeof(Events.UnityEventBase).IsAssignableFrom(r.Item2.FieldType);
+        var path = ev ? r.Item3.Substring(0, r.Item3.LastIndexOf('.')) : r.Item3;
+        // A number steps into an array or list ("^field.2.field").
+        Func<object, object> walk = v0 => { foreach (var n in path.Split('.')) v0 = v0 is IList il && int.TryParse(n, out var i) ? il[i] : v0?.GetType().GetField(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(v0); return v0; };
         var v = walk(c) ?? walk(r.Item1);
+        if (ev) { var e = r.Item2.GetValue(r.Item1); var add = e.GetType().GetMethod("AddListener"); add.Invoke(e, new object[] { Delegate.CreateDelegate(add.GetParameters()[0].ParameterType, v, r.Item3.Substring(path.Length + 1)) }); continue; }
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
+        // An object given an array's elements holds them (e.g. a scroll view's content its pages), as the scene does.
+        else if (v is IList vp && typeof(Transform).IsAssignableFrom(r.Item2.FieldType)) {
+          var holder = r.Item2.GetValue(r.Item1) as Transform ?? Child((Component)r.Item1, r.Item2.Name);
+          foreach (Component x in vp) x.transform.SetParent(holder, false);
+          v = holder;
+        }
         // A list of the components an object's children carry (e.g. the racers under their group).
         else if (v is GameObject va && typeof(IList).IsAssignableFrom(r.Item2.FieldType)) {
           var l = (IList)Activator.CreateInstance(r.Item2.FieldType);
