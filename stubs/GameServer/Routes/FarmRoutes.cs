@@ -85,7 +85,7 @@ namespace GameServer {
       if (req["item_id"] != null) {
         int item = Int(req["item_id"]);
         var master = req.Store.Seed["items"][item.ToString()];
-        if (item != 0 && (master == null || (string)master["flg_use_race"] != "1" || Count(m, item) <= 0)) throw new ApiError(400, "invalid item");
+        if (item != 0 && (master == null || (string)master["item_kind_id"] != "10" || Count(m, item) <= 0)) throw new ApiError(400, "invalid item");
         u.item_id = item;
       }
       u.character1 = team[0]; u.character2 = team[1]; u.character3 = team[2]; u.leader = leader;
