@@ -91,7 +91,7 @@ namespace Farm
 					using (new UiLocker()) // 排他処理
 					{
 						SoundPlayer.PlaySe(SoundConstants.SE_FARM_EX01);
-						yield return StartCoroutine(CommonMenuScene.PlayExpAcquisitionAnimation());
+						yield return farmScene.StartCoroutine(CommonMenuScene.PlayExpAcquisitionAnimation());
 					}
 				}
 				if (response.rankup != null)
