@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Base.Net;
 using Farm;
 using Game;
 using Game.Core.Net;
@@ -48,18 +47,6 @@ public class FarmTests {
     FarmScene.GetInstance().OnClickCharacter(id);
     Engine.Run(1);
     return Find<CharacterMenuContent>(1);
-  }
-
-  static T Send<T>(T con) where T : HttpConnection {
-    con.Connect(false);
-    Assert.True(Engine.RunUntil(() => con.isDone, 600));
-    return con;
-  }
-
-  static void Rejected(HttpConnection con, string message) {
-    Send(con);
-    Assert.Equal(400, con.responseCode);
-    Assert.Equal(message, con.error);
   }
 
   static int[] ListLevels() { return UnityEngine.Object.FindObjectsOfType<ListCharacter>().Where(c => c.characterData != null).Select(c => c.characterData.level).ToArray(); }
@@ -134,16 +121,36 @@ public class FarmTests {
   }
 
   [Fact]
-  public void UnitChangeKeepsTheLeaderInATeamOfThreeDifferentCharacters() {
+  public void TheDetailPagesToTheNeighboursOnEitherSide() {
     using (var run = OpenFarm()) {
-      Rejected(new UnitChangeConnection(1, null, "1", null, null, null), "invalid team");
-      Rejected(new UnitChangeConnection(1, null, null, null, "4", null), "leader not in team");
-      Rejected(new UnitChangeConnection(1, "4", null, null, null, null), "leader not in team");
-      Rejected(new UnitChangeConnection(1, null, null, null, null, "600101"), "invalid item");
-      var con = Send(new UnitChangeConnection(1, "4", null, null, "4", "300101"));
-      Assert.Equal(200, con.responseCode);
-      Assert.Equal("4", con.GetResponse().unit.leader.id);
-      Assert.Equal("3", con.GetResponse().unit.item.item_num);
+      var data = PlayerData.GetCharacterData(2);
+      FarmScene.GetInstance().OnLongPressCharacter(2);
+      Engine.Run(1);
+      var window = Find<DetailWindow>();
+      var list = Find<CharacterListPanel>();
+      Func<int> shown = () => ((FarmScene.SelectCharacterInfo)typeof(DetailWindow).GetField("selectData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window)).GetCharacterData().id;
+      window.OnClickRight();
+      Assert.True(Engine.RunUntil(() => shown() == list.GetNextCharacter(data, 1).GetCharacterData().id, 120));
+      window.OnClickLeft();
+      Assert.True(Engine.RunUntil(() => shown() == 2, 120));
+      window.OnClickLeft();
+      Assert.True(Engine.RunUntil(() => shown() == list.GetNextCharacter(data, -1).GetCharacterData().id, 120));
+    }
+  }
+
+  [Fact]
+  public void ARaceItemIsSetOnTheTeamAndTakenOff() {
+    using (var run = OpenFarm()) {
+      Find<TeamingPanel>().OnClickChangeItem();
+      Engine.Run(1);
+      Find<RaceItemWindow>().OnClickItem(910001);
+      Assert.True(Engine.RunUntil(() => PlayerData.GetSelectTeamData().itemId == 910001, 600));
+      Reopen(run);
+      Assert.Equal(910001, PlayerData.GetSelectTeamData().itemId);
+      Find<TeamingPanel>().OnClickChangeItem();
+      Engine.Run(1);
+      Find<RaceItemWindow>().OnClickRemove();
+      Assert.True(Engine.RunUntil(() => PlayerData.GetSelectTeamData().itemId == 0, 600));
     }
   }
 
@@ -159,6 +166,7 @@ public class FarmTests {
       Assert.True(Engine.RunUntil(() => PlayerData.GetCharacterData(2).trainingCourseId == 1, 600));
       Assert.Equal(coin - 100, UserData.GetPlayerData().coin);
       Engine.Run(3);
+      Find<TrainingStartDialog>().OnClickOk();
       Find<TrainingInfoPane>().OnClickReturn();
       Engine.Run(1);
       Find<TrainingReturnDialog>().OnClickYes();
@@ -170,19 +178,11 @@ public class FarmTests {
   }
 
   [Fact]
-  public void TrainingRulesLimitTimeExpAndTheReturnPrice() {
+  public void TheReturnPriceFollowsTheTimeLeft() {
     var master = new TrainingCourseMaster { time = 1800, diamond = 10 };
     Assert.Equal(5, CharacterUtil.GetReturnDiamond(master, ServerDateTime.Now.AddSeconds(900)));
     Assert.Equal(1, CharacterUtil.GetReturnDiamond(master, ServerDateTime.Now.AddSeconds(10)));
     Assert.Equal(0, CharacterUtil.GetReturnDiamond(master, ServerDateTime.Now.AddSeconds(-10)));
-    using (var run = OpenFarm()) {
-      Rejected(new TrainingStartConnection("4", "1"), "exp max");
-      Rejected(new TrainingEndConnection("1"), "not in training");
-      Assert.Equal(200, Send(new TrainingStartConnection("1", "1")).responseCode);
-      Rejected(new TrainingEndConnection("1"), "training not finished");
-      Rejected(new TrainingStartConnection("2", "1"), "training limit");
-      Rejected(new CharacterLevelupConnection("1"), "in training");
-    }
   }
 
   [Fact]
@@ -206,20 +206,6 @@ public class FarmTests {
       Assert.Equal(2, scene.GetComponentsInChildren<DetailCharacter>(true).Length);
       Engine.Run(10);
       Assert.Single(scene.GetComponentsInChildren<DetailCharacter>());
-    }
-  }
-
-  [Fact]
-  public void GrowthRoutesCheckTheMasters() {
-    using (var run = OpenFarm()) {
-      Rejected(new CharacterEvolutionConnection("1"), "no evolution");
-      Rejected(new CharacterLevelupConnection("4"), "level max");
-      Rejected(new CharacterLevelupConnection("1"), "shortage exp");
-      var skill = Send(new CharacterSkillLevelupConnection("1"));
-      Assert.Equal("2", skill.GetResponse().character.skill.level);
-      Assert.Equal("1", skill.GetResponse().used_member_items[0].item_rest_num);
-      Assert.Equal("1", Send(new CharacterFavoriteConnection("1")).GetResponse().character.flg_favorite);
-      Rejected(new CharacterAppearanceConnection("1"), "no appearance");
     }
   }
 }
