@@ -22,6 +22,7 @@ namespace GameServer {
   }
 
   public static class Social {
+    const string SOUL = "800501";
     public static readonly JsonObject Data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "social.json"))).AsObject();
 
     /// <summary>The member named by the request, with its starting presents and the other members met once.</summary>
@@ -79,33 +80,37 @@ namespace GameServer {
       return o;
     }
 
-    /// <summary>Moves a reward into the member: coin, diamonds, stamina, an item (up to its max) or a character.
-    /// False (nothing moved) when it would pass the limit.</summary>
-    public static bool Give(Member m, Store s, string kind, string id, int num, List<Chara> got) {
-      if (kind == "2") {
+    /// <summary>Moves a reward into the member: coins, diamonds (bought ones as charged), stamina, an item (up to its max) or a
+    /// character; one the member owns already becomes souls (item 800501, by its rarity: the seed's souls).
+    /// The souls it became, or -1 (nothing moved) when it would pass the limit.</summary>
+    public static int Give(Request req, Member m, string id, int num, List<Chara> got = null, bool paid = false) {
+      var t = req.Store.Seed["characters"][id];
+      if (t != null) {
+        int souls = 0;
         for (int i = 0; i < num; i++) {
-          var c = new Chara { id = m.next_character_id++, master_character_id = int.Parse(id), flg_new = true, created_on = Json.Time(DateTime.Now) };
+          if (m.characters.Any(x => x.master_character_id.ToString() == id)) { souls += int.Parse((string)req.Store.Seed["souls"][(string)t["reality"]]); continue; }
+          var c = new Chara { id = m.next_character_id++, master_character_id = int.Parse(id), flg_new = true, created_on = Json.Time(req.Now) };
           m.characters.Add(c);
-          got.Add(c);
+          got?.Add(c);
         }
-        return true;
+        if (souls > 0) m.items[SOUL] = ShopRoutes.Count(m, SOUL) + souls;
+        return souls;
       }
-      var master = Items(s)[id];
-      if (master == null) return false;
+      var master = Items(req.Store)[id];
+      if (master == null) return -1;
       int max = int.Parse((string)master["max"]);
       switch (id) {
-        case "100001": m.coin += num; return true;
-        case "200001": m.diamond_free += num; return true;
+        case ShopRoutes.COIN: m.coin += num; return 0;
+        case ShopRoutes.DIAMOND: if (paid) m.diamond_charge += num; else m.diamond_free += num; return 0;
         case "600001":
-          if (m.stamina + num > max) return false;
+          if (m.stamina + num > max) return -1;
           m.stamina += num;
-          return true;
+          return 0;
       }
-      int have;
-      m.items.TryGetValue(id, out have);
-      if (have + num > max) return false;
+      int have = ShopRoutes.Count(m, id);
+      if (have + num > max) return -1;
       m.items[id] = have + num;
-      return true;
+      return 0;
     }
 
     public static JsonArray MemberItems(Member m) {

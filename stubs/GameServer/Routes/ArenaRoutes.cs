@@ -45,14 +45,6 @@ namespace GameServer {
     static readonly JsonArray settings = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "bundles", "master", "SettingMasterAsset.json")))["data"].AsArray();
     static TimeSpan Hour(string key) { return TimeSpan.Parse((string)settings.First(r => (string)r["key"] == key)["value"]); }
 
-    /// <summary>Gives diamonds (900101), coins (900201) or an item.</summary>
-    static void Give(Member m, string id, int num) {
-      int have;
-      if (id == "900101") m.diamond_free += num;
-      else if (id == "900201") m.coin += num;
-      else { m.items.TryGetValue(id, out have); m.items[id] = have + num; }
-    }
-
     static JsonObject Status(JsonObject res) { res["arena_open_status"] = data["arena_open_status"].DeepClone(); return res; }
 
     /// <summary>The arena list and the member's arena; a move since the last answer comes once as arena_transition (first arrival: its reward given).</summary>
@@ -69,7 +61,7 @@ namespace GameServer {
         var reward = ArenaOf(m.trophy)["first_reward"];
         res["arena_transition"] = new JsonObject { ["before_arena_id"] = a.shown_arena.ToString(), ["current_arena_id"] = now.ToString(), ["is_first"] = first ? "1" : "0",
           ["first_reward"] = first && reward != null ? new JsonObject { ["reward1"] = reward.DeepClone() } : null };
-        if (first && reward != null) Give(m, (string)reward["data_id"], N(reward["data_num"]));
+        if (first && reward != null) Social.Give(req, m, (string)reward["data_id"], N(reward["data_num"]));
       }
       a.shown_arena = now;
       a.max_arena = Math.Max(a.max_arena, now);
@@ -167,8 +159,8 @@ namespace GameServer {
       m.num_trophy = Math.Max(m.num_trophy, m.trophy);
       if (win && log[1] == "1") {
         var w = arena["win_reward"];
-        Give(m, (string)w["reward1_id"], N(w["reward1_num_lower"]));
-        Give(m, (string)w["reward2_id"], N(w["reward2_num_lower"]));
+        Social.Give(req, m, (string)w["reward1_id"], N(w["reward1_num_lower"]));
+        Social.Give(req, m, (string)w["reward2_id"], N(w["reward2_num_lower"]));
         m.arena.win_rewards = new JsonObject {
           ["reward1"] = new JsonObject { ["kind"] = "1", ["data_id"] = w["reward1_id"].DeepClone(), ["data_num"] = w["reward1_num_lower"].DeepClone() },
           ["reward2"] = new JsonObject { ["kind"] = "1", ["data_id"] = w["reward2_id"].DeepClone(), ["data_num"] = w["reward2_num_lower"].DeepClone() }, ["reward3"] = new JsonArray() };

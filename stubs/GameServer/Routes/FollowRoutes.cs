@@ -124,9 +124,8 @@ namespace GameServer {
         sent++;
         if (me.followers.Contains(id)) cross++;
       }
-      var none = new List<Chara>();
-      if (sent > 0) Social.Give(me, req.Store, "1", (string)g["me"], sent * num, none);
-      if (cross > 0) Social.Give(me, req.Store, "1", (string)g["cross"], cross * num, none);
+      if (sent > 0) Social.Give(req, me, (string)g["me"], sent * num);
+      if (cross > 0) Social.Give(req, me, (string)g["cross"], cross * num);
       Func<string, int, JsonObject> gift = (id, n) => new JsonObject { ["item_id"] = id, ["item_num"] = n.ToString() };
       return new JsonObject {
         ["items"] = Social.Items(req.Store).DeepClone(),

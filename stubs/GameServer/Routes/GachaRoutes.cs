@@ -1,6 +1,6 @@
 // Stand-in for the game server's gacha routes: /v1/gacha/list, /v1/gacha/detail, /v1/gacha/draw (a
 // button's cost spent, each pick a random rarity by the gacha's weights, then a character of it by
-// gacha_rate, or an item). Data in data/seed.gacha.json.
+// gacha_rate, or an item; a character the member owns already is answered as the souls it became). Data in data/seed.gacha.json.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -98,25 +98,27 @@ namespace GameServer {
       }).ToList();
       var results = new JsonArray();
       var chars = new JsonObject();
+      int souls = 0;
       for (int i = 0, times = int.Parse((string)button["times"]); i < times; i++) {
         int rea = Pick(weights);
         if (rea < 0) throw new ApiError(400, "empty gacha");
         if (REALITIES[rea] == "item") {
           var item = g["items"][Random.Shared.Next(g["items"].AsArray().Count)];
-          ShopRoutes.Add(req, m, (string)item["item_id"], int.Parse((string)item["item_num"]));
+          Social.Give(req, m, (string)item["item_id"], int.Parse((string)item["item_num"]));
           results.Add(new JsonObject { ["kind"] = "1", ["item_id"] = item["item_id"].DeepClone(), ["data_id"] = item["item_id"].DeepClone(), ["data_num"] = item["item_num"].DeepClone(), ["flg_convert"] = "0", ["plus"] = "0" });
           continue;
         }
         var pool = g["characters"][REALITIES[rea]].AsArray();
         var c = pool[Pick(pool.Select(x => int.Parse((string)x["gacha_rate"])).ToList())];
         string id = (string)c["character_id"];
-        ShopRoutes.Add(req, m, id, 1);
+        int soul = Social.Give(req, m, id, 1);
+        souls += soul;
         chars[id] = Master(req, m, id);
         results.Add(new JsonObject { ["kind"] = "2", ["character_id"] = id, ["data_id"] = id, ["data_num"] = "1", ["bonus_text"] = c["bonus_text"].DeepClone(),
-          ["bonus_item_id"] = c["bonus_item_id"].DeepClone(), ["bonus_item_num"] = c["bonus_item_num"].DeepClone(), ["flg_convert"] = "0", ["plus"] = "0" });
+          ["bonus_item_id"] = c["bonus_item_id"].DeepClone(), ["bonus_item_num"] = c["bonus_item_num"].DeepClone(), ["flg_convert"] = soul.ToString(), ["plus"] = "0" });
       }
       m.bought["gacha" + g["id"]] = Drawn(m, g) + 1;
-      return new JsonObject { ["characters"] = chars, ["items"] = Items(req), ["results"] = results, ["soul_convert"] = "0", ["item_overflow"] = new JsonObject() };
+      return new JsonObject { ["characters"] = chars, ["items"] = Items(req), ["results"] = results, ["soul_convert"] = souls > 0 ? souls.ToString() : null, ["item_overflow"] = new JsonObject() };
     }
   }
 }

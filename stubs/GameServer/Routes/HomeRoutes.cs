@@ -51,19 +51,15 @@ namespace GameServer {
       return m;
     }
 
-    /// <summary>Gives a reward (kind 1 item: diamonds, coins or an item; kind 2 a character) and adds its master to the answer.</summary>
+    /// <summary>Gives a reward (kind 1 an item, kind 2 a character) and adds its master to the answer.</summary>
     static void Grant(Request req, Member m, JsonNode reward, int times, JsonObject res) {
       string id = (string)reward["data_id"];
-      int num = N(reward["data_num"]) * times;
+      Social.Give(req, m, id, N(reward["data_num"]) * times);
       if ((string)reward["data_kind"] == "2") {
-        for (int i = 0; i < num; i++) m.characters.Add(new Chara { id = m.next_character_id++, master_character_id = int.Parse(id), flg_new = true, created_on = Json.Time(req.Now) });
         var t = Json.Template(req.Store, int.Parse(id));
         res["characters"] = new JsonObject { [id] = new JsonObject { ["name"] = t["name"]?.DeepClone(), ["content"] = t["content"]?.DeepClone(), ["reality"] = t["reality"]?.DeepClone(), ["weight_class"] = t["weight_class"]?.DeepClone(), ["element"] = t["element"]?.DeepClone(), ["image_path"] = "" } };
         return;
       }
-      if (id == "900101") m.diamond_free += num;
-      else if (id == "900201") m.coin += num;
-      else { int have; m.items.TryGetValue(id, out have); m.items[id] = have + num; }
       var master = data["items"][id] ?? req.Store.Seed["items"][id];
       res["items"] = new JsonObject { [id] = master?.DeepClone() };
     }

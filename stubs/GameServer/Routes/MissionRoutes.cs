@@ -40,7 +40,7 @@ namespace GameServer {
     /// <summary>Gives the rewards of mission_id[0], mission_id[1]... of the kind; a single id that can't be taken is refused with its reason.</summary>
     static JsonObject Get(Request req) {
       var m = Social.Auth(req);
-      int taked = 0, failed = 0;
+      int taked = 0, failed = 0, souls = 0;
       var got = new List<Chara>();
       var ids = new List<string>();
       for (int i = 0; req["mission_id[" + i + "]"] != null; i++) ids.Add(req["mission_id[" + i + "]"]);
@@ -49,12 +49,14 @@ namespace GameServer {
         string error = x == null ? "not found mission" : (string)x["mission_kind"] != req["kind"] ? "not found macth kind mission"
           : m.missions_taken.ContainsKey(id) ? "already taked" : !Done(m, x) ? "not clear mission" : null;
         if (error != null) { if (ids.Count == 1) throw new ApiError(400, error); continue; }
-        if (!Social.Give(m, req.Store, (string)x["data_kind"], (string)x["data_id"], int.Parse((string)x["data_num"]), got)) { failed++; continue; }
+        int soul = Social.Give(req, m, (string)x["data_id"], int.Parse((string)x["data_num"]), got);
+        if (soul < 0) { failed++; continue; }
+        souls += soul;
         m.missions_taken[id] = Json.Time(req.Now);
         taked++;
       }
       return new JsonObject {
-        ["taked_num"] = taked.ToString(), ["failed_num"] = failed.ToString(), ["failed_reward_num"] = failed.ToString(), ["soul_convert"] = "0",
+        ["taked_num"] = taked.ToString(), ["failed_num"] = failed.ToString(), ["failed_reward_num"] = failed.ToString(), ["soul_convert"] = souls > 0 ? souls.ToString() : null,
         ["member_items"] = Social.MemberItems(m), ["characters"] = new JsonArray(got.Select(c => (JsonNode)Json.Character(m, c, req.Store)).ToArray())
       };
     }

@@ -43,19 +43,21 @@ namespace GameServer {
     static JsonObject Get(Request req) {
       var m = Social.Auth(req);
       var box = InBox(m, req, req["flg_stamina"] == "1");
-      int taked = 0, failed = 0;
+      int taked = 0, failed = 0, souls = 0;
       var got = new List<Chara>();
       for (int i = 0; req["id[" + i + "]"] != null; i++) {
         var p = box.Find(x => x.id.ToString() == req["id[" + i + "]"]);
         if (p == null) continue;
-        if (!Social.Give(m, req.Store, p.data_kind, p.data_id, int.Parse(p.data_num), got)) { failed++; continue; }
+        int soul = Social.Give(req, m, p.data_id, int.Parse(p.data_num), got);
+        if (soul < 0) { failed++; continue; }
+        souls += soul;
         taked++;
         p.taked_on = Json.Time(req.Now);
         m.presents.Remove(p);
         m.present_history.Add(p);
       }
       return new JsonObject {
-        ["soul_convert"] = "0", ["taked_num"] = taked.ToString(), ["failed_num"] = failed.ToString(), ["failed_present_num"] = failed.ToString(),
+        ["soul_convert"] = souls > 0 ? souls.ToString() : null, ["taked_num"] = taked.ToString(), ["failed_num"] = failed.ToString(), ["failed_present_num"] = failed.ToString(),
         ["characters"] = new JsonArray(got.Select(c => (JsonNode)Json.Character(m, c, req.Store)).ToArray()),
         ["items"] = Social.Items(req.Store).DeepClone(), ["member_items"] = Social.MemberItems(m)
       };

@@ -91,13 +91,6 @@ namespace GameServer {
 
     static double Seconds(Request req) { return double.Parse((req["seconds"] ?? "0").Replace(',', '.'), CultureInfo.InvariantCulture); }
 
-    static void Give(Member m, JsonNode gift) {
-      if (gift == null) return;
-      int n = int.Parse((string)gift["num"]);
-      if ((string)gift["kind"] == "1") m.coin += n;
-      else { int have; m.items.TryGetValue((string)gift["id"], out have); m.items[(string)gift["id"]] = have + n; }
-    }
-
     /// <summary>Closes the race log: clear by rank, coin and exp, the goal gift (named always, num 0 unless given) on a first clear, missions done for the first time, treasures picked up.</summary>
     static JsonObject Finish(Request req, string kind) {
       var m = req.Auth();
@@ -126,7 +119,7 @@ namespace GameServer {
         while (m.rank < ranks.Length && m.exp >= ranks[m.rank]) m.rank++;
         if ((old & 1) == 0) {
           result["goal_gift_num"] = (string)st["goal_gift"]["num"];
-          Give(m, st["goal_gift"]);
+          Social.Give(req, m, (string)st["goal_gift"]["id"], int.Parse((string)st["goal_gift"]["num"]));
         }
         now |= 1;
         if (!hadBest || sec < best) m.race_best[sid] = sec;
@@ -135,7 +128,7 @@ namespace GameServer {
       for (int i = 0; i < 3; i++) {
         var ms = missions[i];
         bool was = (old & (2 << i)) != 0, done = was || (rank >= 1 && Met(ms, req));
-        if (done && !was) { Give(m, ms["reward"]); now |= 2 << i; }
+        if (done && !was) { Social.Give(req, m, (string)ms["reward"]["id"], int.Parse((string)ms["reward"]["num"])); now |= 2 << i; }
         var p = "mission" + (i + 1);
         result["flg_" + p + "_old"] = was ? "1" : "0"; result["flg_" + p + "_new"] = done ? "1" : "0";
         result[p + "_content"] = (string)ms["content"]; result[p + "_kind"] = (string)ms["reward"]["kind"];
@@ -146,7 +139,7 @@ namespace GameServer {
       foreach (var t in (req["treasure_id[]"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Distinct()) {
         var item = st["treasure_items"][t];
         if (item == null) continue;
-        Give(m, new JsonObject { ["kind"] = "7", ["id"] = (string)item["id"], ["num"] = (string)item["num"] });
+        Social.Give(req, m, (string)item["id"], int.Parse((string)item["num"]));
         treasures.Add(new JsonObject { ["flg_success"] = "1", ["item_id"] = (string)item["id"], ["item_num"] = (string)item["num"], ["treasure_id"] = t });
       }
       var chars = new JsonObject();

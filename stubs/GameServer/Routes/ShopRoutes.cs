@@ -129,10 +129,9 @@ namespace GameServer {
     }
 
     static JsonObject Grant(Request req, Member m, JsonObject item, List<KeyValuePair<string, int>> rewards, bool paid) {
-      foreach (var r in rewards) Add(req, m, r.Key, r.Value, paid);
-      int n;
+      int n, souls = rewards.Sum(r => Math.Max(0, Social.Give(req, m, r.Key, r.Value, null, paid)));
       m.bought[(string)item["id"]] = (m.bought.TryGetValue((string)item["id"], out n) ? n : 0) + 1;
-      return new JsonObject { ["soul_convert"] = "0", ["member_items"] = MemberItems(m) };
+      return new JsonObject { ["soul_convert"] = souls > 0 ? souls.ToString() : null, ["member_items"] = MemberItems(m) };
     }
 
     internal static int Count(Member m, string itemId) { int n; return m.items.TryGetValue(itemId, out n) ? n : 0; }
@@ -141,15 +140,6 @@ namespace GameServer {
       if (id == COIN) m.coin -= num;
       else if (id == DIAMOND) { long free = Math.Min(num, m.diamond_free); m.diamond_free -= free; m.diamond_charge -= num - free; }
       else m.items[id] = Count(m, id) - (int)num;
-    }
-
-    /// <summary>Gives coins, diamonds (bought ones as charged), a new character per count, or items.</summary>
-    internal static void Add(Request req, Member m, string id, int num, bool paid = false) {
-      if (id == COIN) m.coin += num;
-      else if (id == DIAMOND) { if (paid) m.diamond_charge += num; else m.diamond_free += num; }
-      else if (req.Store.Seed["characters"][id] != null)
-        for (int i = 0; i < num; i++) m.characters.Add(new Chara { id = m.next_character_id++, master_character_id = int.Parse(id), flg_new = true, created_on = Json.Time(req.Now) });
-      else m.items[id] = Count(m, id) + num;
     }
 
     internal static JsonArray MemberItems(Member m) {
