@@ -46,21 +46,24 @@ public class GachaTests {
       var player = UserData.GetPlayerData();
       int characters = player.characterList.Count;
       // The collection shares one member: a ten draw (90) first, then single draws (10) while the diamonds last.
+      // A character the member owns already is answered as souls (flg_convert) and not added again.
       long diamond = player.diamond;
       Draw(1, 2);
       var results = UserData.GetGachaData().gachaDrawResponse.results;
       Assert.Equal(diamond - 90, player.diamond);
-      Assert.Equal(characters + 10, player.characterList.Count);
       Assert.Equal(10, results.Length);
       Assert.All(results, r => Assert.Contains(r.character_id, NORMAL_POOL));
       Assert.Equal(Constants.SCENE_GACHA, run.ActiveScene);
-      for (characters += 10; player.diamond >= 10; characters++) {
+      for (; player.diamond >= 10; results = UserData.GetGachaData().gachaDrawResponse.results) {
+        Assert.Equal(characters += results.Count(r => r.flg_convert == "0"), player.characterList.Count);
         diamond = player.diamond;
         Draw(1, 1);
         Assert.Equal(diamond - 10, player.diamond);
-        Assert.Equal(characters + 1, player.characterList.Count);
         Assert.Single(UserData.GetGachaData().gachaDrawResponse.results);
       }
+      characters += results.Count(r => r.flg_convert == "0");
+      var drawn = player.characterList.Select(c => c.characterId.ToString()).Where(NORMAL_POOL.Contains).ToList();
+      Assert.Equal(drawn.Distinct().Count(), drawn.Count);
 
       Draw(1, 1);
       Assert.Null(UserData.GetGachaData().gachaDrawResponse);
@@ -79,8 +82,12 @@ public class GachaTests {
       Assert.NotNull(UserData.GetGachaData().gachaDrawResponse);
       SceneController.ChangeScene(Constants.SCENE_GACHA_MOVIE);
       Assert.True(run.RunUntilScene(Constants.SCENE_GACHA_MOVIE));
-      UnityPlayer.Find(typeof(GachaMovie.GachaMovieController)).SendMessage("OnClickSkip");
-      Engine.Run(3f);
+      // The movie waits after its intro; a tap plays the flight and the hit to their end.
+      var movie = UnityPlayer.Find(typeof(GachaMovie.GachaMovieController));
+      Engine.Run(2f);
+      Assert.False(ShopTests.Field<bool>(movie, "isEnd"));
+      Input.PressKey(KeyCode.Mouse0);
+      Assert.True(Engine.RunUntil(() => ShopTests.Field<bool>(movie, "isEnd"), 60));
       SceneController.ChangeScene("GachaResult");
       Assert.True(run.RunUntilScene("GachaResult"));
       Engine.Run(3f);
@@ -157,6 +164,44 @@ public class GachaTests {
         Assert.Equal(answer == review.OnEvaluateClick, Application.openedUrls.Count == 1);
       }
       player.step = step;
+    }
+  }
+
+  [Fact]
+  public void TheResultShowsTheDuplicatesAsTheSoulsTheyBecame() {
+    {
+      var run = ShopTests.Open(Constants.SCENE_GACHA);
+      var gacha = Drawn("150101", "150101!", "140101");
+      gacha.gachaDrawResponse.soul_convert = "1";
+      // Every result revealed, as the pick-up leaves it: the result opens them all and converts on a tap.
+      gacha.emissionsCount = 3;
+      SceneController.ChangeScene("GachaResult");
+      Assert.True(run.RunUntilScene("GachaResult"));
+      Engine.Run(1f);
+      Input.PressKey(KeyCode.Mouse0);
+      Engine.Frame();
+      var icons = ShopTests.Field<GachaResult.EmissionsIcon[]>(UnityPlayer.Find(typeof(GachaResult.GachaResultController)), "emissionIcons");
+      Assert.Equal(new[] { false, true, false }, icons.Take(3).Select(i => i.GetSoul().gameObject.activeSelf));
+      Assert.Equal(1, icons[1].GetSoul().SoulConversionNumber);
+    }
+  }
+
+  [Fact]
+  public void APresentsReceiptShowsItsTextUnlessItsCharacterBecameSouls() {
+    {
+      ShopTests.Open("Present");
+      var box = (Present.Dialog.PresentDialog)UnityPlayer.Find(typeof(Present.Dialog.PresentDialog));
+      var receipt = ShopTests.Field<Present.Dialog.IndividualReceiptDialog>(box, "individualReceiptDialog");
+      // The coins come as they are; the new companion is one the member has, so it becomes souls.
+      foreach (var title in new[] { "ログインボーナス", "新しい仲間" }) {
+        ShopTests.Field<RectTransform[]>(box, "items").Select(r => r.GetComponent<Present.Item.PresentItem>())
+          .First(r => r.GetComponentsInChildren<UnityEngine.UI.Text>().Any(t => t.text == title)).OnClickGetButton();
+        Engine.Run(2f);
+        var message = ShopTests.Field<UnityEngine.UI.Text>(receipt, "message");
+        Assert.Equal("プレゼントをもらいました。", message.text);
+        Assert.Equal(title == "ログインボーナス", message.gameObject.activeSelf);
+        Assert.Equal(title != "ログインボーナス", ShopTests.Field<UnityEngine.UI.Text>(receipt, "textPiyoSoul").gameObject.activeSelf);
+      }
     }
   }
 }
