@@ -60,6 +60,7 @@ namespace Home
         public void Setup(List<NewsResponseData> banners)
         {
             this.banners = banners;
+            this.scrollPanel.onCenterChanged.AddListener(this.OnCenterChanged);
             this.StartCoroutine(this.AddBanners());
         }
 
