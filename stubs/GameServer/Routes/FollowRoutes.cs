@@ -9,7 +9,8 @@ namespace GameServer {
   sealed class FollowRoutes : Routes {
     public override void Register(IDictionary<string, Handler> map) {
       map["/v1/follow/follows"] = req => List(req, "follows", m => m.follows);
-      map["/v1/follow/followers"] = req => List(req, "followers", m => m.followers);
+      // The follower list marks its followers seen (Home's friend badge counts the others).
+      map["/v1/follow/followers"] = req => List(req, "followers", m => m.home.followers_seen = m.followers.ToList());
       map["/v1/follow/recommends"] = req => List(req, "recommends", m => req.Store.Members.Where(x => x.id != m.id && !m.follows.Contains(x.id)).OrderByDescending(x => x.last_accessed_on).Take(10).Select(x => x.id).ToList());
       map["/v1/follow/mutual_followers"] = Mutual;
       map["/v1/follow/search"] = Search;

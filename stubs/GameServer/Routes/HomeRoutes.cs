@@ -15,6 +15,9 @@ namespace GameServer {
     public int normal_count, days_count, treasure_count;
     public List<string> buttons = new List<string>();
     public List<Invite> invites = new List<Invite>();
+    /// <summary>What the badges count as seen: the followers the follower list last showed, the missions the mission list showed.</summary>
+    public List<int> followers_seen = new List<int>();
+    public List<string> missions_seen = new List<string>();
   }
 
   public sealed partial class Member { public HomeState home = new HomeState(); }
@@ -111,9 +114,15 @@ namespace GameServer {
       res["light_bulb_on"] = h.light_bulb_on;
       res["movie_playable_on"] = h.movie_playable_on;
       res["arena_open_status"] = "1";
+      // From the member's state (the presents and followers met at the first home): the box holds only presents not yet
+      // received and a claimed mission leaves the open ones, so each pair counts one thing.
+      Social.Auth(req);
+      var open = Social.Data["missions"].AsArray().Where(x => !m.missions_taken.ContainsKey((string)x["mission_id"])).ToList();
+      string presents = m.presents.Count(p => Json.Time(p.until) > req.Now).ToString();
+      string cleared = open.Count(x => Social.Counter(m, (string)x["counter"]) >= (int)x["value"]).ToString();
       res["badges"] = new JsonObject {
-        ["present"] = "0", ["friend"] = m.followers.Count.ToString(), ["mission"] = "0", ["not_received_mission"] = "0",
-        ["not_received_present"] = "0", ["new_mission"] = "0", ["collection"] = m.collection.ToString()
+        ["present"] = presents, ["friend"] = m.followers.Count(id => !h.followers_seen.Contains(id)).ToString(), ["mission"] = cleared, ["not_received_mission"] = cleared,
+        ["not_received_present"] = presents, ["new_mission"] = open.Count(x => !h.missions_seen.Contains((string)x["mission_id"])).ToString(), ["collection"] = m.collection.ToString()
       };
       return res;
     }

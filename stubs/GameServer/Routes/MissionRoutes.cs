@@ -28,6 +28,8 @@ namespace GameServer {
 
     static JsonObject List(Request req) {
       var m = Social.Auth(req);
+      // The list marks every mission seen (Home's new-mission badge counts the others).
+      m.home.missions_seen = Masters.Select(x => (string)x["mission_id"]).ToList();
       System.Func<string, JsonArray> open = kind => new JsonArray(Masters.Where(x => (string)x["mission_kind"] == kind && !m.missions_taken.ContainsKey((string)x["mission_id"])).Select(x => Row(m, x)).ToArray());
       return new JsonObject {
         ["items"] = Social.Items(req.Store).DeepClone(),
