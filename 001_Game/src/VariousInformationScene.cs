@@ -28,9 +28,12 @@ public class VariousInformationScene : BaseMenuScene, Base.Ui.IEscapeHandler
 		Application.OpenURL(SettingMaster.Get<string>("url_inquiry") + getCantactParameter());
 	}
 
+	/// <summary>
+	/// Back to the menu, as Item and Replay go: the web view this scene opened may be its previous scene.
+	/// </summary>
 	public void OnClickBack()
 	{
-		GoBackScene(false);
+		OpenScene(Game.Constants.SCENE_MENU);
 	}
 
 	public bool OnEscape()
