@@ -6,7 +6,7 @@ using Game.Core.Data;
 using Game.Core.Net;
 
 /// <summary>
-/// バージョンチェックシーン. The first run creates the account; every run logs in (a version-up
+/// バージョンチェックシーン. The saved volumes are applied; the first run creates the account; every run logs in (a version-up
 /// or maintenance answer stops here, through BaseSystem's error handler), reads the asset
 /// bundles' version file and the master data, then goes to the title.
 /// </summary>
@@ -21,8 +21,13 @@ public class VersionCheckScene : BaseGameScene {
 		yield return base.LoadAssets();
 		loggedin = false;
 
+		// The saved option volumes (0-100) are applied at start, as the option sliders apply them.
+		var save = SaveData.Load();
+		SoundManager.GetInstance().SetBgmVolume(save.bgmVolume / 100.0f);
+		SoundManager.GetInstance().SetSeVolume(save.seVolume / 100.0f);
+
 		// 初回はアカウント作成
-		if (string.IsNullOrEmpty(SaveData.Load().uuid)) {
+		if (string.IsNullOrEmpty(save.uuid)) {
 			var init = new InitializeConnection();
 			init.Connect(true);
 			while (!init.isDone) {

@@ -44,7 +44,8 @@ public class SoundTests {
       Assert.True(Engine.RunUntil(() => Bgm.isPlaying, 600));
       Assert.Equal("bgm", Bgm.clip.name);
       Assert.True(Bgm.loop);
-      Assert.Equal(0.75f, Bgm.volume);
+      // The saved volume, applied at start: a new install's 100.
+      Assert.Equal(1f, Bgm.volume);
 
       SceneController.ChangeScene("Option");
       Assert.True(run.RunUntilScene("Option"));
