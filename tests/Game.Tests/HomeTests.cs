@@ -302,6 +302,8 @@ public class HomeTests : IDisposable {
       Assert.Equal(center, Field<int>(panel, "centerIndex"));
       Engine.Run(1);
       Assert.Equal((center + 1) % count, Field<int>(panel, "centerIndex"));
+      // The board tells the lamps (the scene's listener on its center change).
+      Assert.Equal("lampSprites1", lamps[(center + 1) % count].sprite.name);
       Engine.Run(1);
       board.OnClickRight();
       Engine.Run(1);
@@ -309,6 +311,46 @@ public class HomeTests : IDisposable {
       board.OnClickBanner();
       Assert.True(run.RunUntilScene(Constants.SCENE_INFORMATION));
       Assert.Equal(new[] { Constants.SCENE_HOME, Constants.SCENE_INFORMATION }, SceneController.sceneStack);
+    }
+  }
+  [Fact]
+  public void TheLoginBonusPageShowsEveryDayItsStampOnlyOnTheDaysReached() {
+    using (var run = new GameRun()) {
+      OpenHome(run, true);
+      var list = Active<LoginBonus.LoginBonusList>();
+      // From the VIP page to the campaign's: day 1 of its 2 reached.
+      list.OnClickClose();
+      Engine.Run(2);
+      var days = Field<Transform>(list, "itemParent").GetComponentsInChildren<LoginBonus.LoginBonusItem>();
+      Assert.Equal(new[] { true, false }, days.Select(d => d.GetStampObject().transform.parent.gameObject.activeSelf));
+    }
+  }
+
+  [Fact]
+  public void HomeShowsThePresentFriendAndMissionBadgesAndTheHomeworkTickerFromItsAnswer() {
+    using (var run = new GameRun()) {
+      OpenHome(run, true);
+      CloseBonuses(run);
+      Assert.True(run.RunUntilScene(Constants.SCENE_INFORMATION));
+      // A new member: presents not received, followers and missions not yet seen, the login mission cleared and not claimed.
+      var home = HomeScene.GetInstance();
+      foreach (var badge in new[] { "presentBadge", "friendBadge", "missionBadge" }) Assert.True(Field<GameObject>(home, badge).activeSelf, badge);
+      Assert.True(Field<Animator>(home, "homeWorkIcon").GetCurrentAnimatorStateInfo(0).IsName("Homework"));
+      Assert.Equal(2, UserData.GetPlayerData().newFollower);
+    }
+  }
+
+  [Fact]
+  public void TheSavedVolumesAreAppliedAtStart() {
+    using (var run = new GameRun()) {
+      // An earlier run's options: BGM 40, SE 20 of 100.
+      var save = SaveData.GetInstance();
+      save.bgmVolume = 40;
+      save.seVolume = 20;
+      save.Save();
+      Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
+      Assert.Equal(0.4f, SoundManager.GetInstance().GetBgmVolume(), 3);
+      Assert.Equal(0.2f, SoundManager.PlaySe(Placeholders.Blank<AudioClip>("se")).volume, 3);
     }
   }
 }
