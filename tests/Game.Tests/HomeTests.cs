@@ -353,4 +353,25 @@ public class HomeTests : IDisposable {
       Assert.Equal(0.2f, SoundManager.PlaySe(Placeholders.Blank<AudioClip>("se")).volume, 3);
     }
   }
+  [Fact]
+  public void VariousInformationGoesBackToTheMenuAfterAPageWithHomeStillBelow() {
+    using (var run = new GameRun()) {
+      OpenHome(run, false);
+      CloseBonuses(run);
+      Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
+      HomeScene.GetInstance().OnClickMenu();
+      Assert.True(run.RunUntilScene(Constants.SCENE_MENU));
+      Active<MenuMain>().OnClickIcon(6);
+      Assert.True(run.RunUntilScene(Constants.SCENE_VARIOUS_INFORMATION));
+      Active<VariousInformationScene>().OnClickIcon(0);
+      Assert.True(run.RunUntilScene(Constants.SCENE_WEB_VIEW));
+      // The web view's back past the end-of-service check: the scene opens over Home again, the web view its previous scene.
+      Active<WebViewScene>().OpenScene(Constants.SCENE_VARIOUS_INFORMATION);
+      Assert.True(run.RunUntilScene(Constants.SCENE_VARIOUS_INFORMATION));
+      Active<VariousInformationScene>().OnClickBack();
+      Assert.True(run.RunUntilScene(Constants.SCENE_MENU));
+      Assert.Equal(new[] { Constants.SCENE_HOME, Constants.SCENE_MENU }, SceneController.sceneStack);
+      Assert.True(UnityEngine.SceneManagement.SceneManager.GetSceneByName(Constants.SCENE_HOME).isLoaded);
+    }
+  }
 }
