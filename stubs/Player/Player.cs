@@ -135,7 +135,10 @@ public static class UnityPlayer {
     var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name).ToArray();
     var method = methods.FirstOrDefault(m => m.GetParameters().Length == (parts.Length > 1 ? 1 : 0))
       ?? methods.FirstOrDefault() ?? throw new ArgumentException("no handler " + parts[0]);
-    var args = method.GetParameters().Select((p, i) => i > 0 && p.HasDefaultValue ? p.DefaultValue : Convert(parts.Length > 1 ? parts[1] : null, p.ParameterType)).ToArray();
+    // "^path": a scene object (the scene data's form: the scene root's field, else the handler's own), as a button wired to the handler passes itself.
+    var scene = parts.Length > 1 && parts[1].StartsWith("^") ? target.transform.root.GetComponents<Component>().Append(target)
+      .Select(r => Placeholders.Walk(r, parts[1].Substring(1))).FirstOrDefault(x => x != null) ?? throw new ArgumentException("no object " + parts[1]) : null;
+    var args = method.GetParameters().Select((p, i) => i > 0 && p.HasDefaultValue ? p.DefaultValue : scene ?? Convert(parts.Length > 1 ? parts[1] : null, p.ParameterType)).ToArray();
     method.Invoke(target, args);
   }
 

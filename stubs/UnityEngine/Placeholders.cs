@@ -33,8 +33,7 @@ namespace UnityEngine {
       // Only the outermost fill (a scene root's, a persistent system's) resolves them: a component a fill adds on the way waits.
       if (--filling > 0) return;
       foreach (var r in refs) {
-        Func<object, object> walk = v0 => { foreach (var n in r.Item3.Split('.')) v0 = v0?.GetType().GetField(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(v0); return v0; };
-        var v = walk(c) ?? walk(r.Item1);
+        var v = Walk(c, r.Item3) ?? Walk(r.Item1, r.Item3);
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
         // A list of the components an object's children carry (e.g. the racers under their group).
         else if (v is GameObject va && typeof(IList).IsAssignableFrom(r.Item2.FieldType)) {
@@ -72,6 +71,15 @@ namespace UnityEngine {
 
     /// <summary>Values "^field" of the scene data: the scene root's field (or "^field.field" a field of it; else the owner's own), set once the scene is filled.</summary>
     static readonly List<Tuple<object, FieldInfo, string>> refs = new List<Tuple<object, FieldInfo, string>>();
+    /// <summary>A "^" path's value: its fields one after another from o, "field[i]" an element (the Player's click resolves its argument so too).</summary>
+    public static object Walk(object o, string path) {
+      foreach (var n in path.Split('.')) {
+        var k = n.Split('[', ']');
+        o = o?.GetType().GetField(k[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(o);
+        if (k.Length > 1) o = o is IList l && int.Parse(k[1]) < l.Count ? l[int.Parse(k[1])] : null;
+      }
+      return o;
+    }
     /// <summary>Fills under way: a component filled inside another's fill (a required one) leaves the refs to the outer.</summary>
     static int filling;
 
