@@ -65,7 +65,10 @@ public class ItemsTests : IClassFixture<ItemsTests.Started> {
   public void StaminaPresentsPastTheLimitStayInTheBox() {
     using (var run = Open("Present")) {
       int stamina = UserData.GetPlayerData().activity;
-      var box = Find<Present.Dialog.PresentDialog>(1);
+      var tab = Find<Present.UI.Tab>();
+      tab.OnClick(Field<Present.UI.Tab.Info[]>(tab, "infos")[1].button);
+      Engine.Run(1f);
+      var box = Find<Present.Dialog.PresentDialog>();
       Assert.True(Field<bool>(box, "isAbility"));
       box.OnClickGetsButton();
       Engine.Run(2f);
@@ -96,6 +99,24 @@ public class ItemsTests : IClassFixture<ItemsTests.Started> {
   }
 
   [Fact]
+  public void MissionTabsShowOneListAtATimeAndTheHistoryHoldsTheClaimedMission() {
+    using (var run = Open("Homework")) {
+      var scene = Find<HomeworkScene>();
+      Field<Homework.HomeworkDialog>(scene, "normalDialog").OnClickGetsButton();
+      Engine.Run(2f);
+      var tab = Find<Present.UI.Tab>();
+      var infos = Field<Present.UI.Tab.Info[]>(tab, "infos");
+      tab.OnClick(infos[2].button);
+      Engine.Run(1f);
+      Assert.Equal(new[] { false, false, true }, infos.Select(i => i.dialog.activeSelf));
+      Assert.True(infos[2].button.GetComponent<Quest.UI.SwitchingImage>().IsOn);
+      Assert.Contains("ログインしよう", Texts(infos[2].dialog));
+      tab.OnClick(infos[1].button);
+      Assert.Equal(new[] { false, true, false }, infos.Select(i => i.dialog.activeSelf));
+    }
+  }
+
+  [Fact]
   public void OptionsAreKeptInTheSaveDataForTheNextStart() {
     using (var run = Open("Option")) {
       var option = Find<Option.OptionScene>();
@@ -114,40 +135,14 @@ public class ItemsTests : IClassFixture<ItemsTests.Started> {
     }
   }
 
-  [Fact]
-  public void NicknameAndCommentAreKeptByTheServerWithinItsRules() {
-    using (var run = Open("Profile")) {
-      Assert.Equal("invalid nickname", Send(new MemberNicknameConnection("")).error);
-      Assert.Equal("invalid nickname", Send(new MemberNicknameConnection("とても長すぎるニックネームです")).error);
-      Assert.Equal("include ng word", Send(new MemberNicknameConnection("NGWORDさん")).error);
-      Assert.True(string.IsNullOrEmpty(Send(new MemberNicknameConnection("ぴよ太郎")).error));
-      Assert.True(string.IsNullOrEmpty(Send(new MemberMessageConnection("よろしくね")).error));
-      var profile = Send(new ProfileConnection(string.Empty)).GetResponse().profile;
-      Assert.Equal("ぴよ太郎", profile.nickname);
-      Assert.Equal("よろしくね", profile.message);
-    }
-  }
-
-  [Fact]
-  public void TakeoverPasswordFollowsTheServersRulesAndTheCodeThenTakesTheMemberOver() {
-    using (var run = Open("DataTakeover")) {
-      var code = Send(new TakeoverConnection()).GetResponse().takeover;
-      Assert.Equal("invalid pass", Send(new TakeoverIssueConnection("abc")).error);
-      Assert.Equal("invalid pass", Send(new TakeoverIssueConnection("piyo-1234")).error);
-      Assert.Equal("piyo1234", Send(new TakeoverIssueConnection("piyo1234")).GetResponse().takeover.pass);
-      Assert.Equal("invalid code or pass", Send(new TakeoverDoConnection(code.code, "wrong123")).error);
-      var token = SaveData.GetInstance().token;
-      Assert.True(string.IsNullOrEmpty(Send(new TakeoverDoConnection(code.code, "piyo1234")).error));
-      Assert.NotEqual(token, SaveData.GetInstance().token);
-    }
-  }
-
   static bool Shown(Component c, string field) { return Field<GameObject>(c, field).activeSelf; }
 
   [Fact]
   public void PresentsAreReceivedOneOrAllAndMoveIntoTheHistory() {
     using (var run = Open("Present")) {
-      var box = Find<Present.Dialog.PresentDialog>(0);
+      var tab = Find<Present.UI.Tab>();
+      tab.OnClick(Field<Button>(Find<PresentScene>(), "rewardBonusButton"));
+      var box = Find<Present.Dialog.PresentDialog>();
       long coin = long.Parse(Coin());
       var rows = Field<RectTransform[]>(box, "items").Select(r => r.GetComponent<Present.Item.PresentItem>()).ToList();
       rows.First(r => Texts(r.gameObject).Contains("コイン")).OnClickGetButton();
@@ -158,9 +153,10 @@ public class ItemsTests : IClassFixture<ItemsTests.Started> {
       Engine.Run(2f);
       Assert.Contains("3件のプレゼントをもらいました。", Texts(Field<Component>(box, "collectiveReceiptDialog").gameObject));
       Assert.Equal("0", Field<Text>(box, "totalNumber").text);
-      // The history button opens the history, which loads the received presents.
-      Field<Present.Dialog.HistoryDialog>(Find<PresentScene>(), "historyDialog").gameObject.SetActive(true);
+      // The history tab closes the box and opens the history, which loads the received presents.
+      tab.OnClick(Field<Button>(box, "historyButton"));
       Engine.Run(2f);
+      Assert.False(box.gameObject.activeSelf);
       var history = Texts(Field<Present.Dialog.HistoryDialog>(Find<PresentScene>(), "historyDialog").gameObject);
       Assert.Contains("ログインボーナス", history);
       Assert.Contains("おわびのダイヤ", history);

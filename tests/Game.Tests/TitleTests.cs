@@ -95,8 +95,6 @@ public class TitleTests {
       Find<Title.TitleScreen>().OnClickDataTakeover();
       Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Constants.SCENE_DATA_TAKEOVER_INPUT && !SceneController.isLoading, 600));
       var scene = Find<DataTakeoverInputScene>();
-      F<GameObject>(scene, "normalDialog").SetActive(false);
-
       scene.OnClickYes();
       Assert.True(Engine.RunUntil(() => SaveData.GetInstance().takeoverFailureCount == 1, 600));
       Assert.True(F<GameObject>(scene, "normalDialog").activeSelf);

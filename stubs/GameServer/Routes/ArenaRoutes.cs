@@ -162,6 +162,7 @@ namespace GameServer {
       int rank = N(req["rank"]), partner = N(req["partner_rank"]), o1 = N(req["opponent1_rank"]), o2 = N(req["opponent2_rank"]);
       Func<int, int> place = r => r <= 0 ? 99 : r;
       bool win = Math.Min(place(rank), place(partner)) < Math.Min(place(o1), place(o2));
+      if (rank > 0) m.num_multi_goal++; if (win) m.num_multi_win++;
       int before = m.trophy;
       if (req["cheat"] != "1") m.trophy = Math.Clamp(m.trophy + (win ? N(arena["win_base_point"]) : -N(arena["lose_base_point"])), 0, req.Store.Setting("arena_trophy_max"));
       m.num_trophy = Math.Max(m.num_trophy, m.trophy);

@@ -51,6 +51,7 @@ namespace GameServer {
       var f = m.friend_race;
       if (f.log_id == 0 || req["log_id"] != f.log_id.ToString()) throw new ApiError(400, "invalid log");
       f.log_id = 0;
+      if (req["flg_goal"] == "1") m.num_multi_goal++; if (req["flg_win"] == "1") m.num_multi_win++;
       var first = f.opponents.Where(id => !f.met.Contains(id)).Take(Left(req, m)).ToList();
       f.met.AddRange(first);
       var notFollow = f.opponents.Where(id => !m.follows.Contains(id)).Select(id => (JsonNode)ArenaRoutes.Other(req, id.ToString(), null)).Where(o => o != null).ToArray();

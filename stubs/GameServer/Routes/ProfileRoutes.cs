@@ -1,4 +1,4 @@
-// Stand-in for the game server's profile routes: /v1/profile/ (a member's profile, team and pennants),
+// Stand-in for the game server's profile routes: /v1/profile/ (a member's profile with its race counts, team and pennants),
 // /v1/member/message, /v1/member/collections, /v1/member/collectionRead, /v1/member/button.
 using System.Collections.Generic;
 using System.Globalization;
@@ -6,6 +6,10 @@ using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer {
+  /// <summary>The member's race results the profile counts (the finish routes add them): quest and event goals and
+  /// first places, multiplayer (arena and friend race) goals and wins.</summary>
+  public sealed partial class Member { public int num_quest_goal, num_quest_first, num_multi_goal, num_multi_win; }
+
   sealed class ProfileRoutes : Routes {
     public override void Register(IDictionary<string, Handler> map) {
       map["/v1/profile"] = Profile;
@@ -26,7 +30,8 @@ namespace GameServer {
           ["id"] = m.id.ToString(), ["rid"] = m.rid, ["rank"] = m.rank.ToString(), ["last_played_on"] = m.last_accessed_on ?? "",
           ["nickname"] = m.nickname, ["message"] = m.message, ["login_days"] = m.login_days.ToString(), ["total_coin"] = m.coin.ToString(),
           ["num_follow_gift_send"] = m.gift_on.Count.ToString(), ["num_get_character"] = m.characters.Count.ToString(),
-          ["num_quest_goal"] = "0", ["num_quert_clear_in_first"] = "0", ["num_multi_clear"] = "0", ["num_multi_win"] = "0",
+          ["num_quest_goal"] = m.num_quest_goal.ToString(), ["num_quert_clear_in_first"] = m.num_quest_first.ToString(),
+          ["num_multi_clear"] = m.num_multi_goal.ToString(), ["num_multi_win"] = m.num_multi_win.ToString(),
           ["num_trophy"] = m.num_trophy.ToString(), ["flg_follow"] = me.follows.Contains(m.id) ? "1" : "0",
           ["flg_follower"] = me.followers.Contains(m.id) ? "1" : "0", ["max_follow"] = m.max_follow.ToString(),
           ["training_limit"] = m.training_limit.ToString(), ["arena_rank"] = m.arena_rank.ToString(), ["dash_time"] = m.dash_time.ToString(),

@@ -108,6 +108,7 @@ namespace GameServer {
       var st = Stage(req, sid);
       int rank = int.Parse(req["rank"]), old; m.race_clear.TryGetValue(sid, out old);
       bool clear = rank >= 1 && rank <= (int)st["clear_rank"];
+      if (rank >= 1) { m.num_quest_goal++; if (rank == 1) m.num_quest_first++; }
       double sec = Seconds(req), best;
       bool hadBest = m.race_best.TryGetValue(sid, out best);
       long oldCoin = m.coin;
