@@ -36,9 +36,7 @@ namespace UnityEngine {
         // A UnityEvent given "^path.Method": that method of the object there listens, as a scene's persistent listener does.
         bool ev = typeof(Events.UnityEventBase).IsAssignableFrom(r.Item2.FieldType);
         var path = ev ? r.Item3.Substring(0, r.Item3.LastIndexOf('.')) : r.Item3;
-        // A number steps into an array or list ("^field.2.field").
-        Func<object, object> walk = v0 => { foreach (var n in path.Split('.')) v0 = v0 is IList il && int.TryParse(n, out var i) ? il[i] : v0?.GetType().GetField(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(v0); return v0; };
-        var v = walk(c) ?? walk(r.Item1);
+        var v = Walk(c, path) ?? Walk(r.Item1, path);
         if (ev) { var e = r.Item2.GetValue(r.Item1); var add = e.GetType().GetMethod("AddListener"); add.Invoke(e, new object[] { Delegate.CreateDelegate(add.GetParameters()[0].ParameterType, v, r.Item3.Substring(path.Length + 1)) }); continue; }
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
         // An object given an array's elements holds them (e.g. a scroll view's content its pages), as the scene does.
@@ -83,6 +81,15 @@ namespace UnityEngine {
 
     /// <summary>Values "^field" of the scene data: the scene root's field (or "^field.field" a field of it; else the owner's own), set once the scene is filled.</summary>
     static readonly List<Tuple<object, FieldInfo, string>> refs = new List<Tuple<object, FieldInfo, string>>();
+    /// <summary>A "^" path's value: its fields one after another from o, "field[i]" an element (the Player's click resolves its argument so too).</summary>
+    public static object Walk(object o, string path) {
+      foreach (var n in path.Split('.')) {
+        var k = n.Split('[', ']');
+        o = o?.GetType().GetField(k[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(o);
+        if (k.Length > 1) o = o is IList l && int.Parse(k[1]) < l.Count ? l[int.Parse(k[1])] : null;
+      }
+      return o;
+    }
     /// <summary>Fills under way: a component filled inside another's fill (a required one) leaves the refs to the outer.</summary>
     static int filling;
 
