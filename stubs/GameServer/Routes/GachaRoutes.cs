@@ -49,7 +49,7 @@ namespace GameServer {
 
     /// <summary>The member's items with coins and diamonds under their item ids, as the gacha buttons count them.</summary>
     static JsonArray Currencies(Member m) {
-      var a = ShopRoutes.MemberItems(m);
+      var a = Social.MemberItems(m);
       a.Add(new JsonObject { ["item_id"] = ShopRoutes.DIAMOND, ["item_num"] = (m.diamond_free + m.diamond_charge).ToString() });
       a.Add(new JsonObject { ["item_id"] = ShopRoutes.COIN, ["item_num"] = m.coin.ToString() });
       return a;

@@ -40,7 +40,7 @@ namespace GameServer {
           return (JsonNode)o;
         }).ToArray());
       return new JsonObject { ["shop"] = shop, ["flg_age_limited"] = LimitCharge(req, m) > 0 ? "1" : "0",
-        ["characters"] = new JsonObject(), ["member_items"] = MemberItems(m) };
+        ["characters"] = new JsonObject(), ["member_items"] = Social.MemberItems(m) };
     }
 
     /// <summary>The monthly charge limit for the member's age (data limit_charge: age below -> yen), 0 for none.</summary>
@@ -131,7 +131,7 @@ namespace GameServer {
     static JsonObject Grant(Request req, Member m, JsonObject item, List<KeyValuePair<string, int>> rewards, bool paid) {
       int n, souls = rewards.Sum(r => Math.Max(0, Social.Give(req, m, r.Key, r.Value, null, paid)));
       m.bought[(string)item["id"]] = (m.bought.TryGetValue((string)item["id"], out n) ? n : 0) + 1;
-      return new JsonObject { ["soul_convert"] = souls > 0 ? souls.ToString() : null, ["member_items"] = MemberItems(m) };
+      return new JsonObject { ["soul_convert"] = souls > 0 ? souls.ToString() : null, ["member_items"] = Social.MemberItems(m) };
     }
 
     internal static int Count(Member m, string itemId) { int n; return m.items.TryGetValue(itemId, out n) ? n : 0; }
@@ -140,11 +140,6 @@ namespace GameServer {
       if (id == COIN) m.coin -= num;
       else if (id == DIAMOND) { long free = Math.Min(num, m.diamond_free); m.diamond_free -= free; m.diamond_charge -= num - free; }
       else m.items[id] = Count(m, id) - (int)num;
-    }
-
-    internal static JsonArray MemberItems(Member m) {
-      return new JsonArray(m.items.OrderBy(kv => kv.Key, StringComparer.Ordinal)
-        .Select(kv => (JsonNode)new JsonObject { ["item_id"] = kv.Key, ["item_num"] = kv.Value.ToString() }).ToArray());
     }
   }
 }

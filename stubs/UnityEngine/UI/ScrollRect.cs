@@ -51,7 +51,6 @@ namespace UnityEngine.UI {
       d[axis] = view.min[axis] - value * hidden - cont.min[axis];
       Move(d);
     }
-    public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(value, 0); } }
     public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(value, 1); } }
     public Vector2 normalizedPosition {
       get { return new Vector2(GetNormalized(0), GetNormalized(1)); }
