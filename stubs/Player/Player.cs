@@ -133,6 +133,9 @@ public static class UnityPlayer {
     var name = parts[0].Substring(dot + 1);
     var target = typeName.Length > 1 ? Find(type, int.Parse(typeName[1])) : Find(type);
     var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name).ToArray();
+    // A field instead of a handler: a tap on the button that object holds (all its onClick listeners run, e.g. a tutorial's tap guidance).
+    var tapped = methods.Length == 0 ? type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(target) : null;
+    if (tapped != null) { ((tapped as GameObject)?.transform ?? ((Component)tapped).transform).GetComponentInChildren<Button>(true).onClick.Invoke(); return; }
     var method = methods.FirstOrDefault(m => m.GetParameters().Length == (parts.Length > 1 ? 1 : 0))
       ?? methods.FirstOrDefault() ?? throw new ArgumentException("no handler " + parts[0]);
     var args = method.GetParameters().Select((p, i) => i > 0 && p.HasDefaultValue ? p.DefaultValue : Convert(parts.Length > 1 ? parts[1] : null, p.ParameterType)).ToArray();
