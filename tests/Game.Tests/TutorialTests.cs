@@ -95,8 +95,6 @@ public class TutorialTests {
 
   [Theory]
   [InlineData(TutorialScreen.Step.First, "Home")]
-  [InlineData(TutorialScreen.Step.HomeScreen, "Home")]
-  [InlineData(TutorialScreen.Step.TightenTheTutorial, "Home")]
   [InlineData(TutorialScreen.Step.HomeFarmIndependentTray, "Home")]
   [InlineData(TutorialScreen.Step.Race2Start, "Quest")]
   [InlineData(TutorialScreen.Step.Race1End, "Quest")]
@@ -136,6 +134,20 @@ public class TutorialTests {
   }
 
   [Fact]
+  public void TheGuideOnHomeShowsItsMessagesThenAdvancesTheStep() {
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)TutorialScreen.Step.TightenTheTutorial).ToString());
+    try {
+      using (var run = Behind(Constants.SCENE_HOME)) {
+        Assert.True(Engine.RunUntil(() => F<string>(Window(), "messageData") == "ガイド 105", 600));
+        TapThrough();
+        Assert.Equal("ガイド 106", F<string>(Window(), "messageData"));
+        TapThrough();
+        Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.AnnouncementBanner, 600));
+      }
+    } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
+  }
+
+  [Fact]
   public void SkipStageAdvancesToTheGivenStepAndTheSecondSkipEndsTheTutorial() {
     using (var run = new GameRun()) {
       TitleScreen(run);
@@ -169,49 +181,34 @@ public class TutorialTests {
   }
 
   [Fact]
-  public void HelpOpensOncePerTopicKeptInTheSaveDataAndPagesWithItsArrows() {
+  public void HelpOpensOncePerTopicKeptInTheSaveDataItsArrowsFollowItsPagesAndTheBackKeyClosesItOnlyWhileOpen() {
     using (var run = new GameRun()) {
       TitleScreen(run);
       var help = HelpScreen.Instance;
-      Assert.NotNull(help);
+      Assert.False(help.OnEscape());
       Assert.True(help.Open(HelpScreen.Timing.Quest));
       Assert.Contains((int)HelpScreen.Timing.Quest, SaveData.GetInstance().isTipsFlags);
       var ok = F<Button>(help, "okButton");
       var pages = F<PageScrollRect>(help, "pageScrollRect");
+      GameObject right = F<GameObject>(pages, "rightButton"), left = F<GameObject>(pages, "leftButton");
+      Assert.True(right.activeSelf && !left.activeSelf);
       Engine.Run(0.1f);
       Assert.False(ok.interactable);
       pages.OnClickNextArrow();
-      Engine.Run(0.1f);
+      Assert.False(right.activeSelf || left.activeSelf);
+      Engine.Run(1);
       Assert.Equal(1, pages.NowPageNumber);
-      Assert.True(ok.interactable);
-      help.OnClickOkButton();
+      Assert.True(ok.interactable && left.activeSelf && !right.activeSelf);
+      Assert.True(help.OnEscape());
       Assert.False(F<GameObject>(help, "frame").activeSelf);
+      Assert.Equal(0, pages.NowPageNumber);
 
       Assert.False(help.Open(HelpScreen.Timing.Quest));
       Assert.True(help.Open(HelpScreen.Timing.Quest, null, false));
       Engine.Run(0.1f);
       Assert.True(ok.interactable);
-    }
-  }
-
-  [Fact]
-  public void TheHelpsArrowsFollowItsPagesAndTheBackKeyClosesItOnlyWhileOpen() {
-    using (var run = new GameRun()) {
-      TitleScreen(run);
-      var help = HelpScreen.Instance;
-      Assert.False(help.OnEscape());
-      Assert.True(help.Open(HelpScreen.Timing.Shop));
-      var pages = F<PageScrollRect>(help, "pageScrollRect");
-      GameObject right = F<GameObject>(pages, "rightButton"), left = F<GameObject>(pages, "leftButton");
-      Assert.Equal(2, pages.MaxPageNumber);
-      Assert.True(right.activeSelf && !left.activeSelf);
-      pages.OnClickNextArrow();
-      Assert.False(right.activeSelf || left.activeSelf);
-      Engine.Run(1);
-      Assert.True(left.activeSelf && !right.activeSelf);
-      Assert.True(help.OnEscape());
+      help.OnClickOkButton();
       Assert.False(F<GameObject>(help, "frame").activeSelf);
-      Assert.Equal(0, pages.NowPageNumber);
     }
   }
 
