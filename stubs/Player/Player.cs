@@ -98,6 +98,7 @@ public static class UnityPlayer {
       case "scene": SceneController.ChangeScene(NextScene(rest)); break;
       case "click": Click(rest); break;
       case "input": SetInput(rest); break;
+      case "host": Host.Command(rest); break;
       case "scenes": Scenes(); break;
       case "screen": Console.Write(Screen()); break;
       case "pause": Engine.ApplicationPause(bool.Parse(rest)); Engine.Frame(); break;
@@ -139,7 +140,7 @@ public static class UnityPlayer {
     method.Invoke(target, args);
   }
 
-  static object Convert(string arg, Type type) {
+  internal static object Convert(string arg, Type type) {
     if (arg == null) return type.IsValueType ? Activator.CreateInstance(type) : null;
     if (type.IsEnum) return Enum.Parse(type, arg);
     if (type == typeof(string) || type == typeof(object)) return arg;
@@ -150,10 +151,13 @@ public static class UnityPlayer {
     var parts = rest.Split(new[] { ' ' }, 2);
     int dot = parts[0].LastIndexOf('.');
     var type = FindType(parts[0].Substring(0, dot));
-    var field = type.GetField(parts[0].Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+    var name = parts[0].Substring(dot + 1).Split('[', ']');
+    var field = type.GetField(name[0], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
       ?? throw new ArgumentException("no field " + parts[0]);
     var value = field.GetValue(Find(type));
+    if (name.Length > 1) value = ((System.Collections.IList)value)[int.Parse(name[1])];
     if (value is Slider slider) { slider.value = float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture); return; }
+    if (value is Toggle toggle) { toggle.isOn = bool.Parse(parts[1]); return; }
     var inputField = (InputField)value;
     inputField.text = parts.Length > 1 ? parts[1] : "";
     inputField.onEndEdit.Invoke(inputField.text);
