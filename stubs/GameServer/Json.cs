@@ -22,12 +22,12 @@ namespace GameServer {
       var ranks = s.Seed["rank_exp"].AsArray().Select(n => (int)n).ToArray();
       var unit = m.units.Find(u => u.no == m.current_unit_no);
       var leader = unit == null ? null : m.characters.Find(c => c.id == unit.leader);
-      int heal = s.HealSeconds(m, now);
+      int heal = s.HealSeconds(m, now), arenaHeal = ArenaRoutes.Heal(m, s, now);
       var o = new JsonObject {
         ["id"] = m.id.ToString(), ["uuid"] = m.uuid, ["rid"] = m.rid,
         ["exp"] = m.exp.ToString(), ["rank"] = m.rank.ToString(), ["stamina"] = m.stamina.ToString(), ["step"] = m.step.ToString(),
         ["next_heal_seconds"] = heal.ToString(),
-        ["arena_stamina"] = m.arena_stamina.ToString(), ["next_heal_arena_seconds"] = "0",
+        ["arena_stamina"] = m.arena_stamina.ToString(), ["next_heal_arena_seconds"] = arenaHeal.ToString(),
         ["need_current_rank_exp"] = ranks[Math.Min(m.rank, ranks.Length) - 1].ToString(),
         ["need_next_rank_exp"] = ranks[Math.Min(m.rank, ranks.Length - 1)].ToString(),
         ["nickname"] = m.nickname, ["message"] = m.message,

@@ -1,6 +1,6 @@
 // Stand-in for Photon PUN's PhotonNetwork and its room types: a plain in-process Photon cloud.
 // Connect, lobbies, rooms with their custom properties and players live in this process; the only
-// players are this client and those a test adds (AddRemotePlayer). Answers come as PUN's callbacks
+// players are this client and those the Player's host part adds (AddRemotePlayer). Answers come as PUN's callbacks
 // (OnConnectedToMaster, OnJoinedRoom...), sent to every active MonoBehaviour on a later frame.
 using System;
 using System.Collections.Generic;

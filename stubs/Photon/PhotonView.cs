@@ -1,7 +1,7 @@
 // Stand-in for Photon PUN's PhotonView, [PunRPC] and Photon.MonoBehaviour. An RPC runs the
 // [PunRPC] methods of that name on the view's object (for a scene's placeholder view on a child
 // object: on the nearest parent that has one); every player but this client lives in another
-// process, so an RPC only for them is not run here. ReceiveRpc runs one a test's player sends.
+// process, so an RPC only for them is not run here. ReceiveRpc runs one the host part's player sends.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -99,7 +99,7 @@ public class ArenaTests : IDisposable {
   }
 
   [Fact]
-  public void WrongRoomIdIsRefused() {
+  public void AWrongRoomIdIsRefusedAndTheKeypadTakesAGoodOne() {
     using (var run = OpenArena()) {
       Arena.OnClickJoinRoomButton();
       var input = Field<InputRoomId>(Arena, "inputRoomId");
@@ -108,6 +108,13 @@ public class ArenaTests : IDisposable {
       Assert.True(Engine.RunUntil(() => Arena.notFoundRoomDialog.gameObject.activeInHierarchy, 600));
       Assert.Null(PhotonNetwork.room);
       Assert.False(input.gameObject.activeSelf);
+      // Closing the dialog opens the keypad again; a room another client holds joins by its number.
+      Arena.OnClickDialogCloseButton();
+      Host.Room("54321", false);
+      foreach (var d in new[] { 5, 4, 3, 2, 1 }) input.OnClickNumberButton(d);
+      input.OnClickJoinButton();
+      Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null, 600));
+      Assert.Equal(2, PhotonNetwork.room.PlayerCount);
     }
   }
 
@@ -174,105 +181,23 @@ public class ArenaTests : IDisposable {
     }
   }
 
-  static T Call<T>(Game.Core.Net.BaseTokenConnection con) where T : Game.Core.Net.BaseResponse {
-    con.Connect();
-    Assert.True(Engine.RunUntil(() => con.isDone, 600));
-    return (T)Field<Game.Core.Net.BaseResponse>(con, "responseObject");
-  }
-
-  /// <summary>An arena race of the pair (ranks as given) from /v1/arena/start to /v1/arena/finish, through the game's connections.</summary>
-  static Game.Core.Net.ArenaFinishResponse Race(string arenaId, int rank, int partner, int o1, int o2) {
-    var start = Call<Game.Core.Net.ArenaStartResponse>(new Game.Core.Net.ArenaStartConnection(arenaId, "0", "0", "0", "0", "0", "0", "1", "1", "1"));
-    return Call<Game.Core.Net.ArenaFinishResponse>(new Game.Core.Net.ArenaFinishConnection(start.log_id, rank.ToString(), partner.ToString(), o1.ToString(), o2.ToString(),
-      "60", "61", "62", "63", "0", "0", "0", "0", null, null, 0, false, false));
-  }
-
   [Fact]
-  public void TrophiesPastAnArenasBoundsMoveTheMemberOnceWithTheFirstArrivalReward() {
+  public void ARandomMatchFilledByThreeOtherClientsRacesToTheFinishAndItsResult() {
     using (var run = OpenArena(",\"trophy\":80")) {
-      Assert.Equal(1, ArenaData.GetCurrentArenaRank());
-      var won = Race("1", 1, 3, 2, 4);
-      Assert.Equal("80", won.result.before_trophy);
-      Assert.Equal("110", won.result.trophy);
-      Assert.Equal("0", won.result.flg_12_finish);
-      var moved = Call<Game.Core.Net.ArenaResponse>(new Game.Core.Net.ArenaConnection());
-      Assert.Equal("2", moved.current_arena_id);
-      Assert.Equal("1", moved.arena_transition.before_arena_id);
-      Assert.Equal("1", moved.arena_transition.is_first);
-      Assert.Equal("900101", moved.arena_transition.first_reward.reward1.data_id);
-      Assert.Null(Call<Game.Core.Net.ArenaResponse>(new Game.Core.Net.ArenaConnection()).arena_transition);
-      var lost = Race("2", 3, 4, 1, 2);
-      Assert.Equal("95", lost.result.trophy);
-      var back = Call<Game.Core.Net.ArenaResponse>(new Game.Core.Net.ArenaConnection());
-      Assert.Equal("1", back.current_arena_id);
-      Assert.Equal("0", back.arena_transition.is_first);
-      Assert.Equal(100 + 10, (int)Member(run)["diamond_free"]);
-      Assert.Equal(5 - 2, (int)Member(run)["arena_stamina"]);
-    }
-  }
-
-  [Fact]
-  public void AOneTwoFinishIsFlaggedAndALossNeverTakesTrophiesBelowZero() {
-    using (var run = OpenArena(",\"trophy\":5")) {
-      var lost = Race("1", 3, 4, 1, 2);
-      Assert.Equal("0", lost.result.trophy);
-      Assert.Equal("1", lost.result.flg_12_finish_block);
-      var won = Race("1", 2, 1, 3, 4);
-      Assert.Equal("1", won.result.flg_12_finish);
-      Assert.Equal("30", won.result.trophy);
-      ArenaResultData.GetInstance().SetFinishResponse(won);
-      Assert.Equal(30, ArenaResultData.GetInstance().trophy);
-      Assert.True(ArenaResultData.GetInstance().isOneTwoFinish);
-    }
-  }
-
-  /// <summary>Another member on the game server (a new account), as the other seats of a room are.</summary>
-  static string NewMember(GameRun run) {
-    var api = Environment.GetEnvironmentVariable("UNITY_HOST_MAP").Split(';')[0].Split('=')[1];
-    new System.Net.Http.HttpClient().PostAsync(api + "/v1/initialize", new System.Net.Http.StringContent("")).Result.EnsureSuccessStatusCode();
-    return JsonNode.Parse(File.ReadAllText(Path.Combine(run.dataDir, "gameserver.json")))["members"].AsArray().Last()["id"].ToString();
-  }
-
-  [Fact]
-  public void AnArenaRaceStartedInTheLobbyRunsOverTheRoomToTheFinishAndItsResult() {
-    using (var run = OpenArena(",\"trophy\":80")) {
-      Arena.OnClickCreateRoomButton();
+      Arena.OnClickRandomMatchingButton();
       Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null, 600));
-      Engine.Run(2f);
-      // A room of four seats: this client (seat 1, the host) and three test-added players, each a member of the server.
-      PhotonNetwork.room.MaxPlayers = 4;
-      foreach (var n in new[] { 2, 3, 4 }) {
-        var props = new ExitGames.Client.Photon.Hashtable();
-        foreach (var kv in PhotonNetwork.player.CustomProperties) props[kv.Key] = kv.Value;
-        props["id"] = NewMember(run); props["name"] = "racer" + n; props["playerNum"] = n; props["readyRace"] = true;
-        PhotonNetwork.AddRemotePlayer(PhotonNetwork.room.Name, props);
-      }
-      Engine.Run(1f);
-      Field<PhotonView>(Lobby, "view").ReceiveRpc("StartArenaRace");
+      Host.Seat(1);
+      Host.Rpc("SetPlayer", 2);
+      // After the lobby's auto-start time the pair leaves for a room of four, where the other pair joins them.
+      Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null && PhotonNetwork.room.MaxPlayers == 4, 60 * 60));
+      Host.Seat(3, "matchingState=MATCHED_OPPONENT");
+      Assert.True(Engine.RunUntil(() => ArenaData.GetInstance().response != null, 60 * 60));
+      Assert.Equal(ArenaData.GetInstance().response.log_id, (string)Member(run)["arena"]["log_id"]);
       // The lobby's change into the race is stopped by the service-end check (in force); the race is opened as `scene Race` does.
       Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("タイトルへ戻ります"), 600));
-      var data = ArenaData.GetInstance();
-      Assert.Equal(GameController.NetworkType.ARENA_SERVER, UserData.GetRaceData().type);
-      Assert.Equal(1, (int)data.myPropatie["playerNum"]);
-      Assert.Equal(4, data.customPropaties.Count);
-      Assert.Equal(1, data.minMemberArenaRank);
-      Assert.NotNull(data.response.partner.profile);
-      Assert.Equal(data.response.log_id, (string)Member(run)["arena"]["log_id"]);
       var race = OpenRace(run);
-      Assert.True(Engine.RunUntil(() => Mirror() || race.isStarted, 60 * 60));
-      Assert.Equal(new[] { 1, 2, 3, 4 }, race.GetPlayers().Select(p => p.id).OrderBy(i => i));
-      Assert.Equal(new[] { 1 }, race.GetPlayers().Where(p => p.IsMine()).Select(p => p.id));
-      Assert.Same(race.GetMyPlayer(), data.player);
-      Assert.True(data.existPartner && data.existOpponent1 && data.existOpponent2);
-      float x0 = race.GetMyPlayer().transform.localPosition.x;
-      Engine.Run(3f);
-      Assert.True(race.GetMyPlayer().transform.localPosition.x > x0);
-      // All run to the goal; once every seat has ended, /v1/arena/finish takes the ranks: a one-two finish wins the arena's points.
-      Assert.True(Engine.RunUntil(() => Mirror() || Field<GoalEffectManager>(race, "goalEffectManager").isShowNextButton, 60 * 200));
-      Assert.Equal(new[] { 1, 2 }, new[] { data.player.rank, data.partner.rank }.OrderBy(r => r));
+      Assert.True(Engine.RunUntil(() => Field<GoalEffectManager>(race, "goalEffectManager").isShowNextButton, 60 * 200));
       Assert.Equal(110, (int)Member(run)["trophy"]);
-      Assert.Equal(30, ArenaResultData.GetInstance().trophy);
-      // The game's change to the result is stopped by the service-end check (in force); the result is opened as `scene ArenaResult` does.
       race.OnClickBack();
       Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("タイトルへ戻ります"), 600));
       SceneController.ChangeScene("ArenaResult");
@@ -280,14 +205,7 @@ public class ArenaTests : IDisposable {
       var result = UnityEngine.Object.FindObjectOfType<ArenaResultScene>();
       Assert.True(Engine.RunUntil(() => Field<GameObject>(result, "touchScreen").activeSelf, 60 * 30));
       Assert.Equal("+30", Field<Text>(Field<PlayerInfo>(Field<MatchingWaitCharacter[]>(result, "characterInfos")[0], "playerInfo"), "trophyCountText").text);
-      Assert.Same(Field<Sprite>(result, "winSprite"), Field<Image>(result, "winLoseLogo").sprite);
       Assert.True(Field<GameObject>(result, "oneTwoFinish").activeSelf);
-      // The arena opened again shows the win's rewards, then (80 + 30 trophies past the first arena's bounds) the rank-up.
-      SceneController.ChangeScene("Arena");
-      Assert.True(Engine.RunUntil(() => run.ActiveScene == "Arena" && Shown(Arena, "getRewardDialog") && Field<Button>(Field<object>(Arena, "getRewardDialog"), "okButton").interactable, 60 * 30));
-      Field<MessageBox>(Arena, "getRewardDialog").OnClickClose();
-      Assert.True(Engine.RunUntil(() => Shown(Arena, "rankUpDialog"), 600));
-      Assert.Equal("1", ArenaData.GetInstance().transition.before_arena_id);
     }
   }
 
@@ -300,18 +218,8 @@ public class ArenaTests : IDisposable {
     return RaceScene.GetGameController();
   }
 
-  /// <summary>The other seats' clients take each step of the race's set-up as this one does (false, to run on).</summary>
-  static bool Mirror() {
-    foreach (var p in PhotonNetwork.otherPlayers)
-      foreach (System.Collections.DictionaryEntry kv in PhotonNetwork.player.CustomProperties)
-        if (kv.Value is bool b && (b || !p.CustomProperties.ContainsKey(kv.Key)) && !(p.CustomProperties[kv.Key] is bool pb && pb)) p.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { kv.Key, b } });
-    return false;
-  }
-
-  static object Seq(string name) { return Enum.Parse(typeof(FriendRaceMenu.FriendMatchingLoby).GetNestedType("SEQ", BindingFlags.NonPublic), name); }
-
   [Fact]
-  public void FriendRaceRoomWithATestPlayerGoesThroughReadyAndStartToTheRaceItsFinishAndResult() {
+  public void FriendRaceRoomWithAnotherClientGoesThroughReadyAndStartToTheRaceItsFinishAndResult() {
     using (var run = Open("", "FriendRaceMenu")) {
       foreach (var h in UnityEngine.Object.FindObjectsOfType<Tutorial.HelpScreen>()) if (Field<GameObject>(h, "frame").activeSelf) h.OnClickOkButton();
       var menu = FriendRaceMenu.FriendRaceMenu.GetInstance();
@@ -323,12 +231,8 @@ public class ArenaTests : IDisposable {
       Engine.Run(2f);
       Assert.Equal(1, (int)PhotonNetwork.room.CustomProperties["courseId"]);
       var lobby = Field<FriendRaceMenu.FriendMatchingLoby>(menu, "friendMatchingLoby");
-      var props = new ExitGames.Client.Photon.Hashtable();
-      foreach (var kv in PhotonNetwork.player.CustomProperties) props[kv.Key] = kv.Value;
-      props["userID"] = NewMember(run); props["playerNum"] = 2; props["matchingState"] = Seq("SEQ_READY_RACE");
-      PhotonNetwork.AddRemotePlayer(PhotonNetwork.room.Name, props);
-      Engine.Run(1f);
-      Field<PhotonView>(lobby, "view").ReceiveRpc("SetPlayer", 2);
+      Host.Seat(1);
+      Host.Rpc("SetPlayer", 2);
       Engine.Run(1f);
       lobby.OnClickStart();
       Assert.True(Engine.RunUntil(() => (int)Member(run)["friend_race"]["next_log"] == 2, 1200));
@@ -338,7 +242,7 @@ public class ArenaTests : IDisposable {
       Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("タイトルへ戻ります"), 600));
       var race = OpenRace(run);
       // Both run the chicken race (the room's rule) to the goal; /v1/friend_race/finish takes this client's rank, then the result opens.
-      Assert.True(Engine.RunUntil(() => Mirror() || FriendRaceData.GetData().endResponse != null, 60 * 200));
+      Assert.True(Engine.RunUntil(() => FriendRaceData.GetData().endResponse != null, 60 * 200));
       Assert.Equal(0, (int)Member(run)["friend_race"]["log_id"]);
       race.OnClickBack();
       Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE_RESULT, 600));

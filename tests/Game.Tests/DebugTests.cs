@@ -22,8 +22,16 @@ public class DebugTests {
       var dropdown = (Dropdown)typeof(DebugBootScene).GetField("serverTypeDropdown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(boot);
       Assert.Equal(3, dropdown.options.Count);
 
+      // A slot acts only while its toggle is on: slot 1's handler with its toggle off keeps slot 0; slot 2 tapped on is started.
+      var slots = (System.Collections.Generic.List<Toggle>)typeof(DebugBootScene).GetField("saveSlotToggleList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(boot);
+      System.Func<int> loaded = () => (int)typeof(SaveData).GetField("loadedSlot", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+      boot.OnValueChangedSlot(1);
+      Assert.Equal(0, loaded());
+      slots[2].isOn = true;
+      boot.OnValueChangedSlot(2);
       boot.OnValueChangeButton(false);
       boot.OnClickStart();
+      Assert.Equal(2, loaded());
       Assert.True(Engine.RunUntil(() => run.activated.Contains(Constants.SCENE_VERSION_CHECK), 600));
       Assert.False(DebugScene.enabledDebugButton);
       Assert.False(SaveData.GetInstance().enabledDebguButton);

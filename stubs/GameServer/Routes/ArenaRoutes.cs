@@ -1,5 +1,5 @@
 // Stand-in for the game server's arena routes: /v1/arena/ (the arenas, the member's arena by its
-// trophies, the move between arenas and the win rewards not yet shown), /v1/arena/recover_stamina,
+// trophies, the move between arenas and the win rewards not yet shown; the stamina recovered over time), /v1/arena/recover_stamina,
 // /v1/arena/start, /v1/arena/finish and /v1/member/info. Arenas come from data/arena.json, stages from data/race.json.
 using System;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ namespace GameServer {
   /// <summary>A member's arena state: the arena last shown, the highest reached, the open race log, the win rewards to show.</summary>
   public sealed class ArenaState {
     public int shown_arena, max_arena;
-    public string log_id, log;
+    public string log_id, log, stamina_on;
     public JsonObject win_rewards;
   }
 
@@ -75,6 +75,17 @@ namespace GameServer {
       a.max_arena = Math.Max(a.max_arena, now);
       if (a.win_rewards != null) { res["win_rewards"] = a.win_rewards; a.win_rewards = null; }
       return Status(res);
+    }
+
+    /// <summary>Brings the arena stamina up to date, one point per arena_heal_seconds (seed) up to arena_stamina_max; the seconds to the next point (0 when full).</summary>
+    internal static int Heal(Member m, Store s, DateTime now) {
+      int max = s.Setting("arena_stamina_max"), interval = (int)s.Seed["arena_heal_seconds"];
+      var since = m.arena.stamina_on == null ? now : Json.Time(m.arena.stamina_on);
+      if (m.arena_stamina >= max) { m.arena.stamina_on = Json.Time(now); return 0; }
+      int healed = (int)((now - since).TotalSeconds / interval);
+      m.arena_stamina = Math.Min(max, m.arena_stamina + healed);
+      m.arena.stamina_on = Json.Time(since.AddSeconds(healed * interval));
+      return m.arena_stamina >= max ? 0 : interval - (int)(now - since).TotalSeconds % interval;
     }
 
     /// <summary>Refills the arena stamina to its maximum for num_diamond_4_recover_arena_stamina diamonds (900101) or num_creca_4_recover_arena_stamina cards (900401).</summary>
