@@ -4,7 +4,6 @@
 // client's, with its own id, name and seat), and takes on each step flag or state this client sets.
 // The Player's `host` command and the tests use it.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -82,10 +81,9 @@ public class Host : MonoBehaviour {
   void Update() {
     var mine = PhotonNetwork.player.CustomProperties;
     var changed = mine.Where(kv => (kv.Value is bool || kv.Value is Enum) && !Equals(seen[kv.Key], kv.Value)).Select(kv => kv.Key).ToList();
-    foreach (var p in PhotonNetwork.otherPlayers) {
+    foreach (var p in PhotonNetwork.otherPlayers)
       foreach (var kv in mine)
         if (!own.Contains(kv.Key) && (!p.CustomProperties.ContainsKey(kv.Key) || changed.Contains(kv.Key))) p.SetCustomProperties(new Hashtable { { kv.Key, kv.Value } });
-    }
     seen.Clear();
     foreach (var kv in mine) seen[kv.Key] = kv.Value;
   }
