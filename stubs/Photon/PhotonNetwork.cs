@@ -202,7 +202,7 @@ public static class PhotonNetwork {
     return true;
   }
 
-  // ---- for tests: the other clients of the cloud ----
+  // ---- for the Player's host part: the other clients of the cloud ----
   /// <summary>A player of another client joins the room of that name with those properties; when no
   /// such room exists the player makes it (open, listing all its properties in the lobby).</summary>
   public static PhotonPlayer AddRemotePlayer(string roomName, Hashtable properties = null, RoomOptions options = null, TypedLobby typedLobby = null) {
