@@ -1,6 +1,6 @@
 // Stand-in for Photon PUN's PhotonNetwork and its room types: a plain in-process Photon cloud.
 // Connect, lobbies, rooms with their custom properties and players live in this process; the only
-// players are this client and those a test adds (AddRemotePlayer). Answers come as PUN's callbacks
+// players are this client and those the Player's host part adds (AddRemotePlayer). Answers come as PUN's callbacks
 // (OnConnectedToMaster, OnJoinedRoom...), sent to every active MonoBehaviour on a later frame.
 using System;
 using System.Collections.Generic;
@@ -202,7 +202,7 @@ public static class PhotonNetwork {
     return true;
   }
 
-  // ---- for tests: the other clients of the cloud ----
+  // ---- for the Player's host part: the other clients of the cloud ----
   /// <summary>A player of another client joins the room of that name with those properties; when no
   /// such room exists the player makes it (open, listing all its properties in the lobby).</summary>
   public static PhotonPlayer AddRemotePlayer(string roomName, Hashtable properties = null, RoomOptions options = null, TypedLobby typedLobby = null) {
@@ -219,14 +219,6 @@ public static class PhotonNetwork {
     r.Add(p);
     if (r == room) Later(() => Send("OnPhotonPlayerConnected", p));
     return p;
-  }
-
-  /// <summary>A player that a test added leaves its room.</summary>
-  public static void RemoveRemotePlayer(PhotonPlayer p) {
-    var r = rooms.FirstOrDefault(x => x.players.Contains(p));
-    if (r == null || p == player) return;
-    Remove(r, p);
-    if (r == room) Later(() => Send("OnPhotonPlayerDisconnected", p));
   }
 
   /// <summary>For tests: a cloud with no rooms and this client not connected, as a new process starts.</summary>
