@@ -75,7 +75,7 @@ public static class UnityPlayer {
     var root = systemRoot = new GameObject("System");
     root.SetActive(false);
     Add(root, typeof(BaseSystem), typeof(SceneController), typeof(Base.Net.HttpConnector), typeof(SoundManager));
-    Add(new GameObject("EventSystem"), typeof(SingleEventSystem)).transform.SetParent(root.transform);
+    Add(new GameObject("EventSystem"), typeof(SingleEventSystem), typeof(Base.Ui.ScreenEventSystem)).transform.SetParent(root.transform);
     Add(new GameObject("SystemView"), typeof(Game.Core.Ui.SystemView), typeof(Game.Core.Ui.ScreenView)).transform.SetParent(root.transform);
     Add(new GameObject("LoadingScreen"), typeof(Common.Ui.LoadingScreen)).transform.SetParent(root.transform);
     Add(new GameObject("IAPManager"), typeof(IAPManager)).transform.SetParent(root.transform);
@@ -100,10 +100,24 @@ public static class UnityPlayer {
       case "input": SetInput(rest); break;
       case "scenes": Scenes(); break;
       case "screen": Console.Write(Screen()); break;
+      case "touch": case "flick": Touch(rest); break;
       case "pause": Engine.ApplicationPause(bool.Parse(rest)); Engine.Frame(); break;
       case "log": Debug.unityLogger.logEnabled = rest != "off"; break;
       default: Console.WriteLine("! unknown command " + parts[0]); break;
     }
+  }
+
+  /// <summary>A finger down at X Y and up the next frame (`touch X Y`), or down at X1 Y1, moved to X2 Y2 over six frames and
+  /// up (`flick X1 Y1 X2 Y2`): Input's mouse button 0 and mousePosition, as a touch reaches the game on the device.</summary>
+  static void Touch(string rest) {
+    var v = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+    Vector3 from = new Vector3(v[0], v[1]), to = v.Length > 3 ? new Vector3(v[2], v[3]) : from;
+    Input.mousePosition = from;
+    Input.PressKey(KeyCode.Mouse0);
+    Engine.Frame();
+    for (int i = 1; i <= 6 && to != from; i++) { Input.mousePosition = Vector3.Lerp(from, to, i / 6f); Engine.Frame(); }
+    Input.ReleaseKey(KeyCode.Mouse0);
+    Engine.Frame();
   }
 
   /// <summary>The scene name as the game maps it (BaseGameScene.CheckNextScene: Farm opens Home in farm mode).</summary>
@@ -135,13 +149,14 @@ public static class UnityPlayer {
     var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name).ToArray();
     var method = methods.FirstOrDefault(m => m.GetParameters().Length == (parts.Length > 1 ? 1 : 0))
       ?? methods.FirstOrDefault() ?? throw new ArgumentException("no handler " + parts[0]);
-    var args = method.GetParameters().Select((p, i) => i > 0 && p.HasDefaultValue ? p.DefaultValue : Convert(parts.Length > 1 ? parts[1] : null, p.ParameterType)).ToArray();
+    var args = method.GetParameters().Select((p, i) => i > 0 && p.HasDefaultValue ? p.DefaultValue : Convert(parts.Length > 1 ? parts[1] : null, p.ParameterType, target)).ToArray();
     method.Invoke(target, args);
   }
 
-  static object Convert(string arg, Type type) {
+  static object Convert(string arg, Type type, Component target = null) {
     if (arg == null) return type.IsValueType ? Activator.CreateInstance(type) : null;
     if (type.IsEnum) return Enum.Parse(type, arg);
+    if (typeof(Component).IsAssignableFrom(type)) return target.GetComponentsInChildren(type)[int.Parse(arg)];
     if (type == typeof(string) || type == typeof(object)) return arg;
     return System.Convert.ChangeType(arg, type, System.Globalization.CultureInfo.InvariantCulture);
   }
@@ -191,6 +206,7 @@ public static class UnityPlayer {
   static string Show(Component c) {
     switch (c) {
       case Text t: return "Text \"" + t.text + "\"";
+      case global::Player p: return "lane " + p.lane + (p.IsMine() ? " (mine)" : "");
       case InputField f: return "InputField \"" + f.text + "\"";
       case Toggle t: return "Toggle " + (t.isOn ? "on" : "off");
       case Slider s: return "Slider " + s.value;

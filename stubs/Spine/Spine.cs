@@ -9,7 +9,7 @@ namespace Spine {
     public T[] Items = new T[0];
     public int Count;
     internal void Add(T item) {
-      if (Count == Items.Length) System.Array.Resize(ref Items, Count * 2 + 4);
+      System.Array.Resize(ref Items, Count + 1);
       Items[Count++] = item;
     }
     public IEnumerator<T> GetEnumerator() { for (int i = 0; i < Count; i++) yield return Items[i]; }
@@ -25,6 +25,8 @@ namespace Spine {
 
   public class SkeletonData {
     public ExposedList<Animation> animations = new ExposedList<Animation>();
+    /// <summary>An exported skeleton holds at least one animation (an effect plays its first by index).</summary>
+    public SkeletonData() { animations.Add(new Animation("animation", 0f)); }
     public ExposedList<Animation> Animations { get { return animations; } }
     public Animation FindAnimation(string animationName) {
       animationName = animationName ?? "";

@@ -132,6 +132,7 @@ namespace UnityEngine {
   public static class Input {
     static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
     static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+    static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
     public static bool multiTouchEnabled { get; set; } = true;
     public static Vector3 mousePosition { get; set; }
     public static int touchCount { get { return 0; } }
@@ -143,13 +144,15 @@ namespace UnityEngine {
 
     /// <summary>The key is down for the next frame (the Player's `key` command).</summary>
     public static void PressKey(KeyCode key) { down.Add(key); held.Add(key); }
-    internal static void EndFrame() { down.Clear(); held.Clear(); }
+    /// <summary>The key is up for the next frame (a finger lifted: the Player's `touch` and `flick`).</summary>
+    public static void ReleaseKey(KeyCode key) { up.Add(key); }
+    internal static void EndFrame() { down.Clear(); held.Clear(); up.Clear(); }
     public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
     public static bool GetKey(KeyCode key) { return held.Contains(key); }
     public static bool GetKeyUp(KeyCode key) { return false; }
     public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
     public static bool GetMouseButton(int button) { return held.Contains(KeyCode.Mouse0 + button); }
-    public static bool GetMouseButtonUp(int button) { return false; }
+    public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
     /// <summary>The default input manager's "Fire1": mouse button 0 (the Player's `key Mouse0`).</summary>
     public static bool GetButtonDown(string name) { return name == "Fire1" && GetMouseButtonDown(0); }
     public static float GetAxis(string name) { return 0f; }

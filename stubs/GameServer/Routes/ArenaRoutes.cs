@@ -122,13 +122,9 @@ namespace GameServer {
     /// <summary>The race's stage with its gimmick and lane rows and the member's team, as a quest start gives them.</summary>
     internal static JsonObject Race(Request req, Member m, string stageId) {
       var stage = race["stages"][stageId ?? ""]?["stage"] as JsonObject ?? throw new ApiError(400, "unknown stage");
-      var u = Json.Unit(m, m.units.Find(x => x.no == m.current_unit_no) ?? throw new ApiError(400, "invalid unit"), req.Store);
-      u["leader_character"] = u["leader"]?.DeepClone();
-      u.Remove("leader");
-      Func<string, string, string, JsonObject> rows = (list, key, table) => new JsonObject((stage[list] as JsonArray ?? new JsonArray())
-        .Select(g => (string)g[key]).Distinct().Select(g => KeyValuePair.Create(g, race[table][g]?.DeepClone())));
-      return new JsonObject { ["unit"] = u, ["stage"] = stage.DeepClone(), ["gimmicks"] = rows("gimmicks", "gimmick_id", "gimmicks"), ["lanes"] = rows("lanes", "lane_id", "lanes"),
-        ["items"] = req.Store.Seed["items"].DeepClone(), ["log_id"] = Json.Time(req.Now) + m.id };
+      var res = RaceRoutes.Setup(req, m, stage, race, m.units.Find(x => x.no == m.current_unit_no) ?? throw new ApiError(400, "invalid unit"));
+      res["log_id"] = Json.Time(req.Now) + m.id;
+      return res;
     }
 
     /// <summary>Starts an arena race inside the hours; with flg_reward 1 it takes one arena stamina (none left: refused).</summary>

@@ -41,7 +41,7 @@ namespace GameServer {
     }
 
     /// <summary>Member exp; each rank_exp threshold passed raises the rank, reported as the response's rankup.</summary>
-    static void AddExp(Request req, Member m, int exp, JsonObject res) {
+    internal static void AddExp(Request req, Member m, int exp, JsonObject res) {
       var ranks = req.Store.Seed["rank_exp"].AsArray().Select(n => (int)n).ToArray();
       int old = m.rank;
       m.exp += exp;

@@ -180,7 +180,7 @@ namespace GameServer {
       var res = Race(req, m, s, unit);
       if (unit.item_id > 0 && unit.item_num > 0) unit.item_num--;
       var log = (m.race_logs.Count + 1) + "-" + req.Now.Ticks.ToString("x");
-      m.race_logs[log] = (isEvent ? "event:" : "quest:") + stage["id"];
+      m.race_logs[log] = (isEvent ? "event:" : "quest:") + stage["id"] + ":" + string.Join(",", new[] { "boost_item_id_4_coin", "boost_item_id_4_exp", "boost_item_id_4_item" }.Select(k => req[k])) + ":" + unit.no;
       res["log_id"] = log;
       if (isEvent) res["event_areas"] = EventJson(req, m, s.Item1, s.Item2);
       return res;
@@ -197,11 +197,6 @@ namespace GameServer {
       foreach (var k in new[] { "id", "name", "num", "elements", "stamina", "image_path", "seconds", "mode", "weather" }) race[k] = stage[k].DeepClone();
       race["content"] = stage["clear_content"].DeepClone();
       for (int i = 0; i < 9; i++) race["team" + (i / 3 + 1) + "_enemy" + (i % 3 + 1) + "_id"] = enemyIds[i];
-      Func<string, string, JsonObject> named = (table, key) => {
-        var o = new JsonObject();
-        foreach (var id in race[table].AsArray().Select(g => (string)g[key]).Distinct()) o[id] = map[table][id].DeepClone();
-        return o;
-      };
       var enemies = new JsonObject();
       foreach (var id in enemyIds.Distinct()) {
         var e = map["enemy_defaults"].DeepClone().AsObject();
@@ -211,16 +206,9 @@ namespace GameServer {
         e["personality"] = chara["personality"].DeepClone();
         enemies[id] = e;
       }
-      var res = new JsonObject {
-        ["items"] = Items(req), ["gimmicks"] = named("gimmicks", "gimmick_id"), ["lanes"] = named("lanes", "lane_id"),
-        ["race_items"] = map["race_items"].DeepClone(), ["stage"] = race, ["enemies"] = enemies
-      };
-      if ((string)race["boss_id"] != "0") res["boss"] = map["bosses"][(string)race["boss_id"]].DeepClone();
-      if (unit != null) {
-        var u = Json.Unit(m, unit, req.Store);
-        u["leader_character"] = u["leader"].DeepClone();
-        res["unit"] = u;
-      }
+      var rows = new JsonObject { ["gimmicks"] = map["gimmicks"].DeepClone(), ["lanes"] = map["lanes"].DeepClone(), ["race_items"] = map["race_items"].DeepClone(), ["bosses"] = map["bosses"].DeepClone(), ["enemies"] = enemies };
+      var res = RaceRoutes.Setup(req, m, race, rows, unit);
+      res["items"] = Items(req);
       return res;
     }
 

@@ -13,8 +13,6 @@ namespace GameServer {
     static readonly JsonObject quest = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "quest.json"))).AsObject();
 
     public override void Register(IDictionary<string, Handler> map) {
-      map.TryAdd("/v1/quest/start", req => Start(req, "quest"));
-      map.TryAdd("/v1/event/start", req => Start(req, "event"));
       map["/v1/quest/finish"] = req => Finish(req, "quest");
       map["/v1/event/finish"] = req => Finish(req, "event");
       map["/v1/quest/treasure"] = Treasure;
@@ -42,7 +40,7 @@ namespace GameServer {
       Func<string, JsonObject> reward = p => new JsonObject { ["kind"] = (string)d[p + "_kind"] ?? (string)q["goal_gift_kind"], ["id"] = (string)d[p + "_id"], ["num"] = (string)d[p + "_num"] };
       return new JsonObject {
         ["stage"] = new JsonObject { ["id"] = id, ["name"] = (string)d["name"], ["content"] = (string)d["clear_content"] }, ["area_name"] = (string)area["name"],
-        ["clear_rank"] = (int)q["clear_rank"], ["coin"] = (int)q["coin"], ["exp"] = (int)q["exp"], ["goal_gift"] = reward("goal_gift"), ["treasure_items"] = new JsonObject(),
+        ["clear_rank"] = (int)q["clear_rank"], ["coin"] = (int)q["coin"], ["exp"] = (int)q["exp"], ["goal_gift"] = reward("goal_gift"), ["treasure_items"] = q["treasure_items"].DeepClone(),
         ["missions"] = new JsonArray(Enumerable.Range(1, 3).Select(i => (JsonNode)new JsonObject { ["content"] = (string)d["mission" + i + "_content"],
           ["kind"] = (string)q["missions"][(string)d["mission" + i + "_key"]]["kind"], ["value"] = (int)q["missions"][(string)d["mission" + i + "_key"]]["value"], ["reward"] = reward("mission" + i) }).ToArray())
       };
@@ -59,24 +57,29 @@ namespace GameServer {
       var unit = m.units.Find(u => u.no.ToString() == req["no"]) ?? throw new ApiError(400, "invalid unit");
       m.stamina -= cost;
       var logId = Json.Time(req.Now) + m.id + m.race_logs.Count;
-      m.race_logs[logId] = kind + ":" + (string)stage["id"];
+      m.race_logs[logId] = kind + ":" + (string)stage["id"] + ":,,:" + unit.no;
+      var res = Setup(req, m, stage, data, unit);
+      res["log_id"] = logId;
+      return res;
+    }
+
+    /// <summary>The race setup as QuestStartResponse holds it (quest, event, arena and friend races): the stage, the gimmick,
+    /// lane, enemy and boss rows it names from its data (rows), the race items and the team (none for a stage's detail).</summary>
+    internal static JsonObject Setup(Request req, Member m, JsonObject stage, JsonNode rows, Unit unit) {
+      Func<string, IEnumerable<string>, JsonObject> named = (table, ids) => new JsonObject(ids.Distinct().Select(i => KeyValuePair.Create(i, rows[table][i]?.DeepClone())));
+      Func<string, string, IEnumerable<string>> listed = (list, key) => (stage[list] as JsonArray ?? new JsonArray()).Select(g => (string)g[key]);
+      var res = new JsonObject {
+        ["items"] = req.Store.Seed["items"].DeepClone(), ["gimmicks"] = named("gimmicks", listed("gimmicks", "gimmick_id")), ["lanes"] = named("lanes", listed("lanes", "lane_id")),
+        ["race_items"] = rows["race_items"].DeepClone(), ["stage"] = stage.DeepClone(),
+        ["enemies"] = named("enemies", Enumerable.Range(0, 9).Select(i => (string)stage["team" + (i / 3 + 1) + "_enemy" + (i % 3 + 1) + "_id"]).Where(i => i != null))
+      };
+      var boss = rows["bosses"][(string)stage["boss_id"] ?? "0"];
+      if (boss != null) res["boss"] = boss.DeepClone();
+      if (unit == null) return res;
       var u = Json.Unit(m, unit, req.Store);
       u["leader_character"] = u["leader"]?.DeepClone();
       u.Remove("leader");
-      var ids = new[] { "team1_enemy1_id", "team1_enemy2_id", "team1_enemy3_id", "team2_enemy1_id", "team2_enemy2_id", "team2_enemy3_id", "team3_enemy1_id", "team3_enemy2_id", "team3_enemy3_id" }
-        .Select(k => (string)stage[k]).Distinct();
-      Func<string, string, JsonObject> rows = (list, key) => {
-        var o = new JsonObject();
-        foreach (var g in (stage[list] as JsonArray ?? new JsonArray()).Select(n => (string)n[key]).Distinct()) o[g] = data[list == "lanes" ? "lanes" : "gimmicks"][g].DeepClone();
-        return o;
-      };
-      var res = new JsonObject {
-        ["unit"] = u, ["items"] = req.Store.Seed["items"].DeepClone(), ["gimmicks"] = rows("gimmicks", "gimmick_id"), ["lanes"] = rows("lanes", "lane_id"),
-        ["race_items"] = data["race_items"].DeepClone(), ["stage"] = stage.DeepClone(),
-        ["enemies"] = new JsonObject(ids.Select(i => KeyValuePair.Create(i, data["enemies"][i].DeepClone()))), ["log_id"] = logId
-      };
-      var boss = data["bosses"][(string)stage["boss_id"]];
-      if (boss != null) res["boss"] = boss.DeepClone();
+      res["unit"] = u;
       return res;
     }
 
@@ -98,13 +101,18 @@ namespace GameServer {
       else { int have; m.items.TryGetValue((string)gift["id"], out have); m.items[(string)gift["id"]] = have + n; }
     }
 
-    /// <summary>Closes the race log: clear by rank, coin and exp, the goal gift (named always, num 0 unless given) on a first clear, missions done for the first time, treasures picked up.</summary>
+    /// <summary>Closes the race log: clear by rank, coin and exp (the member's, a rank-up reported as the level-up route does, and the
+    /// team's characters' up to their level cap), the goal gift (named always, num 0 unless given) on a first clear, missions done for
+    /// the first time, treasures picked up; a boost spent at the start multiplies its coin, character exp or treasures by its item row's effect_value1_1.</summary>
     static JsonObject Finish(Request req, string kind) {
       var m = req.Auth();
       string log;
       if (req["log_id"] == null || !m.race_logs.TryGetValue(req["log_id"], out log) || !log.StartsWith(kind + ":")) throw new ApiError(400, "invalid log id");
       m.race_logs.Remove(req["log_id"]);
-      var sid = log.Substring(kind.Length + 1);
+      var lg = log.Split(':');
+      string sid = lg[1];
+      var boost = lg[2].Split(',');
+      Func<int, int, int> boosted = (i, n) => boost[i] == "" ? n : (int)(n * double.Parse((string)quest["items"][boost[i]]["effect_value1_1"], CultureInfo.InvariantCulture));
       var st = Stage(req, sid);
       int rank = int.Parse(req["rank"]), old; m.race_clear.TryGetValue(sid, out old);
       bool clear = rank >= 1 && rank <= (int)st["clear_rank"];
@@ -116,17 +124,23 @@ namespace GameServer {
         ["clear_content"] = (string)st["stage"]["content"], ["clear_exp"] = clear ? ((int)st["exp"]).ToString() : "0",
         ["goal_gift_kind"] = (string)st["goal_gift"]["kind"], ["goal_gift_id"] = (string)st["goal_gift"]["id"], ["goal_gift_num"] = "0", ["old_coin"] = oldCoin.ToString(),
         ["this_time"] = Json.S(sec), ["best_time"] = hadBest ? Json.S(best) : "",
-        ["boost_item_id_4_coin"] = "", ["boost_item_id_4_exp"] = "", ["boost_item_id_4_item"] = ""
+        ["boost_item_id_4_coin"] = boost[0], ["boost_item_id_4_exp"] = boost[1], ["boost_item_id_4_item"] = boost[2]
       };
+      var res = new JsonObject { ["result"] = result };
       int now = old;
       if (clear) {
-        m.coin += (int)st["coin"];
-        m.exp += (int)st["exp"];
-        var ranks = req.Store.Seed["rank_exp"].AsArray().Select(n => (int)n).ToArray();
-        while (m.rank < ranks.Length && m.exp >= ranks[m.rank]) m.rank++;
+        m.coin += boosted(0, (int)st["coin"]);
+        FarmRoutes.AddExp(req, m, (int)st["exp"], res);
+        var unit = m.units.Find(u => u.no.ToString() == lg[3]);
+        foreach (var c in m.characters.Where(c => unit != null && new[] { unit.character1, unit.character2, unit.character3 }.Contains(c.id))) {
+          var t = Json.Template(req.Store, c.master_character_id);
+          c.exp += Math.Max(0, Math.Min(boosted(1, (int)st["exp"]), (int.Parse((string)t["max_level"]) - c.level) * int.Parse((string)t["levelup_need_exp"]) - c.exp));
+        }
         if ((old & 1) == 0) {
-          result["goal_gift_num"] = (string)st["goal_gift"]["num"];
-          Give(m, st["goal_gift"]);
+          var gift = st["goal_gift"].DeepClone();
+          if ((string)gift["kind"] == "1") gift["num"] = boosted(0, int.Parse((string)gift["num"])).ToString();
+          result["goal_gift_num"] = (string)gift["num"];
+          Give(m, gift);
         }
         now |= 1;
         if (!hadBest || sec < best) m.race_best[sid] = sec;
@@ -146,12 +160,14 @@ namespace GameServer {
       foreach (var t in (req["treasure_id[]"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Distinct()) {
         var item = st["treasure_items"][t];
         if (item == null) continue;
-        Give(m, new JsonObject { ["kind"] = "7", ["id"] = (string)item["id"], ["num"] = (string)item["num"] });
-        treasures.Add(new JsonObject { ["flg_success"] = "1", ["item_id"] = (string)item["id"], ["item_num"] = (string)item["num"], ["treasure_id"] = t });
+        var num = boosted(2, int.Parse((string)item["num"])).ToString();
+        Give(m, new JsonObject { ["kind"] = "7", ["id"] = (string)item["id"], ["num"] = num });
+        treasures.Add(new JsonObject { ["flg_success"] = "1", ["item_id"] = (string)item["id"], ["item_num"] = num, ["treasure_id"] = t });
       }
       var chars = new JsonObject();
       foreach (var c in m.characters) chars[c.id.ToString()] = Json.Character(m, c, req.Store);
-      return new JsonObject { ["result"] = result, ["treasures"] = treasures, ["items"] = req.Store.Seed["items"].DeepClone(), ["characters"] = chars, ["item_overflow"] = new JsonObject() };
+      res["treasures"] = treasures; res["items"] = req.Store.Seed["items"].DeepClone(); res["characters"] = chars; res["item_overflow"] = new JsonObject();
+      return res;
     }
 
     /// <summary>Whether the open race's stage holds that treasure number.</summary>
@@ -159,7 +175,7 @@ namespace GameServer {
       var m = req.Auth();
       string log;
       if (req["log_id"] == null || !m.race_logs.TryGetValue(req["log_id"], out log)) throw new ApiError(400, "invalid log id");
-      var st = Stage(req, log.Substring(log.IndexOf(':') + 1));
+      var st = Stage(req, log.Split(':')[1]);
       if (st["treasure_items"][req["no"] ?? ""] == null) throw new ApiError(400, "invalid treasure");
       return new JsonObject { ["log_id"] = req["log_id"] };
     }
