@@ -109,7 +109,7 @@ public static class UnityPlayer {
 
   /// <summary>A finger down at X Y and up the next frame (`touch X Y`), or down at X1 Y1, moved to X2 Y2 over six frames and
   /// up (`flick X1 Y1 X2 Y2`): Input's mouse button 0 and mousePosition, as a touch reaches the game on the device.</summary>
-  static void Touch(string rest) {
+  public static void Touch(string rest) {
     var v = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
     Vector3 from = new Vector3(v[0], v[1]), to = v.Length > 3 ? new Vector3(v[2], v[3]) : from;
     Input.mousePosition = from;
@@ -139,7 +139,7 @@ public static class UnityPlayer {
     return found ?? throw new ArgumentException("no active " + type.Name);
   }
 
-  static void Click(string rest) {
+  public static void Click(string rest) {
     var parts = rest.Split(new[] { ' ' }, 2);
     int dot = parts[0].LastIndexOf('.');
     var typeName = parts[0].Substring(0, dot).Split('#');

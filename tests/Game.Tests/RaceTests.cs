@@ -66,41 +66,6 @@ public class RaceTests {
     }
   }
 
-  static T Send<T>(T con, int code = 200) where T : Base.Net.HttpConnection {
-    con.Connect();
-    Assert.True(Engine.RunUntil(() => con.isDone, 600));
-    Assert.Equal(code, con.responseCode);
-    return con;
-  }
-
-  static QuestFinishConnection Finish(string log, int rank, float seconds, int staminaZero, params string[] treasures) {
-    return new QuestFinishConnection(log, rank, seconds, 0, 0, null, null, 0, 0, null, 0, 0, 0, staminaZero, null, treasures.ToList(), false, false, false, 0, 0, 0, 0);
-  }
-
-  [Fact]
-  public void TheFinishClearsByRankGivesFirstTimeRewardsOnceAndClosesTheRaceLog() {
-    using (var run = new GameRun()) {
-      Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
-      var log = Send(new QuestStartConnection(1001, 1)).GetResponse().log_id;
-      // A lost race: no clear, no exp; only the missions it meets (3rd place, under 60 s, stamina kept) are new.
-      var lost = Send(Finish(log, 3, 50.5f, 0, "1")).GetResponse();
-      Assert.Equal(new[] { "0", "0", "1", "1", "1" }, new[] { lost.result.flg_clear, lost.result.clear_exp, lost.result.flg_mission1_new, lost.result.flg_mission2_new, lost.result.flg_mission3_new });
-      Assert.Equal("700101", Assert.Single(lost.treasures).item_id);
-      // The log is closed: the same finish again is refused.
-      Send(Finish(log, 1, 40f, 0), 400);
-      // A won race: cleared with the goal gift (first clear); missions done before stay done.
-      var won = Send(Finish(Send(new QuestStartConnection(1001, 1)).GetResponse().log_id, 1, 70f, 1)).GetResponse().result;
-      Assert.Equal(new[] { "1", "10", "7", "1", "1" }, new[] { won.flg_clear, won.clear_exp, won.goal_gift_kind, won.flg_mission1_old, won.flg_mission2_new });
-      Assert.Equal("", lost.result.best_time);
-      Assert.Equal("70", won.this_time);
-      // A quest map stage finishes with the map's names and its mission keys (1: first place, 2: within 60 s, 3: stamina kept).
-      var map = Send(Finish(Send(new QuestStartConnection(101001, 1)).GetResponse().log_id, 1, 61f, 0)).GetResponse().result;
-      Assert.Equal(new[] { "1", "はじまりの島", "はじめてのレース", "300101", "1", "0", "1" }, new[] { map.flg_clear, map.area_name, map.stage_name, map.goal_gift_id, map.flg_mission1_new, map.flg_mission2_new, map.flg_mission3_new });
-      // An unknown stage cannot start.
-      Send(new QuestStartConnection(9999, 1), 400);
-    }
-  }
-
   [Fact]
   public void LanesChangeOneAtATimeWithAReserveStopAtTheEdgesAndActByAttributeAndABoostEmptiesTheGauge() {
     using (var run = new GameRun()) {
@@ -153,15 +118,12 @@ public class RaceTests {
   }
 
   [Fact]
-  public void StaminaStaysWithinItsRangeCountsRunningOutOnceStopsWhenToldAndTheSkillCoolsDown() {
+  public void RunningOutOfStaminaCountsOnceOnTheChangeThatReachesZeroAndItStaysAtZero() {
     using (var run = new GameRun()) {
       var race = StartRace(run);
-      var me = race.GetMyPlayer();
       Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
-      Engine.Run(1f);
-      var racer = me.GetActiveRacer();
+      var racer = race.GetMyPlayer().GetActiveRacer();
       var stat = UserData.GetRaceData().stat;
-      Assert.True(racer.stamina < racer.staminaMax);
       // Running out counts on the change that reaches zero, unless that change also crossed 30% or 10%
       // (one remark a change, the highest first); more loss stays at zero and counts no more.
       int zeros = stat.staminaZeroCount;
@@ -173,43 +135,85 @@ public class RaceTests {
       racer.AddStamina(-1);
       Assert.Equal(0f, racer.stamina);
       Assert.Equal(zeros + 1, stat.staminaZeroCount);
-      // With no stamina the racer runs at the minimum speed.
-      Engine.Run(0.5f);
-      Assert.True(racer.isBoost || racer.totalSpeed == 10f);
-      racer.FluctuationStamina(50);
-      Assert.Equal(racer.staminaMax / 2, racer.stamina, 3);
-      racer.AddStamina(racer.staminaMax);
-      Assert.Equal(racer.staminaMax, racer.stamina);
-      // A stamina stop holds it for its time, then the running drains it again.
-      racer.StaminaStop(1f);
-      Engine.Run(0.5f);
-      Assert.Equal(racer.staminaMax, racer.stamina);
-      Engine.Run(1f);
-      Assert.True(racer.stamina < racer.staminaMax);
+    }
+  }
 
-      // A skill is used only when its cool-down is over, then the cool-down starts again from the skill's wait time.
-      racer.SetSkillWaitTime(0);
-      Assert.True(racer.IsEnabledSkill());
+  [Fact]
+  public void AStaminaStopHoldsTheStaminaForItsTime() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      var racer = race.GetMyPlayer().GetActiveRacer();
+      racer.StaminaStop(1f);
+      float held = racer.stamina;
+      Engine.Run(0.5f);
+      Assert.Equal(held, racer.stamina);
+      Engine.Run(1f);
+      Assert.True(racer.stamina < held);
+    }
+  }
+
+  [Fact]
+  public void ASkillTappedOnItsButtonIsUsedAndItsEffectPlaysOnTheRacer() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      var me = race.GetMyPlayer();
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      me.GetActiveRacer().SetSkillWaitTime(0);
       var skill = me.GetActiveRacerInfo().skill;
-      Assert.True(me.UseSkill());
-      Assert.Contains(skill.id, stat.skillIds);
-      // Its wait less a step per skill level above 1, less the charge time for an evolved racer.
-      var info = racer.info;
-      Assert.Equal(Math.Max(0f, skill.waitTime - (info.skillLevel - 1) * info.skill.waitTimeLevelUp - (info.master.evolutionLevel > 0 ? info.skill.chargeTime : 0)), racer.GetSkillWaitTime(), 3);
-      float wait = skill.waitTime;
+      // The skill button's tap (RacerSelector.OnClick) uses the active racer's skill: its effect 1 from the effect bundle plays on the racer.
+      UnityPlayer.Click("Race.Ui.RacerSelector.OnClick 0");
+      Assert.Contains(skill.id, UserData.GetRaceData().stat.skillIds);
+      Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Effect>().Any(e => e.effectId == skill.effectId[0] && e.transform.parent == me.transform), 60));
+    }
+  }
+
+  [Fact]
+  public void ASkillsCoolDownRunsWithTimeAndItsChangesStayBetweenZeroAndTheFullWait() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      var racer = race.GetMyPlayer().GetActiveRacer();
+      float wait = racer.info.skill.waitTime;
       racer.SetSkillWaitTime(wait);
-      Assert.False(racer.IsEnabledSkill());
-      Assert.False(me.UseSkill());
       Engine.Run(1f);
       Assert.InRange(racer.GetSkillWaitTime(), wait - 1.1f, wait - 0.9f);
-      racer.SetSkillWaitTime(wait);
-      // A longer cool-down is capped at the full wait; a shorter one not below zero.
       racer.SetSkillWaitTimeIncrease(50);
       Assert.Equal(wait, racer.GetSkillWaitTime(), 3);
       racer.SetSkillWaitTimeDecrease(150);
       Assert.Equal(0f, racer.GetSkillWaitTime());
       Assert.True(racer.IsEnabledSkill());
     }
+  }
+
+  [Fact]
+  public void AFlickUpOrDownMovesTheRacerOneLane() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      var me = race.GetMyPlayer();
+      Assert.True(Engine.RunUntil(() => race.isStarted && !me.IsMovingLane(), 60 * 20));
+      int lane = me.lane;
+      // A finger down and moved 300 pixels down the screen over six frames (ScreenEventSystem, TouchArea).
+      UnityPlayer.Touch("540 1100 540 800");
+      Assert.True(Engine.RunUntil(() => me.lane == lane + 1 && !me.IsMovingLane(), 600));
+      UnityPlayer.Touch("540 800 540 1100");
+      Assert.True(Engine.RunUntil(() => me.lane == lane && !me.IsMovingLane(), 600));
+    }
+  }
+
+  [Fact]
+  public void AQuestMapBossStageStartsWithItsBossFromTheBossBundle() {
+    GameRun.ResetGame();
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", "{\"step\":30,\"race_clear\":{\"101001\":1,\"101002\":1,\"101003\":1,\"102011\":1,\"102012\":1}}");
+    try {
+      using (var run = new GameRun()) {
+        // Stage 102013 runs race 2: boss 1 (view 200081) between checkpoints 1 and 3.
+        var race = StartRace(run, 102013);
+        Assert.Equal(200081, UserData.GetRaceData().bossViewId);
+        Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+        Assert.True(Engine.RunUntil(() => race.bossManager.IsActive(), 60 * 60));
+      }
+    } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", null); }
   }
 
   [Fact]

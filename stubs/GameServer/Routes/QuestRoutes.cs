@@ -12,6 +12,8 @@ namespace GameServer {
   public sealed partial class Member {
     /// <summary>Races: open log id -> "kind:stage id"; per stage, bit 0 cleared and bits 1-3 missions done; best seconds.</summary>
     public Dictionary<string, string> race_logs = new Dictionary<string, string>();
+    /// <summary>Per open log id: the boosts spent at the start (coin, exp, item ids, "" for none) and the team's number, "coin,exp,item:no".</summary>
+    public Dictionary<string, string> race_boosts = new Dictionary<string, string>();
     public Dictionary<string, int> race_clear = new Dictionary<string, int>();
     public Dictionary<string, double> race_best = new Dictionary<string, double>();
     /// <summary>Limited events opened with their key: area id -> the time they close.</summary>
@@ -180,7 +182,8 @@ namespace GameServer {
       var res = Race(req, m, s, unit);
       if (unit.item_id > 0 && unit.item_num > 0) unit.item_num--;
       var log = (m.race_logs.Count + 1) + "-" + req.Now.Ticks.ToString("x");
-      m.race_logs[log] = (isEvent ? "event:" : "quest:") + stage["id"] + ":" + string.Join(",", new[] { "boost_item_id_4_coin", "boost_item_id_4_exp", "boost_item_id_4_item" }.Select(k => req[k])) + ":" + unit.no;
+      m.race_logs[log] = (isEvent ? "event:" : "quest:") + stage["id"];
+      m.race_boosts[log] = string.Join(",", new[] { "boost_item_id_4_coin", "boost_item_id_4_exp", "boost_item_id_4_item" }.Select(k => req[k])) + ":" + unit.no;
       res["log_id"] = log;
       if (isEvent) res["event_areas"] = EventJson(req, m, s.Item1, s.Item2);
       return res;

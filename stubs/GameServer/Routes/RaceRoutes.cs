@@ -57,7 +57,8 @@ namespace GameServer {
       var unit = m.units.Find(u => u.no.ToString() == req["no"]) ?? throw new ApiError(400, "invalid unit");
       m.stamina -= cost;
       var logId = Json.Time(req.Now) + m.id + m.race_logs.Count;
-      m.race_logs[logId] = kind + ":" + (string)stage["id"] + ":,,:" + unit.no;
+      m.race_logs[logId] = kind + ":" + (string)stage["id"];
+      m.race_boosts[logId] = ",,:" + unit.no;
       var res = Setup(req, m, stage, data, unit);
       res["log_id"] = logId;
       return res;
@@ -109,9 +110,10 @@ namespace GameServer {
       string log;
       if (req["log_id"] == null || !m.race_logs.TryGetValue(req["log_id"], out log) || !log.StartsWith(kind + ":")) throw new ApiError(400, "invalid log id");
       m.race_logs.Remove(req["log_id"]);
-      var lg = log.Split(':');
-      string sid = lg[1];
-      var boost = lg[2].Split(',');
+      var sid = log.Substring(kind.Length + 1);
+      string spent;
+      var lg = (m.race_boosts.Remove(req["log_id"], out spent) ? spent : ",,:0").Split(':');
+      var boost = lg[0].Split(',');
       Func<int, int, int> boosted = (i, n) => boost[i] == "" ? n : (int)(n * double.Parse((string)quest["items"][boost[i]]["effect_value1_1"], CultureInfo.InvariantCulture));
       var st = Stage(req, sid);
       int rank = int.Parse(req["rank"]), old; m.race_clear.TryGetValue(sid, out old);
@@ -131,7 +133,7 @@ namespace GameServer {
       if (clear) {
         m.coin += boosted(0, (int)st["coin"]);
         FarmRoutes.AddExp(req, m, (int)st["exp"], res);
-        var unit = m.units.Find(u => u.no.ToString() == lg[3]);
+        var unit = m.units.Find(u => u.no.ToString() == lg[1]);
         foreach (var c in m.characters.Where(c => unit != null && new[] { unit.character1, unit.character2, unit.character3 }.Contains(c.id))) {
           var t = Json.Template(req.Store, c.master_character_id);
           c.exp += Math.Max(0, Math.Min(boosted(1, (int)st["exp"]), (int.Parse((string)t["max_level"]) - c.level) * int.Parse((string)t["levelup_need_exp"]) - c.exp));
@@ -175,7 +177,7 @@ namespace GameServer {
       var m = req.Auth();
       string log;
       if (req["log_id"] == null || !m.race_logs.TryGetValue(req["log_id"], out log)) throw new ApiError(400, "invalid log id");
-      var st = Stage(req, log.Split(':')[1]);
+      var st = Stage(req, log.Substring(log.IndexOf(':') + 1));
       if (st["treasure_items"][req["no"] ?? ""] == null) throw new ApiError(400, "invalid treasure");
       return new JsonObject { ["log_id"] = req["log_id"] };
     }
