@@ -89,7 +89,7 @@ public static class UnityPlayer {
     var root = systemRoot = new GameObject("System");
     root.SetActive(false);
     Add(root, typeof(BaseSystem), typeof(SceneController), typeof(Base.Net.HttpConnector), typeof(SoundManager));
-    Add(new GameObject("EventSystem"), typeof(SingleEventSystem)).transform.SetParent(root.transform);
+    Add(new GameObject("EventSystem"), typeof(SingleEventSystem), typeof(Base.Ui.ScreenEventSystem)).transform.SetParent(root.transform);
     Add(new GameObject("SystemView"), typeof(Game.Core.Ui.SystemView), typeof(Game.Core.Ui.ScreenView)).transform.SetParent(root.transform);
     Add(new GameObject("LoadingScreen"), typeof(Common.Ui.LoadingScreen)).transform.SetParent(root.transform);
     Add(new GameObject("IAPManager"), typeof(IAPManager)).transform.SetParent(root.transform);
@@ -115,10 +115,24 @@ public static class UnityPlayer {
       case "host": Host.Command(rest); break;
       case "scenes": Scenes(); break;
       case "screen": Console.Write(Screen()); break;
+      case "touch": case "flick": Touch(rest); break;
       case "pause": Engine.ApplicationPause(bool.Parse(rest)); Engine.Frame(); break;
       case "log": Debug.unityLogger.logEnabled = rest != "off"; break;
       default: Console.WriteLine("! unknown command " + parts[0]); break;
     }
+  }
+
+  /// <summary>A finger down at X Y and up the next frame (`touch X Y`), or down at X1 Y1, moved to X2 Y2 over six frames and
+  /// up (`flick X1 Y1 X2 Y2`): Input's mouse button 0 and mousePosition, as a touch reaches the game on the device.</summary>
+  public static void Touch(string rest) {
+    var v = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+    Vector3 from = new Vector3(v[0], v[1]), to = v.Length > 3 ? new Vector3(v[2], v[3]) : from;
+    Input.mousePosition = from;
+    Input.PressKey(KeyCode.Mouse0);
+    Engine.Frame();
+    for (int i = 1; i <= 6 && to != from; i++) { Input.mousePosition = Vector3.Lerp(from, to, i / 6f); Engine.Frame(); }
+    Input.ReleaseKey(KeyCode.Mouse0);
+    Engine.Frame();
   }
 
   /// <summary>The change BaseGameScene.ChangeScene makes past its checks (its ChangeSceneRoutine): the name mapped by
@@ -142,7 +156,7 @@ public static class UnityPlayer {
     return found ?? throw new ArgumentException("no active " + type.Name);
   }
 
-  static void Click(string rest) {
+  public static void Click(string rest) {
     var parts = rest.Split(new[] { ' ' }, 2);
     int dot = parts[0].LastIndexOf('.');
     var typeName = parts[0].Substring(0, dot).Split('#');
@@ -158,13 +172,14 @@ public static class UnityPlayer {
     // "^path": a scene object (the scene data's form: the scene root's field, else the handler's own), as a button wired to the handler passes itself.
     var scene = parts.Length > 1 && parts[1].StartsWith("^") ? target.transform.root.GetComponents<Component>().Append(target)
       .Select(r => Placeholders.Walk(r, parts[1].Substring(1))).FirstOrDefault(x => x != null) ?? throw new ArgumentException("no object " + parts[1]) : null;
-    var args = method.GetParameters().Select((p, i) => i > 0 && p.HasDefaultValue ? p.DefaultValue : scene ?? Convert(parts.Length > 1 ? parts[1] : null, p.ParameterType)).ToArray();
+    var args = method.GetParameters().Select((p, i) => i > 0 && p.HasDefaultValue ? p.DefaultValue : scene ?? Convert(parts.Length > 1 ? parts[1] : null, p.ParameterType, target)).ToArray();
     method.Invoke(target, args);
   }
 
-  internal static object Convert(string arg, Type type) {
+  internal static object Convert(string arg, Type type, Component target = null) {
     if (arg == null) return type.IsValueType ? Activator.CreateInstance(type) : null;
     if (type.IsEnum) return Enum.Parse(type, arg);
+    if (typeof(Component).IsAssignableFrom(type)) return target.GetComponentsInChildren(type)[int.Parse(arg)];
     if (type == typeof(string) || type == typeof(object)) return arg;
     return System.Convert.ChangeType(arg, type, System.Globalization.CultureInfo.InvariantCulture);
   }
@@ -213,6 +228,7 @@ public static class UnityPlayer {
   static string Show(Component c) {
     switch (c) {
       case Text t: return "Text \"" + t.text + "\"";
+      case global::Player p: return "lane " + p.lane + (p.IsMine() ? " (mine)" : "");
       case InputField f: return "InputField \"" + f.text + "\"";
       case Toggle t: return "Toggle " + (t.isOn ? "on" : "off");
       case Slider s: return "Slider " + s.value;
