@@ -94,10 +94,8 @@ namespace UnityEngine {
 
   public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
   public struct Touch {
-    public int fingerId;
-    public Vector2 position, deltaPosition;
+    public Vector2 position;
     public TouchPhase phase;
-    public int tapCount;
   }
 
   public static class Input {
@@ -107,11 +105,7 @@ namespace UnityEngine {
     public static bool multiTouchEnabled { get; set; } = true;
     public static Vector3 mousePosition { get; set; }
     public static int touchCount { get { return 0; } }
-    public static Touch[] touches { get { return new Touch[0]; } }
     public static Touch GetTouch(int i) { throw new ArgumentException("Index out of bounds."); }
-    public static bool anyKey { get { return held.Count > 0; } }
-    public static bool anyKeyDown { get { return down.Count > 0; } }
-    public static Vector3 acceleration { get { return Vector3.zero; } }
 
     /// <summary>The key is down for the next frame (the Player's `key` command).</summary>
     public static void PressKey(KeyCode key) { down.Add(key); held.Add(key); }
@@ -120,13 +114,10 @@ namespace UnityEngine {
     internal static void EndFrame() { down.Clear(); held.Clear(); up.Clear(); }
     public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
     public static bool GetKey(KeyCode key) { return held.Contains(key); }
-    public static bool GetKeyUp(KeyCode key) { return false; }
     public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
-    public static bool GetMouseButton(int button) { return held.Contains(KeyCode.Mouse0 + button); }
     public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
     /// <summary>The default input manager's "Fire1": mouse button 0 (the Player's `key Mouse0`).</summary>
     public static bool GetButtonDown(string name) { return name == "Fire1" && GetMouseButtonDown(0); }
-    public static float GetAxis(string name) { return 0f; }
   }
 
   public enum KeyCode {
