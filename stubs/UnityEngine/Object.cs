@@ -122,8 +122,6 @@ namespace UnityEngine {
       return go;
     }
 
-    static readonly HashSet<string> bookkeeping = new HashSet<string> { "gameObjectRef", "transformRef" };
-
     internal static IEnumerable<FieldInfo> SerializedFields(Type t, bool engineType) {
       for (var type = t; type != null && type != typeof(Object); type = type.BaseType) {
         if (type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) break;
