@@ -157,10 +157,11 @@ public class TitleTests {
   [Fact]
   public void TermsOfServiceShowsTheLicenceAndItsCloseGoesBackThroughTheEndDateCheck() {
     using (var run = new GameRun()) {
-      TitleScreen(run);
-      Find<Tutorial.TermsOfService>().OnClickDisplayButton();
+      // Behind the end-date check (in force): the terms open as OnClickStart's other branch opens them.
+      var terms = F<Tutorial.TermsOfService>(TitleScreen(run), "termsOfService");
+      Assert.True(terms.Open(null, () => SceneController.ChangeScene(Constants.SCENE_TERMS_OF_SERVICE)));
+      terms.OnClickDisplayButton();
       Assert.Equal(UserData.GetWebViewData().urlAppLicense, UserData.GetWebViewData().url);
-      SceneController.ChangeScene(Constants.SCENE_TERMS_OF_SERVICE);
       Assert.True(run.RunUntilScene(Constants.SCENE_TERMS_OF_SERVICE));
       run.activated.Clear();
       Find<TermsOfService.TermsOfServiceScene>().OnClickClose();

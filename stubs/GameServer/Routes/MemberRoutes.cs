@@ -37,7 +37,9 @@ namespace GameServer {
       var m = req.Auth();
       var masters = req.Store.Seed["items"].AsObject();
       var groups = new Dictionary<string, JsonArray> { ["use"] = new JsonArray(), ["buildup"] = new JsonArray(), ["medal"] = new JsonArray(), ["event"] = new JsonArray(), ["race"] = new JsonArray() };
-      foreach (var kv in m.items.OrderBy(kv => kv.Key, StringComparer.Ordinal)) {
+      // Every race item has its row, 0 when not held: the race item windows read one for each race item master.
+      var race = masters.Where(kv => (string)kv.Value["item_kind_id"] == "10").Select(kv => KeyValuePair.Create(kv.Key, 0));
+      foreach (var kv in m.items.Concat(race.Where(r => !m.items.ContainsKey(r.Key))).OrderBy(kv => kv.Key, StringComparer.Ordinal)) {
         var master = masters[kv.Key];
         if (master == null) continue;
         groups[Group((string)master["item_kind_id"])].Add(new JsonObject { ["item_id"] = kv.Key, ["item_num"] = kv.Value.ToString() });

@@ -209,7 +209,7 @@ namespace GameServer {
         e["personality"] = chara["personality"].DeepClone();
         enemies[id] = e;
       }
-      var rows = new JsonObject { ["gimmicks"] = map["gimmicks"].DeepClone(), ["lanes"] = map["lanes"].DeepClone(), ["race_items"] = map["race_items"].DeepClone(), ["bosses"] = map["bosses"].DeepClone(), ["enemies"] = enemies };
+      var rows = new JsonObject { ["gimmicks"] = map["gimmicks"].DeepClone(), ["lanes"] = map["lanes"].DeepClone(), ["bosses"] = map["bosses"].DeepClone(), ["enemies"] = enemies };
       var res = RaceRoutes.Setup(req, m, race, rows, unit);
       res["items"] = Items(req);
       return res;

@@ -65,13 +65,13 @@ namespace GameServer {
     }
 
     /// <summary>The race setup as QuestStartResponse holds it (quest, event, arena and friend races): the stage, the gimmick,
-    /// lane, enemy and boss rows it names from its data (rows), the race items and the team (none for a stage's detail).</summary>
+    /// lane, enemy and boss rows it names from its data (rows), the race items (the item master's kind 10) and the team (none for a stage's detail).</summary>
     internal static JsonObject Setup(Request req, Member m, JsonObject stage, JsonNode rows, Unit unit) {
       Func<string, IEnumerable<string>, JsonObject> named = (table, ids) => new JsonObject(ids.Distinct().Select(i => KeyValuePair.Create(i, rows[table][i]?.DeepClone())));
       Func<string, string, IEnumerable<string>> listed = (list, key) => (stage[list] as JsonArray ?? new JsonArray()).Select(g => (string)g[key]);
       var res = new JsonObject {
         ["items"] = req.Store.Seed["items"].DeepClone(), ["gimmicks"] = named("gimmicks", listed("gimmicks", "gimmick_id")), ["lanes"] = named("lanes", listed("lanes", "lane_id")),
-        ["race_items"] = rows["race_items"].DeepClone(), ["stage"] = stage.DeepClone(),
+        ["race_items"] = new JsonArray(req.Store.Seed["items"].AsObject().Where(i => (string)i.Value["item_kind_id"] == "10").Select(i => { var o = i.Value.DeepClone().AsObject(); o["id"] = i.Key; return (JsonNode)o; }).ToArray()), ["stage"] = stage.DeepClone(),
         ["enemies"] = named("enemies", Enumerable.Range(0, 9).Select(i => (string)stage["team" + (i / 3 + 1) + "_enemy" + (i % 3 + 1) + "_id"]).Where(i => i != null))
       };
       var boss = rows["bosses"][(string)stage["boss_id"] ?? "0"];
