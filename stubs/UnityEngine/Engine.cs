@@ -235,6 +235,7 @@ namespace UnityEngine {
         if (!mb.started && Live(mb)) { mb.started = true; Message(mb, "Start"); }
       }
       foreach (var mb in behaviours.ToArray()) if (mb.started && Live(mb)) Message(mb, "Update");
+      Triggers2D.Step();
 
       foreach (var t in timers.ToArray()) {
         if (t.at <= Time.time && timers.Remove(t)) t.action();

@@ -100,7 +100,8 @@ namespace UnityEngine {
     public Component GetComponent(Type type) {
       var c = GetComponentRaw(type);
       if (c == null && placeholder && Placeholders.CanCreate(type)) {
-        c = Add(type, true);
+        // A prefab's 2D collider is a box (the characters' prefabs hold a BoxCollider2D).
+        c = Add(type == typeof(Collider2D) ? typeof(BoxCollider2D) : type, true);
       }
       return c;
     }

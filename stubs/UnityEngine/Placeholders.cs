@@ -152,8 +152,8 @@ namespace UnityEngine {
         // An object the scene fills ("N Type"): N children carrying that component, e.g. a scroll view's pages.
         // "nested": inside a panel of its own, as a stamp in its mask.
         var tr = Child(spec != null && spec.Contains("nested") ? Child(owner, name + "Panel") : (Component)owner, name);
-        if (off) tr.gameObject.SetActive(false);
-        if (spec != null && spec[0] == "new") Element(tr.gameObject, spec.Where(x => x != "nested").ToArray(), 0, shared, depth);
+        if (off || spec != null && spec[0] == "new" && spec.Contains("off")) tr.gameObject.SetActive(false);
+        if (spec != null && spec[0] == "new") Element(tr.gameObject, spec.Where(x => x != "nested" && x != "off").ToArray(), 0, shared, depth);
         else for (int i = 0; spec != null && spec.Length > 1 && i < int.Parse(spec[0]); i++) { var e = Child(tr, name + i).gameObject; elements.Add(e); Element(e, spec, i, shared, depth); }
         return t == typeof(GameObject) ? (object)tr.gameObject : tr;
       }
@@ -233,10 +233,10 @@ namespace UnityEngine {
       foreach (var kv in values.Select(x => x.Split('='))) {
         var on = o;
         int dot = kv[0].LastIndexOf('.');
-        // "Type.field": a field of another component the same object holds (added if it has none).
+        // "Type.field": a field of another component the same object holds (added if it has none; "GameObject.tag": the object's own).
         if (dot > 0 && o is Component oc) {
           var ct = o.GetType().Assembly.GetTypes().Concat(typeof(Object).Assembly.GetTypes()).First(x => x.Name == kv[0].Substring(0, dot));
-          on = oc.gameObject.GetComponentRaw(ct) ?? oc.gameObject.AddComponent(ct);
+          on = ct == typeof(GameObject) ? oc.gameObject : oc.gameObject.GetComponentRaw(ct) ?? (object)oc.gameObject.AddComponent(ct);
           kv[0] = kv[0].Substring(dot + 1);
         }
         var f = on.GetType().GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);

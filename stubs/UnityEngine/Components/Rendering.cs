@@ -1,4 +1,4 @@
-// Stand-in for Unity's renderers, particle systems and 2D colliders: they keep what the code sets (sprite, enabled, sorting, sizes, playing); nothing is drawn and no physics runs.
+// Stand-in for Unity's renderers, particle systems and 2D colliders: they keep what the code sets (sprite, enabled, sorting, sizes, playing); nothing is drawn; the colliders' only physics is their trigger contacts (Triggers2D).
 namespace UnityEngine {
   public class Renderer : Component {
     public bool enabled { get; set; } = true;
@@ -44,6 +44,7 @@ namespace UnityEngine {
 
   public class Collider2D : Behaviour {
     public Vector2 offset { get; set; }
+    public Collider2D() { Triggers2D.all.Add(this); }
   }
   public sealed class BoxCollider2D : Collider2D {
     public Vector2 size { get; set; } = Vector2.one;
