@@ -67,6 +67,35 @@ public class RaceTests {
   }
 
   [Fact]
+  public void ATreasureTheRacerRunsIntoIsSentWithTheFinishAndShownOnTheResult() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      var me = race.GetMyPlayer();
+      Assert.True(Engine.RunUntil(() => race.isStarted && !me.IsMovingLane(), 60 * 20));
+      // Stage 1001's treasure 1 (lane 2, position 30): the racer takes its lane and boosts into it, ahead of the rivals.
+      var box = race.treasureManager.GetActiveTreasureList().Single();
+      me.ChangeLane(box.Value);
+      me.RecoverBoostGauge(100);
+      race.Dash(me);
+      Assert.True(Engine.RunUntil(() => !box.Key.activeSelf, 60 * 60));
+      Assert.Equal(new[] { "1" }, UserData.GetRaceData().stat.treasureIds);
+      // The finish sends it; the answer's treasure items (race.json: 700101) are on the result's reward page.
+      var result = RaceResultData.GetData();
+      Assert.True(Engine.RunUntil(() => result.areaName == "ピヨピヨ草原", 60 * 150));
+      Assert.Equal(1, result.treasureCount);
+      SceneController.ChangeScene(Constants.SCENE_RACE_RESULT);
+      Assert.True(run.RunUntilScene(Constants.SCENE_RACE_RESULT));
+      // Taps move the result on to its reward page, which counts the treasures.
+      var count = typeof(RaceResultShowReward).GetField("treasureCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+      Assert.True(Engine.RunUntil(() => {
+        if (Time.frameCount % 60 == 0) { UnityPlayer.Touch("540 960"); UnityPlayer.Click("RaceResultScene.OnClickTouchScreen"); }
+        var reward = UnityEngine.Object.FindObjectOfType<RaceResultShowReward>();
+        return reward != null && ((UnityEngine.UI.Text)count.GetValue(reward)).text == "1";
+      }, 60 * 30));
+    }
+  }
+
+  [Fact]
   public void LanesChangeOneAtATimeWithAReserveStopAtTheEdgesAndActByAttributeAndABoostEmptiesTheGauge() {
     using (var run = new GameRun()) {
       var race = StartRace(run);
