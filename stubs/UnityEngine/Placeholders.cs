@@ -151,9 +151,12 @@ namespace UnityEngine {
       if (t == typeof(GameObject) || t == typeof(Transform) || t == typeof(RectTransform)) {
         // An object the scene fills ("N Type"): N children carrying that component, e.g. a scroll view's pages.
         // "nested": inside a panel of its own, as a stamp in its mask.
-        var tr = Child(spec != null && spec.Contains("nested") ? Child(owner, name + "Panel") : (Component)owner, name);
-        if (off || spec != null && spec[0] == "new" && spec.Contains("off")) tr.gameObject.SetActive(false);
-        if (spec != null && spec[0] == "new") Element(tr.gameObject, spec.Where(x => x != "nested" && x != "off").ToArray(), 0, shared, depth);
+        // A prefab the scene makes ("new"): an asset, held apart under a closed holder (its copies open), as below.
+        var apart = spec != null && spec[0] == "new" && name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) ? Child(owner, name + "Asset") : null;
+        if (apart != null) apart.gameObject.SetActive(false);
+        var tr = Child(apart ?? (spec != null && spec.Contains("nested") ? Child(owner, name + "Panel") : (Component)owner), name);
+        if (off) tr.gameObject.SetActive(false);
+        if (spec != null && spec[0] == "new") Element(tr.gameObject, spec.Where(x => x != "nested").ToArray(), 0, shared, depth);
         else for (int i = 0; spec != null && spec.Length > 1 && i < int.Parse(spec[0]); i++) { var e = Child(tr, name + i).gameObject; elements.Add(e); Element(e, spec, i, shared, depth); }
         return t == typeof(GameObject) ? (object)tr.gameObject : tr;
       }
