@@ -222,10 +222,13 @@ public class RaceTests {
       var me = race.GetMyPlayer();
       Assert.True(Engine.RunUntil(() => race.isStarted && !me.IsMovingLane(), 60 * 20));
       int lane = me.lane;
-      // A finger down and moved 300 pixels down the screen over six frames (ScreenEventSystem, TouchArea).
-      UnityPlayer.Touch("540 1100 540 800");
-      Assert.True(Engine.RunUntil(() => me.lane == lane + 1 && !me.IsMovingLane(), 600));
-      UnityPlayer.Touch("540 800 540 1100");
+      // A finger down and moved 300 pixels down the screen over six frames (ScreenEventSystem, TouchArea), then back up;
+      // from the bottom lane (of four) up first.
+      string down = "540 1100 540 800", up = "540 800 540 1100";
+      int step = lane < 3 ? 1 : -1;
+      UnityPlayer.Touch(step > 0 ? down : up);
+      Assert.True(Engine.RunUntil(() => me.lane == lane + step && !me.IsMovingLane(), 600));
+      UnityPlayer.Touch(step > 0 ? up : down);
       Assert.True(Engine.RunUntil(() => me.lane == lane && !me.IsMovingLane(), 600));
     }
   }
