@@ -213,7 +213,6 @@ namespace UnityEngine {
     internal static void AddPending(AsyncOperation op) { pendingOps.Add(op); }
     internal static void Complete(AsyncOperation op) { pendingOps.Remove(op); op.action?.Invoke(); op.Complete(); }
 
-
     // ---- the frame ----
     /// <summary>Runs one frame.</summary>
     public static void Frame() {
