@@ -44,6 +44,15 @@ public class HomeTests : IDisposable {
     }
   }
 
+  /// <summary>Home with its bonuses closed, then the menu opened over it.</summary>
+  static void OpenMenu(GameRun run) {
+    OpenHome(run, false);
+    CloseBonuses(run);
+    Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
+    HomeScene.GetInstance().OnClickMenu();
+    Assert.True(run.RunUntilScene(Constants.SCENE_MENU));
+  }
+
   [Fact]
   public void HomeShowsTheHeaderFromTheServerThenTheNewLoginBonusesThenTheUnseenNews() {
     using (var run = new GameRun()) {
@@ -113,11 +122,7 @@ public class HomeTests : IDisposable {
   [Fact]
   public void TheMenuOpensOverHomeAndItsHelpIconPushesTheButtonThenOpensTheHelpPage() {
     using (var run = new GameRun()) {
-      OpenHome(run, false);
-      CloseBonuses(run);
-      Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
-      HomeScene.GetInstance().OnClickMenu();
-      Assert.True(run.RunUntilScene(Constants.SCENE_MENU));
+      OpenMenu(run);
       Assert.Equal(new[] { Constants.SCENE_HOME, Constants.SCENE_MENU }, SceneController.sceneStack);
       Active<MenuMain>().OnClickIcon(4);
       Assert.True(run.RunUntilScene(Constants.SCENE_WEB_VIEW));
@@ -356,11 +361,7 @@ public class HomeTests : IDisposable {
   [Fact]
   public void VariousInformationGoesBackToTheMenuAfterAPageWithHomeStillBelow() {
     using (var run = new GameRun()) {
-      OpenHome(run, false);
-      CloseBonuses(run);
-      Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
-      HomeScene.GetInstance().OnClickMenu();
-      Assert.True(run.RunUntilScene(Constants.SCENE_MENU));
+      OpenMenu(run);
       Active<MenuMain>().OnClickIcon(6);
       Assert.True(run.RunUntilScene(Constants.SCENE_VARIOUS_INFORMATION));
       Active<VariousInformationScene>().OnClickIcon(0);
