@@ -71,10 +71,6 @@ public static class Utility {
 		t.anchoredPosition = new Vector2(Pick(x, p.x), Pick(y, p.y));
 	}
 
-	public static void SetAnchoredPosition(this Transform t, float x, float y = float.NaN) {
-		SetAnchoredPosition(t as RectTransform, x, y);
-	}
-
 	public static void SetSizeDeleta(this RectTransform t, float x, float y = float.NaN) {
 		var s = t.sizeDelta;
 		t.sizeDelta = new Vector2(Pick(x, s.x), Pick(y, s.y));

@@ -203,9 +203,6 @@ namespace UnityEngine {
     internal static void CancelTimers(MonoBehaviour owner, string name) {
       timers.RemoveAll(t => t.owner == (object)owner && (name == null || t.name == name));
     }
-    internal static bool HasTimer(MonoBehaviour owner, string name) {
-      return timers.Any(t => t.owner == (object)owner && (name == null || t.name == name));
-    }
     internal static void QueueDestroy(Object o) { if (!destroyQueue.Contains(o)) destroyQueue.Add(o); }
 
     /// <summary>Work (such as an HTTP request) the frame waits for before it ends, so runs repeat.</summary>

@@ -6,7 +6,6 @@ namespace UnityEngine.Events {
   public delegate void UnityAction();
   public delegate void UnityAction<T0>(T0 arg0);
   public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-  public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
   public abstract class UnityEventBase {
     public abstract int GetPersistentEventCount();
@@ -36,7 +35,6 @@ namespace UnityEngine.Events {
   public class UnityEvent<T0, T1> : UnityEventBase {
     readonly List<UnityAction<T0, T1>> listeners = new List<UnityAction<T0, T1>>();
     public void AddListener(UnityAction<T0, T1> call) { listeners.Add(call); }
-    public void RemoveListener(UnityAction<T0, T1> call) { listeners.Remove(call); }
     public void RemoveAllListeners() { listeners.Clear(); }
     public void Invoke(T0 arg0, T1 arg1) { foreach (var l in listeners.ToArray()) l(arg0, arg1); }
     public override int GetPersistentEventCount() { return 0; }

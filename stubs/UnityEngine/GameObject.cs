@@ -27,9 +27,6 @@ namespace UnityEngine {
     public GameObject(string name) : this(name, true) {
       MoveToScene(SceneManager.GetActiveSceneData());
     }
-    public GameObject(string name, params Type[] types) : this(name) {
-      foreach (var t in types) AddComponent(t);
-    }
 
     public Transform transform { get { return transformRef; } }
     public GameObject gameObject { get { return this; } }
@@ -45,8 +42,6 @@ namespace UnityEngine {
       }
     }
     public Scene scene { get { return new Scene(transformRef.root.gameObject.sceneData); } }
-
-    public bool CompareTag(string t) { return tag == t; }
 
     internal void AttachRaw(Component c) {
       c.gameObjectRef = this;
@@ -106,15 +101,11 @@ namespace UnityEngine {
       return c;
     }
     public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-    public Component GetComponent(string type) { return components.FirstOrDefault(c => c.GetType().Name == type); }
-    public Component[] GetComponents(Type type) { return components.Where(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray(); }
     public T[] GetComponents<T>() { return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray(); }
-    public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
     public Component GetComponentInChildren(Type type, bool includeInactive) {
       return GetComponentsInChildren(type, includeInactive).FirstOrDefault() ?? (placeholder ? GetComponent(type) : null);
     }
-    public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
     public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
     public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
@@ -143,7 +134,6 @@ namespace UnityEngine {
       return null;
     }
     public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-    public T GetComponentInParent<T>(bool includeInactive) { return GetComponentInParent<T>(); }
     public T[] GetComponentsInParent<T>(bool includeInactive = false) {
       var list = new List<T>();
       for (var t = transformRef; t != null; t = t.parentRaw) list.AddRange(t.gameObject.GetComponents<T>());
@@ -153,28 +143,8 @@ namespace UnityEngine {
     public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
       foreach (var c in components.ToArray()) if (c is MonoBehaviour mb) Engine.Invoke(mb, methodName, value);
     }
-    public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-      foreach (var c in GetComponentsInChildren<MonoBehaviour>(false)) Engine.Invoke(c, methodName, value);
-    }
 
     // ---- find ----
-    public static GameObject Find(string name) {
-      foreach (var root in SceneManager.AllRootObjects()) {
-        if (!root.activeInHierarchy) continue;
-        if (name.Contains("/")) {
-          var path = name.TrimStart('/');
-          int i = path.IndexOf('/');
-          if (root.name == path.Substring(0, i)) {
-            var t = root.transform.Find(path.Substring(i + 1));
-            if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-          }
-          continue;
-        }
-        var found = FindIn(root, name);
-        if (found != null) return found;
-      }
-      return null;
-    }
     static GameObject FindIn(GameObject go, string name) {
       if (!go.activeInHierarchy) return null;
       if (go.name == name) return go;
@@ -197,7 +167,7 @@ namespace UnityEngine {
     }
   }
 
-  public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+  public enum SendMessageOptions { RequireReceiver }
 
   public class Component : Object {
     internal GameObject gameObjectRef;
@@ -209,11 +179,8 @@ namespace UnityEngine {
 
     public Component GetComponent(Type type) { return gameObjectRef.GetComponent(type); }
     public T GetComponent<T>() { return gameObjectRef.GetComponent<T>(); }
-    public Component[] GetComponents(Type type) { return gameObjectRef.GetComponents(type); }
     public T[] GetComponents<T>() { return gameObjectRef.GetComponents<T>(); }
-    public void GetComponents<T>(List<T> results) { gameObjectRef.GetComponents(results); }
     public Component GetComponentInChildren(Type type, bool includeInactive) { return gameObjectRef.GetComponentInChildren(type, includeInactive); }
-    public Component GetComponentInChildren(Type type) { return gameObjectRef.GetComponentInChildren(type); }
     public T GetComponentInChildren<T>() { return gameObjectRef.GetComponentInChildren<T>(); }
     public T GetComponentInChildren<T>(bool includeInactive) { return gameObjectRef.GetComponentInChildren<T>(includeInactive); }
     public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return gameObjectRef.GetComponentsInChildren(type, includeInactive); }
@@ -222,11 +189,9 @@ namespace UnityEngine {
     public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectRef.GetComponentsInChildren<T>(includeInactive); }
     public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { gameObjectRef.GetComponentsInChildren(includeInactive, results); }
     public void GetComponentsInChildren<T>(List<T> results) { gameObjectRef.GetComponentsInChildren(results); }
-    public Component GetComponentInParent(Type type) { return gameObjectRef.GetComponentInParent(type); }
     public T GetComponentInParent<T>() { return gameObjectRef.GetComponentInParent<T>(); }
     public T[] GetComponentsInParent<T>(bool includeInactive = false) { return gameObjectRef.GetComponentsInParent<T>(includeInactive); }
     public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObjectRef.SendMessage(methodName, value, options); }
-    public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObjectRef.BroadcastMessage(methodName, value, options); }
 
     internal override void DestroyNow() {
       if (destroyed) return;

@@ -9,32 +9,18 @@ namespace UnityEngine {
     public Vector2(float x, float y) { this.x = x; this.y = y; }
     public static Vector2 zero { get { return new Vector2(0, 0); } }
     public static Vector2 one { get { return new Vector2(1, 1); } }
-    public static Vector2 up { get { return new Vector2(0, 1); } }
-    public static Vector2 down { get { return new Vector2(0, -1); } }
     public static Vector2 left { get { return new Vector2(-1, 0); } }
-    public static Vector2 right { get { return new Vector2(1, 0); } }
     public float this[int i] { get { return i == 0 ? x : y; } set { if (i == 0) x = value; else y = value; } }
     public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
     public float sqrMagnitude { get { return x * x + y * y; } }
     public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-    public void Set(float nx, float ny) { x = nx; y = ny; }
     public void Normalize() { this = normalized; }
     public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
-    public static float Dot(Vector2 a, Vector2 b) { return a.x * b.x + a.y * b.y; }
-    public static float Angle(Vector2 a, Vector2 b) { float d = a.magnitude * b.magnitude; return d < 1e-15f ? 0 : (float)(Math.Acos(Mathf.Clamp(Dot(a, b) / d, -1, 1)) * Mathf.Rad2Deg); }
     public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
-    public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) { return a + (b - a) * t; }
-    public static Vector2 MoveTowards(Vector2 c, Vector2 t, float d) { var v = t - c; float m = v.magnitude; return m <= d || m == 0 ? t : c + v / m * d; }
     public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
-    public static Vector2 Min(Vector2 a, Vector2 b) { return new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y)); }
-    public static Vector2 Max(Vector2 a, Vector2 b) { return new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y)); }
-    public static Vector2 ClampMagnitude(Vector2 v, float max) { return v.sqrMagnitude > max * max ? v.normalized * max : v; }
     public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
     public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-    public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
     public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-    public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
-    public static Vector2 operator *(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
     public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
     public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).sqrMagnitude < 1e-10f; }
     public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
@@ -56,29 +42,14 @@ namespace UnityEngine {
     public static Vector3 down { get { return new Vector3(0, -1, 0); } }
     public static Vector3 left { get { return new Vector3(-1, 0, 0); } }
     public static Vector3 right { get { return new Vector3(1, 0, 0); } }
-    public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
-    public static Vector3 back { get { return new Vector3(0, 0, -1); } }
-    public float this[int i] { get { return i == 0 ? x : i == 1 ? y : z; } set { if (i == 0) x = value; else if (i == 1) y = value; else z = value; } }
     public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
     public float sqrMagnitude { get { return x * x + y * y + z * z; } }
     public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-    public void Set(float nx, float ny, float nz) { x = nx; y = ny; z = nz; }
     public void Normalize() { this = normalized; }
-    public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
-    public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
-    public static float Angle(Vector3 a, Vector3 b) { float d = a.magnitude * b.magnitude; return d < 1e-15f ? 0 : (float)(Math.Acos(Mathf.Clamp(Dot(a, b) / d, -1, 1)) * Mathf.Rad2Deg); }
     public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
-    public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) { return a + (b - a) * t; }
-    public static Vector3 Slerp(Vector3 a, Vector3 b, float t) { return Lerp(a, b, t); }
-    public static Vector3 MoveTowards(Vector3 c, Vector3 t, float d) { var v = t - c; float m = v.magnitude; return m <= d || m == 0 ? t : c + v / m * d; }
     public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-    public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
-    public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
-    public static Vector3 ClampMagnitude(Vector3 v, float max) { return v.sqrMagnitude > max * max ? v.normalized * max : v; }
-    public static Vector3 Normalize(Vector3 v) { return v.normalized; }
     public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
     public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-    public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
     public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
     public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
     public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
@@ -87,16 +58,6 @@ namespace UnityEngine {
     public override bool Equals(object o) { return o is Vector3 v && v.x == x && v.y == y && v.z == z; }
     public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
     public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
-  }
-
-  [Serializable]
-  public struct Vector4 {
-    public float x, y, z, w;
-    public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-    public static Vector4 zero { get { return new Vector4(); } }
-    public static Vector4 one { get { return new Vector4(1, 1, 1, 1); } }
-    public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0); }
-    public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
   }
 
   [Serializable]
@@ -127,24 +88,6 @@ namespace UnityEngine {
         (float)(cx * cy * sz - sx * sy * cz), (float)(cx * cy * cz + sx * sy * sz));
     }
     public static Quaternion Euler(Vector3 e) { return Euler(e.x, e.y, e.z); }
-    public static Quaternion AngleAxis(float angle, Vector3 axis) {
-      var n = axis.normalized; double h = angle * Mathf.Deg2Rad / 2; float s = (float)Math.Sin(h);
-      return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(h));
-    }
-    public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
-    public static Quaternion LookRotation(Vector3 forward, Vector3 up) {
-      var f = forward.normalized; if (f.sqrMagnitude == 0) return identity;
-      float yaw = (float)(Math.Atan2(f.x, f.z) * Mathf.Rad2Deg);
-      float pitch = (float)(-Math.Asin(Mathf.Clamp(f.y, -1, 1)) * Mathf.Rad2Deg);
-      return Euler(pitch, yaw, 0);
-    }
-    public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return Slerp(a, b, t); }
-    public static Quaternion Slerp(Quaternion a, Quaternion b, float t) {
-      t = Mathf.Clamp01(t);
-      var r = new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-      float m = (float)Math.Sqrt(Dot(r, r)); return m == 0 ? identity : new Quaternion(r.x / m, r.y / m, r.z / m, r.w / m);
-    }
-    public static float Angle(Quaternion a, Quaternion b) { float d = Math.Min(Math.Abs(Dot(a, b)), 1); return d > 0.999999f ? 0 : (float)(Math.Acos(d) * 2 * Mathf.Rad2Deg); }
     public Vector3 eulerAngles {
       get {
         double sinx = 2 * (w * x - y * z);
@@ -169,15 +112,8 @@ namespace UnityEngine {
     public static Color black { get { return new Color(0, 0, 0, 1); } }
     public static Color clear { get { return new Color(0, 0, 0, 0); } }
     public static Color red { get { return new Color(1, 0, 0, 1); } }
-    public static Color green { get { return new Color(0, 1, 0, 1); } }
-    public static Color blue { get { return new Color(0, 0, 1, 1); } }
-    public static Color yellow { get { return new Color(1, 0.92156863f, 0.015686275f, 1); } }
     public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1); } }
-    public static Color Lerp(Color x, Color y, float t) { t = Mathf.Clamp01(t); return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t); }
-    public static Color operator *(Color c, float d) { return new Color(c.r * d, c.g * d, c.b * d, c.a * d); }
     public static Color operator *(Color x, Color y) { return new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a); }
-    public static Color operator +(Color x, Color y) { return new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a); }
-    public static Color operator -(Color x, Color y) { return new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a); }
     public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
     public static bool operator !=(Color x, Color y) { return !(x == y); }
     public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
@@ -220,14 +156,11 @@ namespace UnityEngine {
     public float yMin { get { return y; } set { height += y - value; y = value; } }
     public float xMax { get { return x + width; } set { width = value - x; } }
     public float yMax { get { return y + height; } set { height = value - y; } }
-    public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
     public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
     public Vector2 center { get { return new Vector2(x + width / 2, y + height / 2); } }
     public Vector2 min { get { return new Vector2(xMin, yMin); } }
-    public Vector2 max { get { return new Vector2(xMax, yMax); } }
     public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
     public bool Contains(Vector3 p) { return Contains((Vector2)p); }
-    public static Rect zero { get { return new Rect(); } }
   }
 
   [Serializable]
@@ -237,43 +170,27 @@ namespace UnityEngine {
     public Vector3 size { get { return extents * 2; } set { extents = value / 2; } }
     public Vector3 min { get { return center - extents; } }
     public Vector3 max { get { return center + extents; } }
-    public bool Contains(Vector3 p) { return p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z; }
   }
 
   public static class Mathf {
     public const float PI = (float)Math.PI;
     public const float Deg2Rad = PI / 180f;
     public const float Rad2Deg = 180f / PI;
-    public const float NegativeInfinity = float.NegativeInfinity;
-    public const float Epsilon = float.Epsilon;
     public static float Abs(float f) { return Math.Abs(f); }
     public static int Abs(int i) { return Math.Abs(i); }
     public static float Min(float a, float b) { return a < b ? a : b; }
-    public static float Min(params float[] v) { float m = v[0]; foreach (var x in v) if (x < m) m = x; return m; }
     public static int Min(int a, int b) { return a < b ? a : b; }
-    public static int Min(params int[] v) { int m = v[0]; foreach (var x in v) if (x < m) m = x; return m; }
     public static float Max(float a, float b) { return a > b ? a : b; }
-    public static float Max(params float[] v) { float m = v[0]; foreach (var x in v) if (x > m) m = x; return m; }
     public static int Max(int a, int b) { return a > b ? a : b; }
-    public static int Max(params int[] v) { int m = v[0]; foreach (var x in v) if (x > m) m = x; return m; }
     public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
     public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
     public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
     public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-    public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
-    public static float MoveTowards(float c, float t, float d) { return Math.Abs(t - c) <= d ? t : c + Math.Sign(t - c) * d; }
     public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
     public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
-    public static float Exp(float p) { return (float)Math.Exp(p); }
-    public static float Log(float f) { return (float)Math.Log(f); }
     public static float Log(float f, float p) { return (float)Math.Log(f, p); }
-    public static float Log10(float f) { return (float)Math.Log10(f); }
     public static float Sin(float f) { return (float)Math.Sin(f); }
     public static float Cos(float f) { return (float)Math.Cos(f); }
-    public static float Tan(float f) { return (float)Math.Tan(f); }
-    public static float Asin(float f) { return (float)Math.Asin(f); }
-    public static float Acos(float f) { return (float)Math.Acos(f); }
-    public static float Atan(float f) { return (float)Math.Atan(f); }
     public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
     public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
     public static float Floor(float f) { return (float)Math.Floor(f); }
@@ -286,11 +203,7 @@ namespace UnityEngine {
 
   public static class Random {
     static System.Random rng = new System.Random(0);
-    public static int seed { set { rng = new System.Random(value); } }
-    public static void InitState(int s) { rng = new System.Random(s); }
-    public static float value { get { return (float)rng.NextDouble(); } }
     public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
     public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
-    public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
   }
 }

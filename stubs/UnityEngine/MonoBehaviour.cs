@@ -9,7 +9,6 @@ namespace UnityEngine {
     internal bool awoken, started, live;
     internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-
     public Coroutine StartCoroutine(IEnumerator routine) {
       if (routine == null) throw new NullReferenceException("routine is null");
       if (gameObjectRef == null || !gameObjectRef.activeInHierarchy) {
@@ -21,19 +20,9 @@ namespace UnityEngine {
       Engine.StartCoroutine(co);
       return co;
     }
-    public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-    public Coroutine StartCoroutine(string methodName, object value) {
-      var r = Engine.Invoke(this, methodName, value) as IEnumerator;
-      var co = r == null ? null : StartCoroutine(r);
-      if (co != null) co.methodName = methodName;
-      return co;
-    }
     public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
     public void StopCoroutine(IEnumerator routine) {
       foreach (var co in coroutines.ToArray()) if (co.Root == routine) co.Stop();
-    }
-    public void StopCoroutine(string methodName) {
-      foreach (var co in coroutines.ToArray()) if (co.methodName == methodName) co.Stop();
     }
     public void StopAllCoroutines() { foreach (var co in coroutines.ToArray()) co.Stop(); }
 
@@ -41,9 +30,6 @@ namespace UnityEngine {
       Engine.After(time, () => { if (this) Engine.Invoke(this, methodName, null); }, this, methodName);
     }
     public void CancelInvoke() { Engine.CancelTimers(this, null); }
-    public void CancelInvoke(string methodName) { Engine.CancelTimers(this, methodName); }
-    public bool IsInvoking(string methodName) { return Engine.HasTimer(this, methodName); }
-    public bool IsInvoking() { return Engine.HasTimer(this, null); }
 
   }
 
@@ -53,7 +39,6 @@ namespace UnityEngine {
     internal readonly MonoBehaviour owner;
     internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
     internal IEnumerator Root;
-    internal string methodName;
     internal bool done;
     internal object waitFor;
     internal float waitUntil;
@@ -105,7 +90,6 @@ namespace UnityEngine {
     internal Action action;
     public bool isDone { get { return done; } }
     public float progress { get { return done ? 1f : 0f; } }
-    public int priority { get; set; }
     public event Action<AsyncOperation> completed;
     internal void Complete() { done = true; completed?.Invoke(this); }
   }

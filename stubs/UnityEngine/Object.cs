@@ -8,7 +8,7 @@ using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine {
-  public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
+  public enum HideFlags { HideAndDontSave = 61 }
 
   public class Object {
     static int nextId = 1;
@@ -39,8 +39,6 @@ namespace UnityEngine {
       Engine.QueueDestroy(obj);
     }
     public static void Destroy(Object obj) { Destroy(obj, 0f); }
-    public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-    public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (!IsNull(obj)) obj.DestroyNow(); }
     internal virtual void DestroyNow() { destroyed = true; }
 
     public static void DontDestroyOnLoad(Object target) {
@@ -63,13 +61,7 @@ namespace UnityEngine {
 
     // ---- Instantiate ----
     public static T Instantiate<T>(T original) where T : Object { return (T)Copy(original, null, false, null, null); }
-    public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Copy(original, parent, false, null, null); }
-    public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Copy(original, parent, worldPositionStays, null, null); }
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Copy(original, null, false, position, rotation); }
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Copy(original, parent, false, position, rotation); }
-    public static Object Instantiate(Object original) { return Copy(original, null, false, null, null); }
-    public static Object Instantiate(Object original, Transform parent) { return Copy(original, parent, false, null, null); }
-    public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Copy(original, null, false, position, rotation); }
 
     static Object Copy(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation) {
       if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -198,7 +190,7 @@ namespace UnityEngine {
   [AttributeUsage(AttributeTargets.Field)]
   public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
   [AttributeUsage(AttributeTargets.Field)]
-  public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
+  public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } }
   [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
   public sealed class RequireComponent : Attribute {
     public Type type;

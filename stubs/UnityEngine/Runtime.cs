@@ -34,21 +34,10 @@ namespace UnityEngine {
       Application.Received(text, type);
     }
     public static void Log(object message) { Write(LogType.Log, message); }
-    public static void Log(object message, Object context) { Write(LogType.Log, message); }
     public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
     public static void LogWarning(object message) { Write(LogType.Warning, message); }
-    public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
     public static void LogError(object message) { Write(LogType.Error, message); }
-    public static void LogError(object message, Object context) { Write(LogType.Error, message); }
     public static void LogException(Exception e) { Write(LogType.Exception, e); }
-    public static void LogException(Exception e, Object context) { Write(LogType.Exception, e); }
-    public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-    public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-    public static void DrawLine(Vector3 a, Vector3 b) { }
-    public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-    public static void DrawLine(Vector3 a, Vector3 b, Color c, float d) { }
-    public static void DrawRay(Vector3 a, Vector3 b) { }
-    public static void DrawRay(Vector3 a, Vector3 b, Color c) { }
   }
 
   public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
@@ -61,13 +50,10 @@ namespace UnityEngine {
     public static int targetFrameRate { get; set; } = -1;
     public static bool isEditor { get { return false; } }
     public static bool isPlaying { get { return true; } }
-    public static bool isFocused { get { return true; } }
-    public static string version { get; set; } = "1.0.0";
     public static string unityVersion { get { return "5.6.0f3"; } }
     public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
     public static string persistentDataPath { get { return Dir("persistent"); } }
     public static string temporaryCachePath { get { return Dir("cache"); } }
-    public static string dataPath { get { return Dir("data"); } }
     static string Dir(string name) { var p = Path.Combine(Engine.DataPath, name); Directory.CreateDirectory(p); return p; }
 
     /// <summary>URLs the game opened (a browser or store); the Player prints them.</summary>
@@ -76,7 +62,6 @@ namespace UnityEngine {
     public static bool quitRequested;
     public static void Quit() { quitRequested = true; Console.Out.WriteLine("[Quit]"); }
   }
-
 
   public struct Resolution { public int width, height, refreshRate; }
 
@@ -88,11 +73,9 @@ namespace UnityEngine {
     public static bool fullScreen { get; set; } = true;
     public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
     public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
-    public static void SetResolution(int w, int h, bool full, int refresh) { SetResolution(w, h, full); }
   }
 
-
-  public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+  public enum TouchPhase { Began, Ended = 3, Canceled }
   public struct Touch {
     public Vector2 position;
     public TouchPhase phase;
@@ -113,19 +96,13 @@ namespace UnityEngine {
     public static void ReleaseKey(KeyCode key) { up.Add(key); }
     internal static void EndFrame() { down.Clear(); held.Clear(); up.Clear(); }
     public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-    public static bool GetKey(KeyCode key) { return held.Contains(key); }
     public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
     public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
     /// <summary>The default input manager's "Fire1": mouse button 0 (the Player's `key Mouse0`).</summary>
     public static bool GetButtonDown(string name) { return name == "Fire1" && GetMouseButtonDown(0); }
   }
 
-  public enum KeyCode {
-    None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-    Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-    A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-    UpArrow = 273, DownArrow, RightArrow, LeftArrow, Menu = 319, Mouse0 = 323, Mouse1, Mouse2
-  }
+  public enum KeyCode { Escape = 27, Mouse0 = 323 }
 
   public static class PlayerPrefs {
     static Dictionary<string, JsonElement> values = new Dictionary<string, JsonElement>();
@@ -135,17 +112,9 @@ namespace UnityEngine {
       values = new Dictionary<string, JsonElement>();
       if (File.Exists(FilePath)) values = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath));
     }
-    static void Put(string key, object v) { values[key] = JsonSerializer.SerializeToElement(v); Save(); }
-    public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(values)); }
-    public static void SetInt(string key, int v) { Put(key, v); }
-    public static void SetFloat(string key, float v) { Put(key, v); }
-    public static int GetInt(string key, int def = 0) { return values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? (int)e.GetDouble() : def; }
-    public static float GetFloat(string key, float def = 0f) { return values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? (float)e.GetDouble() : def; }
-    public static string GetString(string key, string def = "") { return values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.String ? e.GetString() : def; }
   }
 
   public class ScriptableObject : Object {
-    public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
     public static ScriptableObject CreateInstance(Type t) { return (ScriptableObject)Activator.CreateInstance(t, true); }
   }
 
@@ -154,7 +123,7 @@ namespace UnityEngine {
     public int width { get; set; } = 1;
     public int height { get; set; } = 1;
   }
-  public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+  public enum TextureFormat { RGB24 = 3 }
   public class Texture2D : Texture {
     byte[] data = new byte[0];
     public Texture2D(int width, int height) { this.width = width; this.height = height; }
@@ -163,13 +132,10 @@ namespace UnityEngine {
     public byte[] EncodeToPNG() { return data; }
     public void Apply() { }
     public void ReadPixels(Rect source, int destX, int destY) { }
-    public Color GetPixel(int x, int y) { return Color.white; }
   }
   public class RenderTexture : Texture {
     public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
     public static RenderTexture active { get; set; }
-    public void Release() { }
-    public bool Create() { return true; }
   }
   public sealed class Sprite : Object {
     public Texture2D texture { get; private set; } = new Texture2D(1, 1);
@@ -177,40 +143,17 @@ namespace UnityEngine {
     public Vector2 pivot { get; private set; }
     public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width, rect.height, 0)); } }
     public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture?.name ?? "" }; }
-    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot); }
-  }
-  public class Shader : Object {
-    public static Shader Find(string name) { return new Shader { name = name }; }
-  }
-  public class Material : Object {
-    readonly Dictionary<string, object> props = new Dictionary<string, object>();
-    public Shader shader { get; set; }
-    public Color color { get; set; } = Color.white;
-    public Material(Shader shader) { this.shader = shader; }
-    public Material(Material source) { shader = source.shader; color = source.color; }
-    protected Material() { }
-    public void SetFloat(string name, float v) { props[name] = v; }
-    public void SetFloat(int id, float v) { props[id.ToString()] = v; }
-    public float GetFloat(string name) { return props.TryGetValue(name, out var v) ? (float)v : 0f; }
-    public void SetColor(string name, Color c) { props[name] = c; }
-    public Color GetColor(string name) { return props.TryGetValue(name, out var v) ? (Color)v : Color.white; }
-    public void SetTexture(string name, Texture t) { props[name] = t; }
-    public Texture GetTexture(string name) { return props.TryGetValue(name, out var v) ? (Texture)v : null; }
-    public void SetInt(string name, int v) { props[name] = v; }
   }
   public class Mesh : Object { public Bounds bounds { get; set; } }
   public class TextAsset : Object {
     readonly byte[] data;
     public TextAsset() : this(new byte[0]) { }
-    public TextAsset(string text) : this(System.Text.Encoding.UTF8.GetBytes(text ?? "")) { }
     public TextAsset(byte[] bytes) { data = bytes; }
-    public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
     public byte[] bytes { get { return data; } }
   }
 
   public static class Resources {
     public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); Engine.AddPending(op); return op; }
-    public static T Load<T>(string path) where T : Object { return Placeholders.Blank<T>(Path.GetFileName(path)); }
     /// <summary>The asset at path, of its own type: a ScriptableObject asset is named after its class, anything else a prefab.</summary>
     public static Object Load(string path) {
       var name = Path.GetFileName(path);
@@ -221,7 +164,6 @@ namespace UnityEngine {
       var m = typeof(Placeholders).GetMethod("Blank").MakeGenericMethod(type);
       return (Object)m.Invoke(null, new object[] { Path.GetFileName(path) });
     }
-    public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
   }
 
   public static class SystemInfo {
@@ -229,7 +171,6 @@ namespace UnityEngine {
     public static string deviceModel { get { return "Stand-in Phone"; } }
     public static string operatingSystem { get { return "Android OS 8.0.0 / API-26"; } }
     public static bool graphicsMultiThreaded { get { return false; } }
-    public static float batteryLevel { get { return -1f; } }
   }
 
 }

@@ -26,7 +26,6 @@ namespace UnityEngine.SceneManagement {
     public string name { get { return data?.name; } }
     public bool isLoaded { get { return data != null && data.isLoaded; } }
     public int handle { get { return data?.handle ?? 0; } }
-    public string path { get { return data == null ? "" : "Assets/Scenes/" + data.name + ".unity"; } }
     public bool IsValid() { return data != null && (data.isLoaded || SceneManager.Contains(data)); }
     public GameObject[] GetRootGameObjects() { return data == null ? new GameObject[0] : data.roots.Where(g => !g.destroyed).ToArray(); }
     public static bool operator ==(Scene a, Scene b) { return a.data == b.data; }
@@ -77,7 +76,6 @@ namespace UnityEngine.SceneManagement {
       var op = LoadSceneAsync(sceneName, mode);
       Engine.Complete(op);
     }
-    public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
     public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) {
       var op = new AsyncOperation();
       op.action = () => Load(sceneName, mode);
@@ -123,7 +121,6 @@ namespace UnityEngine.SceneManagement {
       Engine.AddPending(op);
       return op;
     }
-    [Obsolete] public static bool UnloadScene(string sceneName) { var sd = scenes.FirstOrDefault(s => s.name == sceneName); if (sd == null) return false; Unload(sd); return true; }
 
     static void Unload(SceneData sd) {
       if (!scenes.Contains(sd)) return;
@@ -137,7 +134,6 @@ namespace UnityEngine.SceneManagement {
     }
 
     internal static void Drop(SceneData sd) { Unload(sd); active = null; }
-
 
     /// <summary>The root class of scene "X": "XScene", else "X", in any namespace.</summary>
     public static Type FindSceneType(string sceneName) {

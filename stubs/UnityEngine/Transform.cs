@@ -96,9 +96,6 @@ namespace UnityEngine {
     }
     public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
     public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-    public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-    public Vector3 up { get { return rotation * Vector3.up; } }
-    public Vector3 right { get { return rotation * Vector3.right; } }
 
     public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
     public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
@@ -109,15 +106,9 @@ namespace UnityEngine {
     public Vector3 TransformVector(Vector3 v) { return rotation * Vector3.Scale(lossyScale, v); }
     public void Translate(Vector3 t) { localPosition += t; }
     public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
-    public void Translate(Vector3 t, Space space) { if (space == Space.World) position += t; else localPosition += localRotation * t; }
     public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
     public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-    public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
-    public void LookAt(Transform target) { LookAt(target.position); }
-    public void LookAt(Vector3 target) { var d = target - position; if (d.sqrMagnitude > 0) rotation = Quaternion.LookRotation(d); }
   }
-
-  public enum Space { World, Self }
 
   public sealed class RectTransform : Transform {
     public Vector2 anchoredPosition {

@@ -5,7 +5,6 @@ namespace UnityEngine {
   public delegate void AndroidJavaRunnable();
 
   public sealed class AndroidJavaException : Exception {
-    public AndroidJavaException(string message) : base(message) { }
   }
 
   public class AndroidJavaObject : IDisposable {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Text;
 
 namespace UnityEngine {
-  public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
+  public enum AnimatorUpdateMode { UnscaledTime = 2 }
 
   public class RuntimeAnimatorController : Object {
     public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
@@ -107,7 +107,6 @@ namespace UnityEngine {
     public void SetInteger(string name, int value) { parameters[name] = value; }
     public int GetInteger(string name) { return parameters.TryGetValue(name, out var v) && v is int i ? i : 0; }
     public void SetFloat(string name, float value) { parameters[name] = value; }
-    public float GetFloat(string name) { return parameters.TryGetValue(name, out var v) && v is float f ? f : 0f; }
 
     static uint[] crcTable;
     /// <summary>Unity's state hash: the CRC-32 of the name.</summary>

@@ -49,16 +49,11 @@ namespace UnityEngine {
       return AssetPaths.FirstOrDefault(k => string.Equals(Path.GetFileNameWithoutExtension(k), name, StringComparison.OrdinalIgnoreCase));
     }
 
-    public bool Contains(string name) { return Find(name) != null; }
-
     public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
-    public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
     public Object LoadAsset(string name, Type type) {
       var path = Find(name);
       return path == null ? null : Make(path, type);
     }
-    public Object[] LoadAllAssets(Type type) { return AssetPaths.Select(p => Make(p, type)).ToArray(); }
-    public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
 
     public AssetBundleRequest LoadAssetAsync(string name, Type type) {
       var op = new AssetBundleRequest();
@@ -66,7 +61,6 @@ namespace UnityEngine {
       Engine.AddPending(op);
       return op;
     }
-    public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
 
     public void Unload(bool unloadAllLoadedObjects) { entries.Clear(); destroyed = true; }
 

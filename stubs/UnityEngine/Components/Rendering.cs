@@ -21,7 +21,6 @@ namespace UnityEngine {
     bool playing;
     MinMaxCurve startSizeValue = new MinMaxCurve(1f);
 
-    public bool isPlaying { get { return playing; } }
     public MainModule main { get { return new MainModule(this); } }
 
     /// <summary>Plays this system and its child systems, as Unity does.</summary>
@@ -37,7 +36,6 @@ namespace UnityEngine {
       public float constantMin, constantMax;
       public MinMaxCurve(float constant) { constantMin = constantMax = constant; }
       public MinMaxCurve(float min, float max) { constantMin = min; constantMax = max; }
-      public float constant { get { return constantMax; } set { constantMin = constantMax = value; } }
       public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
     }
   }

@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 namespace UnityEngine.Networking {
   public static class HostMap {
     static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
-    internal static HttpClient Client { get { return client; } }
 
     /// <summary>The URL with a mapped host prefix replaced by its target; null for any other URL (it would leave this machine).</summary>
     public static string Map(string url) {
@@ -110,14 +109,8 @@ namespace UnityEngine.Networking {
       r.uploadHandler.contentType = "application/x-www-form-urlencoded";
       return r;
     }
-    public static UnityWebRequest Post(string url, string postData) {
-      var r = new UnityWebRequest(url, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(WWWTranscoder.URLEncode(postData))));
-      r.uploadHandler.contentType = "application/x-www-form-urlencoded";
-      return r;
-    }
 
     public void SetRequestHeader(string name, string value) { headers[name] = value; }
-    public Dictionary<string, string> GetResponseHeaders() { return responseHeaders; }
 
     public AsyncOperation Send() { return SendWebRequest(); }
     public UnityWebRequestAsyncOperation SendWebRequest() {
@@ -158,10 +151,6 @@ namespace UnityEngine {
   public class WWWForm {
     readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
     public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
-    public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-    public void AddBinaryData(string fieldName, byte[] contents) { AddField(fieldName, Convert.ToBase64String(contents)); }
-    public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType) { AddBinaryData(fieldName, contents); }
-    public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
     public byte[] data {
       get { return Encoding.UTF8.GetBytes(string.Join("&", fields.Select(kv => WWWTranscoder.URLEncode(kv.Key) + "=" + WWWTranscoder.URLEncode(kv.Value)))); }
     }
@@ -190,8 +179,6 @@ namespace UnityEngine {
       }
     }
     public WWW(string url) : this(url, (byte[])null, null) { }
-    public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-    public WWW(string url, byte[] postData) : this(url, postData, null) { }
     public WWW(string url, byte[] postData, Dictionary<string, string> headers) {
       this.url = url;
       request = new UnityWebRequest(url, postData == null ? "GET" : "POST", new DownloadHandlerBuffer(), postData == null ? null : new UploadHandlerRaw(postData));
@@ -210,8 +197,6 @@ namespace UnityEngine {
     public float progress { get { return isDone ? 1f : 0f; } }
     public string error { get { return cached != null ? null : request.isDone ? request.error : null; } }
     public byte[] bytes { get { return cached ?? request.downloadHandler.data; } }
-    public string text { get { return Encoding.UTF8.GetString(bytes); } }
-    public Dictionary<string, string> responseHeaders { get { return request?.GetResponseHeaders(); } }
     public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
     public static string EscapeURL(string s) { return WWWTranscoder.URLEncode(s); }
     public static string EscapeURL(string s, Encoding e) { return System.Web.HttpUtility.UrlEncode(s, e); }

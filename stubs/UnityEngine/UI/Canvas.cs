@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 namespace UnityEngine {
-  public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+  public enum RenderMode { ScreenSpaceCamera = 1 }
 
   public sealed class Canvas : Behaviour {
     public RenderMode renderMode;
@@ -24,7 +24,7 @@ namespace UnityEngine {
   [Serializable]
   public class RectOffset { public int left, right, top, bottom; }
 
-  public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+  public enum TextAnchor { MiddleCenter = 4, LowerLeft = 6 }
 
   [Serializable]
   public struct UIVertex {
