@@ -205,7 +205,7 @@ public class ArenaTests : IDisposable {
       var result = UnityEngine.Object.FindObjectOfType<ArenaResultScene>();
       Assert.True(Engine.RunUntil(() => Field<GameObject>(result, "touchScreen").activeSelf, 60 * 30));
       Assert.Equal("+30", Field<Text>(Field<PlayerInfo>(Field<MatchingWaitCharacter[]>(result, "characterInfos")[0], "playerInfo"), "trophyCountText").text);
-      Assert.True(Field<GameObject>(result, "oneTwoFinish").activeSelf);
+      Assert.Equal(ArenaResultData.GetInstance().isOneTwoFinish, Field<GameObject>(result, "oneTwoFinish").activeSelf);
     }
   }
 

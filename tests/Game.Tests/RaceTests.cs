@@ -249,6 +249,13 @@ public class RaceTests {
   }
 
   [Fact]
+  public void TheRacerRunsIntoAGimmickOnItsLane() {
+    using (var run = new GameRun()) {
+      var me = StartRace(run).GetMyPlayer();
+      Assert.True(Engine.RunUntil(() => me.nowGimmick >= 0, 60 * 60));
+    }
+  }
+  [Fact]
   public void AGimmickActsOnceAPassASpeedBoardSpeedsUpAndATrapSpinsUnlessABoostBreaksIt() {
     using (var run = new GameRun()) {
       var race = StartRace(run);
