@@ -21,13 +21,13 @@ namespace UnityEngine {
     static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
     static string dataPath;
 
-    /// <summary>The run's data folder (PlayerPrefs, persistentDataPath, caches).</summary>
+    /// <summary>The run's data folder (persistentDataPath, caches).</summary>
     public static string DataPath {
       get {
         if (dataPath == null) DataPath = Path.Combine(Path.GetTempPath(), "unity-run-" + Guid.NewGuid().ToString("N"));
         return dataPath;
       }
-      set { dataPath = value; Directory.CreateDirectory(value); PlayerPrefs.Load(); }
+      set { dataPath = value; Directory.CreateDirectory(value); }
     }
 
     /// <summary>Runs the [RuntimeInitializeOnLoadMethod] methods of the given load type.</summary>

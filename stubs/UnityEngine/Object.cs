@@ -190,7 +190,7 @@ namespace UnityEngine {
   [AttributeUsage(AttributeTargets.Field)]
   public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
   [AttributeUsage(AttributeTargets.Field)]
-  public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } }
+  public sealed class TextAreaAttribute : Attribute { }
   [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
   public sealed class RequireComponent : Attribute {
     public Type type;

@@ -1,11 +1,10 @@
 // Stand-in for Unity's runtime services: Debug (printed to standard output), Application and its
-// data paths (in the run's data folder), Screen, Input (keys set by the Player), PlayerPrefs
-// (a file in the data folder), Resources, and blank assets (ScriptableObject, Sprite, Texture...).
+// data paths (in the run's data folder), Screen, Input (keys set by the Player),
+// Resources, and blank assets (ScriptableObject, Sprite, Texture...).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
 
 namespace UnityEngine {
   public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -103,16 +102,6 @@ namespace UnityEngine {
   }
 
   public enum KeyCode { Escape = 27, Mouse0 = 323 }
-
-  public static class PlayerPrefs {
-    static Dictionary<string, JsonElement> values = new Dictionary<string, JsonElement>();
-    static string FilePath { get { return Path.Combine(Engine.DataPath, "PlayerPrefs.json"); } }
-
-    internal static void Load() {
-      values = new Dictionary<string, JsonElement>();
-      if (File.Exists(FilePath)) values = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath));
-    }
-  }
 
   public class ScriptableObject : Object {
     public static ScriptableObject CreateInstance(Type t) { return (ScriptableObject)Activator.CreateInstance(t, true); }
