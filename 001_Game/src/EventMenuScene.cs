@@ -185,17 +185,17 @@ public class EventMenuScene : BaseMenuScene, IEscapeHandler
         yield return base.LoadAssets();
 
         // A pending exception from each loading step is raised before the next step starts, so a
-        // failed setup never goes on to load bundles.
+        // failed bundle load never goes on to the setup, which takes its characters from them.
+        ThrowException();
+
+        yield return StartCoroutine(LoadBundles());
+
         ThrowException();
 
         yield return StartCoroutine(eventMenuController.Setup(() =>
         {
             OpenScene(Game.Constants.SCENE_INFORMATION_WEB_VIEW, 2);
         }));
-
-        ThrowException();
-
-        yield return StartCoroutine(LoadBundles());
 
         ThrowException();
 

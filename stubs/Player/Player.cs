@@ -137,7 +137,7 @@ public static class UnityPlayer {
 
   /// <summary>The change BaseGameScene.ChangeScene makes past its checks (its ChangeSceneRoutine): the name mapped by
   /// CheckNextScene (Farm opens Home in farm mode), the old scenes unloaded, Menu and the like opened over the current one.</summary>
-  static void ChangeScene(string name) {
+  public static void ChangeScene(string name) {
     var scene = SceneController.GetActiveBaseScene() as BaseGameScene;
     if (scene == null) { SceneController.ChangeScene(name, BaseGameScene.IsUnloadScene(name)); return; }
     scene.StartCoroutine((System.Collections.IEnumerator)typeof(BaseGameScene).GetMethod("ChangeSceneRoutine", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scene, new object[] { name, false, false }));

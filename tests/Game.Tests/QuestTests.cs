@@ -18,8 +18,8 @@ public class QuestTests {
   const string PLAYED = "\"step\":30,\"race_clear\":{\"101001\":1,\"101002\":1,\"101003\":1,\"102011\":15,\"102012\":1,\"102013\":1},"
     + "\"items\":{\"300101\":3,\"500101\":2,\"500201\":1,\"900101\":1}";
 
-  /// <summary>A fresh start with the member seeded so (GAMESERVER_MEMBER), then each scene opened as the
-  /// editor plays it; Quest first, as it makes the first-entry loads the other scenes rely on.</summary>
+  /// <summary>A fresh start with the member seeded so (GAMESERVER_MEMBER), then each scene changed to as the
+  /// game changes scenes (the old ones unloaded); Quest first, as it makes the first-entry loads the other scenes rely on.</summary>
   static GameRun Open(string member, params string[] scenes) {
     GameRun.ResetGame();
     Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", "{" + member + "}");
@@ -27,7 +27,7 @@ public class QuestTests {
     Assert.True(run.RunUntilScene(Game.Constants.SCENE_TITLE));
     Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", null);
     foreach (var s in scenes) {
-      SceneController.ChangeScene(s);
+      UnityPlayer.ChangeScene(s);
       Assert.True(run.RunUntilScene(s));
       Engine.Run(3f);
     }
@@ -86,6 +86,8 @@ public class QuestTests {
   public void QuestMapPagesBetweenAreasAndDifficultiesAndShowsTheClearedStages() {
     using (var run = Open(PLAYED, "Quest")) {
       var quest = Active<QuestController>();
+      // The first visit's intro names the normal area 6, not yet cleared (/v1/quest/area 102006).
+      Assert.Equal("ふつうの岩山の島にとりゴーレムがあらわれた！", Field<Text>(Field<QuestProduction>(Active<QuestScene>(), "questProduction"), "message").text);
       // Without a remembered area the server answers with the furthest open normal area.
       Assert.Equal(2, quest.NowArea.Num);
       Assert.Equal("砂漠の島", quest.NowArea.GetAreaName(quest.NowDifficulty));

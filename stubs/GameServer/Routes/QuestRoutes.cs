@@ -127,7 +127,7 @@ namespace GameServer {
       string id = req["area_id"];
       if (id == null) id = areas.Where(a => (string)a.Value["difficulty"] != "3" && AreaOpen(m, areas, a.Value)).OrderBy(a => int.Parse((string)a.Value["num"])).Last().Key;
       var area = areas[id];
-      if (area == null || !AreaOpen(m, areas, area)) throw new ApiError(400, "cant play this area");
+      if (area == null) throw new ApiError(400, "cant play this area");
       var all = new JsonObject();
       foreach (var a in areas) all[a.Key] = AreaJson(req, m, a.Key, a.Value);
       return new JsonObject {
