@@ -14,7 +14,7 @@ public class RaceTests {
   /// <summary>Boots to the title, starts the stage as QuestScene does (its change to the race is stopped by the service-end check) and opens the race.</summary>
   static RaceController StartRace(GameRun run, int stage = 1001) {
     Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
-    SceneController.ChangeScene(Constants.SCENE_LOADING);
+    UnityPlayer.ChangeScene(Constants.SCENE_LOADING);
     Assert.True(run.RunUntilScene(Constants.SCENE_LOADING));
     Assert.True(Engine.RunUntil(() => AssetData.IsLoadedSoundBundle(), 600));
     // The first load of Home/Quest/Gacha (BaseGameScene.LoadInitialAssets): characters, units, items.
@@ -35,7 +35,7 @@ public class RaceTests {
     raceData.gold = new Quest.RaceConfirmation.MissionInfo { missionName = "3位以内でゴール", missionKey = 1 };
     raceData.silver = new Quest.RaceConfirmation.MissionInfo { missionName = "60秒以内でゴール", missionKey = 2 };
     raceData.copper = new Quest.RaceConfirmation.MissionInfo { missionName = "スタミナ切れなし", missionKey = 3 };
-    SceneController.ChangeScene(Constants.SCENE_RACE);
+    UnityPlayer.ChangeScene(Constants.SCENE_RACE);
     Assert.True(run.RunUntilScene(Constants.SCENE_RACE));
     return RaceScene.GetGameController();
   }
@@ -59,7 +59,7 @@ public class RaceTests {
       // The finish carries the rank, time and stamina-outs the missions are judged by (3rd or better, 60 s, none).
       Assert.Equal(new[] { me.rank <= 3, stat.seconds <= 60, stat.staminaZeroCount == 0 }, result.missionNewFlag);
       Engine.Run(5f);
-      SceneController.ChangeScene(Constants.SCENE_RACE_RESULT);
+      UnityPlayer.ChangeScene(Constants.SCENE_RACE_RESULT);
       Assert.True(run.RunUntilScene(Constants.SCENE_RACE_RESULT));
       Engine.Run(10f);
       log.WriteLine(UnityPlayer.Screen());
@@ -83,7 +83,7 @@ public class RaceTests {
       var result = RaceResultData.GetData();
       Assert.True(Engine.RunUntil(() => result.areaName == "ピヨピヨ草原", 60 * 150));
       Assert.Equal(1, result.treasureCount);
-      SceneController.ChangeScene(Constants.SCENE_RACE_RESULT);
+      UnityPlayer.ChangeScene(Constants.SCENE_RACE_RESULT);
       Assert.True(run.RunUntilScene(Constants.SCENE_RACE_RESULT));
       // Taps move the result on to its reward page, which counts the treasures.
       var count = typeof(RaceResultShowReward).GetField("treasureCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);

@@ -23,7 +23,7 @@ public class ReplayTests {
     var run = new GameRun();
     Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
     SaveData.GetInstance().enableNiconico = agreed;
-    SceneController.ChangeScene(Constants.SCENE_REPLAY);
+    UnityPlayer.ChangeScene(Constants.SCENE_REPLAY);
     Assert.True(run.RunUntilScene(Constants.SCENE_REPLAY));
     return run;
   }

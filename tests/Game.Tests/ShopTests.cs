@@ -30,7 +30,7 @@ public class ShopTests {
   /// <summary>Opens the scene as the Player's `scene` does.</summary>
   internal static GameRun Open(string scene) {
     var run = Start();
-    SceneController.ChangeScene(scene);
+    UnityPlayer.ChangeScene(scene);
     Assert.True(run.RunUntilScene(scene));
     Engine.Run(2f);
     return run;

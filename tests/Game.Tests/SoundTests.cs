@@ -47,7 +47,7 @@ public class SoundTests {
       // The saved volume, applied at start: a new install's 100.
       Assert.Equal(1f, Bgm.volume);
 
-      SceneController.ChangeScene("Option");
+      UnityPlayer.ChangeScene("Option");
       Assert.True(run.RunUntilScene("Option"));
       var option = UnityEngine.Object.FindObjectOfType<Option.OptionScene>();
       Slider bgm = Field<Slider>(option, "bgmSlider"), se = Field<Slider>(option, "seSlider");
@@ -67,7 +67,7 @@ public class SoundTests {
       Assert.Equal("SE_Common_BtmCancel01", SoundPlayer.PlaySe(SoundConstants.SE_BUTTON_CANCEL).clip.name);
       // A name the bundle lacks plays nothing.
       Assert.False(SoundPlayer.PlaySe("ダイアル").isPlaying);
-      SceneController.ChangeScene(Constants.SCENE_GACHA_MOVIE);
+      UnityPlayer.ChangeScene(Constants.SCENE_GACHA_MOVIE);
       Assert.True(run.RunUntilScene(Constants.SCENE_GACHA_MOVIE));
       Assert.Equal("BGM_Gacha", Bgm.clip.name);
       Assert.True(Bgm.isPlaying);

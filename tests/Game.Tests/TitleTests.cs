@@ -114,7 +114,7 @@ public class TitleTests {
   public void TheTenthWrongCodeLocksTheInputForFiveMinutes() {
     using (var run = new GameRun()) {
       Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
-      SceneController.ChangeScene(Constants.SCENE_DATA_TAKEOVER_INPUT);
+      UnityPlayer.ChangeScene(Constants.SCENE_DATA_TAKEOVER_INPUT);
       Assert.True(run.RunUntilScene(Constants.SCENE_DATA_TAKEOVER_INPUT));
       var scene = Find<DataTakeoverInputScene>();
       var failure = F<GameObject>(scene, "failureDialog");
