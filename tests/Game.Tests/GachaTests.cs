@@ -183,6 +183,10 @@ public class GachaTests {
       var icons = ShopTests.Field<GachaResult.EmissionsIcon[]>(UnityPlayer.Find(typeof(GachaResult.GachaResultController)), "emissionIcons");
       Assert.Equal(new[] { false, true, false }, icons.Take(3).Select(i => i.GetSoul().gameObject.activeSelf));
       Assert.Equal(1, icons[1].GetSoul().SoulConversionNumber);
+      // The cleaner counts the souls as the duplicate's soul flies in.
+      var counter = ShopTests.Field<UnityEngine.UI.Text>(ShopTests.Field<GachaResult.SoulConversion>(UnityPlayer.Find(typeof(GachaResult.GachaResultController)), "soulChange"), "text");
+      Engine.Run(3f);
+      Assert.Equal("×1", counter.text);
     }
   }
 
