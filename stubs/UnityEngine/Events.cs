@@ -8,7 +8,9 @@ namespace UnityEngine.Events {
   public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
   public abstract class UnityEventBase {
-    public abstract int GetPersistentEventCount();
+    /// <summary>The listeners the scene wires (scene data's "^path.Method"), counted apart from those added at run time.</summary>
+    internal int persistent;
+    public int GetPersistentEventCount() { return persistent; }
   }
 
   [Serializable]
@@ -18,7 +20,6 @@ namespace UnityEngine.Events {
     public void RemoveListener(UnityAction call) { listeners.Remove(call); }
     public void RemoveAllListeners() { listeners.Clear(); }
     public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
-    public override int GetPersistentEventCount() { return 0; }
   }
 
   [Serializable]
@@ -28,7 +29,6 @@ namespace UnityEngine.Events {
     public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
     public void RemoveAllListeners() { listeners.Clear(); }
     public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) l(arg0); }
-    public override int GetPersistentEventCount() { return 0; }
   }
 
   [Serializable]
@@ -37,6 +37,5 @@ namespace UnityEngine.Events {
     public void AddListener(UnityAction<T0, T1> call) { listeners.Add(call); }
     public void RemoveAllListeners() { listeners.Clear(); }
     public void Invoke(T0 arg0, T1 arg1) { foreach (var l in listeners.ToArray()) l(arg0, arg1); }
-    public override int GetPersistentEventCount() { return 0; }
   }
 }

@@ -37,7 +37,7 @@ namespace UnityEngine {
         bool ev = typeof(Events.UnityEventBase).IsAssignableFrom(r.Item2.FieldType);
         var path = ev ? r.Item3.Substring(0, r.Item3.LastIndexOf('.')) : r.Item3;
         var v = Walk(c, path) ?? Walk(r.Item1, path);
-        if (ev) { var e = r.Item2.GetValue(r.Item1); var add = e.GetType().GetMethod("AddListener"); add.Invoke(e, new object[] { Delegate.CreateDelegate(add.GetParameters()[0].ParameterType, v, r.Item3.Substring(path.Length + 1)) }); continue; }
+        if (ev) { var e = r.Item2.GetValue(r.Item1); var add = e.GetType().GetMethod("AddListener"); add.Invoke(e, new object[] { Delegate.CreateDelegate(add.GetParameters()[0].ParameterType, v, r.Item3.Substring(path.Length + 1)) }); ((Events.UnityEventBase)e).persistent++; continue; }
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
         else if (v is Component vt && r.Item2.FieldType == typeof(Transform)) v = vt.transform;
         // An object given an array's elements holds them (e.g. a scroll view's content its pages), as the scene does.

@@ -138,6 +138,22 @@ public class GachaTests {
   }
 
   [Fact]
+  public void TheBackKeyOnThePickupSkipsToTheResult() {
+    {
+      var run = ShopTests.Open(Constants.SCENE_GACHA);
+      var gacha = Drawn("150101", "140101");
+      SceneController.ChangeScene("GachaResultPickup");
+      Assert.True(run.RunUntilScene("GachaResultPickup"));
+      Engine.Run(1f);
+      // The back key clicks the skip button: every result counts as shown and the pick-up ends for the result.
+      Input.PressKey(KeyCode.Escape);
+      Engine.Frame();
+      Assert.Equal(2, gacha.emissionsCount);
+      Assert.True(ShopTests.Field<bool>(UnityPlayer.Find(typeof(GachaResultPickup.GachaResultPickupController)), "isEnd"));
+    }
+  }
+
+  [Fact]
   public void TheReviewIsAskedOnceAfterARarity5DrawOutsideTheTutorialAndOnlyEvaluateOrNeverAreKept() {
     {
       var run = ShopTests.Open(Constants.SCENE_GACHA);
