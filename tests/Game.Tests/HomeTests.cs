@@ -319,7 +319,7 @@ public class HomeTests : IDisposable {
     }
   }
   [Fact]
-  public void TheLoginBonusPageShowsEveryDayItsStampOnlyOnTheDaysReached() {
+  public void TheLoginBonusPageShowsEveryDayItsLabelAndItsStampOnlyOnTheDaysReached() {
     using (var run = new GameRun()) {
       OpenHome(run, true);
       var list = Active<LoginBonus.LoginBonusList>();
@@ -328,6 +328,7 @@ public class HomeTests : IDisposable {
       Engine.Run(2);
       var days = Field<Transform>(list, "itemParent").GetComponentsInChildren<LoginBonus.LoginBonusItem>();
       Assert.Equal(new[] { true, false }, days.Select(d => d.GetStampObject().transform.parent.gameObject.activeSelf));
+      Assert.Equal(new[] { "1", "2" }, days.Select(d => Field<UnityEngine.UI.Text>(d, "daysText").text));
     }
   }
 
