@@ -319,7 +319,7 @@ public class HomeTests : IDisposable {
     }
   }
   [Fact]
-  public void TheLoginBonusPageShowsEveryDayItsLabelAndItsStampOnlyOnTheDaysReached() {
+  public void TheLoginBonusPageShowsEveryDayItsLabelAndIconAndItsStampOnlyOnTheDaysReached() {
     using (var run = new GameRun()) {
       OpenHome(run, true);
       var list = Active<LoginBonus.LoginBonusList>();
@@ -329,6 +329,7 @@ public class HomeTests : IDisposable {
       var days = Field<Transform>(list, "itemParent").GetComponentsInChildren<LoginBonus.LoginBonusItem>();
       Assert.Equal(new[] { true, false }, days.Select(d => d.GetStampObject().transform.parent.gameObject.activeSelf));
       Assert.Equal(new[] { "1", "2" }, days.Select(d => Field<UnityEngine.UI.Text>(d, "daysText").text));
+      Assert.Equal(new[] { "900101", "600101" }, days.Select(d => Field<UnityEngine.UI.Image>(d, "icon").sprite?.name));
     }
   }
 
