@@ -138,6 +138,22 @@ public class GachaTests {
   }
 
   [Fact]
+  public void TheBackKeyOnThePickupSkipsToTheResult() {
+    {
+      var run = ShopTests.Open(Constants.SCENE_GACHA);
+      var gacha = Drawn("150101", "140101");
+      SceneController.ChangeScene("GachaResultPickup");
+      Assert.True(run.RunUntilScene("GachaResultPickup"));
+      Engine.Run(1f);
+      // The back key clicks the skip button: every result counts as shown and the pick-up ends for the result.
+      Input.PressKey(KeyCode.Escape);
+      Engine.Frame();
+      Assert.Equal(2, gacha.emissionsCount);
+      Assert.True(ShopTests.Field<bool>(UnityPlayer.Find(typeof(GachaResultPickup.GachaResultPickupController)), "isEnd"));
+    }
+  }
+
+  [Fact]
   public void TheReviewIsAskedOnceAfterARarity5DrawOutsideTheTutorialAndOnlyEvaluateOrNeverAreKept() {
     {
       var run = ShopTests.Open(Constants.SCENE_GACHA);
@@ -183,6 +199,10 @@ public class GachaTests {
       var icons = ShopTests.Field<GachaResult.EmissionsIcon[]>(UnityPlayer.Find(typeof(GachaResult.GachaResultController)), "emissionIcons");
       Assert.Equal(new[] { false, true, false }, icons.Take(3).Select(i => i.GetSoul().gameObject.activeSelf));
       Assert.Equal(1, icons[1].GetSoul().SoulConversionNumber);
+      // The cleaner counts the souls as the duplicate's soul flies in.
+      var counter = ShopTests.Field<UnityEngine.UI.Text>(ShopTests.Field<GachaResult.SoulConversion>(UnityPlayer.Find(typeof(GachaResult.GachaResultController)), "soulChange"), "text");
+      Engine.Run(3f);
+      Assert.Equal("×1", counter.text);
     }
   }
 
