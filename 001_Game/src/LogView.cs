@@ -13,6 +13,11 @@ public class LogView : MonoBehaviour
 		Application.logMessageReceived += HandleLog;
     }
 
+    void OnDestroy()
+    {
+        Application.logMessageReceived -= HandleLog;
+    }
+
     void Start()
     {
     }

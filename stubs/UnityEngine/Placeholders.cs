@@ -8,6 +8,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 
 namespace UnityEngine {
@@ -33,11 +34,22 @@ namespace UnityEngine {
       // Only the outermost fill (a scene root's, a persistent system's) resolves them: a component a fill adds on the way waits.
       if (--filling > 0) return;
       foreach (var r in refs) {
-        // A UnityEvent given "^path.Method": that method of the object there listens, as a scene's persistent listener does.
+        // A UnityEvent given "^path.Method": that method of the object there (a component of it that has the method; no path: the
+        // scene root's) listens, as a scene's persistent listener does; "Method(ARG)" with that fixed argument in place of the event's.
         bool ev = typeof(Events.UnityEventBase).IsAssignableFrom(r.Item2.FieldType);
-        var path = ev ? r.Item3.Substring(0, r.Item3.LastIndexOf('.')) : r.Item3;
+        var call = r.Item3.Split('(', ')');
+        var path = ev ? call[0].Substring(0, Math.Max(0, call[0].LastIndexOf('.'))) : r.Item3;
         var v = Walk(c, path) ?? Walk(r.Item1, path);
-        if (ev) { var e = r.Item2.GetValue(r.Item1); var add = e.GetType().GetMethod("AddListener"); add.Invoke(e, new object[] { Delegate.CreateDelegate(add.GetParameters()[0].ParameterType, v, r.Item3.Substring(path.Length + 1)) }); continue; }
+        if (ev) {
+          var e = r.Item2.GetValue(r.Item1); var add = e.GetType().GetMethod("AddListener"); var dt = add.GetParameters()[0].ParameterType;
+          var name = call[0].Substring(call[0].LastIndexOf('.') + 1);
+          if (v is GameObject vo) v = vo.GetComponents<Component>().First(x => x.GetType().GetMethod(name) != null);
+          var m = v.GetType().GetMethod(name);
+          add.Invoke(e, new object[] { call.Length == 1 ? Delegate.CreateDelegate(dt, v, name) : Expression.Lambda(dt, Expression.Call(Expression.Constant(v), m,
+            Expression.Constant(Convert.ChangeType(call[1], m.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture))),
+            dt.GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType))).Compile() });
+          continue;
+        }
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
         else if (v is Component vt && r.Item2.FieldType == typeof(Transform)) v = vt.transform;
         // An object given an array's elements holds them (e.g. a scroll view's content its pages), as the scene does.
@@ -52,7 +64,9 @@ namespace UnityEngine {
           foreach (var x in va.GetComponentsInChildren(r.Item2.FieldType.GetGenericArguments()[0], true)) l.Add(x);
           v = l;
         }
-        else if (v is GameObject vg && typeof(Component).IsAssignableFrom(r.Item2.FieldType)) v = vg.GetComponent(r.Item2.FieldType);
+        // A component of the object there (e.g. a toggle's group on the scene root).
+        else if ((v is GameObject || v is Component) && typeof(Component).IsAssignableFrom(r.Item2.FieldType) && !r.Item2.FieldType.IsInstanceOfType(v))
+          v = (v as GameObject ?? ((Component)v).gameObject).GetComponent(r.Item2.FieldType);
         if (v != null && r.Item2.FieldType.IsInstanceOfType(v)) r.Item2.SetValue(r.Item1, v);
       }
       refs.Clear();
@@ -84,7 +98,7 @@ namespace UnityEngine {
     static readonly List<Tuple<object, FieldInfo, string>> refs = new List<Tuple<object, FieldInfo, string>>();
     /// <summary>A "^" path's value: its fields one after another from o, "field[i]" an element (the Player's click resolves its argument so too).</summary>
     public static object Walk(object o, string path) {
-      foreach (var n in path.Split('.')) {
+      foreach (var n in path.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries)) {
         var k = n.Split('[', ']');
         o = o?.GetType().GetField(k[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(o);
         if (k.Length > 1) o = o is IList l && int.Parse(k[1]) < l.Count ? l[int.Parse(k[1])] : null;
@@ -136,6 +150,7 @@ namespace UnityEngine {
         for (int i = 0; i < n; i++) {
           var x = e == typeof(string) ? name + i : e.IsValueType ? Activator.CreateInstance(e) : Make(e, name + i, null, owner, shared, depth, null, false);
           if (x is Component xc) elements.Add(xc.gameObject); else if (x is GameObject xg) elements.Add(xg);
+          if (spec != null && spec.Length > 1 && x is Component xe) Element(xe.gameObject, spec, i, shared, depth);
           l.Add(x);
         }
         return l;
@@ -244,7 +259,7 @@ namespace UnityEngine {
           kv[0] = kv[0].Substring(dot + 1);
         }
         var f = on.GetType().GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        if (kv[1].StartsWith("^")) { refs.Add(Tuple.Create(on, f, kv[1].Substring(1))); continue; }
+        if (kv[1].StartsWith("^")) { refs.Add(Tuple.Create(on, f, kv[1].Substring(1).Replace("(i)", "(" + index + ")"))); continue; }
         var v = kv[1] == "i" ? (object)index : kv[1];
         // A position ("Transform.localPosition=x,y,z"): where the scene places the object.
         if (f.FieldType == typeof(Vector3)) { var xyz = kv[1].Split(',').Select(n => float.Parse(n, System.Globalization.CultureInfo.InvariantCulture)).ToArray(); f.SetValue(on, new Vector3(xyz[0], xyz[1], xyz[2])); continue; }

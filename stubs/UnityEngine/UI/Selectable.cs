@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's controls (Selectable, Button, Toggle, Slider, InputField,
+// Stand-in for UnityEngine.UI's controls (Selectable, Button, Toggle and its group, Slider, InputField,
 // Dropdown): they keep their values and fire their events on a change, as Unity's do.
 using System;
 using System.Collections.Generic;
@@ -25,11 +25,20 @@ namespace UnityEngine.UI {
     [Serializable] public class ToggleEvent : UnityEvent<bool> { }
     bool on;
     public ToggleEvent onValueChanged = new ToggleEvent();
+    /// <summary>The group the scene puts it in (none unless the scene data sets it): one turned on turns the group's other open toggles off first.</summary>
+    ToggleGroup group = null;
     public bool isOn {
       get { return on; }
-      set { if (on == value) return; on = value; onValueChanged.Invoke(on); }
+      set {
+        if (on == value) return;
+        on = value;
+        if (on && group != null) foreach (var t in FindObjectsOfType<Toggle>()) if (t != this && t.group == group) t.isOn = false;
+        onValueChanged.Invoke(on);
+      }
     }
   }
+
+  public class ToggleGroup : UIBehaviour { }
 
   public class Slider : Selectable {
     [Serializable] public class SliderEvent : UnityEvent<float> { }
