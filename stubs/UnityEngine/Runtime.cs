@@ -44,7 +44,14 @@ namespace UnityEngine {
   public static class Application {
     public delegate void LogCallback(string condition, string stackTrace, LogType type);
     public static event LogCallback logMessageReceived;
-    internal static void Received(string text, LogType type) { logMessageReceived?.Invoke(text, "", type); }
+    // A log raised while a handler runs is printed but not handed back to the handlers, so a handler that logs (the log view
+    // starting a coroutine on its hidden window) does not call itself without end.
+    static bool handing;
+    internal static void Received(string text, LogType type) {
+      if (handing) return;
+      handing = true;
+      try { logMessageReceived?.Invoke(text, "", type); } finally { handing = false; }
+    }
 
     public static int targetFrameRate { get; set; } = -1;
     public static bool isEditor { get { return false; } }

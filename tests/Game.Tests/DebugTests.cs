@@ -89,6 +89,11 @@ public class DebugTests {
         Assert.True(run.RunUntilScene(Constants.SCENE_DEBUG));
         Debug.Log("visit " + visit);
         Assert.Contains("<color=white>visit " + visit + "</color>", UnityPlayer.Screen());
+        // With the window closed from the settings, an error still goes to it and pops up its message.
+        Object.FindObjectOfType<DebugInfoButton>().OnClick();
+        Object.FindObjectOfType<CommonSetting>().OnValueChangeLogView(false);
+        Debug.LogError("error " + visit);
+        Assert.Contains("Text \"error " + visit + "\"", UnityPlayer.Screen());
         // Leaving it: the service-end notice, closed, goes back to the title with the debug scene unloaded.
         Object.FindObjectOfType<DebugScene>().ChangeScene(Constants.SCENE_TITLE);
         Engine.Run(1);
