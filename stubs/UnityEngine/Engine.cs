@@ -227,6 +227,8 @@ namespace UnityEngine {
         op.Complete();
       }
 
+      // The layout rebuild Unity makes before it renders the last frame: what that frame and the calls since changed is laid out before this frame's code reads positions.
+      foreach (var mb in behaviours.ToArray()) if (mb is UI.HorizontalLayoutGroup g && Live(g)) g.Rebuild();
       foreach (var mb in behaviours.ToArray()) {
         if (!mb.started && Live(mb)) { mb.started = true; Message(mb, "Start"); }
       }

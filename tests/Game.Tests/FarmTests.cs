@@ -42,11 +42,17 @@ public class FarmTests {
 
   static T Find<T>(int n = 0) where T : Component { return (T)UnityPlayer.Find(typeof(T), n); }
 
-  /// <summary>Opens the character's menu; the centre of its three contents is the character's.</summary>
+  /// <summary>Opens the character's menu; the centre of its three contents is the character's, and it stays there.</summary>
   static CharacterMenuContent Menu(int id) {
     FarmScene.GetInstance().OnClickCharacter(id);
     Engine.Run(1);
+    Assert.Equal(id, Shown(Find<CharacterMenuWindow>()));
     return Find<CharacterMenuContent>(1);
+  }
+
+  /// <summary>The character a menu or detail window has selected (its centre page's).</summary>
+  static int Shown(Component window) {
+    return ((FarmScene.SelectCharacterInfo)window.GetType().GetField("selectData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window)).GetCharacterData().id;
   }
 
   static int[] ListLevels() { return UnityEngine.Object.FindObjectsOfType<ListCharacter>().Where(c => c.characterData != null).Select(c => c.characterData.level).ToArray(); }
@@ -123,16 +129,23 @@ public class FarmTests {
   [Fact]
   public void TheDetailPagesToTheNeighboursOnEitherSide() {
     using (var run = OpenFarm()) {
-      var data = PlayerData.GetCharacterData(2);
-      FarmScene.GetInstance().OnLongPressCharacter(2);
+      var data = PlayerData.GetCharacterData(4);
+      // Opened from the menu after the evolution view, whose close reopens the menu: each stays on the character.
+      Menu(4).OnClickEvolution();
+      Engine.Run(1);
+      Find<DetailWindow>().OnClickClose();
+      Engine.Run(1);
+      Assert.Equal(4, Shown(Find<CharacterMenuWindow>()));
+      Find<CharacterMenuContent>(1).OnClickDetail();
       Engine.Run(1);
       var window = Find<DetailWindow>();
       var list = Find<CharacterListPanel>();
-      Func<int> shown = () => ((FarmScene.SelectCharacterInfo)typeof(DetailWindow).GetField("selectData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window)).GetCharacterData().id;
+      Func<int> shown = () => Shown(window);
+      Assert.Equal(4, shown());
       window.OnClickRight();
       Assert.True(Engine.RunUntil(() => shown() == list.GetNextCharacter(data, 1).GetCharacterData().id, 120));
       window.OnClickLeft();
-      Assert.True(Engine.RunUntil(() => shown() == 2, 120));
+      Assert.True(Engine.RunUntil(() => shown() == 4, 120));
       window.OnClickLeft();
       Assert.True(Engine.RunUntil(() => shown() == list.GetNextCharacter(data, -1).GetCharacterData().id, 120));
     }

@@ -114,8 +114,8 @@ namespace UnityEngine.UI {
   }
   public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup {
     int laidOut;
-    /// <summary>When its active children change, lays them out in a row (left padding, widths, spacing), as a layout rebuild does.</summary>
-    void LateUpdate() {
+    /// <summary>When its active children change, lays them out in a row (left padding, widths, spacing): the canvas's layout rebuild, which the engine runs before each frame.</summary>
+    internal void Rebuild() {
       var row = new System.Collections.Generic.List<RectTransform>();
       for (int i = 0; i < transform.childCount; i++) if (transform.GetChild(i) is RectTransform c && c.gameObject.activeSelf) row.Add(c);
       if (row.Count == laidOut) return;
