@@ -162,8 +162,18 @@ public class FarmTests {
       Assert.Equal(910001, PlayerData.GetSelectTeamData().itemId);
       Find<TeamingPanel>().OnClickChangeItem();
       Engine.Run(1);
+      Func<int[]> rows = () => Find<RaceItemWindow>().GetComponentsInChildren<RaceItemColumn>().Select(c => c.GetData().master.id).ToArray();
+      var listed = rows();
       Find<RaceItemWindow>().OnClickRemove();
       Assert.True(Engine.RunUntil(() => PlayerData.GetSelectTeamData().itemId == 0, 600));
+      // Reopened, the window lists each item once, as the first time.
+      Find<RaceItemWindow>().OnClickClose();
+      Engine.Run(1);
+      Find<TeamingPanel>().OnClickChangeItem();
+      Engine.Run(1);
+      Assert.Contains(910001, listed);
+      Assert.Equal(listed.Distinct(), listed);
+      Assert.Equal(listed, rows());
     }
   }
 

@@ -103,7 +103,7 @@ namespace Farm
         {
             // Old rows are destroyed before the list is rebuilt, so reopening the window never
             // duplicates rows.
-            foreach (var child in layoutGroup.GetComponentsInChildren<RaceItemColumn>())
+            foreach (var child in layoutGroup.GetComponentsInChildren<RaceItemColumn>(true))
             {
                 Destroy(child.gameObject);
             }
