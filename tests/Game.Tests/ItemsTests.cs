@@ -50,6 +50,7 @@ public class ItemsTests : IClassFixture<ItemsTests.Started> {
       var scene = Find<ItemScene>();
       scene.onClickCategoryButton((int)ItemScene.ItemCategory.BUILD);
       Engine.Run(1f);
+      Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Item.ItemDetailDialog>(), d => d.isActiveAndEnabled);
       var window = Find<Item.ItemWindow>();
       Assert.Equal("×2", Field<Text>(window, "itemNumber").text);
       window.OnClickItemIcon();
