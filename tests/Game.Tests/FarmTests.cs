@@ -137,11 +137,10 @@ public class FarmTests {
       Engine.Run(1);
       Assert.Equal(4, Shown(Find<CharacterMenuWindow>()));
       Find<CharacterMenuContent>(1).OnClickDetail();
-      Engine.Run(1);
       var window = Find<DetailWindow>();
       var list = Find<CharacterListPanel>();
       Func<int> shown = () => Shown(window);
-      Assert.Equal(4, shown());
+      for (int i = 0; i < 60; i++) { Engine.Frame(); Assert.Equal(4, shown()); }
       window.OnClickRight();
       Assert.True(Engine.RunUntil(() => shown() == list.GetNextCharacter(data, 1).GetCharacterData().id, 120));
       window.OnClickLeft();

@@ -165,6 +165,8 @@ namespace Farm
             scrollRect.horizontal = false;
             // A direction of zero lets GetCenterIndex pick the nearest child on either side.
             direction = 0;
+            // A snap left pending while scrolling was off (one page) does not run on the new pages.
+            isSnapping = false;
         }
 
         /// <summary>
