@@ -25,8 +25,7 @@ namespace UnityEngine {
 
     static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
     public static bool operator ==(Object a, Object b) {
-      bool an = IsNull(a), bn = IsNull(b);
-      if (an || bn) return an && bn;
+      if (ReferenceEquals(a, null) || ReferenceEquals(b, null)) return IsNull(a) && IsNull(b);
       return ReferenceEquals(a, b);
     }
     public static bool operator !=(Object a, Object b) { return !(a == b); }

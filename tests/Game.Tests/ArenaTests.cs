@@ -200,12 +200,23 @@ public class ArenaTests : IDisposable {
       Assert.Equal(110, (int)Member(run)["trophy"]);
       race.OnClickBack();
       Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("タイトルへ戻ります"), 600));
-      SceneController.ChangeScene("ArenaResult");
+      // The race scene unloaded with its racers, as the game's change unloads it (BaseGameScene.ChangeScene: isUnload always true).
+      SceneController.ChangeScene("ArenaResult", true);
       Assert.True(Engine.RunUntil(() => run.ActiveScene == "ArenaResult", 600));
       var result = UnityEngine.Object.FindObjectOfType<ArenaResultScene>();
       Assert.True(Engine.RunUntil(() => Field<GameObject>(result, "touchScreen").activeSelf, 60 * 30));
-      Assert.Equal("+30", Field<Text>(Field<PlayerInfo>(Field<MatchingWaitCharacter[]>(result, "characterInfos")[0], "playerInfo"), "trophyCountText").text);
+      // This client's gain; the three others' trophies are not known here.
+      Assert.Equal(new[] { "+30", "?", "?", "?" }, Field<MatchingWaitCharacter[]>(result, "characterInfos")
+        .Select(c => Field<Text>(Field<PlayerInfo>(c, "playerInfo"), "trophyCountText").text));
       Assert.Equal(ArenaResultData.GetInstance().isOneTwoFinish, Field<GameObject>(result, "oneTwoFinish").activeSelf);
+      // Back in the arena, the move up (80 -> 110 trophies) shows the rank-up dialog with the next arena's three first-arrival rewards.
+      SceneController.ChangeScene("Arena");
+      Assert.True(Engine.RunUntil(() => Arena != null && Field<bool>(Field<GetRewardDialog>(Arena, "getRewardDialog"), "endAnimation"), 60 * 30));
+      Field<GetRewardDialog>(Arena, "getRewardDialog").OnClickClose();
+      Assert.True(Engine.RunUntil(() => Shown(Arena, "rankUpDialog"), 60 * 10));
+      var rankUp = Field<RankUpDialog>(Arena, "rankUpDialog");
+      Assert.Equal(new[] { "ぴよダイヤ", "ぴよコイン", "メダル" }, Field<Text[]>(rankUp, "names").Select(t => t.text));
+      Assert.Equal(new[] { "×10", "×1000", "×3" }, Field<Text[]>(rankUp, "nums").Select(t => t.text));
     }
   }
 

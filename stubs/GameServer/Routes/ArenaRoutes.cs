@@ -47,7 +47,7 @@ namespace GameServer {
 
     static JsonObject Status(JsonObject res) { res["arena_open_status"] = data["arena_open_status"].DeepClone(); return res; }
 
-    /// <summary>The arena list and the member's arena; a move since the last answer comes once as arena_transition (first arrival: its reward given).</summary>
+    /// <summary>The arena list and the member's arena; a move since the last answer comes once as arena_transition (first arrival: its three rewards given).</summary>
     static JsonObject Arena(Request req) {
       var m = req.Auth();
       var a = m.arena;
@@ -60,8 +60,8 @@ namespace GameServer {
         bool first = now > a.max_arena;
         var reward = ArenaOf(m.trophy)["first_reward"];
         res["arena_transition"] = new JsonObject { ["before_arena_id"] = a.shown_arena.ToString(), ["current_arena_id"] = now.ToString(), ["is_first"] = first ? "1" : "0",
-          ["first_reward"] = first && reward != null ? new JsonObject { ["reward1"] = reward.DeepClone() } : null };
-        if (first && reward != null) Social.Give(req, m, (string)reward["data_id"], N(reward["data_num"]));
+          ["first_reward"] = first && reward != null ? reward.DeepClone() : null };
+        if (first && reward != null) foreach (var r in reward.AsObject()) Social.Give(req, m, (string)r.Value["data_id"], N(r.Value["data_num"]));
       }
       a.shown_arena = now;
       a.max_arena = Math.Max(a.max_arena, now);
