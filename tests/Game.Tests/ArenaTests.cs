@@ -259,4 +259,30 @@ public class ArenaTests : IDisposable {
       Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE_RESULT, 600));
     }
   }
+
+  [Fact]
+  public void AFriendRaceRoomAnotherClientHoldsIsJoinedFromItsInvitationAndRacesToItsResult() {
+    using (var run = Open("", "Quest")) {
+      Host.Room("23456", true, true);
+      var header = UnityEngine.Object.FindObjectOfType<CommonHeader>();
+      Assert.True(Engine.RunUntil(() => Field<Text>(header, "noticeCallText").text == "フレンド対戦でplayer1に招待されたよ！", 60 * 10));
+      // The invitation's tap opens the friend race menu, which finds the room by its number; the holder's player
+      // is set and gives this client seat 2.
+      header.OnClickArenaNotice();
+      Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null && PhotonNetwork.room.Name == "23456", 60 * 10));
+      var lobby = Field<FriendRaceMenu.FriendMatchingLoby>(FriendRaceMenu.FriendRaceMenu.GetInstance(), "friendMatchingLoby");
+      Assert.True(Engine.RunUntil(() => Field<System.Collections.Generic.List<int>>(lobby, "receivedSetPlayerRpcIds").Count == 2, 600));
+      Assert.Equal(2, (int)PhotonNetwork.player.CustomProperties["playerNum"]);
+      // The holder's start timer runs out: the race starts (/v1/friend_race/start), then is opened as `scene Race` does.
+      Assert.True(Engine.RunUntil(() => (int)Member(run)["friend_race"]["next_log"] == 2, 60 * 40));
+      Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("タイトルへ戻ります"), 600));
+      var race = OpenRace(run);
+      Assert.True(Engine.RunUntil(() => FriendRaceData.GetData().endResponse != null, 60 * 200));
+      race.OnClickBack();
+      Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE_RESULT, 600));
+      RaceResultShowRank rank = null;
+      Assert.True(Engine.RunUntil(() => (rank = UnityEngine.Object.FindObjectOfType<RaceResultShowRank>()) != null && Field<Animator>(rank, "stampAnimator").gameObject.activeSelf, 60 * 30));
+      Assert.Equal("player1", Field<Text[]>(rank, "nameTexts")[0].text);
+    }
+  }
 }
