@@ -200,12 +200,23 @@ public class ArenaTests : IDisposable {
       Assert.Equal(110, (int)Member(run)["trophy"]);
       race.OnClickBack();
       Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("タイトルへ戻ります"), 600));
-      SceneController.ChangeScene("ArenaResult");
+      // The race scene unloaded with its racers, as the game's change unloads it (BaseGameScene.ChangeScene: isUnload always true).
+      SceneController.ChangeScene("ArenaResult", true);
       Assert.True(Engine.RunUntil(() => run.ActiveScene == "ArenaResult", 600));
       var result = UnityEngine.Object.FindObjectOfType<ArenaResultScene>();
       Assert.True(Engine.RunUntil(() => Field<GameObject>(result, "touchScreen").activeSelf, 60 * 30));
-      Assert.Equal("+30", Field<Text>(Field<PlayerInfo>(Field<MatchingWaitCharacter[]>(result, "characterInfos")[0], "playerInfo"), "trophyCountText").text);
+      // This client's gain; the three others' trophies are not known here.
+      Assert.Equal(new[] { "+30", "?", "?", "?" }, Field<MatchingWaitCharacter[]>(result, "characterInfos")
+        .Select(c => Field<Text>(Field<PlayerInfo>(c, "playerInfo"), "trophyCountText").text));
       Assert.Equal(ArenaResultData.GetInstance().isOneTwoFinish, Field<GameObject>(result, "oneTwoFinish").activeSelf);
+      // Back in the arena, the move up (80 -> 110 trophies) shows the rank-up dialog with the next arena's three first-arrival rewards.
+      SceneController.ChangeScene("Arena");
+      Assert.True(Engine.RunUntil(() => Arena != null && Field<bool>(Field<GetRewardDialog>(Arena, "getRewardDialog"), "endAnimation"), 60 * 30));
+      Field<GetRewardDialog>(Arena, "getRewardDialog").OnClickClose();
+      Assert.True(Engine.RunUntil(() => Shown(Arena, "rankUpDialog"), 60 * 10));
+      var rankUp = Field<RankUpDialog>(Arena, "rankUpDialog");
+      Assert.Equal(new[] { "ぴよダイヤ", "ぴよコイン", "メダル" }, Field<Text[]>(rankUp, "names").Select(t => t.text));
+      Assert.Equal(new[] { "×10", "×1000", "×3" }, Field<Text[]>(rankUp, "nums").Select(t => t.text));
     }
   }
 
@@ -246,6 +257,32 @@ public class ArenaTests : IDisposable {
       Assert.Equal(0, (int)Member(run)["friend_race"]["log_id"]);
       race.OnClickBack();
       Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE_RESULT, 600));
+    }
+  }
+
+  [Fact]
+  public void AFriendRaceRoomAnotherClientHoldsIsJoinedFromItsInvitationAndRacesToItsResult() {
+    using (var run = Open("", "Quest")) {
+      Host.Room("23456", true, true);
+      var header = UnityEngine.Object.FindObjectOfType<CommonHeader>();
+      Assert.True(Engine.RunUntil(() => Field<Text>(header, "noticeCallText").text == "フレンド対戦でplayer1に招待されたよ！", 60 * 10));
+      // The invitation's tap opens the friend race menu, which finds the room by its number; the holder's player
+      // is set and gives this client seat 2.
+      header.OnClickArenaNotice();
+      Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null && PhotonNetwork.room.Name == "23456", 60 * 10));
+      var lobby = Field<FriendRaceMenu.FriendMatchingLoby>(FriendRaceMenu.FriendRaceMenu.GetInstance(), "friendMatchingLoby");
+      Assert.True(Engine.RunUntil(() => Field<System.Collections.Generic.List<int>>(lobby, "receivedSetPlayerRpcIds").Count == 2, 600));
+      Assert.Equal(2, (int)PhotonNetwork.player.CustomProperties["playerNum"]);
+      // The holder's start timer runs out: the race starts (/v1/friend_race/start), then is opened as `scene Race` does.
+      Assert.True(Engine.RunUntil(() => (int)Member(run)["friend_race"]["next_log"] == 2, 60 * 40));
+      Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("タイトルへ戻ります"), 600));
+      var race = OpenRace(run);
+      Assert.True(Engine.RunUntil(() => FriendRaceData.GetData().endResponse != null, 60 * 200));
+      race.OnClickBack();
+      Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE_RESULT, 600));
+      RaceResultShowRank rank = null;
+      Assert.True(Engine.RunUntil(() => (rank = UnityEngine.Object.FindObjectOfType<RaceResultShowRank>()) != null && Field<Animator>(rank, "stampAnimator").gameObject.activeSelf, 60 * 30));
+      Assert.Equal("player1", Field<Text[]>(rank, "nameTexts")[0].text);
     }
   }
 }
