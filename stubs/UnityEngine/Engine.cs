@@ -272,13 +272,14 @@ namespace UnityEngine {
       foreach (var mb in behaviours.ToArray()) if (Live(mb)) Invoke(mb, "OnApplicationPause", paused);
     }
 
-    /// <summary>Forgets every object, scene, coroutine and timer: a fresh player, for tests.</summary>
+    /// <summary>Forgets every object, scene, coroutine and timer, and restarts the random sequence: a fresh player, for tests.</summary>
     public static void Reset() {
       foreach (var sd in SceneManager.AllScenes().ToArray()) SceneManager.Drop(sd);
       foreach (var go in SceneManager.DontDestroyScene.roots.ToArray()) go.DestroyNow();
       behaviours.Clear(); running.Clear(); destroyQueue.Clear(); timers.Clear(); pendingOps.Clear();
       lock (pendingTasks) pendingTasks.Clear();
       Time.timeScale = 1f;
+      Random.rng = new System.Random(0);
     }
   }
 }
