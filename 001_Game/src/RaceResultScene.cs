@@ -28,6 +28,7 @@ public class RaceResultScene : BaseGameScene
 	[SerializeField] private RaceResultShowReward showReward;
 	[SerializeField] private RaceResultMemberFollowList memberFollowList;
 	[SerializeField] private GameObject touchScreen;
+	[SerializeField] private Tutorial.RaceResultScenario raceResultScenario;
 
 	/// <summary>レース後のチームのキャラクター情報</summary>
 	public List<CharacterData> oldCharacterList = new List<CharacterData>();
@@ -130,7 +131,13 @@ public class RaceResultScene : BaseGameScene
 			touchScreen.SetActive(false);
 			return true;
 		}
+		// The tutorial's guide points at the last touch layer, the way on to the area selection.
+		bool opens = !touchScreen.activeSelf;
 		touchScreen.SetActive(true);
+		if (opens && state == ResultState.SHOW_REWARD && IsTutorialResult())
+		{
+			raceResultScenario.StartScenario();
+		}
 		return false;
 	}
 
@@ -146,8 +153,13 @@ public class RaceResultScene : BaseGameScene
 
 	private void NextScene()
 	{
-		// As RetryMenu's No button: back to the quest map, or to the event menu the race came from.
-		if (UserData.GetRaceData().eventOpenType == RaceData.EventOpenType.NONE)
+		// As RetryMenu's No button: back to the quest map, or to the event menu the race came from;
+		// a tutorial race's result first takes its step, as TutorialScreen.GetReturnPointScene does.
+		if (IsTutorialResult())
+		{
+			Tutorial.TutorialScreen.Instance.AddStep(() => ChangeScene(Constants.SCENE_QUEST));
+		}
+		else if (UserData.GetRaceData().eventOpenType == RaceData.EventOpenType.NONE)
 		{
 			ChangeScene(Constants.SCENE_QUEST);
 		}
@@ -157,6 +169,13 @@ public class RaceResultScene : BaseGameScene
 			UserData.GetPlayerData().eventOpenType = UserData.GetRaceData().eventOpenType;
 			ChangeScene(Constants.SCENE_EVENT_MENU);
 		}
+	}
+
+	private bool IsTutorialResult()
+	{
+		int step = UserData.GetPlayerData().step;
+		return step == (int)Tutorial.TutorialScreen.Step.Race1Result || step == (int)Tutorial.TutorialScreen.Step.Race2Result
+			|| step == (int)Tutorial.TutorialScreen.Step.Race3Result;
 	}
 
 	/// <summary>

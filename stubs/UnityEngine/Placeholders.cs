@@ -37,9 +37,13 @@ namespace UnityEngine {
         bool ev = typeof(Events.UnityEventBase).IsAssignableFrom(r.Item2.FieldType);
         var path = ev ? r.Item3.Substring(0, r.Item3.LastIndexOf('.')) : r.Item3;
         var v = Walk(c, path) ?? Walk(r.Item1, path);
+        // Else a field of a component above the owner (e.g. an area's route naming the area's stages).
+        for (var up = (r.Item1 as Component)?.transform.parent; v == null && up != null; up = up.parent)
+          v = up.gameObject.GetComponents<Component>().Select(x => Walk(x, path)).FirstOrDefault(x => x != null);
         if (ev) { var e = r.Item2.GetValue(r.Item1); var add = e.GetType().GetMethod("AddListener"); add.Invoke(e, new object[] { Delegate.CreateDelegate(add.GetParameters()[0].ParameterType, v, r.Item3.Substring(path.Length + 1)) }); continue; }
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
         else if (v is Component vt && r.Item2.FieldType == typeof(Transform)) v = vt.transform;
+        else if (v is GameObject vo && r.Item2.FieldType == typeof(Transform)) v = vo.transform;
         // An object given an array's elements holds them (e.g. a scroll view's content its pages), as the scene does.
         else if (v is IList vp && typeof(Transform).IsAssignableFrom(r.Item2.FieldType)) {
           var holder = r.Item2.GetValue(r.Item1) as Transform ?? Child((Component)r.Item1, r.Item2.Name);
