@@ -1,6 +1,7 @@
 // Stand-in for the game server's gacha routes: /v1/gacha/list, /v1/gacha/detail, /v1/gacha/draw (a
 // button's cost spent, each pick a random rarity by the gacha's weights, then a character of it by
-// gacha_rate, or an item; a character the member owns already is answered as the souls it became). Data in data/seed.gacha.json.
+// gacha_rate, or an item; a character the member owns already is answered as the souls it became; the tutorial's gacha only at its steps).
+// Data in data/seed.gacha.json.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,9 +17,14 @@ namespace GameServer {
       map["/v1/gacha/draw"] = Draw;
     }
 
+    /// <summary>GachaTop.KIND_TUTORIAL: offered while the member's step is TutorialScreen.Step ExecutionOfGachaTopGacha (20) or GachaProduction (21), one draw.</summary>
+    const string KIND_TUTORIAL = "2";
+
     static IEnumerable<JsonObject> Open(Request req) {
+      var m = req.Member;
       return req.Store.Seed["gachas"].AsArray().Select(g => g.AsObject())
-        .Where(g => Json.Time((string)g["start_on"]) <= req.Now && Json.Time((string)g["end_on"]) >= req.Now);
+        .Where(g => Json.Time((string)g["start_on"]) <= req.Now && Json.Time((string)g["end_on"]) >= req.Now)
+        .Where(g => (string)g["kind"] != KIND_TUTORIAL || (m.step == 20 || m.step == 21) && Drawn(m, g) < int.Parse((string)g["limit_num"]));
     }
 
     static JsonObject Master(Request req, Member m, string characterId) {
