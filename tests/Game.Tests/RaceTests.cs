@@ -12,7 +12,7 @@ public class RaceTests {
   public RaceTests(ITestOutputHelper log) { this.log = log; }
 
   /// <summary>Boots to the title, starts the stage as QuestScene does (its change to the race is stopped by the service-end check) and opens the race.</summary>
-  static RaceController StartRace(GameRun run, int stage = 1001) {
+  internal static RaceController StartRace(GameRun run, int stage = 1001) {
     Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
     SceneController.ChangeScene(Constants.SCENE_LOADING);
     Assert.True(run.RunUntilScene(Constants.SCENE_LOADING));

@@ -148,6 +148,36 @@ public class TutorialTests {
   }
 
   [Fact]
+  public void ATutorialRaceResultGuidesToItsLastTouchThenTakesItsStepBeforeTheQuest() {
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)TutorialScreen.Step.Race1End).ToString());
+    try {
+      using (var run = new GameRun()) {
+        RaceTests.StartRace(run, TutorialScreen.TUTORIAL_STAGE1_ID);
+        // The race's guide is skipped; its finish takes the step to the result's.
+        Assert.True(Engine.RunUntil(() => Window() != null && F<string>(Window(), "messageData") == "ガイド 14" && F<object>(Window(), "state").ToString() == "End", 60 * 30));
+        Window().OnClickSkip();
+        Engine.Run(1f);
+        Window().OnClickSkipYes();
+        Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.Race1Result, 60 * 200));
+        SceneController.ChangeScene(Constants.SCENE_RACE_RESULT);
+        Assert.True(run.RunUntilScene(Constants.SCENE_RACE_RESULT));
+        // Taps move the result on; its last touch layer, the way on to the area selection, is guided.
+        var result = Find<RaceResultScene>();
+        var touch = F<GameObject>(result, "touchScreen").transform;
+        Assert.True(Engine.RunUntil(() => {
+          if (Time.frameCount % 60 == 0) result.OnClickTouchScreen();
+          return TutorialScreen.Instance.GetIsBlock();
+        }, 60 * 60));
+        Assert.Same(touch, F<Transform>(Window(), "target"));
+        touch.GetComponentInChildren<Button>().onClick.Invoke();
+        result.OnClickTouchScreen();
+        // The result ends taking the step, then changes to the quest (stopped by the end-date check).
+        Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.Race2Start, 60 * 20));
+      }
+    } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
+  }
+
+  [Fact]
   public void SkipStageAdvancesToTheGivenStepAndTheSecondSkipEndsTheTutorial() {
     using (var run = new GameRun()) {
       TitleScreen(run);
