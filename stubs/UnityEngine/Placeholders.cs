@@ -40,10 +40,13 @@ namespace UnityEngine {
         var call = r.Item3.Split('(', ')');
         var path = ev ? call[0].Substring(0, Math.Max(0, call[0].LastIndexOf('.'))) : r.Item3;
         var v = Walk(c, path) ?? Walk(r.Item1, path);
+        // Else a field of a component above the owner (e.g. an area's route naming the area's stages).
+        for (var up = (r.Item1 as Component)?.transform.parent; v == null && up != null; up = up.parent)
+          v = up.gameObject.GetComponents<Component>().Select(x => Walk(x, path)).FirstOrDefault(x => x != null);
         if (ev) {
           var e = r.Item2.GetValue(r.Item1); var add = e.GetType().GetMethod("AddListener"); var dt = add.GetParameters()[0].ParameterType;
           var name = call[0].Substring(call[0].LastIndexOf('.') + 1);
-          if (v is GameObject vo) v = vo.GetComponents<Component>().First(x => x.GetType().GetMethod(name) != null);
+          if (v is GameObject vg) v = vg.GetComponents<Component>().First(x => x.GetType().GetMethod(name) != null);
           var m = v.GetType().GetMethod(name);
           add.Invoke(e, new object[] { call.Length == 1 ? Delegate.CreateDelegate(dt, v, name) : Expression.Lambda(dt, Expression.Call(Expression.Constant(v), m,
             Expression.Constant(Convert.ChangeType(call[1], m.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture))),
@@ -53,6 +56,7 @@ namespace UnityEngine {
         }
         if (v is Component vc && r.Item2.FieldType == typeof(GameObject)) v = vc.gameObject;
         else if (v is Component vt && r.Item2.FieldType == typeof(Transform)) v = vt.transform;
+        else if (v is GameObject vo && r.Item2.FieldType == typeof(Transform)) v = vo.transform;
         // An object given an array's elements holds them (e.g. a scroll view's content its pages), as the scene does.
         else if (v is IList vp && typeof(Transform).IsAssignableFrom(r.Item2.FieldType)) {
           var holder = r.Item2.GetValue(r.Item1) as Transform ?? Child((Component)r.Item1, r.Item2.Name);
