@@ -85,6 +85,8 @@ namespace GameServer {
       if (req["item_id"] != null) {
         int item = Int(req["item_id"]);
         var master = req.Store.Seed["items"][item.ToString()];
+        // The tutorial's race 3 (steps 10-11) has its unit hold a race item: the server gives one to a member who holds none.
+        if (master != null && (string)master["item_kind_id"] == "10" && (m.step == 10 || m.step == 11) && Count(m, item) <= 0) m.items[item.ToString()] = 1;
         if (item != 0 && (master == null || (string)master["item_kind_id"] != "10" || Count(m, item) <= 0)) throw new ApiError(400, "invalid item");
         u.item_id = item;
       }
