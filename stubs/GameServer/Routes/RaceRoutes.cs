@@ -110,7 +110,8 @@ namespace GameServer {
       Func<int, int, int> boosted = (i, n) => boost[i] == "" ? n : (int)(n * double.Parse((string)quest["items"][boost[i]]["effect_value1_1"], CultureInfo.InvariantCulture));
       var st = Stage(req, sid);
       int rank = int.Parse(req["rank"]), old; m.race_clear.TryGetValue(sid, out old);
-      bool clear = rank >= 1 && rank <= (int)st["clear_rank"];
+      // A tutorial area's race is cleared at any finish: its guides take the step on at any rank and lead on to the next stage (QuestScenario).
+      bool clear = rank >= 1 && (rank <= (int)st["clear_rank"] || quest["areas"].AsObject().Any(a => (string)a.Value["difficulty"] == "1" && a.Value["stages"].AsArray().Any(x => (string)x == sid)));
       if (rank >= 1) { m.num_quest_goal++; if (rank == 1) m.num_quest_first++; }
       double sec = Seconds(req), best;
       bool hadBest = m.race_best.TryGetValue(sid, out best);
