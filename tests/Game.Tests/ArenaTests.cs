@@ -26,7 +26,7 @@ public class ArenaTests : IDisposable {
     Assert.True(run.RunUntilScene(Game.Constants.SCENE_TITLE));
     Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", null);
     foreach (var name in new[] { "Quest", scene }) {
-      SceneController.ChangeScene(name);
+      UnityPlayer.ChangeScene(name);
       Assert.True(run.RunUntilScene(name));
       Engine.Run(3f);
     }
@@ -201,7 +201,7 @@ public class ArenaTests : IDisposable {
       race.OnClickBack();
       Assert.True(Engine.RunUntil(() => UnityPlayer.Screen().Contains("タイトルへ戻ります"), 600));
       // The race scene unloaded with its racers, as the game's change unloads it (BaseGameScene.ChangeScene: isUnload always true).
-      SceneController.ChangeScene("ArenaResult", true);
+      UnityPlayer.ChangeScene("ArenaResult");
       Assert.True(Engine.RunUntil(() => run.ActiveScene == "ArenaResult", 600));
       var result = UnityEngine.Object.FindObjectOfType<ArenaResultScene>();
       Assert.True(Engine.RunUntil(() => Field<GameObject>(result, "touchScreen").activeSelf, 60 * 30));
@@ -210,7 +210,7 @@ public class ArenaTests : IDisposable {
         .Select(c => Field<Text>(Field<PlayerInfo>(c, "playerInfo"), "trophyCountText").text));
       Assert.Equal(ArenaResultData.GetInstance().isOneTwoFinish, Field<GameObject>(result, "oneTwoFinish").activeSelf);
       // Back in the arena, the move up (80 -> 110 trophies) shows the rank-up dialog with the next arena's three first-arrival rewards.
-      SceneController.ChangeScene("Arena");
+      UnityPlayer.ChangeScene("Arena");
       Assert.True(Engine.RunUntil(() => Arena != null && Field<bool>(Field<GetRewardDialog>(Arena, "getRewardDialog"), "endAnimation"), 60 * 30));
       Field<GetRewardDialog>(Arena, "getRewardDialog").OnClickClose();
       Assert.True(Engine.RunUntil(() => Shown(Arena, "rankUpDialog"), 60 * 10));
@@ -224,7 +224,7 @@ public class ArenaTests : IDisposable {
   /// notes the arena raced in.</summary>
   static RaceController OpenRace(GameRun run) {
     CommonScene.SetRaceTransition();
-    SceneController.ChangeScene(Game.Constants.SCENE_RACE);
+    UnityPlayer.ChangeScene(Game.Constants.SCENE_RACE);
     Assert.True(Engine.RunUntil(() => run.ActiveScene == Game.Constants.SCENE_RACE, 600));
     return RaceScene.GetGameController();
   }

@@ -11,7 +11,7 @@ public class DebugTests {
     using (var run = new GameRun()) {
       Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
       run.activated.Clear();
-      SceneController.ChangeScene("DebugBoot");
+      UnityPlayer.ChangeScene("DebugBoot");
       Assert.True(run.RunUntilScene("DebugBoot"));
       Engine.Run(0.1f);
       var screen = UnityPlayer.Screen();
@@ -46,8 +46,9 @@ public class DebugTests {
   public void TheDebugSceneOverARaceRaisesTheStepAndClearsTheStagesThroughTheServer() {
     using (var run = new GameRun()) {
       Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
-      SceneController.ChangeScene(Constants.SCENE_RACE);
+      UnityPlayer.ChangeScene(Constants.SCENE_RACE);
       Assert.True(run.RunUntilScene(Constants.SCENE_RACE));
+      // Opened over the race as the editor opens it: no line of the game changes to the debug scene.
       SceneController.ChangeScene(Constants.SCENE_DEBUG);
       Assert.True(run.RunUntilScene(Constants.SCENE_DEBUG));
       // The race stays loaded under the debug scene, as its settings read it.
@@ -85,7 +86,7 @@ public class DebugTests {
     using (var run = new GameRun()) {
       Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
       for (int visit = 0; visit < 2; visit++) {
-        SceneController.ChangeScene(Constants.SCENE_DEBUG);
+        UnityPlayer.ChangeScene(Constants.SCENE_DEBUG);
         Assert.True(run.RunUntilScene(Constants.SCENE_DEBUG));
         Debug.Log("visit " + visit);
         Assert.Contains("<color=white>visit " + visit + "</color>", UnityPlayer.Screen());

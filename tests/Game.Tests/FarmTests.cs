@@ -34,8 +34,7 @@ public class FarmTests {
   sealed class FarmRun : IDisposable { public readonly GameRun Run = new GameRun(); public void Dispose() { Run.Dispose(); Forget(); } }
 
   static void Reopen(FarmRun run) {
-    HomeScene.SetStartMode(HomeScene.Mode.FARM);
-    SceneController.ChangeScene(Constants.SCENE_HOME);
+    UnityPlayer.ChangeScene(Constants.SCENE_FARM);
     Assert.True(run.Run.RunUntilScene(Constants.SCENE_HOME));
     Engine.Run(3);
   }
@@ -222,7 +221,7 @@ public class FarmTests {
       Assert.Equal("2", context.response.rankup.new_rank);
       Assert.Equal(100402, PlayerData.GetCharacterData(4).characterId);
       Assert.Equal(1, PlayerData.GetItemCount(800101));
-      SceneController.ChangeScene(Constants.SCENE_EVOLUTION);
+      UnityPlayer.ChangeScene(Constants.SCENE_EVOLUTION);
       Assert.True(run.Run.RunUntilScene(Constants.SCENE_EVOLUTION));
       var scene = Find<EvolutionScene>();
       Assert.Equal(2, scene.GetComponentsInChildren<DetailCharacter>(true).Length);

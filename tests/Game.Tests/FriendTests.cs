@@ -21,7 +21,7 @@ public class FriendTests {
     Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", member);
     var run = new GameRun();
     try { Assert.True(run.RunUntilScene(Game.Constants.SCENE_TITLE)); } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", null); }
-    SceneController.ChangeScene("Friend");
+    UnityPlayer.ChangeScene("Friend");
     Assert.True(run.RunUntilScene("Friend"));
     Engine.Run(1f);
     return run;

@@ -80,7 +80,7 @@ public class GachaTests {
       var run = ShopTests.Open(Constants.SCENE_GACHA);
       Draw(1, 1);
       Assert.NotNull(UserData.GetGachaData().gachaDrawResponse);
-      SceneController.ChangeScene(Constants.SCENE_GACHA_MOVIE);
+      UnityPlayer.ChangeScene(Constants.SCENE_GACHA_MOVIE);
       Assert.True(run.RunUntilScene(Constants.SCENE_GACHA_MOVIE));
       // The movie waits after its intro; a tap plays the flight and the hit to their end.
       var movie = UnityPlayer.Find(typeof(GachaMovie.GachaMovieController));
@@ -88,12 +88,12 @@ public class GachaTests {
       Assert.False(ShopTests.Field<bool>(movie, "isEnd"));
       Input.PressKey(KeyCode.Mouse0);
       Assert.True(Engine.RunUntil(() => ShopTests.Field<bool>(movie, "isEnd"), 60));
-      SceneController.ChangeScene("GachaResult");
+      UnityPlayer.ChangeScene("GachaResult");
       Assert.True(run.RunUntilScene("GachaResult"));
       Engine.Run(3f);
 
       SaveData.GetInstance().reviewFlag = false;
-      SceneController.ChangeScene(Constants.SCENE_GACHA);
+      UnityPlayer.ChangeScene(Constants.SCENE_GACHA);
       Assert.True(run.RunUntilScene(Constants.SCENE_GACHA));
       var review = ShopTests.Field<AppReviewDialog>(Top(), "appReviewDialog");
       review.OnDoNotEvaluateClick();
@@ -121,7 +121,7 @@ public class GachaTests {
     {
       var run = ShopTests.Open(Constants.SCENE_GACHA);
       var gacha = Drawn("150101", "140101", "150101!", "140101");
-      SceneController.ChangeScene("GachaResultPickup");
+      UnityPlayer.ChangeScene("GachaResultPickup");
       Assert.True(run.RunUntilScene("GachaResultPickup"));
       Engine.Run(1f);
       var pickup = (GachaResultPickup.GachaResultPickupController)UnityPlayer.Find(typeof(GachaResultPickup.GachaResultPickupController));
@@ -142,7 +142,7 @@ public class GachaTests {
     {
       var run = ShopTests.Open(Constants.SCENE_GACHA);
       var gacha = Drawn("150101", "140101");
-      SceneController.ChangeScene("GachaResultPickup");
+      UnityPlayer.ChangeScene("GachaResultPickup");
       Assert.True(run.RunUntilScene("GachaResultPickup"));
       Engine.Run(1f);
       // The back key clicks the skip button: every result counts as shown and the pick-up ends for the result.
@@ -191,7 +191,7 @@ public class GachaTests {
       gacha.gachaDrawResponse.soul_convert = "1";
       // Every result revealed, as the pick-up leaves it: the result opens them all and converts on a tap.
       gacha.emissionsCount = 3;
-      SceneController.ChangeScene("GachaResult");
+      UnityPlayer.ChangeScene("GachaResult");
       Assert.True(run.RunUntilScene("GachaResult"));
       Engine.Run(1f);
       Input.PressKey(KeyCode.Mouse0);

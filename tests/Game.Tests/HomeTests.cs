@@ -32,7 +32,7 @@ public class HomeTests : IDisposable {
       c.Connect(false);
       Assert.True(Engine.RunUntil(() => c.isDone, 600));
     }
-    SceneController.ChangeScene(Constants.SCENE_HOME);
+    UnityPlayer.ChangeScene(Constants.SCENE_HOME);
     Assert.True(run.RunUntilScene(lands), string.Join(",", run.activated) + " " + BaseSystem.GetException() + " " + DateTime.Now + " " + LoginBonusContext.ExistsNewBonus() + " " + UnityPlayer.Screen().Length);
   }
 

@@ -20,7 +20,7 @@ public class ItemsTests : IClassFixture<ItemsTests.Started> {
   /// <summary>Scene NAME opened as the Player's `scene` does.</summary>
   sealed class Opened : IDisposable { public void Dispose() { BaseSystem.SetException(null); } }
   Opened Open(string scene) {
-    SceneController.ChangeScene(scene);
+    UnityPlayer.ChangeScene(scene);
     Assert.True(started.RunUntilScene(scene));
     Engine.Run(1f);
     return new Opened();

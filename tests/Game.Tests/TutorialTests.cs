@@ -14,7 +14,7 @@ public class TutorialTests {
   static GameRun Behind(string scene) {
     var run = new GameRun();
     TitleScreen(run);
-    SceneController.ChangeScene(scene);
+    UnityPlayer.ChangeScene(scene);
     Assert.True(run.RunUntilScene(scene));
     return run;
   }
@@ -159,7 +159,7 @@ public class TutorialTests {
         Engine.Run(1f);
         Window().OnClickSkipYes();
         Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.Race1Result, 60 * 200));
-        SceneController.ChangeScene(Constants.SCENE_RACE_RESULT);
+        UnityPlayer.ChangeScene(Constants.SCENE_RACE_RESULT);
         Assert.True(run.RunUntilScene(Constants.SCENE_RACE_RESULT));
         // Taps move the result on; its last touch layer, the way on to the area selection, is guided.
         var result = Find<RaceResultScene>();
