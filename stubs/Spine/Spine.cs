@@ -193,6 +193,8 @@ namespace Spine.Unity {
     public bool startingLoop;
     public float timeScale = 1f;
     public bool freeze;
+    /// <summary>The exported animations' lengths the scene data gives, "name:seconds,..." (the rest 0).</summary>
+    public string durations = "";
     [System.NonSerialized] SpineRig rig;
     [System.NonSerialized] SkeletonData own;
     [System.NonSerialized] MeshGenerator meshGenerator;
@@ -206,6 +208,8 @@ namespace Spine.Unity {
     public void Initialize(bool overwrite) {
       if (rig != null && !overwrite) return;
       rig = new SpineRig(skeletonDataAsset, ref own);
+      foreach (var d in durations.Split(',', System.StringSplitOptions.RemoveEmptyEntries))
+        rig.skeleton.Data.FindAnimation(d.Split(':')[0]).Duration = float.Parse(d.Split(':')[1], System.Globalization.CultureInfo.InvariantCulture);
       if (!string.IsNullOrEmpty(startingAnimation)) rig.state.SetAnimation(0, startingAnimation, startingLoop);
     }
 
