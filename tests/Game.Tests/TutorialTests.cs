@@ -153,8 +153,13 @@ public class TutorialTests {
     try {
       using (var run = new GameRun()) {
         RaceTests.StartRace(run, TutorialScreen.TUTORIAL_STAGE1_ID);
-        // The race's guide is skipped; its finish takes the step to the result's.
-        Assert.True(Engine.RunUntil(() => Window() != null && F<string>(Window(), "messageData") == "ガイド 14" && F<object>(Window(), "state").ToString() == "End", 60 * 30));
+        // The race's tips and first guides are tapped through and its start-dash guide skipped; its finish takes the step to the result's.
+        Assert.True(Engine.RunUntil(() => {
+          UnityEngine.Object.FindObjectOfType<Tips>()?.OnClickOkButton();
+          bool end = Window() != null && F<object>(Window(), "state").ToString() == "End";
+          if (end && F<string>(Window(), "messageData") != "ガイド 14") Window().OnClickFrame();
+          return end && F<string>(Window(), "messageData") == "ガイド 14";
+        }, 60 * 30));
         Window().OnClickSkip();
         Engine.Run(1f);
         Window().OnClickSkipYes();
