@@ -30,6 +30,14 @@ public class GachaTests {
       var run = ShopTests.Open(Constants.SCENE_GACHA);
       Assert.Equal(new[] { "ノーマルガチャ", "チケットガチャ" }, Infos().Select(i => i.ExecutionButtonInfos[0].Name));
       Assert.Equal(new[] { 150101, 140101 }, Infos()[0].PickUpInfos.Select(p => p.DataId));
+      // Centred, a gacha's pick-up views turn after 10 s; the ticket gacha, without pick-ups, turns none.
+      foreach (var item in Object.FindObjectsOfType<GachaTopItem>()) if (ShopTests.Field<GachaTopItemInfo>(item, "gachaTopItemInfo").Id == 2) item.SetActivePickUp(true);
+      var errors = new System.Collections.Generic.List<string>();
+      Application.LogCallback onLog = (text, trace, type) => { if (type == LogType.Exception) errors.Add(text); };
+      Debug.unityLogger.logEnabled = true;
+      Application.logMessageReceived += onLog;
+      try { Engine.Run(12f); } finally { Application.logMessageReceived -= onLog; }
+      Assert.Empty(errors);
       Infos()[0].OnClickGachaContents(Infos()[0]);
       Engine.Run(2f);
       Assert.True(ShopTests.Field<GachaContents>(Top(), "gachaContents").gameObject.activeSelf);

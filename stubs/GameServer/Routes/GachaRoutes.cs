@@ -43,7 +43,7 @@ namespace GameServer {
         var o = new JsonObject();
         foreach (var kv in g) if (kv.Key != "characters" && kv.Key != "items" && kv.Key != "reality_weights") o[kv.Key] = kv.Value.DeepClone();
         o["count"] = Drawn(m, g).ToString();
-        foreach (var p in g["pickup"].AsObject()) {
+        foreach (var p in g["pickup"]?.AsObject() ?? new JsonObject()) {
           var c = Master(req, m, (string)p.Value["data_id"]);
           c.Remove("master_character_id");
           chars[(string)p.Value["data_id"]] = c;
