@@ -152,8 +152,8 @@ public class GachaTests {
       var gacha = Drawn("150101", "140101");
       UnityPlayer.ChangeScene("GachaResultPickup");
       Assert.True(run.RunUntilScene("GachaResultPickup"));
-      Engine.Run(1f);
-      // The back key clicks the skip button: every result counts as shown and the pick-up ends for the result.
+      Engine.Run(4f);
+      // The back key clicks the skip button, under the rarity-5 confetti (3 s in): every result counts as shown and the pick-up ends for the result.
       Input.PressKey(KeyCode.Escape);
       Engine.Frame();
       Assert.Equal(2, gacha.emissionsCount);
