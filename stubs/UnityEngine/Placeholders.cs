@@ -46,10 +46,13 @@ namespace UnityEngine {
         if (ev) {
           var e = r.Item2.GetValue(r.Item1); var add = e.GetType().GetMethod("AddListener"); var dt = add.GetParameters()[0].ParameterType;
           var name = call[0].Substring(call[0].LastIndexOf('.') + 1);
-          if (v is GameObject vg) v = vg.GetComponents<Component>().First(x => x.GetType().GetMethod(name) != null);
+          // A component without the method: the one beside it that has it (e.g. the scene root's tab switcher).
+          if (v is GameObject || v.GetType().GetMethod(name) == null) v = (v as GameObject ?? ((Component)v).gameObject).GetComponents<Component>().First(x => x.GetType().GetMethod(name) != null);
           var m = v.GetType().GetMethod(name);
+          var pt = call.Length == 1 ? null : m.GetParameters()[0].ParameterType;
+          // "Method(^path)": a scene object as the fixed argument (e.g. a tab button passing itself).
           add.Invoke(e, new object[] { call.Length == 1 ? Delegate.CreateDelegate(dt, v, name) : Expression.Lambda(dt, Expression.Call(Expression.Constant(v), m,
-            Expression.Constant(Convert.ChangeType(call[1], m.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture))),
+            Expression.Constant(call[1].StartsWith("^") ? Walk(c, call[1].Substring(1)) : Convert.ChangeType(call[1], pt, System.Globalization.CultureInfo.InvariantCulture), pt)),
             dt.GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType))).Compile() });
           ((Events.UnityEventBase)e).persistent++;
           continue;

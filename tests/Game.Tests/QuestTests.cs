@@ -174,6 +174,28 @@ public class QuestTests {
   }
 
   [Fact]
+  public void TheDayTabListsTheDayEventOpenTodayAndStartsItsStage() {
+    using (var run = Open(PLAYED, "Quest", "EventMenu")) {
+      var menu = Active<EventMenuController>();
+      // Each tab button passes itself to the scene's tab switcher, which shows its list behind the fade.
+      Field<Button>(menu, "dayButton").onClick.Invoke();
+      Engine.Run(2f);
+      Assert.False(Field<Button>(menu, "dayButton").interactable);
+      var banner = Active<LimitedTimeItem>();
+      Assert.Equal("曜日の島", Field<Text>(banner, "eventStatement").text);
+      banner.OnClickBanner();
+      Assert.True(Engine.RunUntil(() => menu.NowScene == EventMenuController.Scene.RaceSelect, 600));
+      Engine.Run(2f);
+      StageBanner(201001).OnClickBanner();
+      Assert.True(Engine.RunUntil(() => menu.NowScene == EventMenuController.Scene.RaceConfimation, 600));
+      Active<EventMenuScene>().OnClickRace();
+      Engine.Run(5f);
+      Assert.Equal("event:201001", (string)Member(run)["race_logs"].AsObject().Single().Value);
+      AssertChangeBlocked(run, "EventMenu");
+    }
+  }
+
+  [Fact]
   public void ALimitedEventWithoutItsKeyShowsTheShortageAndStaysShut() {
     using (var run = Open(PLAYED.Replace(",\"900101\":1", ""), "Quest", "EventMenu")) {
       Active<LimitedTimeItem>().OnClickBanner();

@@ -54,7 +54,8 @@ namespace GameServer {
     /// <summary>The event area's play window today, or null while it is shut (kind 2: opened with its key).</summary>
     static DateTime[] Window(Member m, string id, JsonNode ev, DateTime now) {
       switch ((string)ev["kind"]) {
-        case "1": return ev["dows"].AsArray().Any(d => (string)d == ((int)now.DayOfWeek).ToString()) ? new[] { now.Date, now.Date.AddDays(1).AddSeconds(-1) } : null;
+        // The days are the game's flags: Sunday 1, Saturday 2, Friday 4 ... Monday 64.
+        case "1": return ev["dows"].AsArray().Any(d => (string)d == (1 << ((7 - (int)now.DayOfWeek) % 7)).ToString()) ? new[] { now.Date, now.Date.AddDays(1).AddSeconds(-1) } : null;
         case "2": string until; return m.event_open.TryGetValue(id, out until) && Json.Time(until) > now ? new[] { Json.Time(until).AddSeconds(-int.Parse((string)ev["open_seconds"])), Json.Time(until) } : null;
         default: return new[] { new DateTime(2020, 1, 1), new DateTime(2099, 12, 31, 23, 59, 59) };
       }
