@@ -45,7 +45,7 @@ public sealed class GameRun : IDisposable {
     typeof(SaveData).GetField("loadedSlot", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
     foreach (var f in typeof(AssetBundles.AssetBundleManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
       if (f.GetValue(null) is System.Collections.IDictionary d) d.Clear(); else if (f.GetValue(null) is System.Collections.IList l) l.Clear(); else if (!f.IsInitOnly) f.SetValue(null, null);
-    foreach (var t in new[] { typeof(UserData), typeof(ProfileContext), typeof(LoginBonusContext), typeof(EvolutionContext), typeof(RaceResultData) })
+    foreach (var t in new[] { typeof(UserData), typeof(ProfileContext), typeof(LoginBonusContext), typeof(EvolutionContext), typeof(RaceResultData), typeof(FriendRaceData) })
       t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
     BaseGameScene.initializedAssets = BaseGameScene.loadedBundles = VersionCheckScene.loggedin = false;
     HomeScene.SetStartMode(HomeScene.Mode.HOME);
