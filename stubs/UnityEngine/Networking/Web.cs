@@ -117,7 +117,8 @@ namespace UnityEngine.Networking {
       var op = new UnityWebRequestAsyncOperation { webRequest = this };
       var m = new HttpMethod(method ?? kHttpVerbGET);
       var task = HostMap.Send(m, url, uploadHandler?.data, uploadHandler?.contentType, headers, cancel.Token);
-      task.ContinueWith(t => {
+      // The frame waits for the reply to be taken in (done set), not only for its arrival.
+      Engine.AddPending(task.ContinueWith(t => {
         var (code, body, err, hs) = t.Result;
         responseCode = code;
         error = err ?? (code >= 400 ? "HTTP/1.1 " + code : null);
@@ -125,8 +126,7 @@ namespace UnityEngine.Networking {
         if (downloadHandler != null) { downloadHandler.bytes = body; downloadHandler.isDone = true; }
         done = true;
         op.done = true;
-      });
-      Engine.AddPending(task);
+      }));
       return op;
     }
 
