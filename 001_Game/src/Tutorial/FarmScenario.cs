@@ -1019,7 +1019,10 @@ namespace Tutorial {
         {
             TutorialScreen tutorialScreen = TutorialScreen.Instance;
             tutorialScreen.SetRestartTime();
-            TutorialScreen.Instance.SetTapGuidance(CommonMenuScene.GetInstance().HomeButton.transform.parent, TutorialScreen.HOME_BUTTON_ARROW_POSITION, TutorialScreen.HOME_BUTTON_FOCUS_OFFSET, MessageWindow.Direction.BottomLeft, TutorialScreen.HOME_BUTTON_FOCUS_SIZE, null, null, true);
+            TutorialScreen.Instance.SetTapGuidance(CommonMenuScene.GetInstance().HomeButton.transform.parent, TutorialScreen.HOME_BUTTON_ARROW_POSITION, TutorialScreen.HOME_BUTTON_FOCUS_OFFSET, MessageWindow.Direction.BottomLeft, TutorialScreen.HOME_BUTTON_FOCUS_SIZE, () =>
+            {
+                TutorialScreen.Instance.AddStep(null, false);
+            }, null, true);
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace GameServer {
       return s;
     }
 
-    /// <summary>A quest map stage (data/quest.json) as a race data stage, its rewards from the race data's quest_map.</summary>
+    /// <summary>A quest map stage (data/quest.json) as a race data stage, its rewards (but a stage's own exp) from the race data's quest_map.</summary>
     static JsonObject FromQuestMap(string id) {
       var st = quest["stages"][id] as JsonObject;
       if (st == null) return null;
@@ -40,7 +40,7 @@ namespace GameServer {
       Func<string, JsonObject> reward = p => new JsonObject { ["kind"] = (string)d[p + "_kind"] ?? (string)q["goal_gift_kind"], ["id"] = (string)d[p + "_id"], ["num"] = (string)d[p + "_num"] };
       return new JsonObject {
         ["stage"] = new JsonObject { ["id"] = id, ["name"] = (string)d["name"], ["content"] = (string)d["clear_content"] }, ["area_name"] = (string)area["name"],
-        ["clear_rank"] = (int)q["clear_rank"], ["coin"] = (int)q["coin"], ["exp"] = (int)q["exp"], ["goal_gift"] = reward("goal_gift"), ["treasure_items"] = q["treasure_items"].DeepClone(),
+        ["clear_rank"] = (int)q["clear_rank"], ["coin"] = (int)q["coin"], ["exp"] = d["exp"] == null ? (int)q["exp"] : int.Parse((string)d["exp"]), ["goal_gift"] = reward("goal_gift"), ["treasure_items"] = q["treasure_items"].DeepClone(),
         ["missions"] = new JsonArray(Enumerable.Range(1, 3).Select(i => (JsonNode)new JsonObject { ["content"] = (string)d["mission" + i + "_content"],
           ["kind"] = (string)q["missions"][(string)d["mission" + i + "_key"]]["kind"], ["value"] = (int)q["missions"][(string)d["mission" + i + "_key"]]["value"], ["reward"] = reward("mission" + i) }).ToArray())
       };

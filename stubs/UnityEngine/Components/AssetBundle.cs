@@ -68,6 +68,7 @@ namespace UnityEngine {
       var bytes = entries[path];
       var name = Path.GetFileNameWithoutExtension(path);
       if (type == typeof(Object) && path.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase)) type = typeof(GameObject);
+      if (type == typeof(Object) && path.EndsWith(".png", StringComparison.OrdinalIgnoreCase)) type = typeof(Texture2D);
       Object asset;
       if (type == typeof(TextAsset)) asset = new TextAsset(bytes);
       else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) asset = ReadJson(bytes, type);
