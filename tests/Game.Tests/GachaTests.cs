@@ -30,6 +30,7 @@ public class GachaTests {
       var run = ShopTests.Open(Constants.SCENE_GACHA);
       Assert.Equal(new[] { "ノーマルガチャ", "チケットガチャ" }, Infos().Select(i => i.ExecutionButtonInfos[0].Name));
       Assert.Equal(new[] { 150101, 140101 }, Infos()[0].PickUpInfos.Select(p => p.DataId));
+      Assert.Equal(new[] { "gacha_banner_1", "gacha_banner_2" }, Infos().Select(i => i.BannerSprite?.name));
       // Centred, a gacha's pick-up views turn after 10 s; the ticket gacha, without pick-ups, turns none.
       foreach (var item in Object.FindObjectsOfType<GachaTopItem>()) if (ShopTests.Field<GachaTopItemInfo>(item, "gachaTopItemInfo").Id == 2) item.SetActivePickUp(true);
       var errors = new System.Collections.Generic.List<string>();

@@ -147,6 +147,38 @@ public class TutorialTests {
     } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
   }
 
+  /// <summary>Runs until the guide points at a button under the target, then taps it.</summary>
+  static void TapGuide(Transform target) {
+    Assert.True(Engine.RunUntil(() => F<Transform>(Window(), "target") == target && F<object>(Window(), "state").ToString() == "Active", 600));
+    target.GetComponentInChildren<Button>().onClick.Invoke();
+  }
+
+  [Fact]
+  public void TheLeaderChangeGoesOnThroughTheHomeButtonGuideToTheHomeStep() {
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)TutorialScreen.Step.LeaderCharacteristics).ToString());
+    try {
+      using (var run = new GameRun()) {
+        TitleScreen(run);
+        UnityPlayer.ChangeScene(Constants.SCENE_FARM);
+        Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
+        // The leader's traits: a focus, guides 102 and 103, then the leader button's guide; its tap (and the panel's change) takes step 26.
+        Assert.True(Engine.RunUntil(() => F<object>(Window(), "state").ToString() == "Active", 600));
+        Window().OnClickFrame();
+        TapThrough();
+        TapThrough();
+        var farm = UnityEngine.Object.FindObjectOfType<FarmScenario>();
+        TapGuide(F<Transform>(farm, "leaderButton"));
+        Find<Farm.TeamingPanel>().OnClickLeader(0);
+        Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.ChangeLeader, 600));
+        // Guide 104, then the home button's guide: its tap takes the step to Home's.
+        Assert.True(Engine.RunUntil(() => F<string>(Window(), "messageData") == "ガイド 104", 600));
+        TapThrough();
+        TapGuide(CommonMenuScene.GetInstance().HomeButton.transform.parent);
+        Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.TightenTheTutorial, 600));
+      }
+    } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
+  }
+
   [Fact]
   public void ATutorialRaceResultGuidesToItsLastTouchThenTakesItsStepBeforeTheQuest() {
     Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)TutorialScreen.Step.Race1End).ToString());
