@@ -154,6 +154,40 @@ public class TutorialTests {
   }
 
   [Fact]
+  public void TheFarmTutorialsLevelUpRanksUpTheMemberTheThreeTutorialRacesLeft() {
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)TutorialScreen.Step.LevelUpRankUp).ToString());
+    try {
+      using (var run = new GameRun()) {
+        TitleScreen(run);
+        // The three tutorial stages finished as a race sends its finish, then the first character's training (steps 15-17, the free course).
+        foreach (var stage in new[] { 101001, 101002, 101003 }) {
+          var start = Done(new QuestStartConnection(stage, 1));
+          Assert.Equal(200, Done(new QuestFinishConnection(start.GetResponse().log_id, 1, 50, 0, 0, null, new List<string>(), 0, 0, new List<string>(), 0, 0, 0, 0,
+            new List<int>(), new List<string>(), false, false, false, 0, 0, 0, 0)).responseCode);
+        }
+        Done(new TrainingStartConnection("1", "4"));
+        Done(new TrainingForceendConnection("1"));
+        UnityPlayer.ChangeScene(Constants.SCENE_FARM);
+        Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
+        // The level-up's tips and guides 87-89, then the level-up button's guide.
+        Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Tips>() != null, 600));
+        UnityEngine.Object.FindObjectOfType<Tips>().OnClickOkButton();
+        TapThrough();
+        TapThrough();
+        TapThrough();
+        var farm = UnityEngine.Object.FindObjectOfType<FarmScenario>();
+        TapGuide(F<Transform>(farm, "buttonLevelUp"));
+        F<Farm.CharacterMenuContent>(farm, "charactermenuContent1").OnClickLevelUp();
+        // The level-up dialog's guide; its close shows the rank-up the level-up's member exp makes.
+        TapGuide(F<Transform>(farm, "levelUpCloseButton"));
+        F<Transform>(farm, "levelUpCloseButton").GetComponent<MessageBox>().OnClickClose();
+        Assert.True(Engine.RunUntil(() => F<Farm.RankUpEffect>(farm, "rankUpEffect").gameObject.activeSelf, 600));
+        Assert.Equal(2, UserData.GetPlayerData().rank);
+      }
+    } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
+  }
+
+  [Fact]
   public void TheLeaderChangeGoesOnThroughTheHomeButtonGuideToTheHomeStep() {
     Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)TutorialScreen.Step.LeaderCharacteristics).ToString());
     try {
