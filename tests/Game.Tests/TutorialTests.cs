@@ -270,6 +270,27 @@ public class TutorialTests {
   }
 
   [Fact]
+  public void DecliningTheSecondSkipKeepsTheGachaStepUntilHomesFarmGuideIsTapped() {
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)TutorialScreen.Step.GachaTop).ToString());
+    try {
+      using (var run = Behind(Constants.SCENE_GACHA)) {
+        // Guide 95, the second skip declined, then the home button's guide; the step stays for Home's farm guide to take.
+        Assert.True(Engine.RunUntil(() => F<string>(Window(), "messageData") == "ガイド 95", 600));
+        TapThrough();
+        UnityEngine.Object.FindObjectOfType<TutorialSkip2Window>().OnClickSkipNo();
+        TapGuide(CommonMenuScene.GetInstance().HomeButton.transform.parent);
+        Engine.Run(2f);
+        Assert.Equal((int)TutorialScreen.Step.GachaTop, UserData.GetPlayerData().step);
+        UnityPlayer.ChangeScene(Constants.SCENE_HOME);
+        Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
+        TapGuide(F<Transform>(UnityEngine.Object.FindObjectOfType<HomeScenario>(), "farmButton"));
+        Find<HomeScene>().OnClickFarm();
+        Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.FarmScreen, 600));
+      }
+    } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
+  }
+
+  [Fact]
   public void AnUnknownTutorialStageIsRefusedAndReportedAsAnError() {
     using (var run = new GameRun()) {
       TitleScreen(run);

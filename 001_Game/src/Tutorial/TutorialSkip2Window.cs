@@ -22,9 +22,7 @@ namespace Tutorial
 		{
 			this.gameObject.SetActive (false);
 			TutorialScreen.Instance.SetBlock (true);
-			TutorialScreen.Instance.AddStep (() => {
-				endAct();
-			});
+			endAct();
 		}
 
 		public void OnClickSkipYes ()
