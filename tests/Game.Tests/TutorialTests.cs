@@ -11,12 +11,18 @@ using static TitleTests;
 /// <summary>Jobs 6, 8, 9: loading and name entry, the tutorial's steps and skips, help and tips, the announcement.</summary>
 public class TutorialTests {
   /// <summary>A new account at the title, with the scene opened behind the end-date check.</summary>
-  static GameRun Behind(string scene) {
+  static GameRun Behind(string scene, string active = null) {
     var run = new GameRun();
     TitleScreen(run);
     UnityPlayer.ChangeScene(scene);
-    Assert.True(run.RunUntilScene(scene));
+    Assert.True(run.RunUntilScene(active ?? scene));
     return run;
+  }
+
+  /// <summary>Runs the body with the server stand-in making its new member at the step (GAMESERVER_MEMBER_STEP).</summary>
+  static void AtStep(TutorialScreen.Step step, Action body) {
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)step).ToString());
+    try { body(); } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
   }
 
   static MessageWindow Window() { return UnityEngine.Object.FindObjectOfType<MessageWindow>(); }
@@ -26,6 +32,12 @@ public class TutorialTests {
     var w = Window();
     Assert.True(Engine.RunUntil(() => F<object>(w, "state").ToString() == "End", 600));
     w.OnClickFrame();
+  }
+
+  /// <summary>Runs until the guide points at a button under the target, then taps it.</summary>
+  static void TapGuide(Transform target) {
+    Assert.True(Engine.RunUntil(() => F<Transform>(Window(), "target") == target && F<object>(Window(), "state").ToString() == "Active", 600));
+    target.GetComponentInChildren<Button>().onClick.Invoke();
   }
 
   static void Enter(NameInputScreen s, string name) {
@@ -135,8 +147,7 @@ public class TutorialTests {
 
   [Fact]
   public void TheGuideOnHomeShowsItsMessagesThenAdvancesTheStep() {
-    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)TutorialScreen.Step.TightenTheTutorial).ToString());
-    try {
+    AtStep(TutorialScreen.Step.TightenTheTutorial, () => {
       using (var run = Behind(Constants.SCENE_HOME)) {
         Assert.True(Engine.RunUntil(() => F<string>(Window(), "messageData") == "ガイド 105", 600));
         TapThrough();
@@ -144,19 +155,12 @@ public class TutorialTests {
         TapThrough();
         Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.AnnouncementBanner, 600));
       }
-    } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
-  }
-
-  /// <summary>Runs until the guide points at a button under the target, then taps it.</summary>
-  static void TapGuide(Transform target) {
-    Assert.True(Engine.RunUntil(() => F<Transform>(Window(), "target") == target && F<object>(Window(), "state").ToString() == "Active", 600));
-    target.GetComponentInChildren<Button>().onClick.Invoke();
+    });
   }
 
   [Fact]
   public void TheFarmTutorialsLevelUpRanksUpTheMemberTheThreeTutorialRacesLeft() {
-    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)TutorialScreen.Step.LevelUpRankUp).ToString());
-    try {
+    AtStep(TutorialScreen.Step.LevelUpRankUp, () => {
       using (var run = new GameRun()) {
         TitleScreen(run);
         // The three tutorial stages finished as a race sends its finish, then the first character's training (steps 15-17, the free course).
@@ -184,17 +188,13 @@ public class TutorialTests {
         Assert.True(Engine.RunUntil(() => F<Farm.RankUpEffect>(farm, "rankUpEffect").gameObject.activeSelf, 600));
         Assert.Equal(2, UserData.GetPlayerData().rank);
       }
-    } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
+    });
   }
 
   [Fact]
   public void TheLeaderChangeGoesOnThroughTheHomeButtonGuideToTheHomeStep() {
-    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)TutorialScreen.Step.LeaderCharacteristics).ToString());
-    try {
-      using (var run = new GameRun()) {
-        TitleScreen(run);
-        UnityPlayer.ChangeScene(Constants.SCENE_FARM);
-        Assert.True(run.RunUntilScene(Constants.SCENE_HOME));
+    AtStep(TutorialScreen.Step.LeaderCharacteristics, () => {
+      using (var run = Behind(Constants.SCENE_FARM, Constants.SCENE_HOME)) {
         // The leader's traits: a focus, guides 102 and 103, then the leader button's guide; its tap (and the panel's change) takes step 26.
         Assert.True(Engine.RunUntil(() => F<object>(Window(), "state").ToString() == "Active", 600));
         Window().OnClickFrame();
@@ -210,13 +210,12 @@ public class TutorialTests {
         TapGuide(CommonMenuScene.GetInstance().HomeButton.transform.parent);
         Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.TightenTheTutorial, 600));
       }
-    } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
+    });
   }
 
   [Fact]
   public void ATutorialRaceResultGuidesToItsLastTouchThenTakesItsStepBeforeTheQuest() {
-    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)TutorialScreen.Step.Race1End).ToString());
-    try {
+    AtStep(TutorialScreen.Step.Race1End, () => {
       using (var run = new GameRun()) {
         RaceTests.StartRace(run, TutorialScreen.TUTORIAL_STAGE1_ID);
         // The race's tips and first guides are tapped through and its start-dash guide skipped; its finish takes the step to the result's.
@@ -245,7 +244,7 @@ public class TutorialTests {
         // The result ends taking the step, then changes to the quest (stopped by the end-date check).
         Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.Race2Start, 60 * 20));
       }
-    } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
+    });
   }
 
   [Fact]
@@ -271,8 +270,7 @@ public class TutorialTests {
 
   [Fact]
   public void DecliningTheSecondSkipKeepsTheGachaStepUntilHomesFarmGuideIsTapped() {
-    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", ((int)TutorialScreen.Step.GachaTop).ToString());
-    try {
+    AtStep(TutorialScreen.Step.GachaTop, () => {
       using (var run = Behind(Constants.SCENE_GACHA)) {
         // Guide 95, the second skip declined, then the home button's guide; the step stays for Home's farm guide to take.
         Assert.True(Engine.RunUntil(() => F<string>(Window(), "messageData") == "ガイド 95", 600));
@@ -287,7 +285,7 @@ public class TutorialTests {
         Find<HomeScene>().OnClickFarm();
         Assert.True(Engine.RunUntil(() => UserData.GetPlayerData().step == (int)TutorialScreen.Step.FarmScreen, 600));
       }
-    } finally { Environment.SetEnvironmentVariable("GAMESERVER_MEMBER_STEP", null); }
+    });
   }
 
   [Fact]
