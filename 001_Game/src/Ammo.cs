@@ -159,6 +159,7 @@ public class Ammo : MonoBehaviour
         {
             // 前のアニメーション設定が残っていると正しく再生されないので再度設定する
             var skeltenAnimation = GetComponent<SkeletonAnimation>();
+            skeltenAnimation.state.Complete -= OnChangedAnimationComplete;
             skeltenAnimation.state.SetAnimation(0, defaultAnimName, true);
         }
     }
@@ -208,11 +209,14 @@ public class Ammo : MonoBehaviour
     {
         SkeletonAnimation skeltonAnimation = GetComponent<SkeletonAnimation>();
         skeltonAnimation.state.SetAnimation(0, animName, isLoop);
-        // Each call adds another Complete handler, and any later completion hides the object.
-        skeltonAnimation.state.Complete += delegate(TrackEntry trackEntry)
-        {
-            gameObject.SetActive(false);
-        };
+        // A single Complete handler is kept, and any later completion hides the object.
+        skeltonAnimation.state.Complete -= OnChangedAnimationComplete;
+        skeltonAnimation.state.Complete += OnChangedAnimationComplete;
+    }
+
+    private void OnChangedAnimationComplete(TrackEntry trackEntry)
+    {
+        gameObject.SetActive(false);
     }
 
     public void CheckGoal()
