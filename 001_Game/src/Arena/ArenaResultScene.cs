@@ -374,8 +374,8 @@ public class ArenaResultScene : BaseGameScene {
 
 		this.leftDark.SetActive(!isWin);
 		this.rightDark.SetActive(!isOpponentWin);
-		this.leftLight.SetActive(!isWin);
-		this.rightLight.SetActive(!isOpponentWin);
+		this.leftLight.SetActive(isWin);
+		this.rightLight.SetActive(isOpponentWin);
 
 		foreach (MatchingWaitCharacter character in this.characterInfos)
 		{
