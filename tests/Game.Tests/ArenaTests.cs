@@ -166,6 +166,19 @@ public class ArenaTests : IDisposable {
   }
 
   [Fact]
+  public void TheWinRewardsShownAgainOnTheSameDialogShowOneRewardEach() {
+    const string reward = "{\"kind\":\"1\",\"data_id\":\"900201\",\"data_num\":\"100\"}";
+    using (var run = OpenArena(",\"arena\":{\"win_rewards\":{\"reward1\":" + reward + ",\"reward2\":" + reward + ",\"reward3\":[]}}")) {
+      var dialog = Field<GetRewardDialog>(Arena, "getRewardDialog");
+      Assert.True(Engine.RunUntil(() => Field<bool>(dialog, "endAnimation"), 60 * 30));
+      // The same dialog runs its animation a second time: the rewards of the first run are replaced, not added to.
+      Arena.StartCoroutine(dialog.AnimationDialog(ArenaData.GetInstance().winReward));
+      Assert.True(Engine.RunUntil(() => Field<bool>(dialog, "endAnimation"), 60 * 30));
+      Assert.Equal(2, Field<System.Collections.Generic.List<WinReward>>(dialog, "winRewards").Count);
+    }
+  }
+
+  [Fact]
   public void ArenaHoursFollowTheSettings() {
     using (var run = OpenArena()) {
       var data = ArenaData.GetInstance();

@@ -50,10 +50,14 @@ namespace Arena
 				rewardDatas.Add(rewards.reward3[i]);
 			}
 			
+			foreach(WinReward w in winRewards)
+			{
+				Destroy(w.gameObject);
+			}
+			winRewards.Clear();
 			foreach(ArenaResponse.ArenaRewardData r in rewardDatas)
 			{
-				// winRewards is never cleared here, so a second run on the same dialog appends to
-				// the earlier instances.
+				// Instances from an earlier run are removed above, so there is one per reward data.
 				winRewards.Add(Utility.CreateGameObject<WinReward>(this.winRewardPrefab.gameObject, this.ScrollContent));
 			}
 
