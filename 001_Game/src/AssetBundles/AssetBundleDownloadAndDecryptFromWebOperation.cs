@@ -76,7 +76,7 @@ namespace AssetBundles
             if( done )
             {
 				if (m_WWW != null) {
-					if (m_WWW.assetBundle != null) {
+					if (m_WWW.isDone && m_WWW.assetBundle != null) {
 						m_WWW.assetBundle.Unload (true);
 					}
 					m_WWW.Dispose ();
@@ -93,6 +93,8 @@ namespace AssetBundles
 		protected override void FinishDownload()
 		{
 			error = m_WWW.error;
+			if (string.IsNullOrEmpty (error) && !m_WWW.isDone)
+				error = string.Format("{0} download stopped: network is not reachable.", assetBundleName);
 
 			if (!string.IsNullOrEmpty (error))
 				return;
