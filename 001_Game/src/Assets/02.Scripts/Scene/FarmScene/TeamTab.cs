@@ -44,8 +44,8 @@ namespace Farm
 		public void Setup()
 		{
 			onChange.RemoveAllListeners();
-			// selectTeamId is 1-based while tab indices are 0-based, so team id 1 maps to tab 0.
-			SetSelectTeam(playerData.selectTeamId - 1);
+			// The tab index is looked up by team id, since team ids need not match list positions.
+			SetSelectTeam(playerData.team.FindIndex(t => t.id == playerData.selectTeamId));
 			int teamLength = playerData.team.Count;
 			for (int i = 0; i < tabButtons.Count; i++) {
 				tabButtons[i].gameObject.SetActive (i < teamLength);
