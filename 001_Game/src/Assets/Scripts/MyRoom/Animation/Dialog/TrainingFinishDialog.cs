@@ -200,6 +200,7 @@ namespace Farm
 				{
 					this.Dispose();
 					BaseSystem.HandlingException();
+					yield break;
 				}
 
 				GameObject prefab = loader.GetUiCharacter<GameObject>(appearanceId);
