@@ -76,6 +76,9 @@ public class BaseUtilTests {
       var a = new GameObject("a");
       var first = new Base.Ui.UiLocker(a);
       var again = new Base.Ui.UiLocker(a);
+      // A second locker of a locked object leaves the first one's lock in place when it is disposed.
+      again.Dispose();
+      Assert.True(Base.Ui.UiLocker.IsLocked());
       var plain = new Base.Ui.UiLocker();
       Assert.True(Base.Ui.UiLocker.IsLocked());
       Assert.False(es.enabled);

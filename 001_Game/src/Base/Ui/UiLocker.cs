@@ -14,9 +14,12 @@ namespace Base.Ui {
 		}
 
 		private GameObject go;
+		private bool isCounted = true;
 
 		public UiLocker(GameObject go) {
 			if (list.Contains (go)) {
+				// The object is counted once; this locker's Dispose leaves the count alone.
+				isCounted = false;
 				return;
 			}
 			list.Add (go);
@@ -26,7 +29,9 @@ namespace Base.Ui {
 		}
 
 		public  void Dispose() {
-			DisposeStatic( go);
+			if (isCounted) {
+				DisposeStatic( go);
+			}
 		}
 
 		public static void DisposeStatic(GameObject go) {
