@@ -45,6 +45,7 @@ namespace Base.Util {
 				yield return co;
 				if (ex != null && onExcetion != null) {
 					onExcetion(ex);
+					ex = null;
 				}
 			}
 
