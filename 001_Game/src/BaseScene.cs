@@ -173,7 +173,7 @@ public class BaseScene : MonoBehaviour {
 		if (exception != null) {
 			throw exception;
 		}
-		yield return Base.Util.CoroutineUtil.WaitAllCoroutines(this, GetAllLoadedRoutines(Routine.ACTIVE, sceneName), null);
+		yield return Base.Util.CoroutineUtil.WaitAllCoroutines(this, GetAllSubRoutines(Routine.ACTIVE, sceneName), null);
 
 		foreach (var name in subScenes) {
 			var bs = SceneController.GetBaseScene(SceneManager.GetSceneByName(name));
