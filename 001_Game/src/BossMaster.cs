@@ -109,10 +109,10 @@ public class BossMaster
 		this.pattern = new List<BossAttackMaster>();
 		foreach (string value in new List<string>() { data.pattern1, data.pattern2, data.pattern3 })
 		{
-			// int.Parse throws on an empty pattern field. The indexer must return null for unknown
-			// ids, or the null check below never runs.
-			BossAttackMaster bossAttackMaster = MasterData.GetInstance().bossAttackMaster[int.Parse(value)];
-			if (bossAttackMaster == null)
+			// Empty or non-numeric pattern fields and ids missing from the attack master are skipped.
+			int patternId;
+			BossAttackMaster bossAttackMaster;
+			if (!int.TryParse(value, out patternId) || !MasterData.GetInstance().bossAttackMaster.TryGetValue(patternId, out bossAttackMaster) || bossAttackMaster == null)
 			{
 				continue;
 			}

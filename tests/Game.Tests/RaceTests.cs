@@ -234,6 +234,16 @@ public class RaceTests {
   }
 
   [Fact]
+  public void ABossSentWithOnlyItsFirstPatternKeepsThatPattern() {
+    using (var run = new GameRun()) {
+      Assert.True(run.RunUntilScene(Constants.SCENE_TITLE));
+      // A boss with one attack pattern: the second and third fields come empty.
+      MasterData.GetInstance().SetBossMaster(1, new QuestStartResponse.BossData { name = "200081", kind = "1", hp = "100", pattern1 = "1", pattern2 = "", pattern3 = "", routine = "1" });
+      Assert.Equal(new[] { MasterData.GetInstance().bossAttackMaster[1] }, BossMaster.Get(1).pattern);
+    }
+  }
+
+  [Fact]
   public void AQuestMapBossStageStartsWithItsBossFromTheBossBundle() {
     GameRun.ResetGame();
     Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", "{\"step\":30,\"race_clear\":{\"101001\":1,\"101002\":1,\"101003\":1,\"102011\":1,\"102012\":1}}");
