@@ -705,6 +705,7 @@ public class Character : MonoBehaviour
 	{
 		StopAllCoroutines();
 		SetColor(Color.white);
+		isHit = false;
 		isBoost = false;
 		boostTime = 0f;
 		startBoostTime = 0f;
