@@ -272,9 +272,9 @@ public class CharacterData
 		characterId = StringUtil.ToInt( data.character_id );
 		name = data.name;
 		weightType = StringUtil.ToInt( data.weight_class );
-		// The enemy's stats are parsed as whole numbers even though the fields are floats.
-		speedMax = StringUtil.ToInt( data.parameter_speed );
-		staminaMax = StringUtil.ToInt( data.parameter_stamina );
+		// The enemy's stats are parsed as floats, matching the fields.
+		speedMax = StringUtil.ToFloat( data.parameter_speed );
+		staminaMax = StringUtil.ToFloat( data.parameter_stamina );
 		skillLevel = StringUtil.ToInt( data.skill_level );
 		if ( data.skill != null ) {
 			skill = MasterData.GetInstance().skillMaster[data.skill.id];
