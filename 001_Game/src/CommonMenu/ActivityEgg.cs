@@ -13,6 +13,7 @@ namespace CommonMenu
         private static readonly string ANIMATION_STATE_ON = "ActivityEgg_on";
 
         private Animator animator;
+        private bool isHiding;
 
         void Awake()
         {
@@ -28,16 +29,22 @@ namespace CommonMenu
         {
         }
 
+        void OnDisable()
+        {
+            this.isHiding = false;
+        }
+
         public void SetActive(bool b)
         {
-            // Compares against the current active state, so a call made while a hide animation is
-            // still playing is ignored.
-            if (gameObject.activeSelf == b) { return; }
+            // Compares against the current active state; a show request made while a hide animation is
+            // still playing is still honoured.
+            if (gameObject.activeSelf == b && !(b && this.isHiding)) { return; }
 
             this.gameObject.SetActive(true);  // 先にアクティブにして表示or非表示のアニメーション再生
             // Stops any pending animation so its delayed SetActive cannot override this request.
             this.StopAllCoroutines();
             this.StartCoroutine(this.PlayAnimation(b));
+            this.isHiding = !b;
         }
 
         IEnumerator PlayAnimation(bool b)
