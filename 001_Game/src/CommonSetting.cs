@@ -229,7 +229,7 @@ public class CommonSetting : MonoBehaviour
 
     /// <summary>
     /// Runs MAX_STEP minus the current step iterations. Example: with step 28 it runs two, passing
-    /// step values 1 and 2. After each, a MemberStepConnection is awaited.
+    /// step values 28 and 29. After each, a MemberStepConnection is awaited.
     /// </summary>
     IEnumerator ForcedSetStep()
     {
@@ -242,7 +242,7 @@ public class CommonSetting : MonoBehaviour
             for (int i = 0; i < MAX_STEP - nowStep; i++)
             {
                 // The step's server actions finish before the step is advanced.
-                yield return StepRoutine((TutorialScreen.Step)(i + 1));
+                yield return StepRoutine((TutorialScreen.Step)(nowStep + i));
 
                 MemberStepConnection con = new MemberStepConnection();
                 con.Connect();
