@@ -95,6 +95,8 @@ public class DebugScene : BaseGameScene
 	/// </summary>
 	public static void GotoCharacterSelect()
 	{
+		Time.timeScale = 1f;
+
 		DebugScene.GetInstance().SetActiveSetting(false);
 
 		(DebugScene.GetInstance()).ChangeScene("Race");
