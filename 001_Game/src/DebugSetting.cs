@@ -736,10 +736,11 @@ public class DebugSetting : MonoBehaviour {
             // Unlike the system fields, a parse failure here is not caught.
             float scale = float.Parse(playerAbilityInputs[index].text);
             foreach (Character info in enemy.racerList) {
+                float baseDash = BaseDash(info.info);
                 info.info.debug.dashScale = scale;
                 info.info.debug.speedMaxScale = scale;
                 info.info.debug.staminaMaxScale = scale;
-                info.info.master.dash = info.info.master.dash * info.info.debug.dashScale;
+                info.info.master.dash = baseDash * info.info.debug.dashScale;
                 // Max speed and max stamina are recomputed from the master base times the scale.
                 // For example, a base of 200 with scale 1.5 gives 300.
                 info.info.speedMax = info.info.master.speedMax * info.info.debug.speedMaxScale;
@@ -749,8 +750,9 @@ public class DebugSetting : MonoBehaviour {
             Character info = enemy.racerList[index / 3];
             if (index % 3 == 0) {
                 // ダッシュ
+                float baseDash = BaseDash(info.info);
                 info.info.debug.dashScale = float.Parse(playerAbilityInputs[index].text);
-                info.info.master.dash *= info.info.debug.dashScale;
+                info.info.master.dash = baseDash * info.info.debug.dashScale;
             }
             if (index % 3 == 1) {
                 // スピードMax
@@ -776,8 +778,9 @@ public class DebugSetting : MonoBehaviour {
         Character info = enemy.GetActiveRacer();
         if (index % 4 == 0) {
             // ダッシュ
+            float baseDash = BaseDash(info.info);
             info.info.debug.dashScale = float.Parse(abilityInputs[index].text);
-            info.info.master.dash *= info.info.debug.dashScale;
+            info.info.master.dash = baseDash * info.info.debug.dashScale;
         }
         if (index % 4 == 1) {
             // スピードMax
@@ -793,10 +796,11 @@ public class DebugSetting : MonoBehaviour {
         if (index % 4 == 3) {
             float scale = float.Parse(abilityInputs[index].text);
             foreach (Character character in enemy.racerList) {
+                float baseDash = BaseDash(character.info);
                 character.info.debug.dashScale = scale;
                 character.info.debug.speedMaxScale = scale;
                 character.info.debug.staminaMaxScale = scale;
-                character.info.master.dash *= character.info.debug.dashScale;
+                character.info.master.dash = baseDash * character.info.debug.dashScale;
                 character.info.speedMax = character.info.master.speedMax * character.info.debug.speedMaxScale;
                 character.info.staminaMax = character.info.master.staminaMax * character.info.debug.staminaMaxScale;
             }
@@ -812,16 +816,17 @@ public class DebugSetting : MonoBehaviour {
         for (int index = 0; index < players.Count; index++) {
             if (players[index].type == Player.ControlType.PLAYER) {
                 foreach (Character info in players[index].racerList) {
+                    float baseDash = BaseDash(info.info);
                     info.info.debug.dashScale = 1f;
                     info.info.debug.speedMaxScale = 1f;
                     info.info.debug.staminaMaxScale = 1f;
-                    info.info.master.dash *= info.info.debug.dashScale;
+                    info.info.master.dash = baseDash * info.info.debug.dashScale;
                     info.info.speedMax = info.info.master.speedMax * info.info.debug.speedMaxScale;
                     info.info.staminaMax = info.info.master.staminaMax * info.info.debug.staminaMaxScale;
                 }
             } else {
                 Character info = players[index].GetActiveRacer();
-                info.info.master.dash *= info.info.debug.dashScale;
+                info.info.master.dash = BaseDash(info.info) * info.info.debug.dashScale;
                 info.info.speedMax = info.info.master.speedMax * info.info.debug.speedMaxScale;
                 info.info.staminaMax = info.info.master.staminaMax * info.info.debug.staminaMaxScale;
             }
@@ -837,6 +842,17 @@ public class DebugSetting : MonoBehaviour {
             }
         }
         UpdateAbilities();
+    }
+
+    // Dash is scaled in the master, which racers of the same character share, so each master's
+    // dash is kept as first seen.
+    private static Dictionary<CharacterMaster, float> baseDashes = new Dictionary<CharacterMaster, float>();
+
+    private float BaseDash(CharacterData data) {
+        if (!baseDashes.ContainsKey(data.master)) {
+            baseDashes[data.master] = data.master.dash;
+        }
+        return baseDashes[data.master];
     }
 
     public void OnClickSkillChange() {
