@@ -122,6 +122,8 @@ public class EffectManager : MonoBehaviour {
 		if (effect == null)
 		{
 			var g = CreateObject(effectId);
+			if (g == null)
+				return null;
 			effect = g.GetComponent<Effect>();
 		}
 		 	
