@@ -18,7 +18,7 @@ namespace EventMenu
         // Use this for initialization
         void Start()
         {
-            initOverallPosition = overall.position;
+            initOverallPosition = overall.localPosition;
             startTime = Time.time;
         }
 
