@@ -540,6 +540,13 @@ namespace EventMenu.UI
                 }
                 SetGlowPage();
             }
+            else
+            {
+                for (int i = 0; i < items.Length; i++)
+                {
+                    items[i].gameObject.SetActive(i == 2);
+                }
+            }
 
             for (var i = 0; i < pageIcons.Length; i++)
             {
@@ -660,7 +667,7 @@ namespace EventMenu.UI
 
             if (onCenterItem != null)
             {
-                onCenterItem(items[centerNodeNumber]);
+                onCenterItem(items[(int)Mathf.Repeat(centerNodeNumber, items.Length)]);
             }
 
             // インデックスが 1 変わったことを通知する
@@ -705,7 +712,7 @@ namespace EventMenu.UI
 
             if( onCenterItem != null )
             {
-                onCenterItem(items[centerNodeNumber]);
+                onCenterItem(items[(int)Mathf.Repeat(centerNodeNumber, items.Length)]);
             }
 
             // インデックスが 1 変わったことを通知する
