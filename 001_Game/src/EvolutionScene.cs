@@ -137,7 +137,7 @@ public class EvolutionScene : BaseGameScene
         confettiAnimation.gameObject.SetActive(true);
         confettiAnimation.AnimationState.ClearTracks();
         confettiAnimation.AnimationState.SetAnimation(1, "ui_finish_confetti_start", false);
-        confettiAnimation.AnimationState.AddAnimation(2, "ui_finish_confetti_roop", true, 0.0f);
+        confettiAnimation.AnimationState.AddAnimation(1, "ui_finish_confetti_roop", true, 0.0f);
         confettiAnimation.gameObject.SetActive(false);
 
         afterAnimation.gameObject.SetActive(true);
