@@ -86,6 +86,9 @@ public class FriendList : MonoBehaviour
     private bool mbIsShowFollowCancelBtn = true;
     private bool mbIsShowFollowerCancelBtn = true;
 
+    // 生成済みのキャラクターアイコン
+    private ListCharacterFriend mCharIcon = null;
+
     // 次のギフトを送れる時間（タイムアウト時間）
     private long mlNextGiftTime = 0;
     private long mlFollowerCancelTime = 0;
@@ -169,6 +172,7 @@ public class FriendList : MonoBehaviour
         // would re-enable the buttons.
         mlNextGiftTime              = 0;
         mlFollowerCancelTime        = 0;
+        mbIsGift                    = false;
 
         GiftDialogInstance = param.GiftDialogInstance;
 
@@ -305,8 +309,13 @@ public class FriendList : MonoBehaviour
         mbNew = param.bNew;
 
         // The character icon is instantiated under charIconParent on every Setup call that gets
-        // this far, so calling Setup again on the same row adds another icon.
+        // this far; the icon from an earlier call on the same row is destroyed first.
+        if( mCharIcon != null )
+        {
+            Destroy( mCharIcon.gameObject );
+        }
         ListCharacterFriend go       = Utility.CreateGameObject<ListCharacterFriend>( listCharacterPrefab.gameObject, charIconParent.transform );
+        mCharIcon = go;
         ListCharacterFriend  character  = go.GetComponent<ListCharacterFriend>();
 
         //リーダーキャラのみデータを渡す
@@ -483,6 +492,11 @@ public class FriendList : MonoBehaviour
             thanksImage.enabled             = false;
 
             remainTimeText.enabled          = false;
+        }
+
+        if( mlFollowerCancelTime > 0 )
+        {
+            followerCancelBtn.interactable = false;
         }
 
         firstmeetingImage.enabled = mbIsFirstmeetingImage;
