@@ -494,7 +494,7 @@ namespace Friend
 
 					// A non-"0" appearance ID replaces the leader's master ID as the displayed
 					// character. The same rule is used in every loader below.
-					if (data.appearance_character_id != "0")
+					if (data.appearance_character_id != null && data.appearance_character_id != "0")
 					{
 						int charaIDInt = int.Parse(data.appearance_character_id);
 						stList[0].iCharaID = charaIDInt;
