@@ -865,7 +865,7 @@ public class FriendMatchingLoby : Photon.MonoBehaviour
 	}
 
 	public bool IsReadyChangeRace() {
-		if (!PhotonNetwork.connecting) {
+		if (!PhotonNetwork.connected) {
 			// 接続されていない場合抜ける
 			return false;
 		}
@@ -1407,10 +1407,10 @@ public class FriendMatchingLoby : Photon.MonoBehaviour
 	[PunRPC]
 	// playerごとに処理を分ける
 	private void ChangeWaitCharacter(int posId){
-		// Spins without yielding until a player with this number is found, so a number no player
-		// holds keeps this frame from ever finishing.
+		// Searches the player list once for the player with this number; if no player holds it,
+		// nothing is rebuilt.
 		PhotonPlayer player = null;
-		while (player == null) {
+		if (player == null) {
 
 			foreach (var p in PhotonNetwork.playerList) {
 				int playerNum = (int)p.CustomProperties["playerNum"];
