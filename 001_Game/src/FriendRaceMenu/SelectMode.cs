@@ -609,6 +609,7 @@ namespace FriendRaceMenu
             StartCoroutine(ConnectCallFriend());
             yield return followListInactive();
             this.exitButton.gameObject.SetActive(true);
+            this.detailConfirmButton.gameObject.SetActive(true);
             raceFriendList.gameObject.SetActive(false);
             followList.gameObject.SetActive(false);
             Debug.Log("OnClickNoticeUser");
