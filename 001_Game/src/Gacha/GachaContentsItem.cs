@@ -42,8 +42,8 @@ namespace Gacha {
 			// ピックアップ表記を出す場合
 			this.pickUp.SetActive(isPickUp);
 
-			// A null icon hides the image; on a character row, characterIcon.rect below would then
-			// throw.
+			// A null icon hides the image; on a character row, the size adjustment below is then
+			// skipped.
 			this.characterIcon.gameObject.SetActive(characterIcon != null);
 			// キャラのアイコン
 			this.characterIcon.sprite = characterIcon;
@@ -60,7 +60,7 @@ namespace Gacha {
 
 			// Character icons are drawn at half their sprite size, so a 256x256 sprite gets a
 			// 128x128 box.
-			if(!item) {
+			if(!item && characterIcon != null) {
 				var size = new Vector2();
 				// キャラのサイズ調整
 				size.x = characterIcon.rect.width / 2;
