@@ -163,6 +163,26 @@ public class GachaTests {
   }
 
   [Fact]
+  public void TheMovieShowsATreasureBoxForAnItemDrawnAfterACharacter() {
+    {
+      var run = ShopTests.Open(Constants.SCENE_GACHA);
+      var gacha = Drawn("140101", "140101");
+      // The second result is an item; the draw's best is the rarity-4 character before it.
+      gacha.gachaDrawResponse.results[1] = new GachaResultData { kind = "1", item_id = "300101", data_num = "1", flg_convert = "0" };
+      gacha.gachaDrawResponse.items = new System.Collections.Generic.Dictionary<string, ItemResponseData> { ["300101"] = new ItemResponseData() };
+      gacha.cannonPath = "gacha_cannon_2";
+      UnityPlayer.ChangeScene(Constants.SCENE_GACHA_MOVIE);
+      Assert.True(run.RunUntilScene(Constants.SCENE_GACHA_MOVIE));
+      Engine.Run(2f);
+      var movie = UnityPlayer.Find(typeof(GachaMovie.GachaMovieController));
+      var eggs = ShopTests.Field<UnityEngine.UI.Image[]>(movie, "eggs");
+      Assert.Equal(ShopTests.Field<Sprite>(movie, "rea4Egg"), eggs[0].sprite);
+      Assert.Equal(ShopTests.Field<Sprite>(movie, "treasureBox"), eggs[1].sprite);
+      Assert.False(eggs[2].gameObject.activeSelf);
+    }
+  }
+
+  [Fact]
   public void TheReviewIsAskedOnceAfterARarity5DrawOutsideTheTutorialAndOnlyEvaluateOrNeverAreKept() {
     {
       var run = ShopTests.Open(Constants.SCENE_GACHA);

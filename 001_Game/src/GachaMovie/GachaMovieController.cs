@@ -125,7 +125,7 @@ namespace GachaMovie
 			
 			for (int i = 0; i < results.Length; ++i) {
 				int reality;
-				if (results [highRareIndex].kind == "1") {
+				if (results [i].kind == "1") {
 					ItemResponseData itemData = gachaData.gachaDrawResponse.items [results [i].item_id];
 					reality = 3;
 				} else {
@@ -220,7 +220,7 @@ namespace GachaMovie
 				// Eggs beyond the number of results are hidden. When the best result is an item,
 				// every egg shows the treasure box.
 				if (i < results.Length) {
-					if (results [highRareIndex].kind == "1") {
+					if (results [highRareIndex].kind == "1" || results [i].kind == "1") {
 						eggs [i].sprite = treasureBox;
 					} else {
 						switch (gachaData.gachaDrawResponse.characters [results [i].character_id].reality) {
