@@ -97,10 +97,10 @@ namespace GachaMovie {
 
         // 表示タイミング
         void OnBirdAppear() {
-            // Face 2 is hidden at the frame the bird is moved back on screen, after OnBirdWait
+            // Face 2 is shown at the frame the bird is moved back on screen, after OnBirdWait
             // showed it during the off-screen start.
             if (bird.startingAnimation == "hit2") {
-                birdFace2.SetActive(false);
+                birdFace2.SetActive(true);
             }
         }
 
