@@ -681,12 +681,12 @@ namespace GachaResult
                     SoundPlayer.PlaySe(SE_DECIDE, false);
 
                     int count = 0;
-                    // The loop runs from slot 0 to emissionsCount inclusive. When it breaks, count
+                    // The loop runs from slot 0 up to the next new character. When it breaks, count
                     // stays below results.Length, so the end check below fails and the pickup flow
                     // continues.
-                    for (; count < gachaData.emissionsCount + 1; ++count)
+                    for (; count < results.Length; ++count)
                     {
-                        if (count < gachaData.emissionsCount)
+                        if (count <= gachaData.emissionsCount)
                         {
                             emissionIcons[count].gameObject.SetActive(true);
                             emissionAnimators[count].enabled = true;
