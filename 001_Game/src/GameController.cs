@@ -686,11 +686,12 @@ public class GameController : MonoBehaviour
                     sign = sign + tmpEffJudge;
                 }
             }
-            // The running adjustment is added to effvalue after every slot, even when that slot
-            // did not match. A single matching type-4 slot with param 5 on kind "3" and a base of
-            // 10 gives 15.
-            effvalue = effvalue + sign;
         }
+
+        // The running adjustment is added to effvalue once, after every slot has been read.
+        // A single matching type-4 slot with param 5 on kind "3" and a base of
+        // 10 gives 15.
+        effvalue = effvalue + sign;
 
         return effvalue; // 天候補正値
     }
@@ -2306,7 +2307,7 @@ public class GameController : MonoBehaviour
 
         // Arena partners pair as 1 with 2 and 3 with 4. The partner is found by list position id −
         // 1, so this depends on players being sorted by id.
-        int partnerId = myPlayer.id % 2 == 0 ? myPlayer.id - 1 : myPlayer.id + 1; 
+        int partnerId = fromPlayer.id % 2 == 0 ? fromPlayer.id - 1 : fromPlayer.id + 1; 
         if (players.Count > partnerId - 1) {
             return players[partnerId - 1];
         }
