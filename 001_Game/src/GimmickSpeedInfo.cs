@@ -86,9 +86,9 @@ public class GimmickSpeedInfo
 		this.charaSpeedMax = charaSpeedMax;
 		startTime = Time.time;
 		state = State.ACTIVE;
-		// Only a positive product counts as a speed-up, so a charaSpeedMax of 0 always takes the
-		// slow-down path.
-		isSpeedUp = charaSpeedMax * this.speedRate > 0.0f;
+		// A positive fixed value counts as a speed-up; otherwise only a positive product counts,
+		// so a charaSpeedMax of 0 takes the slow-down path.
+		isSpeedUp = isFixedValue ? speedRate > 0.0f : charaSpeedMax * this.speedRate > 0.0f;
 		maxSpeed = 0.0f;
 		if (isSpeedUp)
 		{
