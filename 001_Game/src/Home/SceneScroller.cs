@@ -292,7 +292,12 @@ public class SceneScroller : MonoBehaviour
     public void SetCurrentView(HomeScene.Mode mode)
     {
         dragSpeed = 0;
+        if (isSnapping && currentEventsystem != null)
+        {
+            currentEventsystem.enabled = true;
+        }
         isSnapping = false;
+        SetEnabledUiLock(false);
 
         targetIndex = (int)mode;
         // Jumps with no animation, and cancels any snap or drag that is in progress.
