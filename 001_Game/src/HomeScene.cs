@@ -564,13 +564,6 @@ public class HomeScene : BaseMenuScene, IEscapeHandler {
 			return;
 		}
 
-		// Activation work runs only when the scene was entered on the home view; entering on the
-		// farm skips it.
-		if (startMode != Mode.HOME)
-		{
-			return;
-		}
-
 		MessageBox[] messageBoxes = GetComponentsInChildren<MessageBox>();
 
 		// A message box under this scene means a dialog is still up, so the scene stays in its
@@ -957,9 +950,13 @@ public class HomeScene : BaseMenuScene, IEscapeHandler {
 
 			for(int i = 0; i < response.news.Length; i++)
 			{
-				// .Value throws when start_on does not parse; unlike SetBanner this loop does not
-				// allow a missing start time.
-				long unixTime = TimeUtil.GetUnixTime(ServerDateTime.ToDateTime(response.news[i].start_on).Value);
+				// News without a start time is not treated as new for the automatic open.
+				DateTime? newsStart = ServerDateTime.ToDateTime(response.news[i].start_on);
+				if(newsStart == null)
+				{
+					continue;
+				}
+				long unixTime = TimeUtil.GetUnixTime(newsStart.Value);
 
 				// News counts as new when it started after the last automatic open, for example
 				// start 1000 after last open 900.

@@ -229,4 +229,20 @@ public class FarmTests {
       Assert.Single(scene.GetComponentsInChildren<DetailCharacter>());
     }
   }
+
+  [Fact]
+  public void HomeReachedFromTheFarmByAScrollComesBackActiveAfterTheMenuCloses() {
+    using (var run = OpenFarm()) {
+      // Scrolled to home, as a drag released towards it snaps there.
+      HomeScene.GetSceneScroller().Snap(0);
+      Engine.Run(2);
+      Assert.Equal(HomeScene.Mode.HOME, HomeScene.GetCurrentMode());
+      HomeScene.GetInstance().OnClickMenu();
+      Assert.True(run.Run.RunUntilScene(Constants.SCENE_MENU));
+      CommonMenuScene.GetInstance().OnClickHome();
+      Assert.True(run.Run.RunUntilScene(Constants.SCENE_HOME));
+      Engine.Run(2);
+      Assert.True(HomeScene.GetSceneScroller().gameObject.activeSelf);
+    }
+  }
 }
