@@ -42,10 +42,10 @@ namespace Homework
 
             if (data.Length > 0)
             {
-                // Sorted by taked_on in ascending order, then cut off at count, so the oldest
-                // records are kept when the server sends more than the maximum.
+                // Sorted by taked_on in ascending order, then only the last count records are kept,
+                // so the newest records are kept when the server sends more than the maximum.
                 var sortedData = data.OrderBy(s => s.taked_on);
-                data = sortedData.ToArray();
+                data = sortedData.Skip(data.Length - count).ToArray();
             }
 
             for (int i = 0; i < count; i++)
