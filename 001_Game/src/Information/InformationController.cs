@@ -178,8 +178,10 @@ namespace Information {
 							while (!www.isDone) {
 								yield return null;
 							}
-							pickUpTextures[textureCount] = www.texture;
-							TextureCache.Save(pickUpUrl, pickUpTextures[textureCount]);
+							if (string.IsNullOrEmpty (www.error)) {
+								pickUpTextures[textureCount] = www.texture;
+								TextureCache.Save(pickUpUrl, pickUpTextures[textureCount]);
+							}
 						}
 
 						//　該当テクスチャ検索
@@ -203,8 +205,10 @@ namespace Information {
 							while (!www.isDone) {
 								yield return null;
 							}
-							texture = www.texture;
-							TextureCache.Save (bannerUrl, texture);
+							if (string.IsNullOrEmpty (www.error)) {
+								texture = www.texture;
+								TextureCache.Save (bannerUrl, texture);
+							}
 						}
 						items[i].GetComponent<InformationItem>().SetTexture(texture);
 					}
