@@ -243,9 +243,8 @@ public class ItemScene : BaseMenuScene, IEscapeHandler
             oneData.itemNumber = int.Parse(response.member_items.medal[i].item_num);
             oneData.itemName = itemData.name;
             oneData.itemDescription = itemData.content;
-            // Medals are added to the buildup list, so mMedalItem stays empty and the MEDAL
-            // category shows no items.
-            mBuildupItem.Add(mBuildupItem.Count, oneData);
+            // Medals are added to the medal list shown under the MEDAL category.
+            mMedalItem.Add(mMedalItem.Count, oneData);
         }
 
         num = response.member_items.race.Length;
