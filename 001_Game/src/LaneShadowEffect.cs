@@ -76,6 +76,7 @@ public class LaneShadowEffect : MonoBehaviour {
 
 	private void Clear() {
 		this.player = null;
+		this.skeltonAnimation.state.Complete -= Clear;
 		this.mesh.enabled = false;
 		this.controller.effectManager.DeleteEffect(this.gameObject);
 	}
