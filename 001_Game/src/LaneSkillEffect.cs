@@ -41,6 +41,7 @@ public class LaneSkillEffect : MonoBehaviour
 			var effect = controller.effectManager.GetEffectObj (effectId);
 			SkeletonDataAsset effectDataAsset = effect.GetComponent<SkeletonAnimation> ().skeletonDataAsset;
 			skeletonGraphic.skeletonDataAsset = effectDataAsset;
+			skeletonGraphic.Initialize (true);
 			skeletonGraphic.AnimationState.SetAnimation (0, "animation", false);
 			skeletonGraphic.AnimationState.Complete += EndAct;
 		}
