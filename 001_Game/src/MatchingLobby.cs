@@ -3701,6 +3701,10 @@ public class MatchingLobby : MonoBehaviour, IEscapeHandler
     public void OnClickRentalCancel()
     {
         int playerNum = (int) PhotonNetwork.player.CustomProperties["playerNum"] + 1;
+        PhotonNetwork.player.SetCustomProperties(new ExitGames.Client.Photon.Hashtable
+        {
+                { PLAYER_KEY_RENTAL_ID, string.Empty },
+        });
         RemovePartner(playerNum);
         PhotonNetwork.room.MaxPlayers = 2;
         PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable
