@@ -57,7 +57,6 @@ public class Mission : MonoBehaviour {
     // Use this for initialization
     public void Init(string missionName, bool isAchieved, int rewardId, int rewardCount, int kind = 1, string speechBalloon = "", Action onClickItemIcon = null) {
 
-        this.rewardCount = null;
         this.onClickItemIcon = onClickItemIcon;
 
         // The defaults are read only once, before any text is overwritten, so a later empty card
