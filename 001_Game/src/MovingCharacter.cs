@@ -159,7 +159,7 @@ public class MovingCharacter : MonoBehaviour, IDragHandler, IBeginDragHandler, I
     }
 
     // A drag left unfinished when the object was disabled is reset on re-enable.
-    if (character != null && height <= 0)
+    if (character != null && state != DragState.NONE)
     {
       FallInit();
     }
