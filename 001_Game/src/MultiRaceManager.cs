@@ -227,13 +227,13 @@ public class MultiRaceManager : Photon.MonoBehaviour {
 	{
 		waitDelayCount += Time.deltaTime;
 
-		if (PhotonNetwork.playerList.Count (p => p.CustomProperties.ContainsKey (propertie)) < PhotonNetwork.room.PlayerCount) {
+		if (PhotonNetwork.playerList.Count (p => p.CustomProperties.ContainsKey (propertie)) < PhotonNetwork.room.PlayerCount && waitDelayCount <= WAIT_DELAY_MAX) {
 			return true;
 		}
 
 		if (PhotonNetwork.playerList.Count (p => {
 			bool flag = true;
-			return (bool)p.CustomProperties [propertie] == flag;
+			return p.CustomProperties.ContainsKey (propertie) && (bool)p.CustomProperties [propertie] == flag;
 		}) >= PhotonNetwork.room.PlayerCount) {
 
 			waitDelayCount = 0f;
@@ -241,7 +241,7 @@ public class MultiRaceManager : Photon.MonoBehaviour {
 		}
 
 		// Player not completed is remove.
-		if (waitDelayCount > WAIT_DELAY_MAX && (bool)PhotonNetwork.player.CustomProperties [propertie]) {
+		if (waitDelayCount > WAIT_DELAY_MAX && PhotonNetwork.player.CustomProperties.ContainsKey (propertie) && (bool)PhotonNetwork.player.CustomProperties [propertie]) {
 			ForceRemovePlayer (propertie);
 			waitDelayCount = 0f;
 			return false;
@@ -252,8 +252,8 @@ public class MultiRaceManager : Photon.MonoBehaviour {
 		
 	private void ForceRemovePlayer(string propertie)
 	{
-		// Assumes every player already has the key, which the earlier count check guarantees.
-		var noInitPlayerList = PhotonNetwork.playerList.Where (p => !(bool)p.CustomProperties [propertie]).ToList ();
+		// A player that never wrote the key counts as not completed.
+		var noInitPlayerList = PhotonNetwork.playerList.Where (p => !p.CustomProperties.ContainsKey (propertie) || !(bool)p.CustomProperties [propertie]).ToList ();
 		foreach (var p in noInitPlayerList) {
 			var tmpHash = p.CustomProperties;
 			// Changes another player's property; that player's Update sees connecting false and
