@@ -213,7 +213,11 @@ namespace Farm
             {
                 return true;
             }
-            // The confirm dialog is not checked here, so an open confirmation alone returns false.
+            if (confirmDialog.isActiveAndEnabled)
+            {
+                return true;
+            }
+            // No dialog is showing, so the root alone does not count as active.
             return false;
         }
     }
