@@ -120,7 +120,14 @@ public class NotificationManager : MonoBehaviour {
         }
 
         // 通知対象に登録
-        schedules.Add((DateTime)noticeTime, TRISURE_MESSAGE);
+        if (schedules.ContainsKey((DateTime)noticeTime))
+        {
+            schedules[(DateTime)noticeTime] += "\n" + TRISURE_MESSAGE;
+        }
+        else
+        {
+            schedules.Add((DateTime)noticeTime, TRISURE_MESSAGE);
+        }
     }
 
     /// <summary>
@@ -167,7 +174,14 @@ public class NotificationManager : MonoBehaviour {
                 characterIds.Add(character.id);
             }
             // 通知対象に登録
-            schedules.Add(noticeTime, string.Format(TRAINING_MESSAGE, character.name));
+            if (schedules.ContainsKey(noticeTime))
+            {
+                schedules[noticeTime] += "\n" + string.Format(TRAINING_MESSAGE, character.name);
+            }
+            else
+            {
+                schedules.Add(noticeTime, string.Format(TRAINING_MESSAGE, character.name));
+            }
         }
 
     }
@@ -192,8 +206,8 @@ public class NotificationManager : MonoBehaviour {
         // スケジュールを登録
         foreach (var schedule in schedules)
         {
-            // Keys are times, so notices are handed over in time order. Two notices with an
-            // identical time make SortedDictionary.Add throw while the list is built.
+            // Keys are times, so notices are handed over in time order. Notices with an
+            // identical time share one entry, their texts joined by a line break.
             LocalNotificationPlugin.ScheduleLocalNotification(schedule.Key, schedule.Value);
         }
     }

@@ -251,4 +251,29 @@ public class ShopTests {
       save.enabledNoticeTrisure = save.enabledNoticeTraining = true;
     }
   }
+
+  [Fact]
+  public void TrainingsEndingAtOneTimeShareOneNoticeNamingEachCharacter() {
+    Open(Constants.SCENE_SHOP);
+    var save = SaveData.GetInstance();
+    save.enabledNoticeTraining = true;
+    save.enabledNoticeActionPoint = save.enabledNoticeTrisure = false;
+    var player = UserData.GetPlayerData();
+    var end = DateTime.Now.AddHours(1);
+    foreach (var name in new[] { "ピヨ太", "ピヨ子" })
+      player.characterList.Add(new CharacterData { id = name == "ピヨ太" ? 9002 : 9003, name = name, trainingCourseId = 1, trainingEndTime = end });
+    var manager = UnityPlayer.Find(typeof(NotificationManager));
+    int from = AndroidJavaObject.staticCalls.Count;
+    try {
+      manager.SendMessage("OnApplicationPause", true);
+      var sent = AndroidJavaObject.staticCalls.Skip(from).Where(c => c.Contains("scheduleLocalNotification")).ToList();
+      Assert.Single(sent);
+      Assert.Contains("ピヨ太", sent[0]);
+      Assert.Contains("ピヨ子", sent[0]);
+    } finally {
+      manager.SendMessage("OnApplicationPause", false);
+      player.characterList.RemoveAll(c => c.id == 9002 || c.id == 9003);
+      save.enabledNoticeActionPoint = save.enabledNoticeTrisure = true;
+    }
+  }
 }
