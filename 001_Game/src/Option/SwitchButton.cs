@@ -95,6 +95,16 @@ namespace Option
 
 		}
 
+		// 非アクティブで止まったスライドを再開時に終端へ合わせる
+		void OnEnable()
+		{
+			if (this.mbLock == true)
+			{
+				this.mbLock = false;
+				Setup(this.mbFlag);
+			}
+		}
+
 		public void Setup(bool flag)
 		{
 			changeButton(flag ,false);
