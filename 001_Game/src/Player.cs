@@ -2094,7 +2094,7 @@ public class Player : MonoBehaviour
 				downShadowAiLevel = 0;
 				downShadowCpuSpeed = 0f;
 			}
-            // Expiry. The fade callback clears IsLaneShadow, so it stays true until the fade ends.
+            // Expiry. On the local device the fade callback clears IsLaneShadow, so it stays true until the fade ends.
             if (timerLaneShadow <= 0)
             {
                 if (IsMine() && laneShadowEffectId != 0)
@@ -2108,6 +2108,10 @@ public class Player : MonoBehaviour
 					},shadowSpeed,false);
 					Utility.SetLocalPositionZ(laneShadowEffect.transform, -0.4f);
 					isFadeOut = true;
+                }
+                else
+                {
+                    IsLaneShadow = false;
                 }
 
 				laneShadowEffectId = 0;
@@ -2585,7 +2589,7 @@ public class Player : MonoBehaviour
 	private void OnCompleteHitAnimation(Spine.TrackEntry trackEntry)
 	{
 		hitAnimation.state.Complete -= OnCompleteHitAnimation;
-		SetVisibleCrash(false);
+		SetVisibleHit(false);
 	}
 
 	public bool IsEnabledJump()

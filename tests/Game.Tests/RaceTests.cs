@@ -351,6 +351,23 @@ public class RaceTests {
     }
   }
   [Fact]
+  public void ARivalsLaneShadowLapsesWithItsTimerAndAClashEffectHidesWhenItEnds() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      var rival = race.GetPlayers().First(p => !p.IsMine());
+      rival.SetLaneShadow(0, 0.5f, 0, 0f);
+      Assert.True(rival.IsLaneShadow);
+      Engine.Run(1f);
+      Assert.False(rival.IsLaneShadow);
+      var hit = (Spine.Unity.SkeletonAnimation)typeof(Player).GetField("hitAnimation", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rival);
+      rival.SetVisibleHit(true);
+      Assert.True(hit.gameObject.activeSelf);
+      Engine.Run(0.5f);
+      Assert.False(hit.gameObject.activeSelf);
+    }
+  }
+  [Fact]
   public void ComputerRacersUseAnItemAndAFullBoostAfterTheirLevelsWaitNotAtLevelOneHoldOneItemAndSwitchARacerOutOfStamina() {
     using (var run = new GameRun()) {
       var race = StartRace(run);
