@@ -105,21 +105,18 @@ namespace Present.Dialog
 				}
 			}
 			
-			// presentInfoNumber is the server total and can exceed the local array, so the id
-			// array is capped at the array length.
-			int maxNum = presentInfoNumber;
+			// The id array holds exactly the active entries and is capped at the array length.
+			int maxNum = number;
 			if(maxNum > presentInfos.Length)
 			{
 				maxNum = presentInfos.Length;
 			}
 			
-			// Slots left unfilled, because inactive or null entries are skipped, stay 0 and are
-			// still sent with the request.
+			// Inactive or null entries are skipped, so every slot holds an active gift id.
 			ids = new int[maxNum];
 			number = 0;
-			// The loop walks only the first ids.Length slots, so active gifts beyond that index
-			// are not claimed.
-			for(int i = 0; i < ids.Length; i++)
+			// The loop walks the whole array so every active gift is claimed.
+			for(int i = 0; i < presentInfos.Length && number < ids.Length; i++)
 			{
 				if(presentInfos[i] != null && presentInfos[i].IsActive)
 				{
@@ -259,6 +256,7 @@ namespace Present.Dialog
 			if(string.IsNullOrEmpty(con.error) && con.responseCode == 200L)
 			{
 				presentInfoNumber = int.Parse(response.present_total);
+				Array.Clear(presentInfos, 0, presentInfos.Length);
 				if(response.presents != null)
 				{
 					int number = 0;
@@ -270,8 +268,7 @@ namespace Present.Dialog
 						UnityEngine.Sprite icon = AssetData.GetItemIcon(StringUtil.ToInt(data.data_id));
 						
 						Dictionary<string, PresentItemData> items = response.items;
-						// Entries are written from index 0, but older entries past the new count
-						// stay in the array and are still shown if they are active.
+						// Entries are written from index 0 into the cleared array.
 						presentInfos[number] = new Info.PresentInfo(data.id, icon, item.name, int.Parse(data.data_num), data.title, data.data_kind, response.now, data.until, isAbility);
 						presentInfos[number].RewardItemKind = StringUtil.ToInt(items[data.data_id].item_kind_id);
 						number++;
@@ -325,6 +322,7 @@ namespace Present.Dialog
 			if(string.IsNullOrEmpty(con.error) && con.responseCode == 200L)
 			{
 				presentInfoNumber = int.Parse(response.present_total);
+				Array.Clear(presentInfos, 0, presentInfos.Length);
 				
 				if(response.presents != null)
 				{
@@ -416,8 +414,7 @@ namespace Present.Dialog
 				}
 				else if( failedNum > 0 )
 				{	// 失敗 かつ 受取回数と異なる
-					// failed_present_num counts refused presents; ids.Length includes any zero
-					// padding, so the count can be off when rows were inactive.
+					// failed_present_num counts refused presents; the rest of ids were received.
 					int gettedNum = ids.Length - int.Parse(response.failed_present_num);
 					collectiveReceiptDialog.SetDialog(gettedNum + "件のプレゼントをもらいました。", "<color=red>※所持上限を超えたため、一部プレゼントがもらえませんでした。</color>", AwakeSoulConversion, coinincrease, diamondincrease);
 					CreateItem();
