@@ -68,14 +68,14 @@ namespace Present.UI
                 // 左矢印
                 if (this.leftArrow != null)
                 {
-                    this.leftArrow.SetActive(position.x > 0);
+                    this.leftArrow.SetActive(position.x < 0);
                 }
                 // 右矢印
                 if (this.rightArrow != null)
                 {
-                    // Same rule on the x axis: the right arrow hides once x reaches content width
+                    // Same rule on the x axis, mirrored: the right arrow hides once -x reaches content width
                     // minus viewport width.
-                    this.rightArrow.SetActive(position.x < (scrollRect.content.sizeDelta.x - rectTransform.sizeDelta.x));
+                    this.rightArrow.SetActive(-position.x < (scrollRect.content.sizeDelta.x - rectTransform.sizeDelta.x));
                 }
             }
 
