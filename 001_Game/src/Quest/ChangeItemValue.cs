@@ -190,7 +190,7 @@ namespace Quest
                 {
                     BaseSystem.SetException(new System.Exception());
                 }
-                gameObject.SetActive(false);
+                OnClose(false);
             }
             // This runs on both paths, after the dialog has been shown or hidden.
             BaseSystem.HandlingException();
