@@ -238,6 +238,10 @@ namespace Quest
                             // the length of each segment.
                             for (int i = nowStageIndex; i < allStageNumber; ++i)
                             {
+                                if (i != nowStageIndex)
+                                {
+                                    nowPointIndex = 0;
+                                }
                                 nowStageIndex = i;
 
                                 Stage originStage = area.Stages[startNumber - 1 + i * sign];
