@@ -503,6 +503,9 @@ namespace Quest
             
             if (isWalking)
             {
+                isClickDepartEvent = false;
+                isClickDiamondShopEvent = false;
+                isClickHomeEvent = false;
                 characterParent.GetComponent<CharacterWalk>().StartWalking(NowArea, characterStage, stage,
                 () =>
                 {
