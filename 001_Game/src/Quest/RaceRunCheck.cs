@@ -38,6 +38,7 @@ namespace Quest
         private RaceConfirmation raceConfirmation;
 
         private System.Action onSuccess;
+        private int runCost = 1;
         private static System.Action<int> ars;
         
         /// <summary>
@@ -47,6 +48,7 @@ namespace Quest
         public void Run(System.Action onSuccess, int cost = 1)
         {
             this.onSuccess = onSuccess;
+            this.runCost = cost;
             int stamina_heal_use_diamond = SettingMaster.Get<int>("stamina_heal_use_diamond");
 			useDiamond.text = "消費ぴよダイヤ:      " + stamina_heal_use_diamond;
             
@@ -127,7 +129,7 @@ namespace Quest
 
         public void OnClickExpLevelMaxYes()
         {
-            CheckActivity();
+            CheckActivity(runCost);
         }
 
         public void OnClickActivityRecoveryYes()
