@@ -136,6 +136,7 @@ namespace Quest.UI
             Game.Sound.SoundPlayer.PlaySe("ダイアル", false);
             // No bounds check here; it relies on SetActiveButton hiding the button at either end.
             horizontalIndex++;
+            frameCount = 0;
             targetPosition = GetSnapPosition();
             SetActiveButton(false);
         }
@@ -147,6 +148,7 @@ namespace Quest.UI
         {
             Game.Sound.SoundPlayer.PlaySe("ダイアル", false);
             horizontalIndex--;
+            frameCount = 0;
             targetPosition = GetSnapPosition();
             SetActiveButton(false);
         }
