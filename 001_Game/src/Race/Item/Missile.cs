@@ -230,10 +230,12 @@ namespace Race.Item
                 flyAnimation.gameObject.SetActive(false);
 
                 // 爆発のアニメーションを再生する
-                SetExplosionAnimation();
+                if (!isHit)
+                {
+                    SetExplosionAnimation();
+                }
 
-                // If a hit already played the explosion, SetExplosionAnimation runs again here.
-                // This adds another Complete handler and restarts the explosion.
+                // If a hit already played the explosion, it is not played again here.
                 target = null;
             }
         }
