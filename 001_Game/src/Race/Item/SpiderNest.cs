@@ -124,6 +124,11 @@ namespace Race.Item
                 // sound.
                 return;
             }
+            // A nest that is already spent or expired has no further effect.
+            if (!flyAnimation.gameObject.activeSelf)
+            {
+                return;
+            }
             gameController.PlaySe(transform, contactSoundId);
 
             // The nest is spent on any rival contact, even one blocked by a barrier. Hiding the
