@@ -117,7 +117,12 @@ namespace Race
                 return;
             }
             //そうでなければチームに応じてエフェクトを変える
-            fireEffect.skeletonDataAsset = (state == SlipStreamEffect.State.RED) ? redFire : blueFire;
+            SkeletonDataAsset fireAsset = (state == SlipStreamEffect.State.RED) ? redFire : blueFire;
+            if (fireEffect.skeletonDataAsset != fireAsset)
+            {
+                fireEffect.skeletonDataAsset = fireAsset;
+                fireEffect.Initialize(true);
+            }
             //スタートアニメーション開始
             fireEffect.AnimationState.SetAnimation(0, "start", false);
             // Adding without removing means repeated non-NONE calls can stack this handler; each
