@@ -528,9 +528,10 @@ public class RaceData
             return;
         }
 
-        // An empty array returns before Clear, so the previous stage's items stay.
+        // An empty array clears the previous stage's items before returning.
         if (items.Length == 0)
         {
+            stageItemMaster.Clear();
             return;
         }
 
