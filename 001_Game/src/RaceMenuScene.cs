@@ -247,8 +247,7 @@ public class RaceMenuScene : BaseMenuScene, IEscapeHandler
     {
         var arenaData = ArenaData.GetInstance();
         isOpenStep = UserData.GetPlayerData().step >= SettingMaster.Get<int>("step_open_arena");
-        // SetArenaOpenTime, called next, overwrites interactable without looking at isOpenStep.
-        // The step gate here only holds if that result agrees.
+        // SetArenaOpenTime, called next, sets interactable again and also applies isOpenStep.
         arenaButton.interactable = isOpenStep && !ArenaData.GetInstance().IsClosedArena();
         SetArenaOpenTime();
         arenaCloseImage.SetActive(arenaData.IsClosedArena() && isOpenStep);
@@ -265,7 +264,7 @@ public class RaceMenuScene : BaseMenuScene, IEscapeHandler
         arenaOpenTimeText.text = string.Format("{0}～{1}", openTime, closeTime);
         arenaOpenTimeText.gameObject.SetActive(ArenaData.GetInstance().IsArenaOverTime() && !ArenaData.GetInstance().IsClosedArena());
         arenaOpenTime.SetActive(ArenaData.GetInstance().IsArenaOverTime() && !ArenaData.GetInstance().IsClosedArena());
-        arenaButton.interactable = !ArenaData.GetInstance().IsArenaOverTime() && !ArenaData.GetInstance().IsClosedArena();
+        arenaButton.interactable = isOpenStep && !ArenaData.GetInstance().IsArenaOverTime() && !ArenaData.GetInstance().IsClosedArena();
     }
 
     private bool CheckOpenArenaOverTime()
@@ -285,11 +284,11 @@ public class RaceMenuScene : BaseMenuScene, IEscapeHandler
 
     void Update()
     {
-        // Runs every frame, so the button is enabled again as soon as the arena reopens while the
-        // screen is up.
+        // Runs every frame, so the button is enabled again, for players past the open step, as
+        // soon as the arena reopens while the screen is up.
         if (!ArenaData.GetInstance().IsClosedArena() && !ArenaData.GetInstance().IsArenaOverTime())
         {
-            arenaButton.interactable = true;
+            arenaButton.interactable = isOpenStep;
             arenaOpenTimeText.gameObject.SetActive(false);
             arenaOpenTime.SetActive(false);
         }

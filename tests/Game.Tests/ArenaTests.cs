@@ -70,6 +70,21 @@ public class ArenaTests : IDisposable {
   }
 
   [Fact]
+  public void TheRaceMenusArenaButtonStaysLockedInTheArenaHoursBeforeTheArenaStep() {
+    GameRun.ResetGame();
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", "{\"step\":28}");
+    Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK", "13:00");
+    using (var run = new GameRun()) {
+      Assert.True(run.RunUntilScene(Game.Constants.SCENE_TITLE));
+      Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", null);
+      UnityPlayer.ChangeScene(Game.Constants.SCENE_RACE_MENU);
+      Assert.True(run.RunUntilScene(Game.Constants.SCENE_RACE_MENU));
+      Engine.Run(3f);
+      Assert.False(Field<Button>(UnityEngine.Object.FindObjectOfType<RaceMenuScene>(), "arenaButton").interactable);
+    }
+  }
+
+  [Fact]
   public void CreateRoomShowsItsIdAndWaits() {
     using (var run = OpenArena()) {
       Arena.OnClickCreateRoomButton();
