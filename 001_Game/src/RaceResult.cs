@@ -564,7 +564,7 @@ public class RaceResultData
 	public bool IsGetItems()
 	{
 		// ゴール報酬
-		if(clearGiftNum > 0 && clearGiftKind == KIND_ITEM && IsItem(clearGiftId))
+		if(clearGiftNum > 0 && clearGiftKind == KIND_ITEM && IsItemId(clearGiftId))
 		{
 			// Counts the goal reward only when it is an item other than diamonds or coins and its
 			// quantity is positive.
@@ -574,7 +574,7 @@ public class RaceResultData
 		// ミッション1・2・3報酬
 		for(int i = 0; i < GameDefine.MISSION_MAX; ++i)
 		{
-			if(missionNum[i] > 0 && missionKind[i] == KIND_ITEM && IsItem(missionId[i]))
+			if(missionNum[i] > 0 && missionKind[i] == KIND_ITEM && IsItemId(missionId[i]))
 			{
 				return true;
 			}
@@ -604,9 +604,17 @@ public class RaceResultData
 	/// <param name="type">Type.</param>
 	private static bool IsItem(int type)
 	{
-		// Also used with reward ids as well as item types, so the result depends on how ids and
-		// type values compare.
+		// Expects an item type; reward ids are resolved to their type by IsItemId.
 		return (type != ItemMaster.TYPE_DIAMOND && type != ItemMaster.TYPE_COIN);
+	}
+
+	/// <summary>
+	/// Resolves an item id to its master type and checks it with IsItem.
+	/// </summary>
+	private static bool IsItemId(int id)
+	{
+		ItemMaster master = ItemMaster.Get(id);
+		return master != null && IsItem(master.type);
 	}
 }
 
