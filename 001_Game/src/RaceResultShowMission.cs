@@ -107,10 +107,10 @@ public class RaceResultShowMission : MonoBehaviour, IEscapeHandler
         float newTime, oldTime;
         // Times are compared as mmsscc numbers, e.g. "01:23:46" gives 12346. The time-up text does
         // not parse and yields 0.
-        float.TryParse(timeString.Replace(":", string.Empty), out newTime);
+        bool newTimeParsed = float.TryParse(timeString.Replace(":", string.Empty), out newTime);
 		float.TryParse(bestTimeString.Replace(":", string.Empty), out oldTime);
 
-        if (newTime < oldTime || _resultData.bestTime < 0.0f)
+        if ((newTimeParsed && newTime < oldTime) || _resultData.bestTime < 0.0f)
         {
             bestTimeText.text = timeString;
             flashBestTime = true;
@@ -346,7 +346,10 @@ public class RaceResultShowMission : MonoBehaviour, IEscapeHandler
         {
             yield return null;
         }
-        StartCoroutine(button.Inactive());
+        if (button != null)
+        {
+            StartCoroutine(button.Inactive());
+        }
         yield return new WaitForSeconds(inactiveTime);
         flashBestTime = false;
         bestTimeText.enabled = true;
