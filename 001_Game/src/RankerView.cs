@@ -59,6 +59,7 @@ public class RankerView : MonoBehaviour
             // isMove clears.
             if (this.rankers[index].rank != rank && this.rankers[index].isMove == false)
             {   this.rankers[index].MovePosition(this.positions[rank - 1]);
+                this.rankers[index].rank = rank;
             }
         }
     }
@@ -167,6 +168,8 @@ public class RankerView : MonoBehaviour
     public void ChangedRacer(Player player)
     {
         this.rankers[player.id - 1].Init(player.GetActiveRacer());
+        // Init stops a running slide, so the rank is cleared for Update to slide the card again.
+        this.rankers[player.id - 1].rank = 0;
     }
 
 
