@@ -111,6 +111,11 @@ namespace Farm
         public void Dispose()
         {
             StopAllCoroutines();
+            if (loadingScreen != null)
+            {
+                loadingScreen.Dispose();
+            }
+            loadingScreen = null;
             DestroyCharacter();
         }
 
@@ -209,6 +214,7 @@ namespace Farm
             finally
             {
                 if (ls != null) ls.Dispose();
+                if (loadingScreen == ls) loadingScreen = null;
             }
 
             loadingScreen = null;
@@ -246,6 +252,7 @@ namespace Farm
             finally
             {
                 if (ls != null) ls.Dispose();
+                if (loadingScreen == ls) loadingScreen = null;
             }
 
             loadingScreen = null;
