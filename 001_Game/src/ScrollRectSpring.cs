@@ -439,7 +439,7 @@ public class ScrollRectSpring : MonoBehaviour
 
     private void SetShowButton(bool value)
     {
-        // isMoving follows the buttons: hidden buttons mean a move is in progress. With no buttons
+        // isMoving follows value: hiding the buttons for a move means a move is in progress. With no buttons
         // assigned, isMoving is never changed.
         if (this.nextButton != null)
         {
@@ -451,7 +451,7 @@ public class ScrollRectSpring : MonoBehaviour
             else
             {
                 this.nextButton.SetActive(false);
-                this.isMoving = true;
+                this.isMoving = !value;
             }
         }
 
@@ -465,7 +465,7 @@ public class ScrollRectSpring : MonoBehaviour
             else
             {
                 this.prevButton.SetActive(false);
-                this.isMoving = true;
+                this.isMoving = !value;
             }
         }
     }
