@@ -31,9 +31,8 @@ namespace Skill {
 
 								manager.PlayAnimation(p.dependedTransform, master.effectId[3], false, true, true, null, 0, true);
 								// This sits inside the per-target loop, so the effect is applied
-								// to the whole targetPlayers list once for every target's
-								// animation chain.
-								manager.SetSkillEffect(targetPlayers, master.type[3], master.param[3][0], master.param[3][1], master.param[3][2], fromRacer.info.skillLevel, master.paramLevelUp);
+								// only to the target whose animation chain has just ended.
+								manager.SetSkillEffect(new List<Player> { p }, master.type[3], master.param[3][0], master.param[3][1], master.param[3][2], fromRacer.info.skillLevel, master.paramLevelUp);
 								// birdEffect is assigned before its end callback can run, so it is
 								// set by the time this line reads it.
 								manager.StartCoroutine(manager.deleteEffectOneFrame(birdEffect.gameObject));
