@@ -35,7 +35,7 @@ namespace Skill {
             isTori3D = true;
             deleteTori3D = false;
 
-            var effectId = fromRacer.info.master.evolutionLevel > 0 ? master.effectId[0] : master.effectId[1];
+            var effectId = (master.effectId[1] != 0 && fromRacer.info.master.evolutionLevel > 0) ? master.effectId[1] : master.effectId[0];
             foreach (var target in targetPlayers) {
                 target.skillManager.barrier.Reset(Barrier.Type.NEW_BARRIER);
                 // The barrier itself shows no effect and plays no sound; the separate animation
