@@ -44,10 +44,9 @@ namespace Skill {
                     state.Init(master.param[1][0], master.se[2], () => {
                         target.skillManager.charmEffect = null;
                     });
-                    // Runs for each target's callback, so the whole list gets these effects once
-                    // per target.
-                    manager.SetSkillEffect(targetList, master.type[1], master.param[1][0], master.param[1][1], master.param[1][2], fromRacer.info.skillLevel, master.paramLevelUp);
-                    manager.SetSkillEffect(targetList, master.type[2], master.param[2][0], master.param[2][1], master.param[2][2], fromRacer.info.skillLevel, master.paramLevelUp);
+                    // Runs for each target's callback, so only that target gets these effects.
+                    manager.SetSkillEffect(new List<Player> { target }, master.type[1], master.param[1][0], master.param[1][1], master.param[1][2], fromRacer.info.skillLevel, master.paramLevelUp);
+                    manager.SetSkillEffect(new List<Player> { target }, master.type[2], master.param[2][0], master.param[2][1], master.param[2][2], fromRacer.info.skillLevel, master.paramLevelUp);
                 });
             }
             // Reported at once, before the animations end and before barriers are checked.
