@@ -36,7 +36,7 @@ namespace Skill
 				// to LOCKON, which UpdateSnipe then turns into the shot.
 				this.snipeEffect = manager.PlayAnimation(orderTargets[0].transform, this.master.effectId[0], false, true, false, delegate
 				{
-					this.snipeTarget = orderTargets[0];
+					this.snipeTarget = this.snipeTarget ?? orderTargets[0];
 					this.snipeState = SnipePlayer.SnipeState.LOCKON;
 				}, 0, true, null, false, string.Empty);
 				this.snipeState = SnipePlayer.SnipeState.SEARCH;
@@ -65,6 +65,10 @@ namespace Skill
 				}
 				else
 				{
+					if (this.snipeAudioSource != null)
+					{
+						this.snipeAudioSource.Stop();
+					}
 					this.snipeEffect.gameObject.SetActive(false);
 					this.snipeTarget = null;
 					this.snipeEffect = null;
