@@ -252,14 +252,15 @@ public class SkillManager : MonoBehaviour {
             }
             else if (type == 5)//加速力アップ倍率付与
             {
-                // This checks maxSpeedGainCount and not accelGainCount, so the accel gain is
-                // blocked only while a max speed gain is active. Repeated accel gains on their own
-                // keep stacking.
-                if (target.skillManager.maxSpeedGainCount < GAIN_COUNT_MAX) {
+                // GAIN_COUNT_MAX is 1, so a second accel gain on the same target is ignored
+                // while the first one is active. It is not stacked.
+                if (target.skillManager.accelGainCount < GAIN_COUNT_MAX) {
                     // param0 here is a plain ratio, not a percentage. Example: 1.3 adds 0.3 to
                     // gainAccel.
                     target.skillManager.gainAccel += param0 - 1;
                     target.skillManager.accelGainCount++;
+                    target.skillManager.statusGainLimitTime = param1;
+                    target.skillManager.statusGainStartTime = Time.time;
                     target.skillManager.statusGainAnimId = effectId;
                 }
             }
@@ -481,9 +482,9 @@ public class SkillManager : MonoBehaviour {
         auraEffect[0] = PlayAnimation(tran, effectId, false, true, false, delegate () {
             auraEffect[1] = PlayAnimation(tran, effectId, false, true, false, delegate () {
                 auraEffect[2] = PlayAnimation(tran, effectId, false, true, true, null, animId_3);
-                StartCoroutine(deleteEffectOneFrame(auraEffect[1].gameObject));
+                if (auraEffect[1] != null) StartCoroutine(deleteEffectOneFrame(auraEffect[1].gameObject));
             }, animId_2);
-            StartCoroutine(deleteEffectOneFrame(auraEffect[0].gameObject));
+            if (auraEffect[0] != null) StartCoroutine(deleteEffectOneFrame(auraEffect[0].gameObject));
         }, animId_1);
     }
 
@@ -704,11 +705,10 @@ public class SkillManager : MonoBehaviour {
                 }
                 List<int> playerIds = new List<int>(playerNum - 1);
 
-				Player myPlayer = controller.GetMyPlayer();
 				foreach (Player p in players) {
-					// This leaves out the local client's player, not necessarily the caster, along
-					// with players who have finished and the teammate.
-					if (p != myPlayer && !p.isGoaled && p != teamPlayer) {
+					// This leaves out the caster, along with players who have finished and the
+					// teammate.
+					if (p != player && !p.isGoaled && p != teamPlayer) {
 						playerIds.Add(p.id);
 					}
 				}
@@ -1044,11 +1044,11 @@ public class SkillManager : MonoBehaviour {
         auraEffect[0] = PlayAnimation(fromPlayer.dependedTransform, skill.effectId[0], false, true, false, delegate() {
             auraEffect[1] = PlayAnimation(fromPlayer.dependedTransform, skill.effectId[0], false, true, false, delegate() {
                 auraEffect[2] = PlayAnimation(fromPlayer.dependedTransform, skill.effectId[0], false, true, false, delegate() {
-                    StartCoroutine(deleteEffectOneFrame(auraEffect[2].gameObject));
+                    if (auraEffect[2] != null) StartCoroutine(deleteEffectOneFrame(auraEffect[2].gameObject));
                 }, 2);
-                StartCoroutine(deleteEffectOneFrame(auraEffect[1].gameObject));
+                if (auraEffect[1] != null) StartCoroutine(deleteEffectOneFrame(auraEffect[1].gameObject));
             }, 3);
-            StartCoroutine(deleteEffectOneFrame(auraEffect[0].gameObject));
+            if (auraEffect[0] != null) StartCoroutine(deleteEffectOneFrame(auraEffect[0].gameObject));
         }, 1);
 
         List<Player> hitList = new List<Player>();
@@ -1137,11 +1137,11 @@ public class SkillManager : MonoBehaviour {
                     {
                         endAct();
                     }
-                    StartCoroutine(deleteEffectOneFrame(effects[2].gameObject));
+                    if (effects[2] != null) StartCoroutine(deleteEffectOneFrame(effects[2].gameObject));
                 }, animIds[2]);
-                StartCoroutine(deleteEffectOneFrame(effects[1].gameObject));
+                if (effects[1] != null) StartCoroutine(deleteEffectOneFrame(effects[1].gameObject));
             }, animIds[1]);
-            StartCoroutine(deleteEffectOneFrame(effects[0].gameObject));
+            if (effects[0] != null) StartCoroutine(deleteEffectOneFrame(effects[0].gameObject));
         }, animIds[0]);
     }
 
@@ -1337,14 +1337,16 @@ public class SkillManager : MonoBehaviour {
 
     void UpdateStatusUp()
     {
-        if (maxSpeedGainCount > 0)
+        if (maxSpeedGainCount > 0 || accelGainCount > 0)
         {
-            // Once the limit passes, the count goes back to 0. This allows a new type 6 gain
+            // Once the limit passes, the counts go back to 0. This allows a new type 5 or 6 gain
             // again, because of the GAIN_COUNT_MAX check.
             if (Time.time - statusGainStartTime > statusGainLimitTime)
             {
                 maxSpeedGainCount = 0;
                 gainMaxSpeed = 0;
+                accelGainCount = 0;
+                gainAccel = 0;
                 statusGainStartTime = 0;
             }
         }
@@ -1384,7 +1386,7 @@ public class SkillManager : MonoBehaviour {
             skillGainSpeedTime = 0;
 
             // The shared aura is deleted only when no max speed or accel gain remains as well.
-            // Note that accelGainCount is only cleared by ChangeChara.
+            // Note that accelGainCount is cleared when its limit passes or by ChangeChara.
             if (accelGainCount == 0 && maxSpeedGainCount == 0 && speedUpEffect != null)
             {//加速力のエフェクトも同時に削除
                 controller.effectManager.DeleteEffect(speedUpEffect.gameObject);

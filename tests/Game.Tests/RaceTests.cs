@@ -198,6 +198,19 @@ public class RaceTests {
   }
 
   [Fact]
+  public void ARivalsRandomTargetSkillPicksAnotherRacerAndCanPickTheLocalPlayer() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      var me = race.GetMyPlayer();
+      var rival = race.GetPlayers().First(p => p != me);
+      var picked = Enumerable.Range(0, 200).Select(i => rival.skillManager.GetSkillTargets(new System.Collections.Generic.List<int> { (int)SkillMaster.Target.RANDOM_OTHER }, new System.Collections.Generic.List<int> { 1 }, 0).Single()).ToList();
+      Assert.DoesNotContain(rival, picked);
+      Assert.Contains(me, picked);
+    }
+  }
+
+  [Fact]
   public void ASkillsCoolDownRunsWithTimeAndItsChangesStayBetweenZeroAndTheFullWait() {
     using (var run = new GameRun()) {
       var race = StartRace(run);
