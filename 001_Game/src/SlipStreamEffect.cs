@@ -53,10 +53,12 @@ public class SlipStreamEffect : MonoBehaviour
 		if (!isAnimation) {
 			if (this.state == State.RED) {
 				skeletonGraphic.skeletonDataAsset = redEffect;
+				skeletonGraphic.Initialize (true);
 				skeletonGraphic.AnimationState.SetAnimation (0, "animation", true);
 				isAnimation = true;
 			} else if (this.state == State.BLUE) {
 				skeletonGraphic.skeletonDataAsset = blueEffect;
+				skeletonGraphic.Initialize (true);
 				skeletonGraphic.AnimationState.SetAnimation (0, "animation", true);
 				isAnimation = true;
 			}
