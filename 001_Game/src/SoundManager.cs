@@ -252,7 +252,8 @@ public class SoundManager : MonoBehaviour {
 		}
 		// The saved volume is restored before stopping, so the next clip plays at normal volume.
 		GetInstance().SetBgmVolume(volume);
-		StopBgm();
+		instance.bgmSource.Stop();
+		instance.bgmSource.clip = null;
 	}
 
 }

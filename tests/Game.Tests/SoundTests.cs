@@ -145,6 +145,20 @@ public class SoundTests {
   }
 
   [Fact]
+  public void AFadeInStartedRightAfterAFadeOutPlaysItsTrack() {
+    using (Booted()) {
+      var sm = SoundManager.GetInstance();
+      var clip = Placeholders.Blank<AudioClip>("next");
+      // As at a race's goal: the fade-out ends before the fade-in's start wait does.
+      sm.PlayBgmFadeOut();
+      sm.playBgmFadeIn(clip);
+      Engine.Run(4f);
+      Assert.Same(clip, Bgm.clip);
+      Assert.True(Bgm.isPlaying);
+    }
+  }
+
+  [Fact]
   public void AForcedPauseOutlastsAnAppResume() {
     using (Booted()) {
       Engine.ApplicationPause(true);
