@@ -39,9 +39,9 @@ public class TeamData
         }
 		
         int leaderId = Base.Util.StringUtil.ToInt(unit.leader.id);
-		// Becomes -1 if the leader is not among the three. A null slot would throw inside the
+		// Becomes -1 if the leader is not among the three. Null slots are skipped inside the
 		// lambda.
-		this.leaderIndex = this.characterList.FindIndex(c => c.id == leaderId);
+		this.leaderIndex = this.characterList.FindIndex(c => c != null && c.id == leaderId);
 	}
 
 	private CharacterData GetCharacterData( Game.Core.Net.CharacterResponseData data )
