@@ -61,6 +61,7 @@ namespace Title
 		{
 			// Cancels the pending timed call so a click does not trigger the change twice.
 			base.CancelInvoke();
+			this.clickable = false;
 			this.titleScene.ChangeTitle();
 		}
 	}
