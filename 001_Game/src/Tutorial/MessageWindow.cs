@@ -924,11 +924,11 @@ namespace Tutorial
 				this.backgrounds [0].transform.localPosition = new Vector3 ((xMin - xHalf) / 2f, 0f, this.backgrounds [0].transform.localPosition.z);
 				this.backgrounds [1].transform.localPosition = new Vector3 ((xMax + xMin2) / 2f, 0f, this.backgrounds [1].transform.localPosition.z);
 				this.backgrounds [2].transform.localPosition = new Vector3 ((xMax2 + xHalf) / 2f, 0f, this.backgrounds [2].transform.localPosition.z);
-				// Panels 3–6 use the caller's order (position1, position2), not the swapped order.
-				this.backgrounds [3].transform.localPosition = new Vector3 (position1.x, (yHalf + yMax2) / 2f, this.backgrounds [3].transform.localPosition.z);
-				this.backgrounds [4].transform.localPosition = new Vector3 (position2.x, (yHalf + yMax3) / 2f, this.backgrounds [4].transform.localPosition.z);
-				this.backgrounds [5].transform.localPosition = new Vector3 (position1.x, (yMin - yHalf) / 2f, this.backgrounds [5].transform.localPosition.z);
-				this.backgrounds [6].transform.localPosition = new Vector3 (position2.x, (yMin2 - yHalf) / 2f, this.backgrounds [6].transform.localPosition.z);
+				// Panels 3–6 use the swapped order: 3 and 5 cover the left hole, 4 and 6 the right one.
+				this.backgrounds [3].transform.localPosition = new Vector3 (position3.x, (yHalf + yMax2) / 2f, this.backgrounds [3].transform.localPosition.z);
+				this.backgrounds [4].transform.localPosition = new Vector3 (position.x, (yHalf + yMax3) / 2f, this.backgrounds [4].transform.localPosition.z);
+				this.backgrounds [5].transform.localPosition = new Vector3 (position3.x, (yMin - yHalf) / 2f, this.backgrounds [5].transform.localPosition.z);
+				this.backgrounds [6].transform.localPosition = new Vector3 (position.x, (yMin2 - yHalf) / 2f, this.backgrounds [6].transform.localPosition.z);
 
 			} else {
 				Vector2 position = position1;
