@@ -37,6 +37,8 @@ namespace Tutorial {
             // frameIndex from the previous, possibly longer, frame array.
             this.motionIndex = motionIndex;
             Init();
+            target.sprite  = motionInfos[motionIndex].frameInfos[0].sprite;
+            target.enabled = (motionInfos[motionIndex].frameInfos[0].sprite != null ? true : false);
             // Switching motion also cancels a pending SetStop: the state goes back to Move.
             state = State.Move;
         }
