@@ -64,7 +64,7 @@ namespace Tutorial {
             PlayerData playerData = UserData.GetPlayerData();
 
             // プレーヤの名前を入力に反映します。
-            playerData.name = nowPlayerName.text;
+            nowPlayerName.text = playerData.name;
 
             // The input starts with the name already on screen, so pressing change edits it rather
             // than starting empty.
