@@ -170,11 +170,11 @@ namespace Tutorial {
             // スワイプ（0.25秒以内のドラッグ）
             if (dragTime < 0.25f) {
                 // A drag under 0.25 s counts as a flick: a positive x delta goes back one page,
-                // otherwise forward one, clamped to the ends.
+                // a negative one forward one, clamped to the ends.
                 if (beginDragDelta.x >= 5f && horizontalIndex > 0) {
                     horizontalIndex--;
 
-                } else if (beginDragDelta.x <= 5f && horizontalIndex < (horizontalPageNumber - 1)) {
+                } else if (beginDragDelta.x <= -5f && horizontalIndex < (horizontalPageNumber - 1)) {
                     horizontalIndex++;
 
                 }
