@@ -56,6 +56,8 @@ namespace Tutorial
 
 		/// <summary> 対象オブジェクトの親 </summary>
 		private Transform targetParent;
+		/// <summary> 対象オブジェクトの元の兄弟順 </summary>
+		private int targetSiblingIndex;
 		/// <summary> 対象オブジェクト </summary>
 		private Transform target;
 		/// <summary> 次のチュートリアルに進むアクション </summary>
@@ -82,6 +84,7 @@ namespace Tutorial
 			this.button = target.GetComponentInChildren<Button>();
 			this.button.onClick.AddListener(this.OnClickButton);
 			this.targetParent = target.parent;
+			this.targetSiblingIndex = target.GetSiblingIndex();
 			target.SetParent(this.transform, false);
 			target.SetAsFirstSibling();
 			int d = (int)direction;
@@ -104,7 +107,8 @@ namespace Tutorial
 		private void OnClickButton()
 		{
 			// 初期値に戻す
-			target.parent = targetParent;
+			target.SetParent(targetParent, false);
+			target.SetSiblingIndex(targetSiblingIndex);
 			button.onClick.RemoveListener(OnClickButton);
 			this.gameObject.SetActive(false);
 			
