@@ -948,7 +948,14 @@ namespace Tutorial
 						onEnd (Constants.SCENE_QUEST);
 					}
 				}
+			} else {
+				// 例外確認
+				if (BaseSystem.GetException () == null) {
+					BaseSystem.SetException (new Exception ());
+				}
 			}
+
+			BaseSystem.HandlingException();
 		}
 	}
 }
