@@ -29,7 +29,7 @@ public class NicoNicoMessageDisplayer
 	{
 		// Drops the oldest line first so at most maxMessageLine lines are kept; with a limit of
 		// zero one line is still kept.
-		if (messageLines.Count >= maxMessageLine) {
+		if (messageLines.Count > 0 && messageLines.Count >= maxMessageLine) {
 			messageLines.RemoveAt(0);
 		}
 		loggingMessage(message);
