@@ -57,9 +57,9 @@ namespace Skill
 				auraEffect[0] = manager.PlayAnimation(fromPlayer.transform, auraId, false, true, false, clipName:"appear", endAct:()=> {
 					auraEffect[1] = manager.PlayAnimation(fromPlayer.transform, auraId, false, true, false, clipName:"wait", endAct:()=> {
 						auraEffect[2] = manager.PlayAnimation(fromPlayer.transform, auraId, false, true, true, clipName:"dead");
-						manager.StartCoroutine(manager.deleteEffectOneFrame(auraEffect[1].gameObject));
+						if (auraEffect[1] != null) manager.StartCoroutine(manager.deleteEffectOneFrame(auraEffect[1].gameObject));
 					});
-					manager.StartCoroutine(manager.deleteEffectOneFrame(auraEffect[0].gameObject));
+					if (auraEffect[0] != null) manager.StartCoroutine(manager.deleteEffectOneFrame(auraEffect[0].gameObject));
 				});
 			}
 
