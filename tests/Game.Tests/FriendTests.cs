@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Friends (issue 8): follow and follower lists, search, follow limits, gifts, profiles and invitations.</summary>
+/// <summary>Friends: follow and follower lists, search, follow limits, gifts, profiles and invitations.</summary>
 public class FriendTests {
   static T Field<T>(object o, string name) {
     for (var t = o.GetType(); t != null; t = t.BaseType) {

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Items, presents, missions, profile, options and data takeover (issue 7).</summary>
+/// <summary>Items, presents, missions, profile, options and data takeover.</summary>
 public class ItemsTests : IClassFixture<ItemsTests.Started> {
   /// <summary>One start of the game, at the title, for the class's tests (one member throughout).</summary>
   public sealed class Started : IDisposable {
