@@ -147,63 +147,63 @@ namespace EventMenu
 			}
 			// With the default of 5 nodes this is 2, so the centre node is items[2] and two
 			// banners sit on each side of it.
-			int num = (maxNodeNumber - 1) / 2;
+			int centerIndex = (maxNodeNumber - 1) / 2;
 			RectTransform[] items = scrollController.Items;
 			int currentNodeNumber = scrollController.CurrentNodeNumber;
-			int num2;
+			int currentInfoIndex;
 			// Walks from index 0 to the info that belongs at the current node, counting only infos
 			// whose banner is shown and wrapping past the end with Mathf.Repeat. If no info has
 			// IsBannerDisplay set, the inner while never ends; the guard on
 			// activeLimitedTimeNumber above keeps that from happening.
 			if (currentNodeNumber >= 0)
 			{
-				num2 = -1;
+				currentInfoIndex = -1;
 				for (int i = 0; i <= currentNodeNumber; i++)
 				{
-					num2 = (int)Mathf.Repeat((float)(num2 + 1), limitedTimeInfos.Length);
-					while (!limitedTimeInfos[(int)Mathf.Repeat(num2, limitedTimeInfos.Length)].IsBannerDisplay)
+					currentInfoIndex = (int)Mathf.Repeat(currentInfoIndex + 1, limitedTimeInfos.Length);
+					while (!limitedTimeInfos[(int)Mathf.Repeat(currentInfoIndex, limitedTimeInfos.Length)].IsBannerDisplay)
 					{
-						num2 = (int)Mathf.Repeat((float)(num2 + 1), limitedTimeInfos.Length);
+						currentInfoIndex = (int)Mathf.Repeat(currentInfoIndex + 1, limitedTimeInfos.Length);
 					}
 				}
 			}
 			else
 			{
-				num2 = 0;
+				currentInfoIndex = 0;
 				for (int j = 0; j < -currentNodeNumber; j++)
 				{
-					num2 = (int)Mathf.Repeat((float)(num2 - 1), limitedTimeInfos.Length);
-					while (!limitedTimeInfos[(int)Mathf.Repeat(num2, limitedTimeInfos.Length)].IsBannerDisplay)
+					currentInfoIndex = (int)Mathf.Repeat(currentInfoIndex - 1, limitedTimeInfos.Length);
+					while (!limitedTimeInfos[(int)Mathf.Repeat(currentInfoIndex, limitedTimeInfos.Length)].IsBannerDisplay)
 					{
-						num2 = (int)Mathf.Repeat((float)(num2 - 1), limitedTimeInfos.Length);
+						currentInfoIndex = (int)Mathf.Repeat(currentInfoIndex - 1, limitedTimeInfos.Length);
 					}
 				}
 			}
-			// Fills the nodes left of centre, moving backwards from num2 and skipping hidden
+			// Fills the nodes left of centre, moving backwards from currentInfoIndex and skipping hidden
 			// banners. With the default of 5 nodes that is items[1] and then items[0].
-			int num3 = -1;
-			for (int k = num - 1; k >= 0; k--)
+			int offset = -1;
+			for (int k = centerIndex - 1; k >= 0; k--)
 			{
-				LimitedTimeItem component = items[k].GetComponent<LimitedTimeItem>();
-				while (!limitedTimeInfos[(int)Mathf.Repeat((float)(num2 + num3), limitedTimeInfos.Length)].IsBannerDisplay)
+				LimitedTimeItem limitedTimeItem = items[k].GetComponent<LimitedTimeItem>();
+				while (!limitedTimeInfos[(int)Mathf.Repeat(currentInfoIndex + offset, limitedTimeInfos.Length)].IsBannerDisplay)
 				{
-					num3--;
+					offset--;
 				}
-				SetItem(component, (int)Mathf.Repeat((float)(num2 + num3), limitedTimeInfos.Length));
-				num3--;
+				SetItem(limitedTimeItem, (int)Mathf.Repeat(currentInfoIndex + offset, limitedTimeInfos.Length));
+				offset--;
 			}
-			// Fills the centre node and the nodes to its right, moving forwards from num2. The
-			// centre node gets num2 itself, since num3 starts at 0.
-			num3 = 0;
-			for (int l = num; l < maxNodeNumber; l++)
+			// Fills the centre node and the nodes to its right, moving forwards from currentInfoIndex. The
+			// centre node gets currentInfoIndex itself, since offset starts at 0.
+			offset = 0;
+			for (int l = centerIndex; l < maxNodeNumber; l++)
 			{
-				LimitedTimeItem component2 = items[l].GetComponent<LimitedTimeItem>();
-				while (!limitedTimeInfos[(int)Mathf.Repeat((float)(num2 + num3), limitedTimeInfos.Length)].IsBannerDisplay)
+				LimitedTimeItem limitedTimeItem = items[l].GetComponent<LimitedTimeItem>();
+				while (!limitedTimeInfos[(int)Mathf.Repeat(currentInfoIndex + offset, limitedTimeInfos.Length)].IsBannerDisplay)
 				{
-					num3++;
+					offset++;
 				}
-				SetItem(component2, (int)Mathf.Repeat((float)(num2 + num3), limitedTimeInfos.Length));
-				num3++;
+				SetItem(limitedTimeItem, (int)Mathf.Repeat(currentInfoIndex + offset, limitedTimeInfos.Length));
+				offset++;
 			}
 		}
 
@@ -249,16 +249,16 @@ namespace EventMenu
 			// refreshed. If banners appear in front of it, the scroll is shifted by the same
 			// amount so the same event stays highlighted.
 			int glowIndex = scrollController.GetGlowIndex();
-			int num = 0;
-			int num2 = 0;
+			int displayCount = 0;
+			int oldGlowInfoIndex = 0;
 			for (int i = 0; i < limitedTimeInfos.Length; i++)
 			{
 				if (limitedTimeInfos[i].IsBannerDisplay)
 				{
-					num++;
-					if (num > glowIndex)
+					displayCount++;
+					if (displayCount > glowIndex)
 					{
-						num2 = i;
+						oldGlowInfoIndex = i;
 						break;
 					}
 				}
@@ -267,26 +267,25 @@ namespace EventMenu
 			{
 				limitedTimeInfos[j].UpdateBannerDisplay();
 			}
-			num = 0;
-			int num3 = 0;
+			displayCount = 0;
+			int newGlowInfoIndex = 0;
 			for (int k = 0; k < limitedTimeInfos.Length; k++)
 			{
 				if (limitedTimeInfos[k].IsBannerDisplay)
 				{
-					num++;
-					if (num > glowIndex)
+					displayCount++;
+					if (displayCount > glowIndex)
 					{
-						num3 = k;
+						newGlowInfoIndex = k;
 						break;
 					}
 				}
 			}
 			// Only a forward move is corrected. When banners ahead of the highlighted one
-			// disappear, num3 is below num2 and no shift is made.
-			if (num2 < num3)
+			// disappear, newGlowInfoIndex is below oldGlowInfoIndex and no shift is made.
+			if (oldGlowInfoIndex < newGlowInfoIndex)
 			{
-				int value = num3 - num2;
-				scrollController.AddHorizontalIndex(value);
+				scrollController.AddHorizontalIndex(newGlowInfoIndex - oldGlowInfoIndex);
 			}
 			activeLimitedTimeNumber = 0;
 			for (int l = 0; l < limitedTimeInfos.Length; l++)
@@ -381,7 +380,7 @@ namespace EventMenu
 				eventDetailData = (from n in eventDetailData
 				orderby StringUtil.ToInt(n.priority) descending
 				select n).ToArray();
-				int number = 0;
+				int focusIndex = 0;
 				// For the day category, focus starts on the first area whose start..end window
 				// contains the server time. The bounds are inclusive, and index 0 is used if none
 				// matches.
@@ -389,11 +388,11 @@ namespace EventMenu
 				{
 					for (int j = 0; j < eventDetailData.Length; j++)
 					{
-						DateTime dateTime = DateTime.ParseExact(eventDetailData[j].start_on, "yyyyMMddHHmmss", null);
-						DateTime dateTime2 = DateTime.ParseExact(eventDetailData[j].end_on, "yyyyMMddHHmmss", null);
-						if (ServerDateTime.Now.CompareTo(dateTime) >= 0 && ServerDateTime.Now.CompareTo(dateTime2) <= 0)
+						DateTime startTime = DateTime.ParseExact(eventDetailData[j].start_on, "yyyyMMddHHmmss", null);
+						DateTime endTime = DateTime.ParseExact(eventDetailData[j].end_on, "yyyyMMddHHmmss", null);
+						if (ServerDateTime.Now.CompareTo(startTime) >= 0 && ServerDateTime.Now.CompareTo(endTime) <= 0)
 						{
-							number = j;
+							focusIndex = j;
 							break;
 						}
 					}
@@ -406,7 +405,7 @@ namespace EventMenu
 					{
 						if (UserData.GetPlayerData().lastEventAreaId == StringUtil.ToInt(eventDetailData[k].id))
 						{
-							number = k;
+							focusIndex = k;
 							break;
 						}
 					}
@@ -415,9 +414,8 @@ namespace EventMenu
 				// limitedTimeInfos is stored rotated (see below).
 				RectTransform[] items = scrollController.CreateNode(eventDetailData.Length, eventDetailData.Length, delegate(int index, RectTransform item)
 				{
-					LimitedTimeItem component = item.GetComponent<LimitedTimeItem>();
-					SetItem(component, (int)Mathf.Repeat((float)(index + (maxNodeNumber - 1) / 2), limitedTimeInfos.Length));
-				}, null, number);
+					SetItem(item.GetComponent<LimitedTimeItem>(), (int)Mathf.Repeat(index + (maxNodeNumber - 1) / 2, limitedTimeInfos.Length));
+				}, null, focusIndex);
 				if (items != null)
 				{
 					AssetLoader loader = new AssetLoader();
@@ -444,35 +442,35 @@ namespace EventMenu
 					for (int n = 0; n < limitedTimeInfos.Length; n++)
 					{
 						// Rotates the data so that info index (maxNodeNumber-1)/2 holds the
-						// focused area. For example, with 7 areas and number 4, n=2 maps to
+						// focused area. For example, with 7 areas and focusIndex 4, n=2 maps to
 						// (2+4-2+7)%7 = 4.
-						int num = (n + number - (maxNodeNumber - 1) / 2 + limitedTimeInfos.Length) % limitedTimeInfos.Length;
+						int dataIndex = (n + focusIndex - (maxNodeNumber - 1) / 2 + limitedTimeInfos.Length) % limitedTimeInfos.Length;
 						limitedTimeInfos[n] = new LimitedTimeInfo();
-						if (response.items != null && response.items.ContainsKey(eventDetailData[num].need_item_id))
+						if (response.items != null && response.items.ContainsKey(eventDetailData[dataIndex].need_item_id))
 						{
-							limitedTimeInfos[n].ItemName = response.items[eventDetailData[num].need_item_id].name;
-							limitedTimeInfos[n].ItemIcon = AssetData.GetItemIcon(eventDetailData[num].need_item_id);
+							limitedTimeInfos[n].ItemName = response.items[eventDetailData[dataIndex].need_item_id].name;
+							limitedTimeInfos[n].ItemIcon = AssetData.GetItemIcon(eventDetailData[dataIndex].need_item_id);
 						}
 						if (response.member_items != null)
 						{
-							for (int num2 = 0; num2 < response.member_items.Length; num2++)
+							for (int i = 0; i < response.member_items.Length; i++)
 							{
-								if (eventDetailData[num].need_item_id == response.member_items[num2].item_id)
+								if (eventDetailData[dataIndex].need_item_id == response.member_items[i].item_id)
 								{
-									limitedTimeInfos[n].NumberItemPossession = StringUtil.ToInt(response.member_items[num2].item_num);
+									limitedTimeInfos[n].NumberItemPossession = StringUtil.ToInt(response.member_items[i].item_num);
 									break;
 								}
 							}
 						}
 						limitedTimeInfos[n].EventCategory = eventCategory;
-						limitedTimeInfos[n].AreaId = StringUtil.ToInt(eventDetailData[num].id);
-						limitedTimeInfos[n].IsNewMark = ((!(eventDetailData[num].flg_new == "0")) ? true : false);
+						limitedTimeInfos[n].AreaId = StringUtil.ToInt(eventDetailData[dataIndex].id);
+						limitedTimeInfos[n].IsNewMark = ((!(eventDetailData[dataIndex].flg_new == "0")) ? true : false);
 						// Unlike IsNewMark, an empty or null clear/complete flag counts as false.
-						limitedTimeInfos[n].IsClearMark = ((!(eventDetailData[num].flg_clear == "0") && !string.IsNullOrEmpty(eventDetailData[num].flg_clear)) ? true : false);
-						limitedTimeInfos[n].IsCompleteMark = ((!(eventDetailData[num].flg_complete == "0") && !string.IsNullOrEmpty(eventDetailData[num].flg_complete)) ? true : false);
+						limitedTimeInfos[n].IsClearMark = ((!(eventDetailData[dataIndex].flg_clear == "0") && !string.IsNullOrEmpty(eventDetailData[dataIndex].flg_clear)) ? true : false);
+						limitedTimeInfos[n].IsCompleteMark = ((!(eventDetailData[dataIndex].flg_complete == "0") && !string.IsNullOrEmpty(eventDetailData[dataIndex].flg_complete)) ? true : false);
 						// Play-condition events, which need an item, are those without a can-play
 						// window. Events with a window get the countdown instead.
-						if (string.IsNullOrEmpty(eventDetailData[num].can_play_start_on) || string.IsNullOrEmpty(eventDetailData[num].can_play_end_on))
+						if (string.IsNullOrEmpty(eventDetailData[dataIndex].can_play_start_on) || string.IsNullOrEmpty(eventDetailData[dataIndex].can_play_end_on))
 						{
 							limitedTimeInfos[n].IsEventPlayCondition = true;
 						}
@@ -480,18 +478,18 @@ namespace EventMenu
 						{
 							limitedTimeInfos[n].IsEventPlayCondition = false;
 						}
-						limitedTimeInfos[n].ItemRequiredNumber = StringUtil.ToInt(eventDetailData[num].need_item_num);
-						limitedTimeInfos[n].EventStatement = eventDetailData[num].content;
-						limitedTimeInfos[n].EventDuration = eventDetailData[num].end_text;
-						limitedTimeInfos[n].EventStartTime = DateTime.ParseExact(eventDetailData[num].start_on, "yyyyMMddHHmmss", null);
-						limitedTimeInfos[n].EventEndTime = DateTime.ParseExact(eventDetailData[num].end_on, "yyyyMMddHHmmss", null);
-						if (!string.IsNullOrEmpty(eventDetailData[num].can_play_start_on))
+						limitedTimeInfos[n].ItemRequiredNumber = StringUtil.ToInt(eventDetailData[dataIndex].need_item_num);
+						limitedTimeInfos[n].EventStatement = eventDetailData[dataIndex].content;
+						limitedTimeInfos[n].EventDuration = eventDetailData[dataIndex].end_text;
+						limitedTimeInfos[n].EventStartTime = DateTime.ParseExact(eventDetailData[dataIndex].start_on, "yyyyMMddHHmmss", null);
+						limitedTimeInfos[n].EventEndTime = DateTime.ParseExact(eventDetailData[dataIndex].end_on, "yyyyMMddHHmmss", null);
+						if (!string.IsNullOrEmpty(eventDetailData[dataIndex].can_play_start_on))
 						{
-							limitedTimeInfos[n].CanPlayStartTime = DateTime.ParseExact(eventDetailData[num].can_play_start_on, "yyyyMMddHHmmss", null);
+							limitedTimeInfos[n].CanPlayStartTime = DateTime.ParseExact(eventDetailData[dataIndex].can_play_start_on, "yyyyMMddHHmmss", null);
 						}
-						if (!string.IsNullOrEmpty(eventDetailData[num].can_play_end_on))
+						if (!string.IsNullOrEmpty(eventDetailData[dataIndex].can_play_end_on))
 						{
-							limitedTimeInfos[n].CanPlayEndTime = DateTime.ParseExact(eventDetailData[num].can_play_end_on, "yyyyMMddHHmmss", null);
+							limitedTimeInfos[n].CanPlayEndTime = DateTime.ParseExact(eventDetailData[dataIndex].can_play_end_on, "yyyyMMddHHmmss", null);
 						}
 						limitedTimeInfos[n].IsEventDuration = true;
 						int campaignIndex = CampaignUtitlty.GetCampaignIndex(response.campaigns, limitedTimeInfos[n].AreaId, true);
@@ -502,23 +500,23 @@ namespace EventMenu
 						// Either bound being set marks the area as a campaign.
 						limitedTimeInfos[n].IsCampaign = (limitedTimeInfos[n].CampaignStartPeriod != DateTime.MinValue || limitedTimeInfos[n].CampaignEndPeriod != DateTime.MinValue);
 						limitedTimeInfos[n].CurrentTime = null;
-						limitedTimeInfos[n].Infomation = eventDetailData[num].news_id;
-						limitedTimeInfos[n].DayOfWeeks = eventDetailData[num].dows;
-						limitedTimeInfos[n].OpenSecond = StringUtil.ToInt(eventDetailData[num].open_seconds);
-						limitedTimeInfos[n].Kind = StringUtil.ToInt(eventDetailData[num].kind);
+						limitedTimeInfos[n].Infomation = eventDetailData[dataIndex].news_id;
+						limitedTimeInfos[n].DayOfWeeks = eventDetailData[dataIndex].dows;
+						limitedTimeInfos[n].OpenSecond = StringUtil.ToInt(eventDetailData[dataIndex].open_seconds);
+						limitedTimeInfos[n].Kind = StringUtil.ToInt(eventDetailData[dataIndex].kind);
 						// Treats a non-zero open_seconds with can_play other than "0" as meaning
 						// can_play_end_on is set. If it is not, ParseExact throws here.
-						if (eventDetailData[num].open_seconds == "0" || eventDetailData[num].can_play == "0")
+						if (eventDetailData[dataIndex].open_seconds == "0" || eventDetailData[dataIndex].can_play == "0")
 						{
 							limitedTimeInfos[n].ItemValidTime = null;
 						}
 						else
 						{
-							DateTime dateTime3 = DateTime.ParseExact(eventDetailData[num].can_play_end_on, "yyyyMMddHHmmss", null);
-							TimeSpan timeSpan = dateTime3 - ServerDateTime.Now;
+							DateTime canPlayEndTime = DateTime.ParseExact(eventDetailData[dataIndex].can_play_end_on, "yyyyMMddHHmmss", null);
+							TimeSpan timeSpan = canPlayEndTime - ServerDateTime.Now;
 							limitedTimeInfos[n].ItemValidTime = new ItemValidTime((float)timeSpan.TotalSeconds);
 						}
-						limitedTimeInfos[n].Banner = loader.GetTexture(eventDetailData[num].image_path);
+						limitedTimeInfos[n].Banner = loader.GetTexture(eventDetailData[dataIndex].image_path);
 					}
 					loader.Dispose();
 					CreateItem();
@@ -529,25 +527,25 @@ namespace EventMenu
 				if (response.area_clear_gift != null)
 				{
 					int id = StringUtil.ToInt(response.area_clear_gift.id);
-					int num3 = StringUtil.ToInt(response.area_clear_gift.num);
-					string empty = string.Empty;
+					int itemNumber = StringUtil.ToInt(response.area_clear_gift.num);
+					string areaName = string.Empty;
 					if (response.event_areas.terms != null)
 					{
-						for (int num4 = 0; num4 < response.event_areas.terms.Length; num4++)
+						for (int i = 0; i < response.event_areas.terms.Length; i++)
 						{
-							if (response.event_areas.terms[num4].id == response.area_clear_gift.area_id)
+							if (response.event_areas.terms[i].id == response.area_clear_gift.area_id)
 							{
-								empty = response.event_areas.terms[num4].name;
+								areaName = response.event_areas.terms[i].name;
 							}
 						}
 					}
 					if (response.event_areas.dows != null)
 					{
-						for (int num5 = 0; num5 < response.event_areas.dows.Length; num5++)
+						for (int i = 0; i < response.event_areas.dows.Length; i++)
 						{
-							if (response.event_areas.dows[num5].id == response.area_clear_gift.area_id)
+							if (response.event_areas.dows[i].id == response.area_clear_gift.area_id)
 							{
-								empty = response.event_areas.dows[num5].name;
+								areaName = response.event_areas.dows[i].name;
 							}
 						}
 					}
@@ -556,7 +554,7 @@ namespace EventMenu
 					{
 						itemName = response.items[response.area_clear_gift.id].name;
 					}
-					congraturations.SetDialog(0, empty, null, isDifficultyRelease: false, false, id, itemName, num3);
+					congraturations.SetDialog(0, areaName, null, isDifficultyRelease: false, false, id, itemName, itemNumber);
 				}
 			}
 			else
