@@ -120,22 +120,21 @@ namespace EventMenu
 			}
 			// Rounds up so that a remaining 0.2 s still shows 00:00:01 rather than the expired
 			// text. For example, 3725 s shows as 01:02:05.
-			int num = Mathf.CeilToInt(time);
-			int num2 = num % 60;
-			num /= 60;
-			int num3 = num % 60;
-			int num4 = num / 60;
-			itemValidTimeText.text = "あと" + num4.ToString("00") + ":" + num3.ToString("00") + ":" + num2.ToString("00");
+			int remaining = Mathf.CeilToInt(time);
+			int seconds = remaining % 60;
+			remaining /= 60;
+			int minutes = remaining % 60;
+			int hours = remaining / 60;
+			itemValidTimeText.text = "あと" + hours.ToString("00") + ":" + minutes.ToString("00") + ":" + seconds.ToString("00");
 		}
 
 		private void SetEventStages(EventStagesResponse response)
 		{
 			EventDetailData event_area = response.event_area;
-			int num = StringUtil.ToInt(event_area.open_seconds);
-			if (num > 0)
+			if (StringUtil.ToInt(event_area.open_seconds) > 0)
 			{
-				DateTime dateTime = System.DateTime.ParseExact(event_area.can_play_end_on, "yyyyMMddHHmmss", null);
-				TimeSpan timeSpan = dateTime - ServerDateTime.Now;
+				DateTime canPlayEndTime = System.DateTime.ParseExact(event_area.can_play_end_on, "yyyyMMddHHmmss", null);
+				TimeSpan timeSpan = canPlayEndTime - ServerDateTime.Now;
 				// The item frame is used for kind "2" areas, or when the server time is outside
 				// the area's start/end period. Otherwise the switching frame is used.
 				if (event_area.kind == "2" || GetIsItemValidTime(event_area))
@@ -163,7 +162,7 @@ namespace EventMenu
 			// At most 99 nodes are created. The loop below stops at items.Length, so any extra
 			// stages are not shown.
 			RectTransform[] items = scrollController.CreateNode(stages.Length, 99);
-			int num2 = 1;
+			int focusStageNumber = 1;
 			if (stages.Length > 0)
 			{
 				// Sorted by stage number, highest first. The next stage of stages[i] is therefore
@@ -223,10 +222,10 @@ namespace EventMenu
 				// at 1 when none are open.
 				if (info.IsOpenCondition)
 				{
-					int num3 = StringUtil.ToInt(eventStagesData.num);
-					if (num2 < num3)
+					int stageNumber = StringUtil.ToInt(eventStagesData.num);
+					if (focusStageNumber < stageNumber)
 					{
-						num2 = num3;
+						focusStageNumber = stageNumber;
 					}
 				}
 			}
@@ -239,16 +238,16 @@ namespace EventMenu
 			}
 			else
 			{
-				scrollController.SetFocusY(3, num2);
+				scrollController.SetFocusY(3, focusStageNumber);
 			}
 			playerData.lastEventAreaId = StringUtil.ToInt(event_area.id);
 		}
 
 		private bool GetIsItemValidTime(EventDetailData eventArea)
 		{
-			DateTime dateTime = System.DateTime.ParseExact(eventArea.start_on, "yyyyMMddHHmmss", null);
-			DateTime dateTime2 = System.DateTime.ParseExact(eventArea.end_on, "yyyyMMddHHmmss", null);
-			if (ServerDateTime.Now.CompareTo(dateTime) >= 0 && ServerDateTime.Now.CompareTo(dateTime2) <= 0)
+			DateTime startTime = System.DateTime.ParseExact(eventArea.start_on, "yyyyMMddHHmmss", null);
+			DateTime endTime = System.DateTime.ParseExact(eventArea.end_on, "yyyyMMddHHmmss", null);
+			if (ServerDateTime.Now.CompareTo(startTime) >= 0 && ServerDateTime.Now.CompareTo(endTime) <= 0)
 			{
 				return false;
 			}
