@@ -40,36 +40,35 @@ public class LoopScrollView : MonoBehaviour
 		Utility.SetLocalPosition(base.transform, 0f, float.NaN, float.NaN);
 		float x = viewCamera.ViewportToWorldPoint(new Vector2(0f, 0f)).x;
 		contentinfo.Clear();
-		float num = x - extraLeft;
+		float nextLeft = x - extraLeft;
 		// Pieces are placed left to right from the camera's left edge in child order, each using
 		// its sprites' combined horizontal bounds.
 		foreach (Transform item in base.transform)
 		{
 			ContentInfo contentInfo = new ContentInfo();
 			contentInfo.content = item.gameObject;
-			float num2 = float.NaN;
-			float num3 = float.NaN;
-			SpriteRenderer[] componentsInChildren = item.GetComponentsInChildren<SpriteRenderer>();
-			foreach (SpriteRenderer spriteRenderer in componentsInChildren)
+			float minX = float.NaN;
+			float maxX = float.NaN;
+			foreach (SpriteRenderer spriteRenderer in item.GetComponentsInChildren<SpriteRenderer>())
 			{
-				if (float.IsNaN(num2) || spriteRenderer.bounds.min.x < num2)
+				if (float.IsNaN(minX) || spriteRenderer.bounds.min.x < minX)
 				{
-					num2 = spriteRenderer.bounds.min.x;
+					minX = spriteRenderer.bounds.min.x;
 					// The offset is the extent of the leftmost sprite, used to place the piece's
 					// left edge at the running x.
 					contentInfo.dx = spriteRenderer.bounds.extents.x;
 				}
-				if (!float.IsNaN(num3) && !(spriteRenderer.bounds.max.x > num3))
+				if (!float.IsNaN(maxX) && !(spriteRenderer.bounds.max.x > maxX))
 				{
 					continue;
 				}
-				num3 = spriteRenderer.bounds.max.x;
+				maxX = spriteRenderer.bounds.max.x;
 			}
-			contentInfo.width = num3 - num2;
+			contentInfo.width = maxX - minX;
 			Vector3 position = contentInfo.content.transform.position;
-			position.x = num + contentInfo.dx;
+			position.x = nextLeft + contentInfo.dx;
 			contentInfo.content.transform.position = position;
-			num += contentInfo.width;
+			nextLeft += contentInfo.width;
 			contentinfo.Add(contentInfo);
 		}
 		// Throws if there are no child pieces.
