@@ -112,7 +112,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 		// Players at step 29 or later choosing one of the three listed stages are asked to confirm
 		// replaying it as a tutorial instead of starting a normal quest.
 		if (UserData.GetPlayerData().step >= 29 &&
-			(stageId == 101001 || stageId == 101002 || stageId == 101003))
+			(stageId == TutorialScreen.TUTORIAL_STAGE1_ID || stageId == TutorialScreen.TUTORIAL_STAGE2_ID || stageId == TutorialScreen.TUTORIAL_STAGE3_ID))
 		{
 			confirmTutorialDialog.Open(o => {
 				if (o == 1)
@@ -193,12 +193,12 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 		{
 			return false;
 		}
-		MessageBox[] componentsInChildren = base.GetComponentsInChildren<MessageBox>();
+		MessageBox[] messageBoxes = base.GetComponentsInChildren<MessageBox>();
 		// Any blocking state (tutorial not finished, an open message box or run check window, the
 		// opening animation, new area popup, a common effect, or a tutorial block) cancels and
 		// restores the departure animations instead of going back.
 		if (UserData.GetPlayerData().step < TutorialScreen.Instance.GetStepLength() ||
-			componentsInChildren.Length > 0 ||
+			messageBoxes.Length > 0 ||
 			this.raceRunCheck.isOpenWindow() ||
 			(this.openingAnim != null && this.openingAnim.gameObject.GetActive()) ||
 			this.questController.IsAcitveNewAreaOpen() ||
@@ -299,7 +299,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 		isPlayOpenAnim = false;
 		//アセットの準備ができてから表示する
 		questController.Setup();
-		SoundPlayer.PlayBgm(4);
+		SoundPlayer.PlayBgm(SoundConstants.BGM_RACE02);
 	}
 
 	private IEnumerator LoadBundles()
@@ -645,12 +645,12 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 						// error.
 						impossibleStart.Setup(questController.RaceConfirmationInfo.leavingConditions);
 						impossibleStart.gameObject.SetActive(true);
-						SoundPlayer.PlaySe(3);
+						SoundPlayer.PlaySe(SoundConstants.SE_POPUP01);
 						break;
 					}
 				case "cant play this area":
 					{
-						SoundPlayer.PlaySe(3);
+						SoundPlayer.PlaySe(SoundConstants.SE_POPUP01);
 						this.raceRunCheck.openEndPeriod();
 						break;
 					}
