@@ -123,16 +123,16 @@ namespace Shop
 			this.children.Clear();
 			for (int i = 0; i < this.content.childCount; i++)
 			{
-				RectTransform rectTransform = (RectTransform)this.content.GetChild(i);
-				if (rectTransform.gameObject.activeSelf)
+				RectTransform child = (RectTransform)this.content.GetChild(i);
+				if (child.gameObject.activeSelf)
 				{
-					this.contentWidth += rectTransform.sizeDelta.x;
+					this.contentWidth += child.sizeDelta.x;
 					this.itemCount++;
-					this.children.Add(rectTransform);
+					this.children.Add(child);
 				}
 			}
 			// Spacing counts gaps only; three 200 wide items with spacing 10 give 620.
-			this.contentWidth += this.layoutGroup.spacing * (float)(this.itemCount - 1);
+			this.contentWidth += this.layoutGroup.spacing * (this.itemCount - 1);
 			// Content that fits the view is not scrollable and is pinned to 0.
 			this.scrollRect.horizontal = (this.contentWidth > this.viewWidth);
 			if (this.contentWidth <= this.viewWidth)
@@ -153,11 +153,11 @@ namespace Shop
 			{
 				for (int j = 0; j < this.itemCount; j++)
 				{
-					RectTransform rectTransform2 = Utility.CreateGameObject<RectTransform>(this.children[j].gameObject, this.children[j].parent);
-					this.contentWidth += rectTransform2.sizeDelta.x;
-					this.children.Add(rectTransform2);
+					RectTransform clone = Utility.CreateGameObject<RectTransform>(this.children[j].gameObject, this.children[j].parent);
+					this.contentWidth += clone.sizeDelta.x;
+					this.children.Add(clone);
 				}
-				this.contentWidth += this.layoutGroup.spacing * (float)this.itemCount;
+				this.contentWidth += this.layoutGroup.spacing * this.itemCount;
 			}
 			if (reposition)
 			{
@@ -204,17 +204,17 @@ namespace Shop
 			{
 				return;
 			}
-			foreach (RectTransform rectTransform in this.children)
+			foreach (RectTransform child in this.children)
 			{
 				// A child wholly past one view half is moved by the full content width plus
 				// spacing to the far side.
-				if (rectTransform.position.x + rectTransform.sizeDelta.x / 2f < -this.viewWidth / 2f)
+				if (child.position.x + child.sizeDelta.x / 2f < -this.viewWidth / 2f)
 				{
-					Utility.SetAnchoredPosition(rectTransform, rectTransform.anchoredPosition.x + this.contentWidth + this.spacing, float.NaN);
+					Utility.SetAnchoredPosition(child, child.anchoredPosition.x + this.contentWidth + this.spacing, float.NaN);
 				}
-				else if (rectTransform.position.x - rectTransform.sizeDelta.x / 2f > this.viewWidth / 2f)
+				else if (child.position.x - child.sizeDelta.x / 2f > this.viewWidth / 2f)
 				{
-					Utility.SetAnchoredPosition(rectTransform, rectTransform.anchoredPosition.x - this.contentWidth - this.spacing, float.NaN);
+					Utility.SetAnchoredPosition(child, child.anchoredPosition.x - this.contentWidth - this.spacing, float.NaN);
 				}
 			}
 		}
@@ -231,36 +231,35 @@ namespace Shop
 				return;
 			}
 			this.scrollRect.velocity = Vector2.zero;
-			RectTransform rectTransform = this.children[this.centerIndex];
-			float num = -rectTransform.localPosition.x;
+			float target = -this.children[this.centerIndex].localPosition.x;
 			// Eases a fraction deltaTime times snapSpeed of the gap each frame; under 1 unit it
 			// lands exactly and snapping ends.
-			float num2 = Mathf.Lerp(this.content.localPosition.x, num, Time.deltaTime * this.snapSpeed);
-			if (Mathf.Abs(num2 - num) < 1f)
+			float next = Mathf.Lerp(this.content.localPosition.x, target, Time.deltaTime * this.snapSpeed);
+			if (Mathf.Abs(next - target) < 1f)
 			{
-				Utility.SetLocalPosition(this.content, num, float.NaN, float.NaN);
+				Utility.SetLocalPosition(this.content, target, float.NaN, float.NaN);
 				this.direction = 0;
 				this.isSnapping = false;
 				return;
 			}
-			Utility.SetLocalPosition(this.content, num2, float.NaN, float.NaN);
+			Utility.SetLocalPosition(this.content, next, float.NaN, float.NaN);
 		}
 
 		private int GetCenterIndex()
 		{
-			float num = float.MaxValue;
+			float nearestDistance = float.MaxValue;
 			int result = this.centerIndex;
 			for (int i = 0; i < this.children.Count; i++)
 			{
-				float num2 = this.children[i].position.x;
+				float x = this.children[i].position.x;
 				// When moving, only children on the side matching direction are candidates; with
 				// none the current center is kept.
-				if (this.direction == 0 || -num2 >= 0f == (float)this.direction > 0f)
+				if (this.direction == 0 || -x >= 0f == this.direction > 0)
 				{
-					float num3 = Mathf.Abs(num2);
-					if (num3 <= num)
+					float distance = Mathf.Abs(x);
+					if (distance <= nearestDistance)
 					{
-						num = num3;
+						nearestDistance = distance;
 						result = i;
 					}
 				}
@@ -277,8 +276,7 @@ namespace Shop
 				{
 					// Clones repeat the originals, so the index is reduced to the original item
 					// index.
-					int arg = centerIndex % this.itemCount;
-					this.onCenterChanged.Invoke(arg);
+					this.onCenterChanged.Invoke(centerIndex % this.itemCount);
 				}
 				this.centerIndex = centerIndex;
 			}
