@@ -293,7 +293,7 @@ namespace Farm
 						plusCountImage1Center.gameObject.SetActive(false);
 
 
-						int num = characterData.boostPlus;
+						int ones = characterData.boostPlus;
 
 						// Example: 47 gives tens sprite 4 and ones sprite 7; the sprite array
 						// needs entries 0 to 9.
@@ -301,18 +301,18 @@ namespace Farm
 						{
 							plusCountImage10.gameObject.SetActive(true);
 
-							int num10 = characterData.boostPlus / 10;
-							plusCountImage10.sprite = plusCountSprite[num10];
-							num -= (num10 * 10);
+							int tens = characterData.boostPlus / 10;
+							plusCountImage10.sprite = plusCountSprite[tens];
+							ones -= (tens * 10);
 
 							plusCountImage10.gameObject.SetActive(true);
 							plusCountImage1.gameObject.SetActive(true);
-							plusCountImage1.sprite = plusCountSprite[num];
+							plusCountImage1.sprite = plusCountSprite[ones];
 						}
 						else
 						{
 							plusCountImage1Center.gameObject.SetActive(true);
-							plusCountImage1Center.sprite = plusCountSprite[num];
+							plusCountImage1Center.sprite = plusCountSprite[ones];
 						}
 					}
 
