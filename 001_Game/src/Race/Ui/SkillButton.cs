@@ -145,8 +145,7 @@ namespace Race.Ui
 
 		private void SetCharacter(int id)
 		{
-			Sprite characterIcon = AssetData.GetCharacterIcon(id);
-			characterImage.sprite = characterIcon;
+			characterImage.sprite = AssetData.GetCharacterIcon(id);
 		}
 
 		private void SetLevel(int level)
@@ -180,20 +179,20 @@ namespace Race.Ui
 			float chargeTime = ((racer.info.master.evolutionLevel > 0) ? racer.info.skill.chargeTime : 0f);
 			// Full wait shrinks with skill level, e.g. waitTime 20, waitTimeLevelUp 2, level 3, no
 			// charge gives 20 - 2*2 = 16.
-			float num = racer.info.skill.waitTime - (racer.info.skillLevel - 1) * racer.info.skill.waitTimeLevelUp - chargeTime;
+			float fullWaitTime = racer.info.skill.waitTime - (racer.info.skillLevel - 1) * racer.info.skill.waitTimeLevelUp - chargeTime;
 			// Fraction of the wait still remaining; 0 means the skill is ready and the gauge
 			// offset becomes 0.
-			float num2 = skillWaitTime / num;
-			Utility.SetAnchoredOffset(skillGauge, float.NaN, float.NaN, float.NaN, skillGaugeMax * num2);
-			bool flag = Mathf.Approximately(skillWaitTime, 0f);
+			float remainingRatio = skillWaitTime / fullWaitTime;
+			Utility.SetAnchoredOffset(skillGauge, float.NaN, float.NaN, float.NaN, skillGaugeMax * remainingRatio);
+			bool isReady = Mathf.Approximately(skillWaitTime, 0f);
 			// The ready sound plays only on the frame the effect turns on, and only for the local
 			// player's racer before it finishes.
-			if (racer.player.IsMine() && !skillEffect.gameObject.activeSelf && flag && !racer.player.isGoaled)
+			if (racer.player.IsMine() && !skillEffect.gameObject.activeSelf && isReady && !racer.player.isGoaled)
 			{
-				SoundPlayer.PlaySe(48);
+				SoundPlayer.PlaySe(SoundConstants.SE_RACE_FULL);
 			}
-			skillEffect.SetActive(flag);
-			skillOff.SetActive(!flag);
+			skillEffect.SetActive(isReady);
+			skillOff.SetActive(!isReady);
 		}
 
 		public void SetActiveRacer(bool b)
