@@ -38,28 +38,28 @@ public class DebugPermission : MonoBehaviour
 
 	public void OnClickGrant()
 	{
-		List<string> list = new List<string>();
+		List<string> permissions = new List<string>();
 
 		if( !this.grantedCamera )
 		{
-			list.Add(PermissionManager.PERMISSION_CAMERA);
+			permissions.Add(PermissionManager.PERMISSION_CAMERA);
 		}
 
 		if( !this.grantedRecordAudio )
 		{
-			list.Add(PermissionManager.PERMISSION_RECORD_AUDIO);
+			permissions.Add(PermissionManager.PERMISSION_RECORD_AUDIO);
 		}
 
 		// With everything already granted, no request is made.
-		if( list.Count == 0 )
+		if( permissions.Count == 0 )
 		{
 			return;
 		}
 
-		PermissionManager.GrantPermission(list.ToArray(), (list2)=>{
-			foreach(var i in list2)
+		PermissionManager.GrantPermission(permissions.ToArray(), (results)=>{
+			foreach(var result in results)
 			{
-				Debug.Log("permission : " + i);
+				Debug.Log("permission : " + result);
 			}
 
 			// Reads the state again after the callback, so the text and flags match what the user
