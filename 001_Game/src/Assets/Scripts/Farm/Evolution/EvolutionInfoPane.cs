@@ -105,33 +105,33 @@ public class EvolutionInfoPane : MonoBehaviour
 
 	void CreateContext( CharacterRankUpResponse response, int lastExp)
 	{
-		var tempList = new List<int>();
+		var itemIds = new List<int>();
 
 		CharacterMaster master = characterData.master;
 		if (master.evolutionItemAId > 0) {
-			tempList.Add(master.evolutionItemAId);
+			itemIds.Add(master.evolutionItemAId);
 		}
 
 		if (master.evolutionItemBId > 0) {
-			tempList.Add(master.evolutionItemBId);
+			itemIds.Add(master.evolutionItemBId);
 		}
 
 		if (master.evolutionItemCId > 0) {
-			tempList.Add(master.evolutionItemCId);
+			itemIds.Add(master.evolutionItemCId);
 		}
 
 		if (master.evolutionItemDId > 0) {
-			tempList.Add(master.evolutionItemDId);
+			itemIds.Add(master.evolutionItemDId);
 		}
 
 		if (master.evolutionItemEId > 0) {
-			tempList.Add(master.evolutionItemEId);
+			itemIds.Add(master.evolutionItemEId);
 		}
 
 		// Player exp is captured before the request, so a rise here means the evolution granted
 		// player exp.
 		bool isExpUpdate = (UserData.GetPlayerData().exp > lastExp);
-		EvolutionContext.GetInstance().Set(master.id, master.evolutionId, tempList, response, isExpUpdate);
+		EvolutionContext.GetInstance().Set(master.id, master.evolutionId, itemIds, response, isExpUpdate);
 	}
 
 
@@ -150,7 +150,7 @@ public class EvolutionInfoPane : MonoBehaviour
 			yield return null;
 		}
 
-		if (string.IsNullOrEmpty(con.error) && con.responseCode == 200) {
+		if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK) {
 			CharacterRankUpResponse response = con.GetResponse();
 			CreateContext(response, exp);
 
