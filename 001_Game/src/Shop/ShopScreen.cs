@@ -110,15 +110,15 @@ namespace Shop
 		public void SetEnabledTransitionAnimation(bool b)
 		{
 			// Includes inactive items so buttons hidden earlier can be shown again when b is true.
-			foreach (ShopItem componentsInChild in this.shopItemList.content.GetComponentsInChildren<ShopItem>(true))
+			foreach (ShopItem item in this.shopItemList.content.GetComponentsInChildren<ShopItem>(true))
 			{
-				foreach (Transform o in componentsInChild.transform)
+				foreach (Transform child in item.transform)
 				{
-					ButtonAnimationController component = ((Transform)o).GetComponent<ButtonAnimationController>();
-					if (!(component == null))
+					ButtonAnimationController buttonAnimation = child.GetComponent<ButtonAnimationController>();
+					if (!(buttonAnimation == null))
 					{
-						component.gameObject.SetActive(b);
-						component.SetEnabledTransitionAnimation(b);
+						buttonAnimation.gameObject.SetActive(b);
+						buttonAnimation.SetEnabledTransitionAnimation(b);
 					}
 				}
 			}
