@@ -71,8 +71,7 @@ namespace Quest
 		{
 			for (int i = 0; i < this.teamCharacters.Count; i++)
 			{
-				TeamCharacter teamCharacter = this.teamCharacters[i];
-				teamCharacter.Setup(teamData.id, i, new UnityAction<int, int>(this.farmScene.OnClickTeamCharacter), null);
+				this.teamCharacters[i].Setup(teamData.id, i, new UnityAction<int, int>(this.farmScene.OnClickTeamCharacter), null);
 			}
 		}
 
@@ -98,10 +97,10 @@ namespace Quest
 		private void SetLeaderSkill()
 		{
 			CharacterData characterData = this.teamData.characterList[this.teamData.leaderIndex];
-			CharacterMaster character = CharacterMaster.Get(characterData.master.id);
-			this.leaderSkillName.text = character.leaderSkill.name;
+			CharacterMaster master = CharacterMaster.Get(characterData.master.id);
+			this.leaderSkillName.text = master.leaderSkill.name;
 			// Line breaks and braces are stripped so the skill text shows on one scrolling line.
-			this.leaderSkillText.text = character.leaderSkill.content.Replace("\r", string.Empty)
+			this.leaderSkillText.text = master.leaderSkill.content.Replace("\r", string.Empty)
 				.Replace("\n", string.Empty)
 				.Replace("{", string.Empty)
 				.Replace("}", string.Empty);
@@ -158,7 +157,7 @@ namespace Quest
 			{
 				return;
 			}
-			Game.Sound.SoundPlayer.PlaySe(0);
+			Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 			this.ChangeLeader(index);
 		}
 
@@ -187,8 +186,7 @@ namespace Quest
 
 		public float GetHeight()
 		{
-			float preferredHeight = base.GetComponent<LayoutElement>().preferredHeight;
-			return preferredHeight;
+			return base.GetComponent<LayoutElement>().preferredHeight;
 		}
 
 		private void RefreshLeader()
@@ -215,7 +213,7 @@ namespace Quest
 			{
 				yield return null;
 			}
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200L)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				UserData.GetPlayerData().SetUnitResponse(con.GetResponse().unit);
 				this.teamData.leaderIndex = index;
@@ -254,7 +252,7 @@ namespace Quest
 			{
 				yield return null;
 			}
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200L)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				CharacterData characterData = this.teamData.characterList[index];
 				this.teamData.characterList[index] = this.teamData.characterList[index + 1];
