@@ -138,21 +138,21 @@ public class GoalEffectManager : MonoBehaviour, IEscapeHandler {
 		List<Player> playerList = raceController.GetPlayers();
 		for (int i = 0; i < playerList.Count; ++i)
 		{
-			GameObject obj = Instantiate(stats.gameObject);
+			GameObject panelObject = Instantiate(stats.gameObject);
 			// statsRoot needs at least as many entries as there are players.
-			obj.transform.SetParent(statsRoot[i]);
-			obj.transform.localPosition = Vector3.zero;
-			obj.transform.localScale = Vector3.one;
-			Stats component = obj.GetComponent<Stats>();
+			panelObject.transform.SetParent(statsRoot[i]);
+			panelObject.transform.localPosition = Vector3.zero;
+			panelObject.transform.localScale = Vector3.one;
+			Stats panel = panelObject.GetComponent<Stats>();
 
 			//それぞれのポジションパネルを初期化する
-			component.Init();
+			panel.Init();
 
 			//displayStatsListの順番を狂わさず記録する
-			statsList.Add(component);
+			statsList.Add(panel);
 
 			// Panels stay hidden until SetStatsInfo shows them in rank order.
-			obj.SetActive(false);
+			panelObject.SetActive(false);
 		}
 
 		// The whole effect stays inactive until ShowEffect turns it on.
@@ -243,7 +243,7 @@ public class GoalEffectManager : MonoBehaviour, IEscapeHandler {
 
 		statsRootParent.gameObject.SetActive(true);
 
-		int[] goalSe = { 56, 57, 58, 59 };
+		int[] goalSe = { SoundConstants.SE_RACE_LAST_GOAL_1, SoundConstants.SE_RACE_LAST_GOAL_2, SoundConstants.SE_RACE_LAST_GOAL_3, SoundConstants.SE_RACE_LAST_GOAL_4 };
 		// rank runs from 1 to 4 and selects one of four goal sounds; any other rank is out of
 		// range.
 		SoundPlayer.PlaySe(goalSe[raceController.GetMyPlayer().rank - 1]);
@@ -255,7 +255,7 @@ public class GoalEffectManager : MonoBehaviour, IEscapeHandler {
 		{
 			// In single races panels are shown as players finish, until the wait runs out, four
 			// ranks are shown, or the race passes its time limit.
-			while (Time.time - waitTextStartTime < effectShowLength && nextStatsRank < 4 && (raceController.GetRaceTime() <= raceController.GetLimitTime()))
+			while (Time.time - waitTextStartTime < effectShowLength && nextStatsRank < Game.Constants.MAX_PLAYER && (raceController.GetRaceTime() <= raceController.GetLimitTime()))
 			{
 				SetStatsInfo();
 				yield return null;
@@ -320,8 +320,7 @@ public class GoalEffectManager : MonoBehaviour, IEscapeHandler {
 
 				player.StopAllCoroutines();
 				player.isSpin = true;
-				Character racer = player.GetActiveRacer();
-				racer.SetAnimation(Character.AnimationType.SPIN_BEFORE, null);
+				player.GetActiveRacer().SetAnimation(Character.AnimationType.SPIN_BEFORE, null);
 			}
 		}
 
@@ -331,7 +330,7 @@ public class GoalEffectManager : MonoBehaviour, IEscapeHandler {
 		}
 
 		// The result music fades in only after everything else in the sequence is done.
-		SoundPlayer.playBgmFadeIn(13, 1.5f, 2f);
+		SoundPlayer.playBgmFadeIn(SoundConstants.BGM_RESULT, 1.5f, 2f);
 	}
 
 	/// <summary>
@@ -364,7 +363,7 @@ public class GoalEffectManager : MonoBehaviour, IEscapeHandler {
 	private int GetGoalPlayerCount()
 	{
 		int count = 0;
-		for (int i = 1; i <= 4; ++i)
+		for (int i = 1; i <= Game.Constants.MAX_PLAYER; ++i)
 		{
 			if (PhotonNetwork.room != null)
 			{
@@ -390,7 +389,7 @@ public class GoalEffectManager : MonoBehaviour, IEscapeHandler {
 	private int GetEndPlayerCount()
 	{
 		int count = 0;
-		for (var i=1; i <= 4; ++i) {
+		for (var i=1; i <= Game.Constants.MAX_PLAYER; ++i) {
 			// A player counts only if their end flag is 1 and they are still in the room under
 			// that player number.
 			if (PhotonNetwork.room != null && (int)(PhotonNetwork.room.CustomProperties["endPlayer" + i]) == 1 && PhotonNetwork.playerList.Any (p => (int)(p.CustomProperties ["playerNum"]) == i)) {
@@ -466,7 +465,7 @@ public class GoalEffectManager : MonoBehaviour, IEscapeHandler {
 		if (!raceData.IsSingle())
 		{
 			// 念のため、保存しておいた代替ゴールタイムをゴールタイムに反映
-			for (int i = 1; i <= 4; ++i)
+			for (int i = 1; i <= Game.Constants.MAX_PLAYER; ++i)
 			{
 				ExitGames.Client.Photon.Hashtable roomProp = PhotonNetwork.room.CustomProperties;
 				float goalTime = (float)(roomProp["goalTime" + i]);
@@ -478,7 +477,7 @@ public class GoalEffectManager : MonoBehaviour, IEscapeHandler {
 					PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable() { { "goalTime" + i, subGoalTime } });
 				}
 			}
-			for (int i = 1; i <= 4; ++i)
+			for (int i = 1; i <= Game.Constants.MAX_PLAYER; ++i)
 			{
 				goalInfos.Add(new KeyValuePair<int, float>(i, (float)PhotonNetwork.room.CustomProperties["goalTime" + i]));
 			}
@@ -486,23 +485,19 @@ public class GoalEffectManager : MonoBehaviour, IEscapeHandler {
 			if (raceData.IsFriendChickenBattle())
 			{
 				// チキンレースの場合、ステージ上の位置でソートする
-				List<KeyValuePair<int, float>> sortedList = goalInfos
+				goalInfos = goalInfos
 					.OrderByDescending(info => info.Value != float.MaxValue ? info.Value : float.MinValue)
 					.ThenByDescending(info => raceController.GetPlayer(info.Key) != null ? raceController.GetPlayer(info.Key).transform.localPosition.x : 0.0f)
 					.ThenBy(info => info.Key)
 					.ToList();
-
-				goalInfos = sortedList;
 			}
 			else
 			{
-				List<KeyValuePair<int, float>> sortedList = goalInfos
+				goalInfos = goalInfos
 					.OrderBy(info => info.Value)
 					.ThenByDescending(info => raceController.GetPlayer(info.Key) != null ? raceController.GetPlayer(info.Key).transform.localPosition.x : 0.0f)
 					.ThenBy(info => info.Key)
 					.ToList();
-
-				goalInfos = sortedList;
 			}
 		}
 
