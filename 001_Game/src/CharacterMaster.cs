@@ -112,11 +112,11 @@ public class CharacterMaster
 		// The bonus is folded into the minimum, so staminaMax below carries it too. For example,
 		// 10 + 2 = 12, then with step 0.5 over 20 levels the max is 12 + 10 = 22.
 		this.staminaMin = StringUtil.ToFloat(data.min_stamina) + StringUtil.ToFloat(data.stamina_plus);
-		this.staminaMax = this.staminaMin + (float)(this.levelMax - this.levelMin) * this.staminaPerLevel;
+		this.staminaMax = this.staminaMin + (this.levelMax - this.levelMin) * this.staminaPerLevel;
 		this.speedPerLevel = StringUtil.ToFloat(data.step_speed);
 		// Same scheme as stamina: the bonus lifts both ends of the range.
 		this.speedMin = StringUtil.ToFloat(data.min_speed) + StringUtil.ToFloat(data.speed_plus);
-		this.speedMax = this.speedMin + (float)(this.levelMax - this.levelMin) * this.speedPerLevel;
+		this.speedMax = this.speedMin + (this.levelMax - this.levelMin) * this.speedPerLevel;
 		this.dash = StringUtil.ToFloat(data.dash) + StringUtil.ToFloat(data.dash_plus);
 		this.pocket = StringUtil.ToInt(data.pocket);
 		// Left empty rather than null when the server sends no skill.
@@ -199,18 +199,18 @@ public class CharacterMaster
 	/// </summary>
 	public static int GetAttribute(string element)
 	{
-		int num = StringUtil.ToInt(element);
+		int bits = StringUtil.ToInt(element);
 		int result = 0;
 		for (int i = 6; i > 0; i--)
 		{
 			// True only once the shifted value is 0 or 1, meaning every higher bit has been
 			// shifted out.
-			if ((num | 1) == 1)
+			if ((bits | 1) == 1)
 			{
 				result = i;
 				break;
 			}
-			num >>= 1;
+			bits >>= 1;
 		}
 		return result;
 	}
