@@ -926,7 +926,7 @@ public class ArenaScene : BaseMenuScene , IEscapeHandler
 
 		// Success needs both an empty error and a 200 status. On failure, a generic exception is
 		// set only if none is pending, so an earlier one is not overwritten.
-		if (string.IsNullOrEmpty(con.error) == true && con.responseCode == 200)
+		if (string.IsNullOrEmpty(con.error) == true && con.responseCode == HttpStatus.OK)
 		{
 			ArenaData arenaData = ArenaData.GetInstance();
 			ArenaRecoverStaminaResponse response = con.GetResponse();
@@ -1139,7 +1139,7 @@ public class ArenaScene : BaseMenuScene , IEscapeHandler
 			yield return null;
 		}
 
-		if (string.IsNullOrEmpty(con.error) == true && con.responseCode == 200)
+		if (string.IsNullOrEmpty(con.error) == true && con.responseCode == HttpStatus.OK)
 		{
 			ArenaResponse response = con.GetResponse();
 

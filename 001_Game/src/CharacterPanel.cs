@@ -393,7 +393,7 @@ public class CharacterPanel : MonoBehaviour
     {
       yield return null;
     }
-    if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+    if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
     {
       HomeLightBulbResponse res = con.GetResponse();
       if (res.items == null)

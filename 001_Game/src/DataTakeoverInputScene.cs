@@ -95,7 +95,7 @@ public class DataTakeoverInputScene : BaseGameScene, IEscapeHandler
             yield return null;
         }
 
-        if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+        if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
         {
             // 失敗数消しつつ以前のセーブデータ情報取得
             SaveData saveData = SaveData.GetInstance();
@@ -140,7 +140,7 @@ public class DataTakeoverInputScene : BaseGameScene, IEscapeHandler
                 GoBackScene(false);
             });
         }
-        else if (con.responseCode == 400)
+        else if (con.responseCode == HttpStatus.BAD_REQUEST)
         {
             SoundManager.PlaySe(popupSound, false);
             SaveData saveData = SaveData.GetInstance();

@@ -314,7 +314,7 @@ public class EventMenuScene : BaseMenuScene, IEscapeHandler
         }
 
         // codeによって処理を分ける
-        if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+        if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
         {
             Game.Core.Net.QuestStartResponse response = con.GetResponse();
 
@@ -343,7 +343,7 @@ public class EventMenuScene : BaseMenuScene, IEscapeHandler
 
             ChangeScene(Game.Constants.SCENE_RACE, true);
         }
-        else if (con.responseCode == 400)
+        else if (con.responseCode == HttpStatus.BAD_REQUEST)
         {
             switch (con.GetResponse().message)
             {

@@ -2861,7 +2861,7 @@ public class GameController : MonoBehaviour
 
         // Any failed request or non-200 response records a generic exception if none is set, so
         // the HandlingException call below handles it.
-        if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+        if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
         {
             gameScene.RaceScenario.SetRaceFinish();
 
@@ -2967,7 +2967,7 @@ public class GameController : MonoBehaviour
         {
             yield return null;
         }
-        if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+        if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
         {
             ArenaFinishResponse response = con.GetResponse();
 
@@ -3034,7 +3034,7 @@ public class GameController : MonoBehaviour
             yield return null;
         }
 
-        if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+        if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
         {
             FriendRaceData.GetData().endResponse = con.GetResponse();
             SaveData saveData = SaveData.GetInstance();
@@ -3092,7 +3092,7 @@ public class GameController : MonoBehaviour
             yield return null;
         }
 
-        if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+        if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
         {
             EventFinishResponse response = con.GetResponse();
             RaceResultData resultData = RaceResultData.GetData();

@@ -944,7 +944,7 @@ public class HomeScene : BaseMenuScene, IEscapeHandler {
 		}
 
 		// 200以外のResponseはExceptionになるはずなのでここでは処理しない
-		if(string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+		if(string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 		{
 			NewsResponse response = con.GetResponse();
 

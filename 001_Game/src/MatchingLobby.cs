@@ -1673,7 +1673,7 @@ public class MatchingLobby : MonoBehaviour, IEscapeHandler
             yield return null;
         }
 
-        if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+        if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
         {
             ArenaStartResponse response = con.GetResponse();
 
@@ -2895,7 +2895,7 @@ public class MatchingLobby : MonoBehaviour, IEscapeHandler
 
         // The Photon properties are only updated after the server accepts the new order. The local
         // list has already been rotated either way.
-        if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+        if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
         {
             UnitChangeResponse response = con.GetResponse();
             UserData.GetPlayerData().SetUnitResponse(response.unit);

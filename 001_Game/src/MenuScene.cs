@@ -139,7 +139,7 @@ public class MenuScene : BaseMenuScene, Base.Ui.IEscapeHandler {
 		}
 		// An HTTP error string or any status other than 200 counts as failure; a generic exception
 		// is set if none is pending, so the handler has something to report.
-		if( !string.IsNullOrEmpty(con.error) || con.responseCode != 200)
+		if( !string.IsNullOrEmpty(con.error) || con.responseCode != HttpStatus.OK)
 		{
 			if(BaseSystem.GetException() == null)	BaseSystem.SetException(new System.Exception());
 			BaseSystem.HandlingException();

@@ -314,7 +314,7 @@ public class PauseWindow : MonoBehaviour, Base.Ui.IEscapeHandler
 
         // Any non-empty error or a status other than 200 is recorded as an exception, unless one
         // is already pending, so the shared handler deals with it and the scene change is skipped.
-        if (string.IsNullOrEmpty(connection.error) && connection.responseCode == 200)
+        if (string.IsNullOrEmpty(connection.error) && connection.responseCode == HttpStatus.OK)
         {
             var response = connection.GetResponse();
 
@@ -418,7 +418,7 @@ public class PauseWindow : MonoBehaviour, Base.Ui.IEscapeHandler
                 yield return null;
             }
 
-            if (string.IsNullOrEmpty(connection.error) && connection.responseCode == 200)
+            if (string.IsNullOrEmpty(connection.error) && connection.responseCode == HttpStatus.OK)
             {
                 var response = connection.GetResponse();
                 MasterData.GetInstance().SetStageMaster(response);
@@ -460,7 +460,7 @@ public class PauseWindow : MonoBehaviour, Base.Ui.IEscapeHandler
                 yield return null;
             }
 
-            if (string.IsNullOrEmpty(connection.error) && connection.responseCode == 200)
+            if (string.IsNullOrEmpty(connection.error) && connection.responseCode == HttpStatus.OK)
             {
                 var response = connection.GetResponse();
                 MasterData.GetInstance().SetStageMaster(response);

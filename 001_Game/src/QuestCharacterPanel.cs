@@ -249,7 +249,7 @@ public class QuestCharacterPanel : UnityEngine.MonoBehaviour
 
         // The lamp time is updated only on an error-free 200 response that has both items and
         // light_bulb.
-        if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+        if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
         {
             HomeLightBulbResponse response = con.GetResponse();
 

@@ -510,14 +510,14 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 		}
 
 		QuestAreaResponse response = connection.GetResponse();
-		if (String.IsNullOrEmpty(connection.error) && connection.responseCode == 200)
+		if (String.IsNullOrEmpty(connection.error) && connection.responseCode == HttpStatus.OK)
 		{
 			if (onComplete != null)
 			{
 				onComplete(response);
 			}
 		}
-		else if (connection.responseCode == 400 && response.message == "cant play this area")
+		else if (connection.responseCode == HttpStatus.BAD_REQUEST && response.message == "cant play this area")
 		{
 			yield break;
 		}
@@ -585,7 +585,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 			yield return null;
 		}
 
-		if (String.IsNullOrEmpty(connection.error) && connection.responseCode == 200)
+		if (String.IsNullOrEmpty(connection.error) && connection.responseCode == HttpStatus.OK)
 		{
 			//レースデータ取得処理
 			QuestStartResponse response = connection.GetResponse();
@@ -635,7 +635,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
 				break;
 			}
 		}
-		else if (connection.responseCode == 400)
+		else if (connection.responseCode == HttpStatus.BAD_REQUEST)
 		{
 			switch (connection.GetResponse().message)
 			{
@@ -690,7 +690,7 @@ public class QuestScene : BaseMenuScene, IEscapeHandler {
             yield return null;
         }
 
-		if (String.IsNullOrEmpty(connection.error) && connection.responseCode == 200)
+		if (String.IsNullOrEmpty(connection.error) && connection.responseCode == HttpStatus.OK)
         {
 			//レースデータ取得処理
 			QuestDetailResponse response = connection.GetResponse();

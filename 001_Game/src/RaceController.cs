@@ -565,7 +565,7 @@ public class RaceController : GameController
 
 		// Only a 200 response with no error opens the retry menu; any other result raises an
 		// exception unless one is already pending.
-		if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+		if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 		{
 			var response = con.GetResponse();
 

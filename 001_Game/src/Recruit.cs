@@ -99,7 +99,7 @@ public class Recruit : MonoBehaviour
 
 		// Only a 200 response with no error replaces the list. On failure, the previous
 		// recruitList is kept.
-		if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+		if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 		{
 			RecruitResponse res = con.GetResponse();
 			RecruitResponse.RecruitData[] recruitArena = res.recruits.arena;

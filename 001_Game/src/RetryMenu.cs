@@ -308,7 +308,7 @@ public class RetryMenu : BaseGameScene, IEscapeHandler {
 			// path has no such call.
 			ThrowException();
 
-			if (string.IsNullOrEmpty(questContinueConnection.error) && questContinueConnection.responseCode == 200) {
+			if (string.IsNullOrEmpty(questContinueConnection.error) && questContinueConnection.responseCode == HttpStatus.OK) {
 				PlayerData playerData = UserData.GetPlayerData();
 				if(showActivityInfo){					
 					for (int i = 0; i < activityImages.Length; i ++) {
@@ -349,7 +349,7 @@ public class RetryMenu : BaseGameScene, IEscapeHandler {
 			while (!eventStartConnection.isDone) {
 				yield return null;
 			}
-			if (string.IsNullOrEmpty(eventStartConnection.error) && eventStartConnection.responseCode == 200) {
+			if (string.IsNullOrEmpty(eventStartConnection.error) && eventStartConnection.responseCode == HttpStatus.OK) {
 				PlayerData playerData = UserData.GetPlayerData();
 				if(showActivityInfo){					
 					for (int i = 0; i < activityImages.Length; i ++) {

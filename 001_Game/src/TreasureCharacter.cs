@@ -180,7 +180,7 @@ public class TreasureCharacter : MonoBehaviour
 		{
 			yield return null;
 		}
-		if (string.IsNullOrEmpty(con.error) == false || con.responseCode != 200)
+		if (string.IsNullOrEmpty(con.error) == false || con.responseCode != HttpStatus.OK)
 		{
 			if (BaseSystem.GetException() == null)
 			{

@@ -1115,7 +1115,7 @@ public class ArenaResultScene : BaseGameScene {
 		}
 		// On failure, a generic exception is recorded only when none is already stored.
 		// HandlingException then deals with it, and it also runs after a successful scene change.
-		if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+		if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 		{
 			UnitListResponse result = con.GetResponse();
 

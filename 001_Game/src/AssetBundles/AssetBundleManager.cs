@@ -82,7 +82,7 @@ namespace AssetBundles
 		{
 			using (var www = UnityWebRequest.Get(GetUrl(VERSION_FILE))) {
 				yield return www.Send();
-				if (www.isError || www.responseCode != 200) {
+				if (www.isError || www.responseCode != HttpStatus.OK) {
 					BaseSystem.SetException(new Exception("version file: " + (www.error ?? www.responseCode.ToString())));
 					yield break;
 				}

@@ -194,7 +194,7 @@ namespace DataTakeover
             }
 
             // Both a transport error and a non-200 HTTP code count as failure.
-            if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+            if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
             {
                 TakeoverResponse res = con.GetResponse();
 

@@ -122,7 +122,7 @@ namespace DataTakeover
                 yield return null;
             }
 
-            if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+            if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
             {
                 TakeoverResponse response = con.GetResponse();
 

@@ -174,7 +174,7 @@ namespace EventMenu
             Game.Core.Net.EventStagesResponse response = con.GetResponse();
             // On failure, a generic exception is recorded only if none is pending, so an earlier,
             // more specific error is not overwritten. HandlingException runs on both paths.
-            if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+            if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
             {
                 var note = new RaceSelectionInfo();
 
@@ -376,7 +376,7 @@ namespace EventMenu
             }
 
             Game.Core.Net.EventStagesResponse response = con.GetResponse();
-            if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+            if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
             {
                 raceSelection.GetComponent<RaceSelection>().Init(response);
 

@@ -322,7 +322,7 @@ namespace EventMenu
 			// On success the stage list is loaded next. A "term expired" response opens the
 			// end-of-period dialog instead of raising an exception. An exception is only set when
 			// none is pending, so an earlier one is never overwritten.
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				MoveRaceSelection(limitedTimeInfo);
 			}
@@ -353,7 +353,7 @@ namespace EventMenu
 				yield return null;
 			}
 			EventAreaResponse response = con.GetResponse();
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				// Input stays blocked from here until the banners are built. If CreateNode returns
 				// null, the unblock at the end of the items branch is never reached.
@@ -581,7 +581,7 @@ namespace EventMenu
 				yield return null;
 			}
 			EventStagesResponse response = con.GetResponse();
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				nowAreaId = limitedTimeInfo.AreaId;
 				// Scene state is changed while the screen is fully faded in, so the switch from
@@ -597,7 +597,7 @@ namespace EventMenu
 					});
 				});
 			}
-			else if (con.responseCode == 400)
+			else if (con.responseCode == HttpStatus.BAD_REQUEST)
 			{
 				string message = con.GetResponse().message;
 				if (!(message == "term expired"))

@@ -364,7 +364,7 @@ namespace Friend
 
 			var response = con.GetResponse();
 
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				if ( mstManagerParam.GiftDialogInstance != null )
 				{
@@ -472,7 +472,7 @@ namespace Friend
 
 			var response = con.GetResponse();
 
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				FRIEND_LIST_PARAM[] stList = new FRIEND_LIST_PARAM[1];
 				FollowResponseData data = response.other;
@@ -593,7 +593,7 @@ namespace Friend
 
 				var response = con.GetResponse();
 
-				if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+				if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 				{
 					FollowResponseData data = response.other;
 					if (data != null)
@@ -690,7 +690,7 @@ namespace Friend
 
 			var response = con.GetResponse();
 
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				int num = response.follows.Length ;
 				FRIEND_LIST_PARAM[] stList = new FRIEND_LIST_PARAM[num];
@@ -849,7 +849,7 @@ namespace Friend
 			while (!con.isDone)
 				yield return null;
 
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				var response = con.GetResponse();
 				int num = response.followers.Length ;
@@ -960,7 +960,7 @@ namespace Friend
 
 			var response = con.GetResponse();
 
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				if ( null == response.mutual_followers )
 				{
@@ -1071,7 +1071,7 @@ namespace Friend
 
 			var response = con.GetResponse();
 
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{		
 				int num = response.recommends.Length ;
 				FRIEND_LIST_PARAM[] stList = new FRIEND_LIST_PARAM[num];
@@ -1446,7 +1446,7 @@ namespace Friend
 
 				var response = con.GetResponse();
 
-				if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+				if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 				{
 					ProfileContext.GetInstance().response = response;
 					mParentScene.OpenScene(Constants.SCENE_PROFILE, 2, false);

@@ -907,7 +907,7 @@ namespace Friend
 			while (!con.isDone)
 				yield return null;
 
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				// The invite text is URL-encoded as UTF-8 so the Japanese text and the embedded
 				// link survive as one query value.
@@ -937,7 +937,7 @@ namespace Friend
 			while (!con.isDone)
 				yield return null;
 
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				// The hashtag is appended after a newline and then encoded together with the
 				// invite text, so both go into the single text parameter.

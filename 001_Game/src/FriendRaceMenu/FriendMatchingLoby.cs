@@ -714,7 +714,7 @@ public class FriendMatchingLoby : Photon.MonoBehaviour
 
 		//レスポンス
 		if(true == string.IsNullOrEmpty(con.error) &&
-		   con.responseCode == 200) {
+		   con.responseCode == HttpStatus.OK) {
 			RaceData raceData = UserData.GetRaceData();
 			
 			// Master更新
@@ -1367,7 +1367,7 @@ public class FriendMatchingLoby : Photon.MonoBehaviour
 		}
 
 
-		if (string.IsNullOrEmpty(con.error) && con.responseCode == 200) {
+		if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK) {
 			UserData.GetPlayerData().SetUnitResponse(con.GetResponse().unit);
 			SetTeamData(false);
 

@@ -762,7 +762,7 @@ namespace GachaResult
             // On success the response is stored first, so the next screen reads the new results.
             // The character list and held items are refreshed before onNext. Any error recorded by
             // those steps is thrown before moving on.
-            if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+            if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
             {
                 GachaData gachaData = UserData.GetGachaData();
                 gachaData.gachaDrawResponse = con.GetResponse();
@@ -782,7 +782,7 @@ namespace GachaResult
                     yield return null;
                 }
 
-                if (string.IsNullOrEmpty(memberItemsConnection.error) && memberItemsConnection.responseCode == 200)
+                if (string.IsNullOrEmpty(memberItemsConnection.error) && memberItemsConnection.responseCode == HttpStatus.OK)
                 {
                     MemberItemsResponse memberItemsResponse = memberItemsConnection.GetResponse();
                     PlayerData playerData = UserData.GetPlayerData();
@@ -795,7 +795,7 @@ namespace GachaResult
                 BaseSystem.ThrowException();
                 onNext();
             }
-            else if (con.responseCode == 400)
+            else if (con.responseCode == HttpStatus.BAD_REQUEST)
             {
                 // The shortage is what the button needs minus what was held when the list was
                 // loaded. For example, 300 needed with 120 held shows 180.
@@ -845,7 +845,7 @@ namespace GachaResult
                 yield return null;
             }
 
-            if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+            if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
             {
                 GachaListResponse response = con.GetResponse();
                 GachaData gachaData = UserData.GetGachaData();

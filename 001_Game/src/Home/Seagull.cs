@@ -345,7 +345,7 @@ namespace Home
 			{
 				yield return null;
 			}
-			if (string.IsNullOrEmpty(con.error) == false || con.responseCode != 200)
+			if (string.IsNullOrEmpty(con.error) == false || con.responseCode != HttpStatus.OK)
 			{
 				if (BaseSystem.GetException() == null)
 				{

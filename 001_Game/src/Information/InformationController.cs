@@ -71,7 +71,7 @@ namespace Information {
 			}
 
 			// A non-200 response counts as a failure even without an error string.
-			if (!string.IsNullOrEmpty (con.error) || con.responseCode != 200) {
+			if (!string.IsNullOrEmpty (con.error) || con.responseCode != HttpStatus.OK) {
 				if(BaseSystem.GetException() == null){
 					BaseSystem.SetException (new Exception ());
 				}

@@ -276,7 +276,7 @@ namespace Profile
                 yield return null;
             }
             //成功したか
-            if (string.IsNullOrEmpty(con.error) && (con.responseCode == 200))
+            if (string.IsNullOrEmpty(con.error) && (con.responseCode == HttpStatus.OK))
             {
                 //フォロー中フラグを立てる
                 isFollow = true;
@@ -310,7 +310,7 @@ namespace Profile
             {
                 yield return null;
             }
-            if (string.IsNullOrEmpty(con.error) && (con.responseCode == 200))
+            if (string.IsNullOrEmpty(con.error) && (con.responseCode == HttpStatus.OK))
             {
                 //フォロー中フラグを倒す
                 isFollow = false;

@@ -168,7 +168,7 @@ namespace Quest
             }
 
             // Any error text or a status other than 200 counts as failure.
-            if (string.IsNullOrEmpty(connection.error) && connection.responseCode == 200L)
+            if (string.IsNullOrEmpty(connection.error) && connection.responseCode == HttpStatus.OK)
             {
                 MemberBoostItemsResponse response = connection.GetResponse();
                 MemberItemResponseData[] items = response.boost_items;

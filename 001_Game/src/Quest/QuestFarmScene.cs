@@ -466,7 +466,7 @@ namespace Quest
 				yield return null;
 			}
 
-			if (string.IsNullOrEmpty(connection.error) && connection.responseCode == 200)
+			if (string.IsNullOrEmpty(connection.error) && connection.responseCode == HttpStatus.OK)
 			{
 				{
 					// ユニット入れ替え成功

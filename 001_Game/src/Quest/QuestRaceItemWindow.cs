@@ -354,7 +354,7 @@ namespace Quest
 				yield return null;
 			}
 
-			if (string.IsNullOrEmpty(connection.error) && connection.responseCode == 200)
+			if (string.IsNullOrEmpty(connection.error) && connection.responseCode == HttpStatus.OK)
 			{
 				// アイテム入れ替え成功
 				UserData.GetPlayerData().SetUnitResponse(connection.GetResponse().unit);

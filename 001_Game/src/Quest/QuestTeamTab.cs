@@ -102,7 +102,7 @@ namespace Quest
 			{
 				yield return null;
 			}
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200L)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				// The local selection changes only after the server accepts it.
 				this.playerData.selectTeamId = no;

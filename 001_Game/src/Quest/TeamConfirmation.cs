@@ -72,7 +72,7 @@ namespace Quest
             }
 
             // Requires both an empty error and status 200 before the response is stored.
-            if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+            if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
             {
                 var response = con.GetResponse();
                 UserData.GetPlayerData().SetItemResponse(response);

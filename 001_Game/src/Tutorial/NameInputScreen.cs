@@ -347,7 +347,7 @@ namespace Tutorial {
 
             // Success needs both an empty error and HTTP 200; an error body returned with status
             // 200 still counts as failure.
-            if (string.IsNullOrEmpty(connection.error) && connection.responseCode == 200L) {
+            if (string.IsNullOrEmpty(connection.error) && connection.responseCode == HttpStatus.OK) {
                 // プレーヤ情報を設定します。
                 PlayerData playerData = UserData.GetPlayerData();
 

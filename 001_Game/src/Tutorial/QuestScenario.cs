@@ -739,7 +739,7 @@ namespace Tutorial {
 
                         // The local count is set to 1 rather than increased, to match the single
                         // item the server just attached.
-                        if (string.IsNullOrEmpty(con.error) && con.responseCode == 200) {
+                        if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK) {
                             // 所持アイテムの数を正す。
                             UserData.GetPlayerData().raceItems[Base.Util.StringUtil.ToInt("910004")].count = 1;
 
@@ -770,7 +770,7 @@ namespace Tutorial {
                         yield return null;
                     }
 
-                    if (string.IsNullOrEmpty(con.error) && con.responseCode == 200) {
+                    if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK) {
                         // 新たに所持していることになったアイテムの個数を与える。
                         Game.Core.Net.MemberItemsResponse response = con.GetResponse();
 

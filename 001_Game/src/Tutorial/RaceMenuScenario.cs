@@ -108,7 +108,7 @@ namespace Tutorial
 				}
 				
 				// On an error or a non-200 response the save data stays unchanged.
-				if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+				if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 				{
 					QuestAreaResponse result = con.GetResponse();
 					// An area num of "0" resets the saved quest position to stage 1 of area

@@ -659,7 +659,7 @@ namespace Tutorial
 					while (!connection.isDone) {
 						yield return null;
 					}
-					if (string.IsNullOrEmpty (connection.error) && connection.responseCode == 200) {
+					if (string.IsNullOrEmpty (connection.error) && connection.responseCode == HttpStatus.OK) {
 						UserData.GetPlayerData ().step = StringUtil.ToInt (connection.GetResponse ().member.step);
 						int nowStep = UserData.GetPlayerData ().step;
 						if (nowStep > prevStep && nowStep <= TUTORIAL_STEP_MAX) {
@@ -720,7 +720,7 @@ namespace Tutorial
 				yield return null;
 			}
 
-			if (string.IsNullOrEmpty (connection.error) && connection.responseCode == 200) {
+			if (string.IsNullOrEmpty (connection.error) && connection.responseCode == HttpStatus.OK) {
 				UserData.GetPlayerData ().step = StringUtil.ToInt (connection.GetResponse ().member.step);
 
 				SaveData saveData = SaveData.GetInstance ();
@@ -747,7 +747,7 @@ namespace Tutorial
 				if (onError != null) {
 					onError ();
 				}
-				if (connection.responseCode == 200) {
+				if (connection.responseCode == HttpStatus.OK) {
 					Instance.SetRestartTime ();
 				}
 			}
@@ -783,7 +783,7 @@ namespace Tutorial
 				yield return null;
 			}
 
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200) {
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK) {
 				SaveData save = SaveData.GetInstance ();
 				save.questNowStage = 1;
 				save.questNowAreaId = AREA1_NORMAL_ID;
@@ -812,7 +812,7 @@ namespace Tutorial
 				yield return null;
 			}
 
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200) {
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK) {
 				SetRestartTime ();
 				yield return StartCoroutine (GetUnitList ());
 				CommonScene.GetInstance().ChangeScene(Constants.SCENE_HOME, false, false);
@@ -861,7 +861,7 @@ namespace Tutorial
 				yield return null;
 			}
 
-			if (string.IsNullOrEmpty (connection.error) && connection.responseCode == 200) {
+			if (string.IsNullOrEmpty (connection.error) && connection.responseCode == HttpStatus.OK) {
 				UserData.GetPlayerData ().step = StringUtil.ToInt (connection.GetResponse ().member.step);
 				string step = UserData.GetPlayerData ().step.ToString ();
 				if (int.Parse (step) <= TUTORIAL_STEP_MAX) {
@@ -903,7 +903,7 @@ namespace Tutorial
 				yield return null;
 			}
 
-			if (string.IsNullOrEmpty (connection.error) && connection.responseCode == 200) {
+			if (string.IsNullOrEmpty (connection.error) && connection.responseCode == HttpStatus.OK) {
 				UnitListResponse unitListResponse = connection.GetResponse ();
 
 				if (onComplete != null) {
@@ -932,7 +932,7 @@ namespace Tutorial
 				yield return null;
 			}
 
-			if (string.IsNullOrEmpty (connection.error) && connection.responseCode == 200) {
+			if (string.IsNullOrEmpty (connection.error) && connection.responseCode == HttpStatus.OK) {
 				QuestAreaResponse response = connection.GetResponse ();
 				QuestStagesResponseData[] stages = response.stages;
 				if (stages[stageNumber - 1].flg_clear != "0") {

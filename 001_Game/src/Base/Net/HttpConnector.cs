@@ -57,7 +57,7 @@ namespace Base.Net
 				// A timeout reports 10000, which lies outside HTTP status codes.
 				var responseCode = isTimeOut ? TIMOUT_CODE : www.responseCode;
 				// Only 200, 400 and 401 keep the body in response; other outcomes fill error.
-				if (responseCode == 200L || responseCode == 400L || responseCode == 401L)
+				if (responseCode == HttpStatus.OK || responseCode == HttpStatus.BAD_REQUEST || responseCode == 401L)
 				{
 					connection.response = www.downloadHandler.text;
 				}

@@ -337,7 +337,7 @@ namespace EventMenu.Item
 			while(!(con.isDone)){ yield return null; }
 			// Only a clean 200 response is searched; any other result records an exception unless
 			// one is already set.
-			if(string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if(string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				
 				NewsResponseData[] dat	= con.GetResponse().news;

@@ -64,7 +64,7 @@ namespace Present.Dialog
 
 			// Any error or non-200 status sets a generic exception when none is pending, so
 			// HandlingException below reports it; it also runs after success.
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				// プレゼント数の表示
 				int present_num = int.Parse(response.present_total);

@@ -253,7 +253,7 @@ namespace Present.Dialog
 				yield return null;
 			}
 			PresentStaminaResponse response = con.GetResponse();
-			if(string.IsNullOrEmpty(con.error) && con.responseCode == 200L)
+			if(string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				presentInfoNumber = int.Parse(response.present_total);
 				Array.Clear(presentInfos, 0, presentInfos.Length);
@@ -319,7 +319,7 @@ namespace Present.Dialog
 			}
 
 			PresentResponse response = con.GetResponse();
-			if(string.IsNullOrEmpty(con.error) && con.responseCode == 200L)
+			if(string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				presentInfoNumber = int.Parse(response.present_total);
 				Array.Clear(presentInfos, 0, presentInfos.Length);
@@ -399,7 +399,7 @@ namespace Present.Dialog
 			}
 			PresentGetResponse response = con.GetResponse();
 
-			if(string.IsNullOrEmpty(con.error) && con.responseCode == 200L)
+			if(string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				bool coinincrease = UserData.GetPlayerData().coin > coin ? true : false;
 				bool diamondincrease = UserData.GetPlayerData().diamond > diamond ? true : false;

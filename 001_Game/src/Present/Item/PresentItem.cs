@@ -140,7 +140,7 @@ namespace Present.Item
 				yield return null;
 			}
 			PresentGetResponse response = con.GetResponse();
-			if(string.IsNullOrEmpty(con.error) && con.responseCode == 200L)
+			if(string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
 			{
 				// Icon and texts are read from the row before the callback can rebind or refresh
 				// it.

@@ -369,7 +369,7 @@ namespace Farm
                 yield return null;
             }
 
-            if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+            if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
             {
                 characterData.favorite = !characterData.favorite;
                 lockButton.image.sprite = lockSprites[characterData.favorite ? 1 : 0];
@@ -401,7 +401,7 @@ namespace Farm
                 yield return null;
             }
 
-            if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+            if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
             {
                 UserData.GetPlayerData().SetCharacterResponse(con.GetResponse().character);
                 yield return StartCoroutine(HomeScene.ReloadCharacters());

@@ -116,7 +116,7 @@ namespace Farm
                 yield return null;
             }
 
-            if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+            if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
             {
                 // The new flag is cleared only on success; on failure CompleteRemoveNew is not
                 // called.

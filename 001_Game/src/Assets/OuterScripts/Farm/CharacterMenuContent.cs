@@ -510,7 +510,7 @@ namespace Farm
             }
 
             // エラー処理
-            if (!string.IsNullOrEmpty(con.error) || con.responseCode != 200)
+            if (!string.IsNullOrEmpty(con.error) || con.responseCode != HttpStatus.OK)
             {
                 // 例外が入っていない場合は制御が返ってくるのでケアしておく
                 if (BaseSystem.GetException() == null)
@@ -655,7 +655,7 @@ namespace Farm
                 yield return null;
             }
 
-            if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+            if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
             {
                 // The local flag is cleared only after a successful 200 reply.
                 characterData.isNew = false;

@@ -124,7 +124,7 @@ namespace Farm
 			while (!con.isDone) {
 				yield return null;
 			}
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200) {
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK) {
 				// The index is looked up by id rather than taken from the tab index, since team
 				// ids need not match list positions.
 				int index = playerData.team.FindIndex(t => t.id == no);

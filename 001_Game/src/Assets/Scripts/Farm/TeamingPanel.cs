@@ -233,7 +233,7 @@ namespace Farm
 			while (!con.isDone) {
 				yield return null;
 			}
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200) {
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK) {
 				UnitChangeResponse res = con.GetResponse();
 				PlayerData player = UserData.GetPlayerData();
 				player.SetUnitResponse(res.unit);
@@ -274,7 +274,7 @@ namespace Farm
 			while (!con.isDone) {
 				yield return null;
 			}
-			if (string.IsNullOrEmpty(con.error) && con.responseCode == 200) {
+			if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK) {
 
 				CharacterData character = teamData.characterList[index];
 				teamData.characterList[index] = teamData.characterList[index + 1];

@@ -410,7 +410,7 @@ public class TrainingInfoPane : MonoBehaviour
 			yield return null;
 		}
 
-		if (string.IsNullOrEmpty(con.error) && con.responseCode == 200) {
+		if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK) {
 			TrainingEndResponse response = con.GetResponse();
 			UserData.GetPlayerData().SetCharacterResponse(response.character);
 

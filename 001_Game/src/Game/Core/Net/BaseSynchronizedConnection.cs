@@ -91,7 +91,7 @@ namespace Game.Core.Net
 				if (string.IsNullOrEmpty (this.error)) {
 
 					// トークン再送をする際
-					if (this.invoker != null && this.invoker is BaseTokenConnection && this.responseCode == 200) {
+					if (this.invoker != null && this.invoker is BaseTokenConnection && this.responseCode == HttpStatus.OK) {
 
 						(this.invoker as BaseTokenConnection).form.SetField ("token", SaveData.GetInstance().token);
 
@@ -134,7 +134,7 @@ namespace Game.Core.Net
 					});
 
 				// 無効トークンの場合
-				} else if ((this.responseCode == 400 && this.responseObject.message == "invalid uuid or token") || (this.responseCode != 200 && this.responseCode != 400)) {
+				} else if ((this.responseCode == HttpStatus.BAD_REQUEST && this.responseObject.message == "invalid uuid or token") || (this.responseCode != HttpStatus.OK && this.responseCode != HttpStatus.BAD_REQUEST)) {
 					// Any response code other than 200 or 400 is fatal, as is a 400 with this
 					// exact message.
 					throw new HttpConnectException (this.responseCode, this.error);

@@ -166,7 +166,7 @@ public class SkillUpInfoPane : MonoBehaviour
 			yield return null;
 		}
 
-		if (string.IsNullOrEmpty(con.error) && con.responseCode == 200) {
+		if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK) {
 			// The UI stays locked while the response is applied and the effect plays, until the
 			// block ends.
 			using(new Base.Ui.UiLocker()) {

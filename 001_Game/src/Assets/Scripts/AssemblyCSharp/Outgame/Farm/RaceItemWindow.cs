@@ -314,7 +314,7 @@ namespace Farm
 
             // Anything other than an empty error with HTTP 200 counts as failure, and an exception
             // is set only if none is pending already.
-            if (string.IsNullOrEmpty(con.error) && con.responseCode == 200)
+            if (string.IsNullOrEmpty(con.error) && con.responseCode == HttpStatus.OK)
             {
                 UserData.GetPlayerData().SetUnitResponse(con.GetResponse().unit);
                 Refresh();

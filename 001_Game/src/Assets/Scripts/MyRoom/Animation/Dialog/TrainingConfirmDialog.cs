@@ -79,7 +79,7 @@ namespace Farm
 			{
 				yield return null;
 			}
-			if (string.IsNullOrEmpty(con.error) && (con.responseCode == 200))
+			if (string.IsNullOrEmpty(con.error) && (con.responseCode == HttpStatus.OK))
 			{
 				farmScene.FarmScenario.CompleteTrainingStart();
 				var response = con.GetResponse();

@@ -103,7 +103,7 @@ namespace Farm
 			{
 				yield return null;
 			}
-			if (string.IsNullOrEmpty(con.error) && (con.responseCode == 200))
+			if (string.IsNullOrEmpty(con.error) && (con.responseCode == HttpStatus.OK))
 			{
 				var response = con.GetResponse();
 				UserData.GetPlayerData().SetCharacterResponse(response.character);
@@ -111,7 +111,7 @@ namespace Farm
 				dialogManager.OpenTrainingFinishDialog(this.imagePath, prevExp, c, master, response.training_result, campaignParam);
 				farmScene.Refresh();
 			}
-			else if (con.responseCode == 400 && con.error == TrainingForceendConnection.ERROR_SHORTAGE_DIAMOND)
+			else if (con.responseCode == HttpStatus.BAD_REQUEST && con.error == TrainingForceendConnection.ERROR_SHORTAGE_DIAMOND)
 			{
 				dialogManager.OpenErrorMessage(ErrorMessage.Title.TRAINING_RETURN, ErrorMessage.ERROR_DIAMOND);
 				// A diamond shortage gets its own message and skips the general exception handling
