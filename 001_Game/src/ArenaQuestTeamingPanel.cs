@@ -20,7 +20,7 @@ public class ArenaQuestTeamingPanel : QuestTeamingPanel {
         if (this.farmScene.IsSelectingCharacter()) {
             return;
         }
-        SoundPlayer.PlaySe(0, false);
+        SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
         StartCoroutine(ChangeLeader(index));
     }
 

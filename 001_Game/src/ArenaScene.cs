@@ -125,7 +125,7 @@ public class ArenaScene : BaseMenuScene , IEscapeHandler
 		yield return StartCoroutine(LoadCharacterBundles());
 		ThrowException();
 
-		Game.Sound.SoundPlayer.PlayBgm(2);
+		Game.Sound.SoundPlayer.PlayBgm(SoundConstants.BGM_MAIN);
 
 		isReadyRace = false;
 		yield return ConnectArena();
@@ -413,13 +413,13 @@ public class ArenaScene : BaseMenuScene , IEscapeHandler
 			//降格演出
 			if (prevRank > nowRank)
 			{
-				SoundPlayer.PlaySe(90);
+				SoundPlayer.PlaySe(SoundConstants.JINGLE_DEMOTED_01_TAKE_2);
 				StartCoroutine(SetRankAnim(rankRelegation));
 			}
 			//昇格演出
 			else if (prevRank < nowRank)
 			{
-				SoundPlayer.PlaySe(91);
+				SoundPlayer.PlaySe(SoundConstants.JINGLE_PROMOTION_01);
 				StartCoroutine(SetRankAnim(rankPromation));
 			}
 			else
@@ -440,7 +440,7 @@ public class ArenaScene : BaseMenuScene , IEscapeHandler
 		if (arenaData.compReward != null
 			&& int.Parse(arenaData.compReward.data_num) > 0)
 		{
-			SoundPlayer.PlaySe(22);
+			SoundPlayer.PlaySe(SoundConstants.SE_SHOP_COIN);
 			CommonMenuScene.PlayCoinAcquisitionAnimation();
 			StartCoroutine(ViewGetCoinNum(int.Parse(arenaData.compReward.data_num)));
 		}

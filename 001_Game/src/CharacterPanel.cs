@@ -264,7 +264,7 @@ public class CharacterPanel : MonoBehaviour
   /// </summary>
   public void MoveInitPosition(bool fromRace)
   {
-    SoundPlayer.PlaySe(5);
+    SoundPlayer.PlaySe(SoundConstants.SE_MOVE01);
     for (int i = 0; i < 3; i++)
     {
       MovingCharacter moving = movingCharacters[i];
@@ -284,7 +284,7 @@ public class CharacterPanel : MonoBehaviour
   public float MoveRightPosition()
   {
     float moveTime = 0;
-    SoundPlayer.PlaySe(5);
+    SoundPlayer.PlaySe(SoundConstants.SE_MOVE01);
 
     for (int i = 0; i < 3; i++)
     {

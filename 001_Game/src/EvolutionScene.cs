@@ -69,7 +69,7 @@ public class EvolutionScene : BaseGameScene
         //アイテムセットアップ
         SetupItemss();
 
-        SoundPlayer.PlayBgm(7);
+        SoundPlayer.PlayBgm(SoundConstants.BGM_GACHA);
     }
 
     private IEnumerator StartLoadBundles()
@@ -164,14 +164,14 @@ public class EvolutionScene : BaseGameScene
         yield return new WaitForSeconds(idleTime);
 
         yield return new WaitForSeconds(beforeTime);
-        Game.Sound.SoundPlayer.PlaySe(85, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_RESULT_CHEER01, false);
 
         //change pictures
         character.gameObject.SetActive(false);
         evolutionCharacter.gameObject.SetActive(true);
         Spine.Unity.SkeletonGraphic skelton = evolutionCharacter.GetComponentInChildren<Spine.Unity.SkeletonGraphic>();
         skelton.AnimationState.SetAnimation(1, Character.ANIMATION_NAMES[(int)Character.AnimationType.STAY], true);
-        Game.Sound.SoundPlayer.playBgmFadeIn(2, 1.5f, 2.0f);
+        Game.Sound.SoundPlayer.playBgmFadeIn(SoundConstants.BGM_MAIN, 1.5f, 2.0f);
 
         yield return new WaitForSeconds(afterTime);
         screenButton.interactable = true;
@@ -186,20 +186,20 @@ public class EvolutionScene : BaseGameScene
         yield return new WaitForSeconds(0.5f);
         skelton.AnimationState.SetAnimation(1, Character.ANIMATION_NAMES[(int)Character.AnimationType.STAY], true);
 
-        Game.Sound.SoundPlayer.PlaySe(55, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_RACE_LAST_JUMP, false);
         yield return new WaitForSeconds(0.6f);
 
-        Game.Sound.SoundPlayer.PlaySe(18, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_FARM_EVO01, false);
         yield return new WaitForSeconds(0.1f);
 
-        Game.Sound.SoundPlayer.PlaySe(19, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_FARM_EVO02, false);
         yield return new WaitForSeconds(0.6f);
 
-        Game.Sound.SoundPlayer.PlaySe(18, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_FARM_EVO01, false);
 
         yield return new WaitForSeconds(2.5f);
 
-        Game.Sound.SoundPlayer.PlaySe(20, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_FARM_EVO03, false);
 
         SoundManager.StopBgm();
     }

@@ -288,7 +288,7 @@ public class FarmScene : BaseMenuScene
         {
             using (new UiLocker())
             {
-                SoundPlayer.PlaySe(78);
+                SoundPlayer.PlaySe(SoundConstants.SE_SKILL_08);
                 yield return StartCoroutine(CommonMenuScene.PlayExpAcquisitionAnimation());
             }
         }
@@ -575,13 +575,13 @@ public class FarmScene : BaseMenuScene
 
     public void OnClickHome()
     {
-        SoundPlayer.PlaySe(0);
+        SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
         HomeScene.GetInstance().GoHome();
     }
 
     public void OnClickRace()
     {
-        SoundPlayer.PlaySe(0);
+        SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
         StartCoroutine(GotoRaceMenu());
     }
 
@@ -630,7 +630,7 @@ public class FarmScene : BaseMenuScene
         using (new UiLocker())
         {
             var time = 0f;
-            SoundPlayer.PlaySe(5);
+            SoundPlayer.PlaySe(SoundConstants.SE_MOVE01);
 
             for (int i = 0; i < 3; i++)
             {
@@ -657,7 +657,7 @@ public class FarmScene : BaseMenuScene
     float MoveRightPosition()
     {
         float time = 0;
-        SoundPlayer.PlaySe(5);
+        SoundPlayer.PlaySe(SoundConstants.SE_MOVE01);
 
         for (int i = 0; i < 3; i++)
         {
@@ -693,7 +693,7 @@ public class FarmScene : BaseMenuScene
         var pos2 = movingCharacters[index + 1].GetPos();    //上げるキャラクタ
         pos2.x = TEAM_POSITIONS[index].x;
 
-        SoundPlayer.PlaySe(5);
+        SoundPlayer.PlaySe(SoundConstants.SE_MOVE01);
         movingCharacters[index].MoveTo(pos1, HomeScene.Mode.FARM, false);
         movingCharacters[index + 1].MoveTo(pos2, HomeScene.Mode.FARM, false);
 

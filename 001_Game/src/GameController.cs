@@ -332,7 +332,7 @@ public class GameController : MonoBehaviour
             inAnimationTime /= SettingMaster.Get<float>("RESTART_SIGNAL_SPEED");
         }
         SetCountdownAnimationState(true, inAnimationTime, outAnimationTime);
-        SoundPlayer.PlaySe(45);
+        SoundPlayer.PlaySe(SoundConstants.SE_RACE_HIYOKO_IN);
         yield return new WaitForSeconds(inAnimationTime);
         autoSetting.SetVisible(false);
         // The three 1-second waits that follow pace signal sound 46 up to the start sound 47.
@@ -341,11 +341,11 @@ public class GameController : MonoBehaviour
         startDashButton.interactable = false;
         startDashButton.image.color = Utility.GetColor("#C8C8C880"); 
         startDashButton.gameObject.SetActive(true);
-        signalSe = SoundPlayer.PlaySe(46);
+        signalSe = SoundPlayer.PlaySe(SoundConstants.SE_RACE_SIGNAL);
         yield return new WaitForSeconds(1f);
         yield return new WaitForSeconds(1f);
         yield return new WaitForSeconds(1f);
-        SoundPlayer.PlaySe(47);
+        SoundPlayer.PlaySe(SoundConstants.SE_RACE_HIYOKO_OUT);
         gameScene.PlayBgm();
 
         RaceData data = UserData.GetRaceData();
@@ -428,7 +428,7 @@ public class GameController : MonoBehaviour
     {
         if (!isStarted && signalSe != null)
         {
-            signalSe = SoundPlayer.PlaySe(46);
+            signalSe = SoundPlayer.PlaySe(SoundConstants.SE_RACE_SIGNAL);
             signalSe.timeSamples = restartSignalFrame;
         }
     }
@@ -1017,7 +1017,7 @@ public class GameController : MonoBehaviour
 
             AddRankCommentary(CommentaryMaster.Condition.GOAL_1ST, myPlayer.rank);
         }
-        SoundPlayer.PlaySe(92);
+        SoundPlayer.PlaySe(SoundConstants.SE_RACE_FINISH_01_TAKE_2A);
         CallRaceResult();
     }
 
@@ -1236,7 +1236,7 @@ public class GameController : MonoBehaviour
 
         float pitch = SettingMaster.Get<float>("LAST_SPURT_BGM_SPEED");
         SoundManager.GetInstance().SetBgmPitch(pitch);
-        SoundPlayer.PlaySe(54);
+        SoundPlayer.PlaySe(SoundConstants.SE_RACE_LAST_SPURT);
     }
 
     private IEnumerator ShowLastSpurt()
@@ -1986,7 +1986,7 @@ public class GameController : MonoBehaviour
             }
         }
 
-        SoundPlayer.PlaySe(80);
+        SoundPlayer.PlaySe(SoundConstants.SE_RACE_ENTER);
         Coroutine[] coroutines = new Coroutine[players.Count];
 
         // The local player enters first. The others enter by lane order, 0.3 seconds apart. The

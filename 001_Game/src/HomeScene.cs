@@ -327,7 +327,7 @@ public class HomeScene : BaseMenuScene, IEscapeHandler {
 		// Setup runs on partial data.
 		ThrowException();
 
-		Game.Sound.SoundPlayer.PlayBgm(2);
+		Game.Sound.SoundPlayer.PlayBgm(SoundConstants.BGM_MAIN);
 
 		// During the tutorial the home info request is skipped, so badges, login bonuses and the
 		// timers in player data keep their earlier values.
@@ -1039,7 +1039,7 @@ public class HomeScene : BaseMenuScene, IEscapeHandler {
 	/// </summary>
 	public void OnClickRight()
 	{
-		Game.Sound.SoundPlayer.PlaySe(0, false);
+		Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 
 		StartCoroutine(GotoFarm());
 	}

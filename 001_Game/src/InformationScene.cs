@@ -30,7 +30,7 @@ public class InformationScene : BaseMenuScene, IEscapeHandler {
 
 	public void OnClickDetailButton() {
 
-		Game.Sound.SoundPlayer.PlaySe (0, false);
+		Game.Sound.SoundPlayer.PlaySe (SoundConstants.SE_BUTTON, false);
 		OpenScene(Game.Constants.SCENE_INFORMATION_WEB_VIEW, 2, false);
 	}
 

@@ -38,7 +38,7 @@ public class InformationWebViewScene : BaseMenuScene, IEscapeHandler
     {
         base.OnActivate();
 
-        Game.Sound.SoundPlayer.PlaySe(3);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_POPUP01);
 
         TickerController.SetTickerMessage(TickerMaster.SCREEN_INFO, 0, 0);
 

@@ -1190,7 +1190,7 @@ public class MatchingLobby : MonoBehaviour, IEscapeHandler
             // SetPlayer calls that arrive together then play it only once.
             if (Time.time - startAlertTime >= ALERT_INTERVAL)
             {
-                SoundPlayer.PlaySe(8);
+                SoundPlayer.PlaySe(SoundConstants.SE_HOME_ALERT01);
                 startAlertTime = Time.time;
             }
             if (GetRoomPlayerCount() > 2)
@@ -1957,7 +1957,7 @@ public class MatchingLobby : MonoBehaviour, IEscapeHandler
             createdCharacters.Remove(playerNum);
         }
 
-        SoundPlayer.PlaySe(33);
+        SoundPlayer.PlaySe(SoundConstants.SE_LOBBY_OUT);
     }
 
     /// <summary>

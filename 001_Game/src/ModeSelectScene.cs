@@ -28,7 +28,7 @@ public class ModeSelectScene : BaseMenuScene {
 	}
 
 	void OnEnable() {
-		Game.Sound.SoundPlayer.PlayBgm(2);
+		Game.Sound.SoundPlayer.PlayBgm(SoundConstants.BGM_MAIN);
 	}
 	
 	void Update () {
@@ -39,26 +39,26 @@ public class ModeSelectScene : BaseMenuScene {
 	}
 
 	public void OnClickSingle() {
-		Game.Sound.SoundPlayer.PlaySe(0, false);
+		Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 		ChangeScene("CharacterSelect");
 		// Saves after the scene change is requested, before it takes effect.
 		SaveData.GetInstance().Save();
 	}
 
 	public void OnClickMulti() {
-		Game.Sound.SoundPlayer.PlaySe(0, false);
+		Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 		// Multi only shows the test objects; the server and client buttons inside them choose the
 		// scene.
 		teamMatchTestObjects.SetActive(true);
 	}
 	
 	public void OnClickServer() {
-		Game.Sound.SoundPlayer.PlaySe(0, false);
+		Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 		ChangeScene("CharacterSelect");
 	}
 
 	public void OnClickClient() {
-		Game.Sound.SoundPlayer.PlaySe(0, false);
+		Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 		ChangeScene("CharacterSelect");
 	}
 

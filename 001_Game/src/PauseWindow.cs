@@ -583,7 +583,7 @@ public class PauseWindow : MonoBehaviour, Base.Ui.IEscapeHandler
 
     public void OnClickRestart()
     {
-        Game.Sound.SoundPlayer.PlaySe(0, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
         // Close runs as a coroutine, so the restart request below starts before the close
         // animation ends.
         StartCoroutine(Close());
@@ -594,7 +594,7 @@ public class PauseWindow : MonoBehaviour, Base.Ui.IEscapeHandler
     {
         // The multiplayer session is dropped before the scene change.
         RaceScene.GetGameController().multiRaceManager.Disconnect();
-        Game.Sound.SoundPlayer.PlaySe(0, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
         StartCoroutine(Close());
         raceScene.ChangeScene(Game.Constants.SCENE_HOME, true, false);
     }

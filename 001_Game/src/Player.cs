@@ -1048,7 +1048,7 @@ public class Player : MonoBehaviour
 		// The cheer loop starts within 20 units of the goal, once per race.
 		if (this.transform.localPosition.x > (gameController.goalX - 20) && this.cheerAudioSource == null)
 		{
-			this.cheerAudioSource = Game.Sound.SoundPlayer.PlaySe(60, true);
+			this.cheerAudioSource = Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_RACE_CHEER, true);
 		}
 	}
 	

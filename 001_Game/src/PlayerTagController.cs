@@ -224,12 +224,12 @@ public class PlayerTagController : MonoBehaviour {
 		int index = gameController.GetPlayerIndex( player ) - 1;
 		// The alert and sound play only on an edge tag that is currently shown.
 		if( playerLeftTag[ index ].gameObject.activeSelf ) {
-			SoundPlayer.PlaySe( 15, false );
+			SoundPlayer.PlaySe( SoundConstants.SE_FARM_EX01, false );
 			leftSkillExclamation[ index ].Play( "PlayerExclaMark" );
 		}
 
 		if( playerRightTag[ index ].gameObject.activeSelf ) {
-			SoundPlayer.PlaySe( 15, false );
+			SoundPlayer.PlaySe( SoundConstants.SE_FARM_EX01, false );
 			rightSkillExclamation[ index ].Play( "PlayerExclaMark" );
 		}
 	}

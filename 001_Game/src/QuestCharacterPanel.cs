@@ -96,7 +96,7 @@ public class QuestCharacterPanel : UnityEngine.MonoBehaviour
 	public float MoveRightPosition()
 	{
 		float max = 0;
-		SoundPlayer.PlaySe(5, false);
+		SoundPlayer.PlaySe(SoundConstants.SE_MOVE01, false);
 		for (int i = 0; i < 3; i++)
 		{
 			MovingCharacter mc = movingCharacters[i];

@@ -32,7 +32,7 @@ public class RaceInfoPanel : MonoBehaviour
     {
         // The two views swap; exactly one is active after each click.
         bool raceBarActive = raceBar.gameObject.activeSelf;
-        Game.Sound.SoundPlayer.PlaySe(1, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON02, false);
         raceBar.gameObject.SetActive(!raceBarActive);
         rankerView.gameObject.SetActive(raceBarActive);
     }

@@ -68,7 +68,7 @@ public class RaceMenuScene : BaseMenuScene, IEscapeHandler
         yield return StartCoroutine(StartLoadBundles());
         yield return RaceMenuScenario.Setup();
         ThrowException();
-        SoundPlayer.PlayBgm(2);
+        SoundPlayer.PlayBgm(SoundConstants.BGM_MAIN);
         Setup();
     }
 
@@ -199,7 +199,7 @@ public class RaceMenuScene : BaseMenuScene, IEscapeHandler
 
     public void OnClickFarm()
     {
-        SoundPlayer.PlaySe(0);
+        SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
         GotoFarm();
     }
 

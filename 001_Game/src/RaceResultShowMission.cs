@@ -236,7 +236,7 @@ public class RaceResultShowMission : MonoBehaviour, IEscapeHandler
 
         if (flashBestTime)
         {
-            SoundPlayer.PlaySe(87, false);
+            SoundPlayer.PlaySe(SoundConstants.SE_RESULT_NEW_RECORD, false);
         }
 
         bool isSkip = false;
@@ -329,7 +329,7 @@ public class RaceResultShowMission : MonoBehaviour, IEscapeHandler
         }
         if (isStamp)
         {
-            SoundPlayer.PlaySe(11, false);
+            SoundPlayer.PlaySe(SoundConstants.SE_FARM_STAMP, false);
         }
 
         startTime = Time.time;

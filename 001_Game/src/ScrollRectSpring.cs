@@ -382,7 +382,7 @@ public class ScrollRectSpring : MonoBehaviour
     public void OnClickNextButton()
     {
         // 次へボタンを押した時
-        SoundPlayer.PlaySe(0, false);
+        SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 
         // Next and previous are not range-checked here; only the button visibility keeps the id
         // inside the page list.
@@ -392,7 +392,7 @@ public class ScrollRectSpring : MonoBehaviour
     public void OnClickPrevButton()
     {
         // 前へボタンを押した時
-        SoundPlayer.PlaySe(0, false);
+        SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 
         this.SetTarget(this.mCenterId - 1);
     }

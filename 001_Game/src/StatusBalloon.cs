@@ -243,6 +243,6 @@ public class StatusBalloon : MonoBehaviour {
         this.noteAnimator.Play("Condition");
         this.isPlayNoteAnimation = true;
         this.playAnimTime = Time.time;
-        Game.Sound.SoundPlayer.PlaySe(87, false);
+        Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_RESULT_NEW_RECORD, false);
     }
 }

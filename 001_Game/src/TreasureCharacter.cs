@@ -111,7 +111,7 @@ public class TreasureCharacter : MonoBehaviour
 			characterAnimation.AnimationState.SetAnimation(0, ANIMATION_NAMES[(int)STATE.START], false);
 			characterAnimation.AnimationState.AddAnimation(0, ANIMATION_NAMES[(int)STATE.STAY], true, 0.0f);
 			yield return new WaitForSeconds(startTime);
-			Game.Sound.SoundPlayer.PlaySe(8);
+			Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_HOME_ALERT01);
 			// STAY is set only after the arrival finishes, so taps during the arrival are ignored.
 			this.state = STATE.STAY;
 			button.SetActive(true);
@@ -122,13 +122,13 @@ public class TreasureCharacter : MonoBehaviour
 			// request is sent.
 			using (new UiLocker())
 			{
-				Game.Sound.SoundPlayer.PlaySe(6);
+				Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_HOME_TRIGER01);
 				characterAnimation.AnimationState.ClearTracks();
 				characterAnimation.AnimationState.SetAnimation(0, ANIMATION_NAMES[(int)STATE.GO_HOME], false);
 				// The second sound is timed to play 0.5 s before the animation ends; a duration
 				// under 0.5 s gives no extra wait.
 				yield return new WaitForSeconds(goHomeTime - 0.5f);
-				Game.Sound.SoundPlayer.PlaySe(7);
+				Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_HOME_TRIGER02);
 				yield return new WaitForSeconds(0.5f);
 				characterAnimation.AnimationState.ClearTracks();
 				characterAnimation.AnimationState.SetAnimation(0, ANIMATION_NAMES[(int)STATE.HOME_ONLY], true);

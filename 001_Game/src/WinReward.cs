@@ -43,7 +43,7 @@ public class WinReward : MonoBehaviour
 		// A skip made on an earlier card also mutes this card's sound effect.
 		if (!beforeSkip)
 		{
-			SoundPlayer.PlaySe(84, false);
+			SoundPlayer.PlaySe(SoundConstants.SE_RESULT_TREASULE_OPEN, false);
 		}
 
 		icon.sprite = AssetData.GetItemIcon(data.data_id);

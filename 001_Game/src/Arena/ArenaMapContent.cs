@@ -134,7 +134,7 @@ namespace Arena
             // ignored.
             using (new UiLocker())
             {
-                SoundPlayer.PlaySe(1, false);
+                SoundPlayer.PlaySe(SoundConstants.SE_BUTTON02, false);
                 this.infoButton.Play("ButtonPressed",0,0);
                 // The wait uses the length of the state current on this frame, which may still be
                 // the previous one.

@@ -213,7 +213,7 @@ public class ArenaResultScene : BaseGameScene {
 		// キャラクターのアセットの読み込み
 		yield return StartCoroutine(StartLoadCharacter());
 
-		SoundPlayer.PlayBgm(13);
+		SoundPlayer.PlayBgm(SoundConstants.BGM_RESULT);
 
 		// 支配率ゲージアニメーションの時間を設定する
 		float possessionTime = SettingMaster.Get<float>("ARENA_POSSESSION_ANIMATION_TIME");
@@ -343,11 +343,11 @@ public class ArenaResultScene : BaseGameScene {
 		yield return ShowRacePossession();
 
 		if(isWin) {
-			SoundPlayer.PlaySe(81, false);
-			SoundPlayer.PlaySe(85, false);
+			SoundPlayer.PlaySe(SoundConstants.SE_RESULT_SUCCESS, false);
+			SoundPlayer.PlaySe(SoundConstants.SE_RESULT_CHEER01, false);
 		}else{
-			SoundPlayer.PlaySe(82, false);
-			SoundPlayer.PlaySe(86, false);
+			SoundPlayer.PlaySe(SoundConstants.SE_RESULT_FAILED, false);
+			SoundPlayer.PlaySe(SoundConstants.SE_RESULT_CHEER02, false);
 		}
 
 		this.oneTwoFinish.SetActive(arenaResultData.isOneTwoFinish && isWin);
@@ -693,7 +693,7 @@ public class ArenaResultScene : BaseGameScene {
 
 		yield return PlayPossessionGaugeAnimation(players.Count == 0, playMarkAnimators, isReverse);
 
-		SoundPlayer.PlaySe(54, false);		//支配率停止演出
+		SoundPlayer.PlaySe(SoundConstants.SE_RACE_LAST_SPURT, false);		//支配率停止演出
 		possessionAnimator.Play(possessionEndAnimName);
 
 		StartCoroutine(PlaySeRoutine(11, 0.96f));
@@ -784,7 +784,7 @@ public class ArenaResultScene : BaseGameScene {
 		}
 
 		// アニメーション中のSE。スキップしたら止める
-		var drumSe = SoundPlayer.PlaySe(83, false);
+		var drumSe = SoundPlayer.PlaySe(SoundConstants.SE_RESULT_DRUM, false);
 
 		skipAction = () =>
 		{

@@ -140,7 +140,7 @@ namespace Arena
 		{
 			for(int i = 0; i < count; i++)
 			{
-				Game.Sound.SoundPlayer.PlaySe(84, false);
+				Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_RESULT_TREASULE_OPEN, false);
 				yield return new WaitForSeconds(SettingMaster.Get<float>("SKIPPED_TREASURE_OPEN_INTERVAL"));
 			}
 		}

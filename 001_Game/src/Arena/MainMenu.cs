@@ -289,7 +289,7 @@ namespace Arena
 				return;
 			}
 			helpButton.gameObject.SetActive(false);
-			SoundPlayer.PlaySe(0);
+			SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 			this.viewState = ViewState.ARENA_MAP;
 			SetScrollMode(true);
 		}

@@ -325,7 +325,7 @@ namespace Arena
                     this.stampImage.GetComponent<Animator>().Play("None");
                     this.stampImage.GetComponent<Animator>().Play("Create");
 
-                    SoundPlayer.PlaySe(11, false);
+                    SoundPlayer.PlaySe(SoundConstants.SE_FARM_STAMP, false);
                 };
 
             // 送れない状況ならスタンプを実行する処理を待つ

@@ -102,7 +102,7 @@ namespace Friend
             // Toggles selection, then reports the new state for this friend's user ID to the
             // lobby.
             Debug.Log( "OnClickCallButton" ) ;
-            Game.Sound.SoundPlayer.PlaySe( 0 , false ) ;
+            Game.Sound.SoundPlayer.PlaySe( SoundConstants.SE_BUTTON , false ) ;
             this.isPressed = !this.isPressed ;
             
             this.callButton.image.color = this.isPressed ? this.onColor : this.offColor ;

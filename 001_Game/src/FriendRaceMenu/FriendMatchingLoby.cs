@@ -1161,7 +1161,7 @@ public class FriendMatchingLoby : Photon.MonoBehaviour
 		// The join sound plays at most once per second and only after this client has a player
 		// number.
 		if (GetPlayerNum() > 0 && Time.time - startAlertTime >= 1.0f) {			//開始1秒処理
-			SoundPlayer.PlaySe(8);		// スマブラ風SEを鳴らす
+			SoundPlayer.PlaySe(SoundConstants.SE_HOME_ALERT01);		// スマブラ風SEを鳴らす
 			startAlertTime = Time.time;
 		}
 		mfStartTimeCount = startCount;
@@ -1329,7 +1329,7 @@ public class FriendMatchingLoby : Photon.MonoBehaviour
 		// レース開始していたら見た目を変えられなくする
 		// また、入れ替え処理をしている場合でも入れ替えられないようにする
 		if (!mbStartRace && !(bool)player.CustomProperties["isSwap"]) {
-			Game.Sound.SoundPlayer.PlaySe(1);
+			Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON02);
 			player.SetCustomProperties(new ExitGames.Client.Photon.Hashtable() { { "isSwap", true } });
 			StartCoroutine(SwapCharacter());
 		}
@@ -1448,7 +1448,7 @@ public class FriendMatchingLoby : Photon.MonoBehaviour
 	/// <returns>なし</returns>
 	void OnPhotonPlayerDisconnected(PhotonPlayer player) {
 		ExitGames.Client.Photon.Hashtable cp = player.CustomProperties;
-		SoundPlayer.PlaySe(33);
+		SoundPlayer.PlaySe(SoundConstants.SE_LOBBY_OUT);
 
 		// A host leaving ends the lobby for everyone else.
 		if((bool)cp["isHost"]) {
@@ -1580,7 +1580,7 @@ public class FriendMatchingLoby : Photon.MonoBehaviour
 		PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable(){
 			{"isRandom", true}
 		});
-		Game.Sound.SoundPlayer.PlaySe(1);
+		Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON02);
 		inviteButton.interactable = false;
 		randomMatchButton.interactable = false;
 	}

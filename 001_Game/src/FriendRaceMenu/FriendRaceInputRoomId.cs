@@ -17,7 +17,7 @@ namespace FriendRaceMenu
 
 	    public override void OnClickJoinButton()
 		{
-            Game.Sound.SoundPlayer.PlaySe(3);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_POPUP01);
 			parent.OnClickJoinRoom(nowInputId);
 			Debug.Log("FriendRaceInputRoomId OnClickJoinButton");
 		}

@@ -586,7 +586,7 @@ namespace FriendRaceMenu {
 
 		void OnEnable()
 		{
-            SoundPlayer.PlayBgm( 0 );
+            SoundPlayer.PlayBgm( SoundConstants.BGM_LOADING );
         }
 
         void Update()
@@ -604,14 +604,14 @@ namespace FriendRaceMenu {
 		public void OnClickServer()
 		{
 			UserData.GetRaceData().type = GameController.NetworkType.SERVER; 
-            SoundPlayer.PlaySe( 0 );
+            SoundPlayer.PlaySe( SoundConstants.SE_BUTTON );
             ChangeScene( "FriendRaceLobby" );
 		}
 	
 		public void OnClickClient()
 		{
 			UserData.GetRaceData().type = GameController.NetworkType.CLIENT; 
-            SoundPlayer.PlaySe( 0 );
+            SoundPlayer.PlaySe( SoundConstants.SE_BUTTON );
             ChangeScene( "FriendRaceLobby" );
 		}
 	

@@ -154,7 +154,7 @@ namespace FriendRaceMenu {
 			fieldNameText.color = bgData.col;
 			ruleScrollController.Setup();
 
-			SoundPlayer.PlaySe( 3 );
+			SoundPlayer.PlaySe( SoundConstants.SE_POPUP01 );
 		}
 		
 		/// <summary>

@@ -424,25 +424,25 @@ namespace Gacha
                 switch (con.GetResponse().message)
                 {
                     case "shortage item":
-                        SoundPlayer.PlaySe(3);
+                        SoundPlayer.PlaySe(SoundConstants.SE_POPUP01);
                         itemShortage.Open(executionButtonInfo.ItemName, shortageNumber);
                         break;
 
                     case "shortage diamond":
-                        SoundPlayer.PlaySe(3);
+                        SoundPlayer.PlaySe(SoundConstants.SE_POPUP01);
                         //ダイヤを所持してない時ダイヤ不足UIを表示させる処理
                         diamondShortage.Open("ぴよダイヤ", shortageNumber, executionButtonInfo.PossessionItemID, executionButtonInfo.ConsumptionNumber);
                         CommonMenuScene.SetFocusDiamondButton(true);
                         break;
                     case "shortage coin":
-                        SoundPlayer.PlaySe(3);
+                        SoundPlayer.PlaySe(SoundConstants.SE_POPUP01);
                         //ぴよコインを所持してない時ぴよコイン不足UIを表示させる処理
                         diamondShortage.Open("ぴよコイン", shortageNumber, executionButtonInfo.PossessionItemID, executionButtonInfo.ConsumptionNumber);
                         CommonMenuScene.SetFocusCoinButton(true);
                         break;
                     case "expired gacha":
                     case "limited hour gacha":
-                        SoundPlayer.PlaySe(3);
+                        SoundPlayer.PlaySe(SoundConstants.SE_POPUP01);
                         endPeriod.SetActive(true);
                         endPeriod.GetComponent<MessageBox>().Open((number) =>
                         {

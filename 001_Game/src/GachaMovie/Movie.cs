@@ -36,7 +36,7 @@ namespace GachaMovie {
         }
 
         public void OnCannon(){
-            Game.Sound.SoundPlayer.PlaySe(50);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_RACE_CHARA_CHANGE);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace GachaResult
         {
             this.soulNumber = soulNumber;
             this.gameObjects = gameObjects;
-            SoundPlayer.PlaySe(61);
+            SoundPlayer.PlaySe(SoundConstants.SE_GIMMICK_01);
 
             // Restores the rotation saved in Awake, because a previous run may have left it
             // rotated.

@@ -216,7 +216,7 @@ namespace GachaResultPickup
 
             if (Input.GetButtonDown("Fire1"))
             {
-                SoundPlayer.PlaySe(1);
+                SoundPlayer.PlaySe(SoundConstants.SE_BUTTON02);
                 AnimatorStateInfo animatorStateInfo = this.animator.GetCurrentAnimatorStateInfo(0);
                 // A tap during a detail state moves to the next result; in other states it plays
                 // the profile, unless the result is a soul conversion.
@@ -347,7 +347,7 @@ namespace GachaResultPickup
                 // FindAnimationしたときのアニメーションと最初に動き始めるアニメーションが同じ
                 // なので1フレーム動かして戻す。
                 yield return StartCoroutine(this.HideOneFrame(this.confetti.transform));
-                SoundPlayer.PlaySe(60);
+                SoundPlayer.PlaySe(SoundConstants.SE_RACE_CHEER);
 
                 // Waits the full length of the start clip before switching to the loop.
                 yield return new WaitForSeconds(front);

@@ -134,7 +134,7 @@ namespace Home
 
         public void OnClickBanner()
         {
-            SoundPlayer.PlaySe(0);
+            SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
             StartCoroutine(Analytics.TrackEvent(Analytics.HOME, this.banners[this.centerIndex].id, 1));
             this.homeScene.OpenScene(Constants.SCENE_INFORMATION, 2);
         }

@@ -54,7 +54,7 @@ namespace LoginBonus
             // The sound plays after the animation ends, not when it starts.
             gameObject.SetActive(false);
 
-            SoundPlayer.PlaySe(9);
+            SoundPlayer.PlaySe(SoundConstants.SE_HOME_BONUS01);
         }
     }
 }

@@ -299,7 +299,7 @@ namespace Option
 		}
 		public void OnClickSliderIcon()
 		{
-			SoundPlayer.PlaySe(1, false);
+			SoundPlayer.PlaySe(SoundConstants.SE_BUTTON02, false);
 		}
 		public void onValueChangeSe()
 		{
@@ -324,7 +324,7 @@ namespace Option
 		//通知button 無効、有効
 		public void onClickNotice(int type)
 		{
-			SoundPlayer.PlaySe(1, false);
+			SoundPlayer.PlaySe(SoundConstants.SE_BUTTON02, false);
 
 			// type must be 0-3 or the array access throws.
 			if (!mNoticeFlags[type])

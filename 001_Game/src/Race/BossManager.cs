@@ -289,7 +289,7 @@ namespace Race
 			boss.transform.localPosition = pos;
 			state = State.ENTER;
 			//登場音
-			Game.Sound.SoundPlayer.PlaySe(53, false);
+			Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_RACE_APPEAR_BOSS, false);
 			StartCoroutine(this.EnterRoutine());
 		}
 

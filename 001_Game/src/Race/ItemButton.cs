@@ -127,7 +127,7 @@ namespace Race
 				UseItem();
 				return;
 			}
-			SoundPlayer.PlaySe(2);
+			SoundPlayer.PlaySe(SoundConstants.SE_BUTTON_CANCEL);
 		}
 
 		public void UseItem()

@@ -140,7 +140,7 @@ namespace RaceMenu
         {
             // The run length is the same as in RunTo, so this waits until all the runners arrive.
             var time = START_MOVE_DISTANCE / RUN_SPEED;
-            SoundPlayer.PlaySe(5);
+            SoundPlayer.PlaySe(SoundConstants.SE_MOVE01);
             for (var i = 0; i < 3; i++)
             {
                 StartCoroutine(RunTo(characterParents[i], islandPositions[i].localPosition));
@@ -211,7 +211,7 @@ namespace RaceMenu
         {
             var c = t.GetComponentInChildren<Farm.DetailCharacter>();
             if (c == null) yield break;
-            SoundPlayer.PlaySe(55);
+            SoundPlayer.PlaySe(SoundConstants.SE_RACE_LAST_JUMP);
             c.SetAnimation(global::Character.AnimationType.SKILL);
             c.SetActiveShadow(false);
             var animator = c.GetComponent<Animator>();
@@ -279,7 +279,7 @@ namespace RaceMenu
             var t0 = Time.timeSinceLevelLoad;
             var x0 = ship.position.x;
             // The looping ship sound has to be stopped by hand once the move ends.
-            var source = SoundPlayer.PlaySe(64, true);
+            var source = SoundPlayer.PlaySe(SoundConstants.SE_GIMMICK_04, true);
             for (var dt = 0f; dt <= 1f; dt = (Time.timeSinceLevelLoad - t0) / SHIP_MOVE_TIME)
             {
                 ship.SetPosition(Mathf.Lerp(x0, to, dt));

@@ -153,7 +153,7 @@ namespace Replay
             // Assets must be loaded before Setup touches the serialized dialogs.
             yield return base.LoadAssets();
 
-			Game.Sound.SoundPlayer.PlaySe(3, false);
+			Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_POPUP01, false);
 
             Setup();
         }

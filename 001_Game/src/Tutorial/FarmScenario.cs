@@ -272,7 +272,7 @@ namespace Tutorial {
 
         public void OnClickHelp()
         {
-            Game.Sound.SoundPlayer.PlaySe(0);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
             HelpScreen.Instance.Open(HelpScreen.Timing.TipsCollection);
         }
 
@@ -762,7 +762,7 @@ namespace Tutorial {
 
             tutorialScreen.SetRestartTime();
 
-            Game.Sound.SoundPlayer.PlaySe(22);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_SHOP_COIN);
             // Coin balance is updated before the animation plays; Update waits for that animation
             // before showing the next guidance.
             UserData.GetPlayerData().SetRealCoin();

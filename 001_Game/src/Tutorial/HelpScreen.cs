@@ -107,7 +107,7 @@ namespace Tutorial
 			}
 
 			this.frame.SetActive(true);
-			SoundPlayer.PlaySe(3, false);
+			SoundPlayer.PlaySe(SoundConstants.SE_POPUP01, false);
 			for (int i = 0; i < this.images.Length; i++) {
 				this.images[i].gameObject.SetActive(false);
 			}

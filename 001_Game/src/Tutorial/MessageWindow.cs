@@ -526,7 +526,7 @@ namespace Tutorial
 
 		public void OnClickSkip()
 		{
-			SoundPlayer.PlaySe (3, false);
+			SoundPlayer.PlaySe (SoundConstants.SE_POPUP01, false);
 			// Saves the dim colour so cancelling the skip dialog restores it.
 			messageBackgroundColor = block.image.color;
 			SetActiveMessageWindow (false);
@@ -1005,7 +1005,7 @@ namespace Tutorial
 			if (clickSound != null) {
 				SoundManager.PlaySe (clickSound, false);
 			} else {
-				SoundPlayer.PlaySe (0, false);
+				SoundPlayer.PlaySe (SoundConstants.SE_BUTTON, false);
 			}
 		}
 	}

@@ -107,7 +107,7 @@ namespace Tutorial {
         /// </summary>
         public void OnClickNextArrow() {
             // Arrow presses add a sound and then share the button's page logic.
-            SoundPlayer.PlaySe(0);
+            SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 
             OnClickNextButton();
 
@@ -117,7 +117,7 @@ namespace Tutorial {
         /// 左スクロールを行います。
         /// </summary>
         public void OnClickPrevArrow() {
-            SoundPlayer.PlaySe(0);
+            SoundPlayer.PlaySe(SoundConstants.SE_BUTTON);
 
             // There is no lower bound check here; the left arrow is hidden on page 0.
             horizontalIndex--;

@@ -104,7 +104,7 @@ namespace Tutorial
 			this.blockColor = this.block.color;
 			this.block.color = this.backgroundColor;
 
-			Game.Sound.SoundPlayer.PlaySe(3);
+			Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_POPUP01);
 
 			this.dataNumber = (int)timing;
 			this.onClose = onClose;

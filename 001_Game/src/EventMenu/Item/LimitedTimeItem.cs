@@ -126,14 +126,14 @@ namespace EventMenu.Item
 		{
 			if(onClickBanner != null)
 			{
-				SoundPlayer.PlaySe(0, false);
+				SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 				onClickBanner(limitedTimeInfo);
 			}
 		}
 
 		public void OnClickInfomation()
 		{
-			SoundPlayer.PlaySe(0, false);		
+			SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);		
 			// The shared menu buttons are turned off before the news request starts.
 			CommonMenuScene.GetInstance().SetCommonButton(false);
 			StartCoroutine(GetNewsInfo( limitedTimeInfo.Infomation ));

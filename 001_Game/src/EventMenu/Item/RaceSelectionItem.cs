@@ -117,7 +117,7 @@ namespace EventMenu.Item
 		{
 			if(onClickBanner != null)
 			{
-				Game.Sound.SoundPlayer.PlaySe(0, false);
+				Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 				onClickBanner(raceSelectionInfo);
 			}
 		}

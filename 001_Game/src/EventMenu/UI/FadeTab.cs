@@ -30,7 +30,7 @@ namespace EventMenu.UI
             //ボタン連打防止用のイベントブロッカー
             TutorialScreen.Instance.SetBlock(true);
 
-        	Game.Sound.SoundPlayer.PlaySe(0, false);
+        	Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 
             // Returning here leaves the tutorial blocker set, so input stays blocked when no infos
             // are assigned.

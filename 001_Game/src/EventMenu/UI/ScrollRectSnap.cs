@@ -391,7 +391,7 @@ namespace EventMenu.UI
         /// </summary>
 	    public void OnClickNextButton()
         {
-            Game.Sound.SoundPlayer.PlaySe(0, false);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
             IncrementHorizontalIndex(true);
             SetGlowPage();
             targetPosition = GetSnapPosition();
@@ -403,7 +403,7 @@ namespace EventMenu.UI
         /// </summary>
         public void OnClickPrevButton()
         {
-            Game.Sound.SoundPlayer.PlaySe(0, false);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
             DecrementHorizontalIndex(true);
             SetGlowPage();
             targetPosition = GetSnapPosition();

@@ -97,7 +97,7 @@ namespace Farm
             // Dash times arrive in milliseconds and are shown in seconds, e.g. 2500 becomes 2.5.
             dashText.text = string.Format(dashFormat, rankup.old_dash_time.ToInt() / 1000f, rankup.new_dash_time.ToInt() / 1000f);
             SetReward(response);
-            Game.Sound.SoundPlayer.PlaySe(3, false);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.SE_POPUP01, false);
             // Closing closes the whole dialog layer first, then runs the caller's action if one
             // was given.
             onClose = (int o) =>

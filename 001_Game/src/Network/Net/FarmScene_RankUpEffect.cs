@@ -50,7 +50,7 @@ namespace Farm
                 }
                 uiLocker = null;
             }
-            Game.Sound.SoundPlayer.PlaySe(10, false);
+            Game.Sound.SoundPlayer.PlaySe(SoundConstants.JINGLE_PLAYERLVUP01, false);
             animationRoutine = StartCoroutine(AnimationRoutine());
         }
 

@@ -26,11 +26,11 @@ namespace Present.Dialog
 				CommonMenuScene.GetInstance ().HomeButton.interactable = true;
 				endAction();
 				if(includeCoin){	
-					SoundPlayer.PlaySe(22, false);
+					SoundPlayer.PlaySe(SoundConstants.SE_SHOP_COIN, false);
 					CommonMenuScene.PlayCoinAcquisitionAnimation ();
 				}
 				if(includeDiamode){
-					SoundPlayer.PlaySe(23, false);
+					SoundPlayer.PlaySe(SoundConstants.SE_SHOP_STONE, false);
 					CommonMenuScene.PlayDiamondAcquisitionAnimation ();
 				}
 			};

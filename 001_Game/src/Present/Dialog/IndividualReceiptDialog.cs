@@ -70,25 +70,25 @@ namespace Present.Dialog
             // Reward kind 6 gets its own opening sound; all others use sound 3.
             if (rewardItemKind != 6)
             {
-                SoundPlayer.PlaySe(3, false);
+                SoundPlayer.PlaySe(SoundConstants.SE_POPUP01, false);
             }
             else
             {
                 //SE
-                SoundPlayer.PlaySe(11, false);
+                SoundPlayer.PlaySe(SoundConstants.SE_FARM_STAMP, false);
             }
 
 			Init();
 			onClose = delegate(int o) {
 				CommonMenuScene.GetInstance().HomeButton.interactable = true;
-				SoundPlayer.PlaySe(3, false);
+				SoundPlayer.PlaySe(SoundConstants.SE_POPUP01, false);
 
 				if(includeCoin){	
-					SoundPlayer.PlaySe(22, false);
+					SoundPlayer.PlaySe(SoundConstants.SE_SHOP_COIN, false);
 					CommonMenuScene.PlayCoinAcquisitionAnimation ();
 				}
 				if(includeDiamode){
-					SoundPlayer.PlaySe(23, false);
+					SoundPlayer.PlaySe(SoundConstants.SE_SHOP_STONE, false);
 					CommonMenuScene.PlayDiamondAcquisitionAnimation ();
 				}
 

@@ -125,7 +125,7 @@ namespace Race.Ui
 					{
 						if (!myPlayer.isGoaled && gameController.isStarted && !gameController.isGoaled)
 						{
-							SoundPlayer.PlaySe(48);
+							SoundPlayer.PlaySe(SoundConstants.SE_RACE_FULL);
 						}
 						SetEnabled(b: true);
 					}
@@ -237,7 +237,7 @@ namespace Race.Ui
 				bool flag = canDash && !myPlayer.isSpin && !myPlayer.isChange && (!gameController.CheckWeather(WeatherData.Type.SANDSTORM) || Array.IndexOf(myPlayer.GetActiveRacerInfo().master.personality.type, 11) >= 0);
 				if (!flag)
 				{
-					SoundPlayer.PlaySe(2);
+					SoundPlayer.PlaySe(SoundConstants.SE_BUTTON_CANCEL);
 					return;
 				}
 				// Disabled before the dash so a second click in the same frame cannot dash twice.

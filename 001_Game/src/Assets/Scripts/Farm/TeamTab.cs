@@ -77,7 +77,7 @@ namespace Farm
 				return;
 			}
 			
-			SoundPlayer.PlaySe(0, false);
+			SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 			ConnectChangeTeam(playerData.team[index].id);
 		}
 

@@ -157,7 +157,7 @@ namespace Farm
 				return;
 			}
 			
-			SoundPlayer.PlaySe(0, false);
+			SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 			ChangeLeader(index);
 		}
 

@@ -354,7 +354,7 @@ namespace Farm
 			using (new UiLocker()) // 一番最初に操作ロック
             {
 				if (onClick != null) {
-                    SoundPlayer.PlaySe(0, false);
+                    SoundPlayer.PlaySe(SoundConstants.SE_BUTTON, false);
 	    			button.Play("ButtonPressed", 0, 0);
 	    			float activeTime = AnimationUtil.GetAnimationLength(button.runtimeAnimatorController, "ButtonPressed");
 	    			yield return new WaitForSeconds(activeTime);
