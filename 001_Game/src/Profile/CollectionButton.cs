@@ -92,7 +92,7 @@ namespace Profile
             vec.x = (num * gaugeWidth) / maxNum;
             if (vec.x < 6.0f)
             {
-                vec.x = (float)6.0;
+                vec.x = 6.0f;
             }
             gauge.sizeDelta = vec;
             // At zero progress the gauge is hidden, because it would otherwise still show at the

@@ -65,7 +65,7 @@ namespace Profile
             vec.x = (num * gaugeWidth) / maxNum;
             if(vec.x < 6)
             {
-                vec.x = (float)6;
+                vec.x = 6;
             }
             gauge.sizeDelta = vec;
             // At zero progress the gauge is hidden, so the 6-unit minimum never shows.
