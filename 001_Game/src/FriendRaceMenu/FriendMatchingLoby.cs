@@ -1410,14 +1410,11 @@ public class FriendMatchingLoby : Photon.MonoBehaviour
 		// Searches the player list once for the player with this number; if no player holds it,
 		// nothing is rebuilt.
 		PhotonPlayer player = null;
-		if (player == null) {
-
-			foreach (var p in PhotonNetwork.playerList) {
-				int playerNum = (int)p.CustomProperties["playerNum"];
-				if (playerNum == posId) {
-					player = p;
-					break;
-				}
+		foreach (var p in PhotonNetwork.playerList) {
+			int playerNum = (int)p.CustomProperties["playerNum"];
+			if (playerNum == posId) {
+				player = p;
+				break;
 			}
 		}
 		// View用見た目作成
