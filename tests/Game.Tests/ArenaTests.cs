@@ -15,12 +15,12 @@ public class ArenaTests : IDisposable {
     PhotonNetwork.Reset();
   }
 
-  /// <summary>A fresh start (member seeded with GAMESERVER_MEMBER, tutorial done), then Quest (its first-entry loads: units,
+  /// <summary>A fresh start (member seeded with GAMESERVER_MEMBER, at the given step, by default the tutorial done), then Quest (its first-entry loads: units,
   /// items) and the scene opened as the editor plays them.</summary>
-  static GameRun Open(string member, string scene) {
+  static GameRun Open(string member, string scene, int step = 30) {
     GameRun.ResetGame();
     PhotonNetwork.Reset();
-    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", "{\"step\":30" + member + "}");
+    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", "{\"step\":" + step + member + "}");
     Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK", "13:00");
     var run = new GameRun();
     Assert.True(run.RunUntilScene(Game.Constants.SCENE_TITLE));
@@ -71,18 +71,11 @@ public class ArenaTests : IDisposable {
 
   [Fact]
   public void TheRaceMenusArenaButtonStaysLockedInTheArenaHoursBeforeTheArenaStep() {
-    GameRun.ResetGame();
-    Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", "{\"step\":28}");
-    Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK", "13:00");
-    using (var run = new GameRun()) {
-      Assert.True(run.RunUntilScene(Game.Constants.SCENE_TITLE));
-      Environment.SetEnvironmentVariable("GAMESERVER_MEMBER", null);
-      UnityPlayer.ChangeScene(Game.Constants.SCENE_RACE_MENU);
-      Assert.True(run.RunUntilScene(Game.Constants.SCENE_RACE_MENU));
-      Engine.Run(3f);
+    using (var run = Open("", Game.Constants.SCENE_RACE_MENU, 28)) {
       Assert.False(Field<Button>(UnityEngine.Object.FindObjectOfType<RaceMenuScene>(), "arenaButton").interactable);
     }
   }
+
 
   [Fact]
   public void CreateRoomShowsItsIdAndWaits() {

@@ -373,7 +373,7 @@ public class RaceTests {
       Assert.True(rival.IsLaneShadow);
       Engine.Run(1f);
       Assert.False(rival.IsLaneShadow);
-      var hit = (Spine.Unity.SkeletonAnimation)typeof(Player).GetField("hitAnimation", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rival);
+      var hit = ShopTests.Field<Spine.Unity.SkeletonAnimation>(rival, "hitAnimation");
       rival.SetVisibleHit(true);
       Assert.True(hit.gameObject.activeSelf);
       Engine.Run(0.5f);
