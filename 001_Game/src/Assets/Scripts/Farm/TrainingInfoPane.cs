@@ -168,9 +168,9 @@ public class TrainingInfoPane : MonoBehaviour
 		bool isCampaign = campaignType == CampaignMaster.CampaignType.TRAINING_SHORTENING;
 
 		if (isTraining) {
+			SetCampaignParam(isCampaign);
 			trainingTimeLabel.text = "残り時間";
 			SetTrainingRemaining();
-			SetCampaignParam(isCampaign);
 		}
 
 		SetReturnDiamond(master.diamond);
