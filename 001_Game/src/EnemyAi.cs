@@ -57,7 +57,7 @@ public class EnemyAi
     {
         this.character = character;
         laneChangeAttr = enemy.aiChangeLane;
-        useSkill = enemy.aiUseItem;
+        useSkill = enemy.aiSkill;
         charaChange = enemy.aiChangeChara;
         useBoost = enemy.aiDash;
         laneChangeGimmick = enemy.aiGimmick;
