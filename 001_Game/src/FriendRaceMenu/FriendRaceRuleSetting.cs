@@ -382,9 +382,8 @@ namespace FriendRaceMenu {
 			if ( button != null )
 			{
 				inactiveTime = button.GetInactiveTime();
+				this.StartCoroutine(button.Inactive());
 			}
-
-			this.StartCoroutine(button.Inactive());
 
 			yield return new WaitForSeconds( inactiveTime );
 		}
