@@ -810,7 +810,8 @@ namespace GachaResult
                     //ダイヤ不足
                     case "shortage diamond":
                         SoundPlayer.PlaySe(SE_CAUTION, false);
-                        itemShortage.Open(executionButtonInfo.ItemName, shortageCount);
+                        diamondShortage.Open("ぴよダイヤ", shortageCount, executionButtonInfo.PossessionItemID, executionButtonInfo.ConsumptionNumber);
+                        CommonMenuScene.SetFocusDiamondButton(true);
                         break;
                     case "shortage coin":
                         SoundPlayer.PlaySe(SE_CAUTION, false);
