@@ -229,9 +229,9 @@ namespace GachaResultPickup
                 else
                 {
                     GachaData gacha = UserData.GetGachaData();
-                    GachaResultData[] results = gacha.gachaDrawResponse.results;
+                    GachaResultData[] results = gacha.gachaDrawResponse == null ? null : gacha.gachaDrawResponse.results;
                     //魂変換ならそのままガチャ画面へ
-                    if (results[gacha.emissionsCount].flg_convert == "1")
+                    if (results == null || results[gacha.emissionsCount].flg_convert == "1")
                     {
                         this.SetReseltScene();
                     }
@@ -256,8 +256,8 @@ namespace GachaResultPickup
 
             bool skip = false;
             int number = gacha.emissionsCount;
-            GachaResultData[] results = gacha.gachaDrawResponse.results;
-            if (number < results.Length && gacha.gachaDrawResponse.characters.ContainsKey(results[number].character_id))
+            GachaResultData[] results = gacha.gachaDrawResponse == null ? null : gacha.gachaDrawResponse.results;
+            if (results != null && number < results.Length && gacha.gachaDrawResponse.characters.ContainsKey(results[number].character_id))
             {
                 skip = (results[number].flg_convert == null || results[number].flg_convert == "0");
             }
@@ -374,9 +374,9 @@ namespace GachaResultPickup
         public void onClickSkip()
         {
             GachaData gacha = UserData.GetGachaData();
-            GachaResultData[] results = gacha.gachaDrawResponse.results;
+            GachaResultData[] results = gacha.gachaDrawResponse == null ? null : gacha.gachaDrawResponse.results;
             // Setting the count to the number of results marks every result as shown.
-            gacha.emissionsCount = results.Length;
+            gacha.emissionsCount = results == null ? 0 : results.Length;
             setEnd();
         }
 
