@@ -59,11 +59,11 @@ namespace Farm
             // Passing the skill's charge time as the shortening makes the wait time show as
             // reduced and tinted green.
             skillText.text = DetailInfoPane.GetSkillDescription(characterData, characterData.skillLevel, data.skill.chargeTime);
-            SetStatusKeyWord();
             leaderSkillName.text = evolutionMaster.leaderSkill.name;
             leaderSkillText.text = evolutionMaster.leaderSkill.content;
             personalityName.text = evolutionMaster.personality.name;
             personalityText.text = evolutionMaster.personality.content;
+            SetStatusKeyWord();
             skillIcon.SetIcon(data.skill);
             SetStatus();
         }
@@ -79,8 +79,8 @@ namespace Farm
         }
 
         /// <summary>
-        /// This rewrites the cached evolved master's text in place, so a later call sees braces
-        /// already removed or colour tags already added.
+        /// Shows the evolved master's text with its keyword marked; the master's own text is left
+        /// as it is.
         /// </summary>
         private void SetStatusKeyWord()
         {
@@ -91,12 +91,12 @@ namespace Farm
             // lose their braces.
             if (!evolutionLeaderContent.Equals(leaderContent))
             {
-                evolutionMaster.leaderSkill.content = SetColorKeyWord(evolutionMaster.leaderSkill.content, evolutionLeaderContent);
+                leaderSkillText.text = SetColorKeyWord(evolutionMaster.leaderSkill.content, evolutionLeaderContent);
             }
             else
             {
                 var replaceText = evolutionLeaderContent.Trim(new char[] { '{', '}' });
-                evolutionMaster.leaderSkill.content = evolutionMaster.leaderSkill.content.Replace(evolutionLeaderContent, replaceText);
+                leaderSkillText.text = evolutionMaster.leaderSkill.content.Replace(evolutionLeaderContent, replaceText);
             }
 
             var personalityContent = Utility.GetBetweenStrings("{", "}", characterData.master.personality.content);
@@ -104,12 +104,12 @@ namespace Farm
 
             if (!evolutionPersonalityContent.Equals(personalityContent))
             {
-                evolutionMaster.personality.content = SetColorKeyWord(evolutionMaster.personality.content, evolutionPersonalityContent);
+                personalityText.text = SetColorKeyWord(evolutionMaster.personality.content, evolutionPersonalityContent);
             }
             else
             {
                 var replaceText = evolutionPersonalityContent.Trim(new char[] { '{', '}' });
-                evolutionMaster.personality.content = evolutionMaster.personality.content.Replace(evolutionPersonalityContent, replaceText);
+                personalityText.text = evolutionMaster.personality.content.Replace(evolutionPersonalityContent, replaceText);
             }
         }
 
