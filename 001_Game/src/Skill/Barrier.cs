@@ -161,6 +161,7 @@ namespace Skill
             // barrierType is cast directly to the Type enum and becomes the state. Only
             // non-NEW_BARRIER states expire through UpdateBarrier.
             nowState = (Type)barrierType;
+            breakCount = 0;
             startTime = Time.time;
             this.limitTime = limitTime;
             this.removeSe = removeSe;
