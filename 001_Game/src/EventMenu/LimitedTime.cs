@@ -361,17 +361,17 @@ namespace EventMenu
 				EventDetailData[] eventDetailData = null;
 				if (eventCategory == LimitedTimeInfo.Category.Day)
 				{
-					eventDetailData = response.event_areas.dows;
+					eventDetailData = response.event_areas.dows ?? new EventDetailData[0];
 				}
 				else if (eventCategory == LimitedTimeInfo.Category.LimitedTime)
 				{
-					eventDetailData = (from x in response.event_areas.terms
+					eventDetailData = (from x in response.event_areas.terms ?? new EventDetailData[0]
 					where x.kind == "2"
 					select x).ToArray();
 				}
 				else
 				{
-					eventDetailData = (from x in response.event_areas.terms
+					eventDetailData = (from x in response.event_areas.terms ?? new EventDetailData[0]
 					where x.kind == "3"
 					select x).ToArray();
 				}
