@@ -430,8 +430,8 @@ namespace Quest
             if (button != null)
             {
                 inactveTime = button.GetInactiveTime();
+                StartCoroutine(button.Inactive());
             }
-            StartCoroutine(button.Inactive());
             yield return new WaitForSeconds(inactveTime);
         }
     }
