@@ -188,6 +188,8 @@ public class FarmTests {
       Assert.Equal(coin - 100, UserData.GetPlayerData().coin);
       Engine.Run(3);
       Find<TrainingStartDialog>().OnClickOk();
+      // The running course's time is shown under the remaining-time caption, not the course's own.
+      Assert.Equal("残り時間", ShopTests.Field<UnityEngine.UI.Text>(Find<TrainingInfoPane>(), "trainingTimeLabel").text);
       Find<TrainingInfoPane>().OnClickReturn();
       Engine.Run(1);
       Find<TrainingReturnDialog>().OnClickYes();
@@ -227,6 +229,24 @@ public class FarmTests {
       Assert.Equal(2, scene.GetComponentsInChildren<DetailCharacter>(true).Length);
       Engine.Run(10);
       Assert.Single(scene.GetComponentsInChildren<DetailCharacter>());
+    }
+  }
+
+  [Fact]
+  public void TheEvolvedFormsPreviewMarksItsNewKeywordEachTimeAndLeavesTheMasterAsItIs() {
+    using (var run = OpenFarm()) {
+      var leader = CharacterMaster.Get(PlayerData.GetCharacterData(4).master.evolutionId).leaderSkill;
+      leader.content = "スピードが{とても}上がる";
+      Menu(4).OnClickEvolution();
+      Engine.Run(1);
+      for (int i = 0; i < 2; i++) {
+        Find<EvolutionInfoPane>().OnClickShowEvolution();
+        Engine.Run(1);
+        Assert.Equal("スピードが<color=#17A200FF>とても</color>上がる", ShopTests.Field<UnityEngine.UI.Text>(Find<EvolutionAfterInfoPane>(), "leaderSkillText").text);
+        Find<DetailWindow>().OnClickClose();
+        Engine.Run(1);
+      }
+      Assert.Equal("スピードが{とても}上がる", leader.content);
     }
   }
 

@@ -80,6 +80,18 @@ public class GachaTests {
       Assert.Equal(characters, player.characterList.Count);
       Draw(2, 4);
       Assert.True(ShopTests.Field<ItemShortage>(Top(), "itemShortage").gameObject.activeSelf);
+      // The result's draw button, with the diamonds short, opens the diamond shortage as the top does.
+      Drawn("150101").id = 1;
+      UnityPlayer.ChangeScene("GachaResult");
+      Assert.True(run.RunUntilScene("GachaResult"));
+      var result = UnityPlayer.Find(typeof(GachaResult.GachaResultController));
+      Assert.True(Engine.RunUntil(() => ShopTests.Field<ExecutionButtonInfo[]>(result, "executionButtonInfos") != null, 60 * 30));
+      var again = ShopTests.Field<ExecutionButtonInfo[]>(result, "executionButtonInfos").First(b => b != null && b.ButtonKind == 1);
+      again.OnCkickButton(again);
+      Engine.Run(1f);
+      ShopTests.Field<GachaExecutionConfirmation>(result, "gachaExecutionConfirmation").OnClickYes();
+      Engine.Run(2f);
+      Assert.True(ShopTests.Field<DiamondShortage>(result, "diamondShortage").gameObject.activeSelf);
     }
   }
 
@@ -143,6 +155,20 @@ public class GachaTests {
       }
       Assert.Equal(2, gacha.emissionsCount);
       Assert.True(ShopTests.Field<bool>(pickup, "isEnd"));
+    }
+  }
+
+  [Fact]
+  public void APickupOpenedWithoutADrawEndsOnATap() {
+    {
+      var run = ShopTests.Open(Constants.SCENE_GACHA);
+      UserData.GetGachaData().gachaDrawResponse = null;
+      UnityPlayer.ChangeScene("GachaResultPickup");
+      Assert.True(run.RunUntilScene("GachaResultPickup"));
+      Engine.Run(1f);
+      Input.PressKey(KeyCode.Mouse0);
+      Engine.Frame();
+      Assert.True(ShopTests.Field<bool>(UnityPlayer.Find(typeof(GachaResultPickup.GachaResultPickupController)), "isEnd"));
     }
   }
 

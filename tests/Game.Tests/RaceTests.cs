@@ -381,6 +381,20 @@ public class RaceTests {
     }
   }
   [Fact]
+  public void ATimedBarrierBreaksOnItsFirstHitAfterACountedBarrierWasReplaced() {
+    using (var run = new GameRun()) {
+      var race = StartRace(run);
+      Assert.True(Engine.RunUntil(() => race.isStarted, 60 * 20));
+      var barrier = race.GetMyPlayer().skillManager.barrier;
+      barrier.SetBarrier(0, 3);
+      barrier.Reset();
+      barrier.SetBarrierOld(0, (int)Skill.Barrier.Type.SKILL, 10f);
+      barrier.PlayHitAnimation(Skill.Barrier.Type.SKILL);
+      Assert.Equal(Skill.Barrier.Type.NONE, barrier.nowState);
+    }
+  }
+
+  [Fact]
   public void ComputerRacersUseAnItemAndAFullBoostAfterTheirLevelsWaitNotAtLevelOneHoldOneItemAndSwitchARacerOutOfStamina() {
     using (var run = new GameRun()) {
       var race = StartRace(run);
@@ -389,6 +403,10 @@ public class RaceTests {
       // The teams' first racers: rivals A (AI level 1), B (2) and C (3).
       var cpus = race.GetPlayers().Where(p => !p.IsMine()).ToArray();
       var low = cpus.First(p => p.GetActiveRacer().enemyAi.useItem == 1);
+      // An enemy's skill AI follows its skill level, apart from its item level.
+      var enemy = (EnemyMaster)low.GetActiveRacer().info.master;
+      enemy.aiSkill = 3;
+      Assert.Equal(3, new EnemyAi(low.GetActiveRacer(), enemy).useSkill);
       var mid = cpus.First(p => p.GetActiveRacer().enemyAi.useItem == 2);
       low.GetActiveRacer().AddStamina(100);
       foreach (var p in new[] { low, mid }) p.GetActiveRacer().enemyAi.AddItemEnemy(p, 910001);
