@@ -219,7 +219,7 @@ namespace GachaResultPickup
                 SoundPlayer.PlaySe(SoundConstants.SE_BUTTON02);
                 AnimatorStateInfo animatorStateInfo = this.animator.GetCurrentAnimatorStateInfo(0);
                 // A tap during a detail state moves to the next result; in other states it plays
-                // the profile, unless the result is a soul conversion.
+                // the profile, unless the result is a soul conversion or there is no draw.
                 if (animatorStateInfo.fullPathHash == this.rea3DetailHash ||
                     animatorStateInfo.fullPathHash == this.rea4DetailHash ||
                     animatorStateInfo.fullPathHash == this.rea5DetailHash)
