@@ -380,6 +380,7 @@ public class RaceTests {
       Assert.False(hit.gameObject.activeSelf);
     }
   }
+
   [Fact]
   public void ATimedBarrierBreaksOnItsFirstHitAfterACountedBarrierWasReplaced() {
     using (var run = new GameRun()) {
